@@ -1,0 +1,594 @@
+using CloudBiddingFileTool.My;
+using CloudBiddingFileTool.My.DataMessage;
+using My;
+using My.DataMessage;
+using My.DataTransport;
+using My.General;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+
+namespace CloudBiddingFileTool.Class
+{
+	/// <summary>
+	/// Runs queued server requests on one background loop, with separate concurrency caps for short
+	/// and long requests, and hands progress and results back through the worker's progress event.
+	/// </summary>
+	internal class CTask : IDisposable
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public CTask(CHttp http, CLog log, CMailConfig mailConfig)
+		{
+			this._requestTaskMaxCount = 8;
+			this._http = http;
+			this._log = log;
+			this._mailConfig = mailConfig;
+			// The default of 8 is always replaced here: half the CPU count, raised to 1 when that
+			// rounds to zero. For example, 2 CPUs give 1 slot per queue and 12 CPUs give 6.
+			this._requestTaskMaxCount = CPublic.GetComputerCPUCount() / 2;
+			bool flag = this._requestTaskMaxCount <= 0;
+			if (flag)
+			{
+				this._requestTaskMaxCount = 1;
+			}
+			// The loop starts in the constructor, so requests added right after construction are
+			// picked up without a separate start call.
+			this._worker_main = new BackgroundWorker
+			{
+				WorkerReportsProgress = true,
+				WorkerSupportsCancellation = true
+			};
+			this._worker_main.DoWork += this.Worker_Main_DoWork;
+			this._worker_main.ProgressChanged += this.Worker_Main_ProgressChanged;
+			this._messageRequestsShort = new Queue<CRequest>();
+			this._messageRequestsLong = new Queue<CRequest>();
+			this._cancelTaskQueue = new Queue<int>();
+			this._worker_main.RunWorkerAsync();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		protected virtual void Dispose(bool disposing)
+		{
+			bool flag = !this.disposedValue;
+			if (flag)
+			{
+				bool flag2 = disposing;
+				if (flag2)
+				{
+					// Disposal blocks while pumping messages until the loop exits. Without the
+					// pumping, progress callbacks raised on the UI thread could never run and the
+					// wait would not end.
+					bool isBusy = this._worker_main.IsBusy;
+					if (isBusy)
+					{
+						this._worker_main.CancelAsync();
+						do
+						{
+							Application.DoEvents();
+						}
+						while (this._worker_main.IsBusy);
+					}
+					this._worker_main.Dispose();
+					this._worker_main = null;
+					bool flag3 = this._http != null;
+					if (flag3)
+					{
+						this._http.Dispose();
+						this._http = null;
+					}
+				}
+				this.disposedValue = true;
+			}
+		}
+
+		public int RequestTaskMaxCount
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get
+			{
+				return this._requestTaskMaxCount;
+			}
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			set
+			{
+				// Zero or negative values are ignored. Accepted values are capped at half the CPU
+				// count, but never below 4. For example, 4 CPUs allow up to 4 and 16 CPUs allow up
+				// to 8.
+				bool flag = value > 0;
+				if (flag)
+				{
+					int maxCount = CPublic.GetComputerCPUCount() / 2;
+					bool flag2 = maxCount < 4;
+					if (flag2)
+					{
+						maxCount = 4;
+					}
+					bool flag3 = value > maxCount;
+					if (flag3)
+					{
+						value = maxCount;
+					}
+					this._requestTaskMaxCount = value;
+				}
+			}
+		}
+
+		public CHttp Http
+		{
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			get
+			{
+				return this._http;
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int Add(bool isLong, EMessageType messageType, object messageData, Action<int, EMessageType, int, object> progressChanged, Action<int, EMessageType, int, object> completed)
+		{
+			// A request of type None is never queued, and 0 is returned in place of an ID.
+			bool flag = messageType == EMessageType.None;
+			int result;
+			if (flag)
+			{
+				result = 0;
+			}
+			else
+			{
+				CRequest item = new CRequest
+				{
+					IsLong = isLong,
+					MessageType = messageType,
+					MessageData = messageData,
+					ProgressChanged = progressChanged,
+					Completed = completed
+				};
+				bool flag2 = isLong;
+				if (flag2)
+				{
+					Queue<CRequest> messageRequestsLong = this._messageRequestsLong;
+					bool flag3 = false;
+					try
+					{
+						Monitor.Enter(messageRequestsLong, ref flag3);
+						this._messageRequestsLong.Enqueue(item);
+					}
+					finally
+					{
+						if (flag3)
+						{
+							Monitor.Exit(messageRequestsLong);
+						}
+					}
+				}
+				else
+				{
+					Queue<CRequest> messageRequestsShort = this._messageRequestsShort;
+					bool flag4 = false;
+					try
+					{
+						Monitor.Enter(messageRequestsShort, ref flag4);
+						this._messageRequestsShort.Enqueue(item);
+					}
+					finally
+					{
+						if (flag4)
+						{
+							Monitor.Exit(messageRequestsShort);
+						}
+					}
+				}
+				result = item.ID;
+			}
+			return result;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void CancelTaskAsync(int requestID)
+		{
+			// Cancellation is only recorded here. The loop picks up at most one ID per pass and
+			// signals the matching request's token if it is still running.
+			object cancelTaskQueue = this._cancelTaskQueue;
+			lock (cancelTaskQueue)
+			{
+				this._cancelTaskQueue.Enqueue(requestID);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void Worker_Main_DoWork(object sender, DoWorkEventArgs e)
+		{
+			// Request tasks call back from their own threads, so progress items go into a locked
+			// queue, and this loop forwards them one per pass.
+			CTask.ProgressDataCollector progressCollector = new CTask.ProgressDataCollector();
+			BackgroundWorker backgroundWorker = sender as BackgroundWorker;
+			bool flag = backgroundWorker == null;
+			if (flag)
+			{
+				return;
+			}
+			CMailSender cMailSender = null;
+			StringBuilder stringBuilder = null;
+			Stopwatch stopwatch = null;
+			bool usePrivateServer = false;
+			// If any of these fail, the builder stays null and error reports are neither collected
+			// nor mailed.
+			try
+			{
+				cMailSender = new CMailSender(this._mailConfig.SmtpHost, this._mailConfig.FromAddress, this._mailConfig.FromPassword, gPublic.gAppTitle, this._mailConfig.SmtpPort, this._mailConfig.SmtpEnabledSSL)
+				{
+					SendTimeout = 38
+				};
+				stringBuilder = new StringBuilder(10240);
+				stopwatch = new Stopwatch();
+			}
+			catch
+			{
+			}
+			progressCollector.taskProgressDataQueue = new Queue<CTaskData>();
+			Action<CTaskData> progressCallback = new Action<CTaskData>(progressCollector.AddProgressData);
+			List<Tuple<CRequest, Task<CTaskData>>> list = new List<Tuple<CRequest, Task<CTaskData>>>();
+			int longTaskCount = 0;
+			int shortTaskCount = 0;
+			int cancelRequestID = 0;
+			StringBuilder stringBuilder2 = new StringBuilder();
+			while (!backgroundWorker.CancellationPending)
+			{
+				// Pending progress goes out first. The 10 ms sleep only happens when there is
+				// neither progress to report nor a report to mail, so a busy loop does not stall.
+				bool flag2 = progressCollector.taskProgressDataQueue.Count > 0;
+				if (flag2)
+				{
+					CTaskData data;
+					Queue<CTaskData> taskProgressDataQueue = progressCollector.taskProgressDataQueue;
+					bool flag3 = false;
+					try
+					{
+						Monitor.Enter(taskProgressDataQueue, ref flag3);
+						data = progressCollector.taskProgressDataQueue.Dequeue();
+					}
+					finally
+					{
+						if (flag3)
+						{
+							Monitor.Exit(taskProgressDataQueue);
+						}
+					}
+					bool flag4 = data.Request.ProgressChanged != null;
+					if (flag4)
+					{
+						backgroundWorker.ReportProgress(90, data);
+					}
+				}
+				else
+				{
+					bool flag5 = stringBuilder != null && stringBuilder.Length > 0;
+					// The collected report is mailed once it passes 819200 characters or when no
+					// new error has arrived for 60 seconds, since the stopwatch restarts on every
+					// logged error.
+					bool flag6 = flag5 && (stringBuilder.Length > 819200 || stopwatch.ElapsedMilliseconds > 60000L);
+					if (flag6)
+					{
+						cMailSender.SendAsync(this._mailConfig.ToAddress, string.Format("星软云接标辅助工具异常日志 ({0} {1})", usePrivateServer ? "私有服务器" : "常规服务器", this._http.GongYShName), stringBuilder.ToString(), false, new string[0]);
+						stringBuilder.Clear();
+						usePrivateServer = false;
+					}
+					else
+					{
+						Thread.Sleep(10);
+					}
+				}
+				bool flag7 = this._cancelTaskQueue.Count > 0;
+				if (flag7)
+				{
+					Queue<int> cancelTaskQueue = this._cancelTaskQueue;
+					bool flag8 = false;
+					try
+					{
+						Monitor.Enter(cancelTaskQueue, ref flag8);
+						cancelRequestID = this._cancelTaskQueue.Dequeue();
+					}
+					finally
+					{
+						if (flag8)
+						{
+							Monitor.Exit(cancelTaskQueue);
+						}
+					}
+				}
+				else
+				{
+					cancelRequestID = 0;
+				}
+				// The list is walked backwards because finished entries are removed during the
+				// walk. The break means at most one finished task is handled per pass.
+				bool flag9 = list.Count > 0;
+				if (flag9)
+				{
+					for (int i = list.Count - 1; i >= 0; i--)
+					{
+						Tuple<CRequest, Task<CTaskData>> tuple = list[i];
+						bool isCompleted = tuple.Item2.IsCompleted;
+						if (isCompleted)
+						{
+							bool flag10 = tuple.Item1.Completed != null;
+							if (flag10)
+							{
+								CTaskData data2 = null;
+								bool isFaulted = tuple.Item2.IsFaulted;
+								if (isFaulted)
+								{
+									string text = "任务执行异常";
+									bool flag11 = tuple.Item2.Exception != null;
+									if (flag11)
+									{
+										stringBuilder2.Clear();
+										for (Exception ex = tuple.Item2.Exception; ex != null; ex = ex.InnerException)
+										{
+											// If any exception in the inner chain is recognised by
+											// the server config, the next mail subject is marked
+											// as the private server.
+											bool flag12 = this.Http.UriServerConfig.RequestUseNextPathRoot(ex);
+											if (flag12)
+											{
+												usePrivateServer = true;
+											}
+											stringBuilder2.Append(ex.Message);
+										}
+										text = string.Format("{0}：{1}", text, stringBuilder2.ToString());
+									}
+									data2 = new CTaskData
+									{
+										Request = tuple.Item1,
+										Status = 0,
+										Data = ((tuple.Item1.FileUploadProgressMessage == null) ? text : string.Format("{0}\r\n\r\n{1}", tuple.Item1.FileUploadProgressMessage, text))
+									};
+									bool flag13 = stringBuilder != null;
+									if (flag13)
+									{
+										stopwatch.Restart();
+										bool flag14 = stringBuilder.Length == 0;
+										if (flag14)
+										{
+											stringBuilder.Append("供应商：");
+											stringBuilder.AppendLine(this._http.GongYShName);
+											stringBuilder.Append("供应商ID：");
+											stringBuilder.AppendLine(this._http.GongYShID);
+											stringBuilder.Append("公网IP：");
+											stringBuilder.AppendLine(this._http.GongYShIPGlobal);
+											stringBuilder.Append("局域网IP：");
+											stringBuilder.AppendLine(this._http.GongYShIP);
+											stringBuilder.AppendLine();
+											stringBuilder.Append("程序版本：");
+											stringBuilder.AppendLine(gPublic.gAppVersion);
+										}
+										stringBuilder.AppendLine();
+										stringBuilder.AppendLine(this._http.GetServerDateTime().ToString("yyyy:MM:dd HH:mm:ss.fff"));
+										stringBuilder.AppendLine(tuple.Item1.MessageType.ToString());
+										stringBuilder.AppendLine(text);
+									}
+								}
+								else
+								{
+									bool isCanceled = tuple.Item2.IsCanceled;
+									if (isCanceled)
+									{
+										data2 = new CTaskData
+										{
+											Request = tuple.Item1,
+											Status = 0,
+											Data = "任务已取消"
+										};
+									}
+									else
+									{
+										data2 = tuple.Item2.Result;
+									}
+								}
+								// 90 marks a progress update and 165 marks a completion.
+								// Worker_Main_ProgressChanged relies on these two values to tell
+								// the cases apart.
+								backgroundWorker.ReportProgress(165, data2);
+							}
+							// Task, token source and slot count are released even when no
+							// completion callback was given.
+							tuple.Item2.Dispose();
+							bool flag15 = tuple.Item1.CancellationTokenSource != null;
+							if (flag15)
+							{
+								tuple.Item1.CancellationTokenSource.Dispose();
+							}
+							bool isLong = tuple.Item1.IsLong;
+							if (isLong)
+							{
+								longTaskCount--;
+							}
+							else
+							{
+								shortTaskCount--;
+							}
+							list.RemoveAt(i);
+							break;
+						}
+						// A cancel ID is compared against every entry still running in this pass.
+						// If the ID matches nothing, the request is ignored.
+						bool flag16 = cancelRequestID == 0 || tuple.Item1.ID != cancelRequestID || tuple.Item1.CancellationTokenSource == null;
+						if (!flag16)
+						{
+							tuple.Item1.CancellationTokenSource.Cancel();
+						}
+					}
+				}
+				// At most one long and one short request start per pass. Each kind is counted
+				// against its own cap, so the two queues do not block each other.
+				bool flag17 = this._messageRequestsLong.Count > 0 && longTaskCount < this.RequestTaskMaxCount;
+				if (flag17)
+				{
+					CRequest cRequest = null;
+					Queue<CRequest> messageRequestsLong = this._messageRequestsLong;
+					bool flag18 = false;
+					try
+					{
+						Monitor.Enter(messageRequestsLong, ref flag18);
+						cRequest = this._messageRequestsLong.Dequeue();
+					}
+					finally
+					{
+						if (flag18)
+						{
+							Monitor.Exit(messageRequestsLong);
+						}
+					}
+					// A null task is not tracked and uses no slot, so the request is dropped with
+					// no completion callback.
+					Task<CTaskData> task = this._http.RequestAsync(cRequest, progressCallback);
+					bool flag19 = task != null;
+					if (flag19)
+					{
+						longTaskCount++;
+						list.Insert(0, new Tuple<CRequest, Task<CTaskData>>(cRequest, task));
+					}
+				}
+				bool flag20 = this._messageRequestsShort.Count > 0 && shortTaskCount < this.RequestTaskMaxCount;
+				if (flag20)
+				{
+					CRequest cRequest2 = null;
+					Queue<CRequest> messageRequestsShort = this._messageRequestsShort;
+					bool flag21 = false;
+					try
+					{
+						Monitor.Enter(messageRequestsShort, ref flag21);
+						cRequest2 = this._messageRequestsShort.Dequeue();
+					}
+					finally
+					{
+						if (flag21)
+						{
+							Monitor.Exit(messageRequestsShort);
+						}
+					}
+					Task<CTaskData> task2 = this._http.RequestAsync(cRequest2, progressCallback);
+					bool flag22 = task2 != null;
+					if (flag22)
+					{
+						shortTaskCount++;
+						list.Insert(0, new Tuple<CRequest, Task<CTaskData>>(cRequest2, task2));
+					}
+				}
+			}
+			// After cancellation only finished tasks are disposed. Tasks still running are left as
+			// they are.
+			bool flag23 = list.Count > 0;
+			if (flag23)
+			{
+				for (int j = list.Count - 1; j >= 0; j--)
+				{
+					Task<CTaskData> item = list[j].Item2;
+					TaskStatus status = item.Status;
+					TaskStatus taskStatus = status;
+					switch (taskStatus)
+					{
+					case TaskStatus.RanToCompletion:
+					case TaskStatus.Canceled:
+					case TaskStatus.Faulted:
+						item.Dispose();
+						break;
+					}
+				}
+			}
+			// Whatever report is left at shutdown is sent synchronously, so it goes out before the
+			// mail sender is disposed.
+			bool flag24 = stringBuilder != null && stringBuilder.Length > 0;
+			if (flag24)
+			{
+				cMailSender.Send(this._mailConfig.ToAddress, string.Format("星软云接标辅助工具异常日志 ({0} {1})", usePrivateServer ? "私有服务器" : "常规服务器", this._http.GongYShName), stringBuilder.ToString(), false, new string[0]);
+				stringBuilder.Clear();
+			}
+			cMailSender?.Dispose();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void Worker_Main_ProgressChanged(object sender, ProgressChangedEventArgs e)
+		{
+			// Runs on the thread that started the worker. Any exception thrown by a caller's
+			// callback is logged instead of reaching the worker.
+			CTaskData cTaskData = e.UserState as CTaskData;
+			bool flag = cTaskData == null;
+			if (!flag)
+			{
+				try
+				{
+					int progressPercentage = e.ProgressPercentage;
+					int num = progressPercentage;
+					if (num != 90)
+					{
+						if (num == 165)
+						{
+							cTaskData.Request.Completed(cTaskData.Request.ID, cTaskData.Request.MessageType, cTaskData.Status, cTaskData.Data);
+						}
+					}
+					else
+					{
+						cTaskData.Request.ProgressChanged(cTaskData.Request.ID, cTaskData.Request.MessageType, cTaskData.Status, cTaskData.Data);
+					}
+				}
+				catch (Exception ex)
+				{
+					this._log.WriteLog(ELogType.Error, string.Format("{0}错误：{1}", (e.ProgressPercentage == 90) ? "数据变化" : "任务执行", ex.Message), "");
+				}
+			}
+		}
+
+		private CHttp _http;
+
+		private CLog _log;
+
+		private CMailConfig _mailConfig;
+
+		private BackgroundWorker _worker_main;
+
+		private Queue<CRequest> _messageRequestsShort;
+
+		private Queue<CRequest> _messageRequestsLong;
+
+		private Queue<int> _cancelTaskQueue;
+
+		private int _requestTaskMaxCount;
+
+		private bool disposedValue;
+
+		private sealed class ProgressDataCollector
+		{
+			public Queue<CTaskData> taskProgressDataQueue;
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			public ProgressDataCollector()
+			{
+			}
+
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			internal void AddProgressData(CTaskData taskData)
+			{
+				lock (this.taskProgressDataQueue)
+				{
+					this.taskProgressDataQueue.Enqueue(taskData);
+				}
+			}
+		}
+	}
+}

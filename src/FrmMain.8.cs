@@ -1,0 +1,233 @@
+namespace CloudBiddingFileTool;
+
+using CloudBiddingFileTool.Class;
+using CloudBiddingFileTool.Class.HttpEntitys;
+using CloudBiddingFileTool.Forms;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Windows.Forms;
+
+public partial class frmMain : Form
+{
+    /// <summary>
+    /// 导出临时文件
+    /// </summary>
+    /// <param name="tuple"></param>
+    private void Save_File_dialog(Tuple<string, object> tuple)
+    {
+        // A payload of another shape returns without posting any reply to the web view.
+        if (tuple.Item2 is not Tuple<EMessageType, CSaveFileDialog> fileDialogTuple) return;
+        var mt = fileDialogTuple.Item1;
+        var fileDialog = fileDialogTuple.Item2;
+        saveFileDialog.Filter = fileDialog.Filter;
+        saveFileDialog.DefaultExt = fileDialog.Filter;
+        saveFileDialog.Title = fileDialog.Title;
+        saveFileDialog.FileName = Path.GetFileName(fileDialog.FileName);
+        if (saveFileDialog.ShowDialog() == DialogResult.OK)
+        {
+            try
+            {
+                var toFileName = saveFileDialog.FileName;
+                // PDF files are not copied, but success is still reported with the chosen path.
+                if (fileDialog.TypeName != "PDF")
+                {
+                    File.Copy(fileDialog.FileName, toFileName, true);
+                }
+                gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(mt, EMessageResult.Success, toFileName));
+            }
+            catch (Exception ex)
+            {
+                gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(mt, EMessageResult.Error, "保存文件失败:" + ex.Message));
+            }
+            // The temporary export folder is deleted once the dialog is accepted, whether or not
+            // the copy succeeded. Any deletion error is ignored.
+            string path = GetSavePathTemp(false);
+            try
+            { Directory.Delete(path,true);}
+            catch { }
+        }
+        else
+        {
+            gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(mt, EMessageResult.Error, "已取消"));
+        }
+    }
+
+    /// <summary>
+    /// 获取导出临时目录
+    /// </summary>
+    /// <param name="isCreateDir"></param>
+    /// <returns></returns>
+    private string GetSavePathTemp(bool isCreateDir)
+    {
+        // GetTempPath ends with a separator, so this is a subfolder named after the company.
+        var filePath = Path.GetTempPath() + gPublic.gCompany.Name;
+        if (isCreateDir && !Directory.Exists(filePath))
+        {
+            Directory.CreateDirectory(filePath);
+        }
+        return filePath;
+    }
+
+    /// <summary>
+    /// 导入临时文件
+    /// </summary>
+    /// <param name="tuple"></param>
+    private void ImportTemp(Tuple<string, object> tuple)
+    {
+        if (tuple.Item2 is not Tuple<EMessageType, CJGHTYChapter> fileDialogTuple) return;
+        var mt = fileDialogTuple.Item1;
+        var cjgHTYChapter = fileDialogTuple.Item2;
+        openFileDialog.Filter = "所有文件|*.*";
+        openFileDialog.Title = "开始导入";
+        openFileDialog.Multiselect = false;
+        // This clears the previous selection so the dialog opens without a stale file name.
+        openFileDialog.FileName = "";
+        if (openFileDialog.ShowDialog() == DialogResult.OK)
+        {
+            frmLoading.ShowLoading();
+            AddTask(false,mt, new Tuple<EMessageType, CJGHTYChapter, string,FrmLoading>(mt, cjgHTYChapter, openFileDialog.FileName,frmLoading));
+        }
+        else
+        {
+            gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(mt, EMessageResult.Error, "已取消"));
+        }
+    }
+    
+    public HeTFaPInformation GetHeTFaPInformation(string Id)
+    {
+        // Returns null when no node has this ID4 or the node has no invoice list.
+        var wenj =_biddingNodesList.Where(item => item.ID4 == Id).FirstOrDefault();
+        if (wenj == null|| wenj.FaPXXs == null) return null;
+        // This walks up the tree. The package's ID2 equals the file's ID4, the section's ID1
+        // equals the package's ID4, and the batch is the first node sharing the section's ID1.
+        var bao = _biddingNodesList.Where(item => item.ID2 == wenj.ID4).FirstOrDefault();
+        var biao = _biddingNodesList.Where(item => item.ID1 == bao.ID4).FirstOrDefault();
+        var pc = _biddingNodesList.Where(item => item.ID1 == biao.ID1).FirstOrDefault();
+        HeTFaPInformation information = new HeTFaPInformation();
+        InformationEntity informationEntity = new InformationEntity();
+        informationEntity.sspc= pc.ID1;
+        informationEntity.xmmingch = pc.Name;
+        informationEntity.ssfbiaoid= biao.FBiaoId;
+        informationEntity.ssfbiaomc = biao.Name;
+        informationEntity.ssfbaoid = bao.FBaoId;
+        informationEntity.ssfbaomc = bao.Name;
+        informationEntity.sswjlx = wenj.ID2;
+        informationEntity.filetype = wenj.Name;
+        informationEntity.sslc = pc.ID2;
+        informationEntity.gysId = gPublic.gCompany.ID;
+        informationEntity.gysName = gPublic.gCompany.Name;
+        
+        var project = _projects.Where(item => item.ID == bao.ProjectID).FirstOrDefault();
+        informationEntity.pcCode = project.XiangMBH;
+        
+        List<object> contractEntityList = new List<object>();
+        var fpxx = wenj.FaPXXs.Select(item => item.Guid).ToList();
+        var query2 = DbHelper.DB.Queryable<HeTFaPXX>().Where(item => fpxx.Contains(item.Guid));
+        // Rows are grouped by the contract fields, so each distinct contract becomes one entry
+        // carrying its own invoices.
+        var Htresults = query2.GroupBy(item => new {item.HetName, item.GongYSh,item.JiaF,item.YiF,item.HetQdrq,item.BiaoDw
+        }).ToList();
+        foreach (var hetxx in Htresults)
+        {
+            List<object> fapInfoEntityList = new List<object>();
+            var query3 = DbHelper.DB.Queryable<HeTFaPXX>().Where(item => fpxx.Contains(item.Guid));
+            var fapresults = query3.Where(item => item.HetName == hetxx.HetName && item.GongYSh == hetxx.GongYSh&& item.JiaF == hetxx.JiaF&& item.YiF == hetxx.YiF && item.HetQdrq == hetxx.HetQdrq&& item.BiaoDw == hetxx.BiaoDw).ToList();
+            foreach (var item in fapresults)
+            {
+                var fap = DbHelper.DB.Queryable<FapInfos>().Where(it => it.ID == item.ID).ToList().FirstOrDefault();
+                // With no stored invoice JSON, a one-entry list is built from this row. Otherwise
+                // the stored entries are kept, but each one takes this row's invoice code and
+                // number.
+                if (fap.FapInfo == null || string.IsNullOrEmpty(fap.FapInfo.ToString()))
+                {
+                    List<object> fapXXList = new List<object>();
+                    fapXXList.Add(new { invoiceCode = item.FaPDM,invoiceNo =item.FaPHM,billTime=item.KaiPRQ,billAmount=item.FaPJE,discountPrice=item.XiaoYM ,deduction=item.Type ,other=item.Title });
+                    fap.FapInfo= JsonSerializer.Serialize(fapXXList,CMessage.JSO);
+                }
+                else
+                {
+                    List<FaPXX> list= JsonSerializer.Deserialize<List<FaPXX>>(fap.FapInfo.ToString());
+                    foreach(FaPXX fapxx in list)
+                    {
+                        fapxx.invoiceCode = item.FaPDM;
+                        fapxx.invoiceNo = item.FaPHM;
+                    }
+                    fap.FapInfo= JsonSerializer.Serialize(list, CMessage.JSO);
+                }
+                // The stored invoice JSON is wrapped in literal double quotes, so it is sent as
+                // one quoted string value instead of a nested array.
+                fapInfoEntityList.Add(new { docId = item.Guid??"", fapInformation = string.Format("\"{0}\"", fap.FapInfo) });
+            }
+            var jsonContract = JsonSerializer.Serialize(hetxx);
+            if(!contractEntityList.Contains(hetxx.Guid))
+                contractEntityList.Add(new { docId = hetxx.Guid,contractInformation = jsonContract, invoiceInformation = fapInfoEntityList });
+        }
+        informationEntity.contract = contractEntityList;
+        information.Information.Add(informationEntity);
+        gPublic.gLog.WriteLog(ELogType.HetFap, "形成合同发票信息录入参数:"+JsonSerializer.Serialize(information, CMessage.JSO), null);
+        return information;
+    }
+
+    private void RemoveBiddingNodes(List<CBiddingNode> biddingNodes, string baoJiaName)
+    {
+        // The loop runs over a copy because the branches below remove and replace entries in these
+        // child lists.
+        foreach (var child in biddingNodes.ToList())
+        {
+            // A level-1 node whose parent's ID2 matches no node's ID4 is left as it is, and its
+            // subtree is not walked.
+            if (child.Level == 1&& _biddingNodesList.Where(item => item.ID4 == child.Parent.ID2).FirstOrDefault()==null)
+            { 
+                continue; 
+            }
+            //确认结构
+            if (child.Level == 4)
+            {
+
+                // When a level-4 name contains the quote-section name, its parent is left with
+                // this node as its only child.
+                if (child.Name.Contains(baoJiaName))
+                {
+                    child.Parent.Children.Clear();
+                    child.Parent.Children.Add(child);
+
+                }
+                else if (_biddingNodesList.Where(item => item.ID4 == child.Parent.ID2).FirstOrDefault() == null)
+                {
+                    // If the parent's ID2 matches no node's ID4, the whole grandparent branch is
+                    // removed from its own parent.
+                    child.Parent.Parent.Parent.Children.Remove(child.Parent.Parent);
+                }
+                else if (_biddingNodesList.Where(item => item.ID4 == child.Parent.ID4).FirstOrDefault() == null)
+                {
+                    // If the parent's own ID4 is not in the list, only the parent is removed from
+                    // the grandparent.
+                    child.Parent.Parent.Children.Remove(child.Parent);
+                }
+            }
+            else
+            {
+                RemoveBiddingNodes(child.Children, baoJiaName);
+            }
+
+        }
+    }
+    
+    private void timerXintiao_Tick(object sender, EventArgs e)
+    {
+        //发送心跳
+        AddTask(false, EMessageType.XinTiao, new Tuple<int>(2));
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && components != null)
+        {
+            components.Dispose();
+        }
+        base.Dispose(disposing);
+    }
+}

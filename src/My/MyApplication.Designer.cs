@@ -1,0 +1,6 @@
+namespace CloudBiddingFileTool.My
+{
+    internal partial class MyApplication
+    {
+    }
+}
