@@ -101,11 +101,11 @@ public partial class frmMain : Form
         // Returns null when no node has this ID4 or the node has no invoice list.
         var wenj =_biddingNodesList.Where(item => item.ID4 == Id).FirstOrDefault();
         if (wenj == null|| wenj.FaPXXs == null) return null;
-        // This walks up the tree. The package's ID2 equals the file's ID4, the section's ID1
-        // equals the package's ID4, and the batch is the first node sharing the section's ID1.
-        var bao = _biddingNodesList.Where(item => item.ID2 == wenj.ID4).FirstOrDefault();
-        var biao = _biddingNodesList.Where(item => item.ID1 == bao.ID4).FirstOrDefault();
-        var pc = _biddingNodesList.Where(item => item.ID1 == biao.ID1).FirstOrDefault();
+        // This walks up the tree through the ancestor IDs that the flat list keeps on each
+        // file node: its package, its section and its batch.
+        var bao = _biddingNodesList.Where(item => item.ID4 == wenj.FBaoId).FirstOrDefault();
+        var biao = _biddingNodesList.Where(item => item.ID4 == wenj.FBiaoId).FirstOrDefault();
+        var pc = _biddingNodesList.Where(item => item.ID4 == wenj.PiCId).FirstOrDefault();
         HeTFaPInformation information = new HeTFaPInformation();
         InformationEntity informationEntity = new InformationEntity();
         informationEntity.sspc= pc.ID1;
@@ -120,8 +120,8 @@ public partial class frmMain : Form
         informationEntity.gysId = gPublic.gCompany.ID;
         informationEntity.gysName = gPublic.gCompany.Name;
         
-        var project = _projects.Where(item => item.ID == bao.ProjectID).FirstOrDefault();
-        informationEntity.pcCode = project.XiangMBH;
+        var project = _projects?.Where(item => item.ID == bao.ProjectID).FirstOrDefault();
+        informationEntity.pcCode = project?.XiangMBH;
         
         List<object> contractEntityList = new List<object>();
         var fpxx = wenj.FaPXXs.Select(item => item.Guid).ToList();
@@ -179,7 +179,7 @@ public partial class frmMain : Form
         {
             // A level-1 node whose parent's ID2 matches no node's ID4 is left as it is, and its
             // subtree is not walked.
-            if (child.Level == 1&& _biddingNodesList.Where(item => item.ID4 == child.Parent.ID2).FirstOrDefault()==null)
+            if (child.Level == 1&& _biddingNodesList.Where(item => item.ID4 == child.Parent?.ID2).FirstOrDefault()==null)
             { 
                 continue; 
             }

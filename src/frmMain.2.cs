@@ -17,7 +17,6 @@ using System.Windows.Forms;
 using CloudBiddingFileTool;
 using CloudBiddingFileTool.Class;
 using CloudBiddingFileTool.Class.HttpEntitys;
-using CloudBiddingFileTool.Class.Message;
 using SqlSugar;
 
 namespace CloudBiddingFileTool

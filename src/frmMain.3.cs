@@ -5,7 +5,6 @@ using System.Linq;
 using My;
 
 using CloudBiddingFileTool.Class;
-using My.Application.activefrm;
 using System.Runtime.CompilerServices;
 using System.Security.Policy;
 using Newtonsoft.Json;
@@ -14,8 +13,6 @@ using System.Text.Json;
 using Microsoft.Web.WebView2.WinForms;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Toolkit.Uwp.Notifications;
-using CloudBiddingFileTool.Req;
-using My.Ticket_exe_frm;
 
 namespace CloudBiddingFileTool
 {
@@ -349,7 +346,7 @@ namespace CloudBiddingFileTool
         /// <param name="biddingNodeID"></param>
         /// <returns>true表示替换成功</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool UpdateBiddingSaveStatus(List<CBiddingNode> biddingNodes, string biddingNodeID)
+        private bool UpdateBiddingSaveStatus(List<CBiddingNode> biddingNodes, string biddingNodeID = null)
         {
             if (biddingNodes == null || biddingNodes.Count == 0) return false;
 

@@ -337,7 +337,7 @@ namespace CloudBiddingFileTool
         {
             var tag = timerShowDialog.Tag as Tuple<string, object>;
             if (tag == null) return;
-            if (tag.Item1 == "openFileDialog")
+            if (tag.Item1 == "OpenFileSelectDialog")
             {
                 var tag2 = tag.Item2 as Tuple<EMessageType, CFileSelect>;
                 if (tag2 == null) return;
@@ -366,7 +366,7 @@ namespace CloudBiddingFileTool
                 }
                 gPublic.PostWebMessageAsJson(webView, CMessage.MakeMessageDataJson(messageType, System.Text.Json.JsonSerializer.SerializeToNode(filesResults)));
             }
-            else if (tag.Item1 == "frmLogin")
+            else if (tag.Item1 == "LoginForm")
             {
                 var agentID = gPublic.gAgent.ID;
                 gPublic.gFormLogin.IsCheckAppVersion = false;
@@ -382,7 +382,7 @@ namespace CloudBiddingFileTool
                     }
                 }
             }
-            else if (tag.Item1 == "outputExcelData")
+            else if (tag.Item1 == "ShangChQkDaoCh")
             {
                 var tag2 = tag.Item2 as Tuple<EMessageType, string>;
                 if (tag2 == null) return;
@@ -403,7 +403,7 @@ namespace CloudBiddingFileTool
                     gPublic.PostWebMessageAsJson(webView, CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, "另存为文件被取消。"));
                 }
             }
-            else if (tag.Item1 == "outputTongJPrmExcel")
+            else if (tag.Item1 == "TouBQKTJDaoCh")
             {
                 var tag2 = tag.Item2 as Tuple<EMessageType, TouBQKTJMsgData>;
                 if (tag2 == null) return;
@@ -420,11 +420,11 @@ namespace CloudBiddingFileTool
                     gPublic.PostWebMessageAsJson(webView, CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, "另存为文件被取消。"));
                 }
             }
-            else if (tag.Item1 == "Save_File_dialog")
+            else if (tag.Item1 == "FileSaveExtend")
             {
                 Save_File_dialog(tag);
             }
-            else if (tag.Item1 == "ImportTemp")
+            else if (tag.Item1 == "FileOpenTempHeTExtend")
             {
                 ImportTemp(tag);
             }

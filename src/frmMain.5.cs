@@ -51,7 +51,7 @@ partial class frmMain : Form
                 {
                     // Replace changes every occurrence in both URIs. A URI that already contains
                     // "FaPDecVideoWeb" would get "Web" added twice.
-                    var helpWebUri = CMessage.MakeMessageDataJson(messageType, new { FaPZBAnlMp4 = gPublic.gUriLocalConfig.HelpURIFaPMp4.Replace("FaPDecVideo", "FaPDecVideoWeb"), FaPCFSy = gPublic.gUriLocalConfig.HelpURI.Replace("FaPDecVideo", "FaPDecVideoWeb") });
+                    var helpWebUri = CMessage.MakeMessageDataJson(messageType, new { FaPZBAnlMp4 = gPublic.gUriLocalConfig.HelpURIFaPMp4.Replace("FaPDecVideo", "FaPDecVideoWeb"), FaPCFSy = gPublic.gUriLocalConfig.HelpURIFaP.Replace("FaPDecVideo", "FaPDecVideoWeb") });
                     gPublic.PostWebMessageAsJson(webView, helpWebUri);
                 }
                 catch (Exception ex)
@@ -347,13 +347,16 @@ partial class frmMain : Form
                                     // Nodes named 投标书 pass the 包件 value and all other nodes pass
                                     // the 标段 value. jmtj goes by reference, and its con is used as
                                     // the message prefix below.
+                                    jmtj.partType = partType;
+                                    jmtj.fbiaoName = fbiaoName;
+                                    jmtj.fbaoName = fbaoName;
                                     if (cid.Name.Contains(@"投标书"))
                                     {
-                                        fee(bzwdBaoJ, ref jmtj);
+                                        getLogo(bzwdBaoJ, ref jmtj);
                                     }
                                     else
                                     {
-                                        fee(bzwdBiaoD, ref jmtj);
+                                        getLogo(bzwdBiaoD, ref jmtj);
                                     }
 
                                     foreach (var fc in cid.FileContents)
@@ -433,10 +436,10 @@ partial class frmMain : Form
                         List<string> jmtjSings = new List<string>();
                         foreach (var jmtjFileID in jmtjFileIDs)
                         {
-                            // Each ID is cut at its first underscore, so "123_4" becomes "123".
+                            // Each ID is cut at its first comma, so "123,4" becomes "123".
                             // This is a list, not a set, so two IDs with the same prefix produce
                             // the same value twice.
-                            var mi = jmtjFileID.IndexOf(@"_");
+                            var mi = jmtjFileID.IndexOf(@",");
                             if (mi == -1)
                             {
                                 jmtjSings.Add(jmtjFileID);
@@ -595,7 +598,7 @@ partial class frmMain : Form
                                 GetBiddingProjectID(_biddingNodes, projectIDs);
                                 foreach (var projectID in projectIDs)
                                 {
-                                    var project = _projects.Where(o => o.ID == projectID.Key).FirstOrDefault();
+                                    var project = _projects.Where(o => o.LunCID == projectID.Value).FirstOrDefault();
                                     // A project that is not found gets default(DateTime), the
                                     // earliest possible value, so the server-time check below
                                     // rejects it with an empty project name.
@@ -675,7 +678,7 @@ partial class frmMain : Form
                                         FilesGMPath = filesGMPath,
                                         MYMM = mymm,
                                         BidderID = fileUpload.Bidder.ID,
-                                        JBTime = projectTimes[jmtfile.ID],
+                                        JBTime = projectTimes.TryGetValue(jmtfile.ID, out var jbTime) ? jbTime : DateTime.MaxValue.AddDays(-1), // 没有项目列表时不限截标时间
                                         HeTFaPxxs = heTFaPs
                                     });
                                     // The task ID returned by AddTask links the saved file and its
@@ -1171,8 +1174,11 @@ partial class frmMain : Form
                 }
                 break;
             // These types, and any unknown type, are dropped with no reply and no log entry.
-            case EMessageType.AppWebDistZipRequest:
             case EMessageType.UploadStatusRequest:
+                // 上传文件统计窗口在本消息处理结束后打开
+                BeginInvoke(new Action(ShowUploadStatus));
+                return;
+            case EMessageType.AppWebDistZipRequest:
             case EMessageType.UKeyChanged:
             case EMessageType.AgentListRequest:
             case EMessageType.AgentSelect:
@@ -1199,14 +1205,14 @@ partial class frmMain : Form
     /// <summary>
     /// Holds the posted row so that its fileid can be used as a predicate over _uploadingFiles.
     /// </summary>
-    public class TUploadRetry 
+    internal class TUploadRetry 
     {
         public CWoDTB? woDTB;
 
         public bool TuPaSF(CUploadingFile o) => o.FileID == woDTB?.fileid;
     }
 
-    public class TUploadStop 
+    internal class TUploadStop 
     {
 		public CWoDTB? woDTB;
 
@@ -1217,11 +1223,16 @@ partial class frmMain : Form
     /// Holds the saved files found for one validation. con is the prefix put on every node problem
     /// line.
     /// </summary>
-    public class TJMTJValidateFile
+    internal class TJMTJValidateFile
     {
         public List<CSaveFile>? updateSaveFiles;
 
         public string con = @"节点数据不足: ";
+
+        /// <summary>
+        /// 分类、分标、分包名称，getLogo按标准位段从中选出con
+        /// </summary>
+        public string? partType, fbiaoName, fbaoName;
         /// <summary>
         /// True when no saved file has this ID; this is used to list the nodes that have no saved
         /// file.
@@ -1233,7 +1244,7 @@ partial class frmMain : Form
         }
     }
 
-    public class TFileUpload
+    internal class TFileUpload
     {
         public List<CSaveFile>? updateSaveFiles;
         /// <summary>
@@ -1247,12 +1258,12 @@ partial class frmMain : Form
         }
     }
 
-    public class THTM
+    internal class THTM
     {
         public List<HeTFaPXX>? heTXX;
     }
 
-    public class THTMCheck
+    internal class THTMCheck
     {
         public HeTFaPXX? heTXX;
 

@@ -1,21 +1,10 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using CloudBiddingFileTool.Class;
-using CloudBiddingFileTool.Login;
-using CloudBiddingFileTool.Models;
-using CloudBiddingFileTool.Output;
-using CloudBiddingFileTool.TreeViewData;
-using CloudBiddingFileTool.TreeViewModels;
 using Microsoft.Toolkit.Uwp.Notifications;
-using Windows.Foundation.Collections;
 using Microsoft.Web.WebView2.Core;
-using WindowsForms.ShadowForm;
 using Microsoft.Web.WebView2.WinForms;
 using System.Windows.Forms;
-using MyUtility;
-using MyUtility.Utility;
-using CloudBiddingFileTool.SearchNode;
-using CloudBiddingFileTool.Content;
 
 namespace CloudBiddingFileTool
 {

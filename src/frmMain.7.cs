@@ -15,9 +15,6 @@ using System.Text.Json.Serialization.Metadata;
 using System.Windows.Forms;
 using CloudBiddingFileTool.Class;
 using CloudBiddingFileTool.Class.HttpEntitys;
-using CloudBiddingFileTool.Controls;
-using CloudBiddingFileTool.my;
-using CloudBiddingFileTool.Pub.Class;
 using Microsoft.Toolkit.Uwp.Notifications;
 using Microsoft.Win32;
 using Microsoft.Web.WebView2.Core;
@@ -27,7 +24,6 @@ using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using SqlSugar;
-using UTCSeal;
 using static System.Windows.Forms.LinkLabel;
 using File = System.IO.File;
 using static vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il;
@@ -89,7 +85,7 @@ namespace CloudBiddingFileTool
                         var biddingProjectId_Set = _biddingNodes.Select(a => a.ID).ToHashSet();
                         for (Int32 i = _projects_youx.Count - 1; i >= 0; i--)
                         {
-                            if (!biddingProjectId_Set.Contains(_projects_youx[i].ID))
+                            if (!biddingProjectId_Set.Contains(_projects_youx[i].PCLunCID))
                             {
                                 _projects_youx.RemoveAt(i);     
                             }
@@ -208,7 +204,7 @@ namespace CloudBiddingFileTool
                         var parentId_Set = _biddingNodes.Select(a => a.ID).ToHashSet();
                         for (Int32 i = model7.Count - 1; i >= 0; i--)
                         {
-                            if (!parentId_Set.Contains(model7[i].ID))
+                            if (!parentId_Set.Contains(model7[i].PCLunCID))
                             {
                                 model7.RemoveAt(i);
                             }
@@ -690,7 +686,7 @@ namespace CloudBiddingFileTool
                                         {
                                             touBCG = new CTouBCG
                                             {
-                                                tbqyID = gPublic.gCompany.UnitID,
+                                                tbqyID = gPublic.gCompany.ID,
                                                 FBBDID = fbbd,
                                                 bbwjxxID = nodeWJ.ID1,
                                                 xmcode = xmcode,
@@ -698,7 +694,7 @@ namespace CloudBiddingFileTool
                                                 Name = name,
                                                 Path = nodeBao.ProjectPartFullName,
                                                 XuH = "6",
-                                                FileSize = all_file_size.ToString(),
+                                                filesize = all_file_size.ToString(),
                                                 zixrID = gPublic.gCompany.NameID,
                                                 zixrDH = gPublic.gCompany.Phone?.Substring(0, Math.Min(gPublic.gCompany.Phone.Length, 50))
                                             };
@@ -712,13 +708,13 @@ namespace CloudBiddingFileTool
                                         {
                                             touBCG = new CTouBCG
                                             {
-                                                tbqyID = gPublic.gCompany.UnitID,
+                                                tbqyID = gPublic.gCompany.ID,
                                                 bbwjxxID = nodeWJ.ID1,
                                                 xmcode = xmcode,
                                                 tjzt = ((EFileStatus)nodeWJ.Status).ToString(),
                                                 Name = $"[{biaoName}]{baoName}.{Path.GetFileNameWithoutExtension(wjName)}",
                                                 XuH = "6",
-                                                FileSize = all_file_size.ToString(),
+                                                filesize = all_file_size.ToString(),
                                                 zixrID = gPublic.gCompany.NameID,
                                                 zixrDH = gPublic.gCompany.Phone?.Substring(0, Math.Min(gPublic.gCompany.Phone.Length, 50))
                                             };
@@ -796,6 +792,11 @@ namespace CloudBiddingFileTool
                         sendMessage = CMessage.MakeMessageResultsJson(messageType, EMessageResult.Success);
                         break;
 
+                    // 心跳和节点删除记录只报给服务器，成功时页面不需要回复
+                    case EMessageType.XinTiao:
+                    case EMessageType.FileDeleteRequest:
+                        return;
+
                     case EMessageType.JiaMTJTaskMaxCountRequest:
                         // The task limit is set from the payload. A payload that is not an Int32
                         // leaves it unchanged.
@@ -826,7 +827,7 @@ namespace CloudBiddingFileTool
                     if (_uploadSaveFileDic.TryGetValue(requestID, out var saveFile))
                     {
                         _uploadSaveFileDic.Remove(requestID);
-                        var uploadingFile = _uploadingFiles.FirstOrDefault(a => a.LunCID == saveFile.bbqs && a.ShangCWJBH == saveFile.ShangCWJBH && a.ShangChYHID == gPublic.gCompany.UserID);
+                        var uploadingFile = _uploadingFiles.FirstOrDefault(a => a.FileID == saveFile.ID);
                         if (uploadingFile is not null)
                         {
                             // A successful upload drops its pending record. A failed one stays in

@@ -87,7 +87,7 @@ namespace CloudBiddingFileTool
                 AddTask(false, Class.EMessageType.GetIPRequest, null);
             }
         }
-        private static void getLogo(string bzwd, ref PdfEntitise a)
+        private static void getLogo(string bzwd, ref TJMTJValidateFile a)
         {
             switch (bzwd)
             {
@@ -115,18 +115,23 @@ namespace CloudBiddingFileTool
             return;
         }
 
+        /// <summary>
+        /// IsNodeRepeat 与 SD_GYSMC 比较的值（经 Config.frmMainInstance 读取）
+        /// </summary>
+        string v3;
+
         //检查树形结构中节点是否存在重复的游型
         private bool IsNodeRepeat(CBiddingNode d)
         {
             // Unlike IsNodeInYouX, a match here also needs SD_GYSMC to equal
             // Config.frmMainInstance.v3.
-            return _projects_youx.Any(x => x.name == d.Name && x.SD_GYSMC == Config.frmMainInstance.v3);
+            return _projects_youx.Any(x => x.XiangMMCh == d.Name && x.SD_GYSMC == Config.frmMainInstance.v3);
         }
        
         //检查节点是否在游型表中
         private bool IsNodeInYouX(CBiddingNode d)
         {
-            return _projects_youx.Any(x => x.name == d.Name);
+            return _projects_youx.Any(x => x.XiangMMCh == d.Name);
         }
 
 

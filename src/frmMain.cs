@@ -96,7 +96,7 @@ namespace CloudBiddingFileTool
         public frmMain()
         {
             InitializeComponent();
-            gPublic.InitializeWebViewAsync(this.webView, this.WebJsonReceived);
+            gPublic.InitializeWebViewAsync(this.webView, this.WebJsonReceived, wv => { if (this.IsHandleCreated) wv.CoreWebView2.Navigate(gPublic.gUriLocalConfig.MainURI); });
             this.frmLoading = new FrmLoading(this);
         }
         #endregion
@@ -117,6 +117,7 @@ namespace CloudBiddingFileTool
 
             // CoreWebView2 stays null until WebView2 initialization has finished, so navigation
             // happens here only if it is already ready.
+            // Otherwise the init-completed callback passed in the constructor navigates.
             if (this.webView.CoreWebView2 != null)
             {
                 try
@@ -129,7 +130,7 @@ namespace CloudBiddingFileTool
                 }
             }
 
-            NetworkChange.NetworkAvailabilityChanged += NetworkChange_NetworkAvailabilityChanged;
+            NetworkChange.NetworkAvailabilityChanged += NetWorkChange;
 
             this.timerXintiao.Start();
             this.AddTask(false, EMessageType.XinTiao, new Tuple<int>(1));
@@ -137,7 +138,7 @@ namespace CloudBiddingFileTool
             //首次使用工具的用户，执行升级DB
             #region 确认是否需要升级数据库
 
-            if (!Commons.CheckColumnExists(DbHelper.DB, "HE_T_FaP_XX", "FaPiao_LeiX"))
+            if (!Commons.CheckColumnExists(DbHelper.DB, nameof(HeTFaPXX), nameof(HeTFaPXX.FapExtendParamJson)))
             {
                 //初始化 1、增加字段如果表存在则增加
                 DbHelper.DB.CodeFirst.InitTables<HeTFaPXX, FapInfos>();

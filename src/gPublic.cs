@@ -16,6 +16,8 @@ using CloudBiddingFileTool.Properties;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using My.General;
+using CLog = CloudBiddingFileTool.Class.CLog;
+using CConfig = CloudBiddingFileTool.Class.CConfig;
 
 namespace CloudBiddingFileTool
 {

@@ -1,6 +1,4 @@
 using CloudBiddingFileTool.Class;
-using CloudBiddingFileTool.MySql;
-using CloudBiddingFileTool.Page;
 using SqlSugar;
 using System.Text.Json.Serialization;
 

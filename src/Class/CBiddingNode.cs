@@ -147,5 +147,59 @@ namespace CloudBiddingFileTool.Class
         {
             return new CBiddingNode(this);
         }
+
+        /// <summary>
+        /// 深拷贝节点树，但不带标段资料（发给页面的投标树不需要文件内容）
+        /// </summary>
+        public CBiddingNode CloneWithoutFileContents()
+        {
+            var node = new CBiddingNode(this);
+            ClearFileContents(node);
+            return node;
+        }
+
+        private static void ClearFileContents(CBiddingNode node)
+        {
+            node.FileContents = null;
+            if (node.Children != null)
+            {
+                foreach (var child in node.Children)
+                {
+                    ClearFileContents(child);
+                }
+            }
+        }
+
+        /// <summary>
+        /// 节点的完整ID（文件节点即保存文件的ID）
+        /// </summary>
+        [JsonIgnore]
+        public string? ID4 => ID;
+
+        /// <summary>
+        /// 所属批次ID（批次节点ID的第一段，列表节点从PiCId得到）
+        /// </summary>
+        [JsonIgnore]
+        public string? ProjectID
+        {
+            get
+            {
+                var pc = PiCId ?? ID;
+                var idx = pc == null ? -1 : pc.IndexOf(',');
+                return idx == -1 ? pc : pc.Substring(0, idx);
+            }
+        }
+
+        /// <summary>
+        /// 文件状态（EFileStatus）：已上传为1，否则为0
+        /// </summary>
+        [JsonIgnore]
+        public int Status => IsUpload ? (int)EFileStatus.已上传 : (int)EFileStatus.未上传;
+
+        /// <summary>
+        /// 从批次到本节点的完整名称
+        /// </summary>
+        [JsonIgnore]
+        public string? ProjectPartFullName => Parent == null ? Name : Parent.ProjectPartFullName + " - " + Name;
     }
 }

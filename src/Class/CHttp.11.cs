@@ -91,7 +91,7 @@ namespace CloudBiddingFileTool.Class
                 }
                 // A failed download is passed back unchanged so the caller sees the error from
                 // GetFileAsync; on success the caller gets the save path, not the response data.
-                var response = await GetFileAsync(request, savePath, _URI + fileName, cancellationToken, null, true);
+                var response = await DownloadFileAsync(request, _URI + fileName, savePath, true, null, cancellationToken);
                 if (response.Status == 0)
                 {
                     return response;
@@ -172,7 +172,7 @@ namespace CloudBiddingFileTool.Class
                 // The file name is joined to the base URI with a single slash, so it should not
                 // start with one.
                 String HttpUrl = $"{_URIServerConfig.ShangChQK_DaoCh_URI}{"/"}{fileName}";
-                var response = await GetFileAsync(request, savePath, HttpUrl, cancellationToken, null, true);
+                var response = await DownloadFileAsync(request, HttpUrl, savePath, true, null, cancellationToken);
                 if (response.Status == 0)
                 {
                     return response;

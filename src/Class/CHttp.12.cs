@@ -6,7 +6,6 @@ using SqlSugar;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static CloudBiddingFileTool.Class.CHelper;
 using CloudBiddingFileTool.Class;
 
 namespace CloudBiddingFileTool.Class
@@ -23,7 +22,7 @@ namespace CloudBiddingFileTool.Class
             var list = new List<HeTFaPXX> { faPxx };
             // Runs the check with no batch flag and no progress window; nothing is written to the
             // database here, unlike the batch path.
-            await FaPCheck(request, list, false, null);
+            await HandleFaPXXAsync(request, null, list);
 
             return new CTaskData() { Request = request, Status = 1, Data = faPxx };
         }
@@ -35,7 +34,7 @@ namespace CloudBiddingFileTool.Class
             var faPxxlist = payload.Item1;
             var frmLoading = payload.Item2;
 
-            await FaPCheck(request, faPxxlist, true, frmLoading);
+            await HandleFaPXXAsync(request, frmLoading, faPxxlist);
 
             // Only FapState and FapExtendParamJson are written on the root rows, along with the
             // FapInfo navigation, so any other field FaPCheck changes stays unsaved.
@@ -61,7 +60,7 @@ namespace CloudBiddingFileTool.Class
             switch (eMessageType)
             {
                 case EMessageType.JGH_FileOpenTempHeTExtendRequest:
-                    __data = await ImportTempHeT(request, eMessageType, hTYChapter, fileName, frmLoading);
+                    __data = await ImportFaPData(request, fileName, frmLoading);
                     break;
             }
 

@@ -182,7 +182,7 @@ namespace CloudBiddingFileTool.Class
                 }
 
                 // Runs after all local checks pass and before anything is written.
-                await FaPCheck(request, list, false, frmLoading);
+                await HandleFaPXXAsync(request, frmLoading, list);
 
                 _log.WriteLog(ELogType.HetFap, "提交硬件锁信息:" + JsonSerializer.Serialize(list, CMessage.JSO));
                 // InsertNav also inserts the FapInfo navigation data for each row.

@@ -16,7 +16,7 @@ namespace CloudBiddingFileTool.Class
         /// <summary>
         /// 创建Post请求 服务器外网地址 19
         /// </summary>
-        private async Task<CTaskData> Do19PostAsync(CRequest request)
+        public async Task<CTaskData> Do19PostAsync(CRequest request)
         {
             string json = request.MessageData as string;
             if (json == null)
@@ -89,7 +89,17 @@ namespace CloudBiddingFileTool.Class
                 tq.jym = faPxx.XiaoYM;
                 tq.je = faPxx.FaPJE;
                 string fPCheckResult = Commons.MakeFaPCShMD5(tq);
-                Commons.GetFPCheckResult(fPCheckResult);
+                // 缓存中已有本发票的查验结果，不再重复查验
+                if (Commons.GetFPCheckResult(fPCheckResult) is FaPZhT fPCheckCache)
+                {
+                    faPxx.ChouXID = fPCheckResult;
+                    faPxx.Type = fPCheckCache.Type;
+                    faPxx.Title = fPCheckCache.Title;
+                    faPxx.FapInfo.FapInfo = fPCheckCache.FapInfo;
+                    faPxx.FapState = fPCheckCache.FapInfo == null ? "0" : "1";
+                    faPxx.FapExtendParamJson = JsonSerializer.Serialize(fPCheckCache, CMessage.JSO);
+                    continue;
+                }
                 // A cached entry is reused only when it was stored as "fapinfo" and its ChouXID
                 // equals the MD5 of the current invoice fields; any change to number, code, date,
                 // check code or amount forces a new check.
@@ -192,6 +202,9 @@ namespace CloudBiddingFileTool.Class
                     faPxx.FapInfo.FapInfo = fapinfo.FapInfo;
                     Commons.SetFPCheckResult(fPCheckResult, fapinfo);
                 }
+                // 查验状态（1 通过，0 未通过）与结果，批量查验只把这两列写回登记表
+                faPxx.FapState = fapinfo.FapInfo == null ? "0" : "1";
+                faPxx.FapExtendParamJson = JsonSerializer.Serialize(fapinfo, CMessage.JSO);
                 ///保存发票信息到服务器
                 urlresult = await PostAsync(request, _URIServerConfig.JGHFPSaveURI, new { msg.data });
                 // Blocks the calling thread between invoices to space out requests to the checking
@@ -233,64 +246,13 @@ namespace CloudBiddingFileTool.Class
         /// </summary>
         public async Task<CTaskData> AnalyseFileExcel(CRequest request, FrmLoading frmLoading,string fileName)
         {
-            return await Task.Run(() => AnalyseFileExcel1(request, frmLoading, fileName));
+            return await Task.Run(() => ImportFaPData(request, fileName, frmLoading));
         }
 
         #region http链接请求
-        /// <summary>
-        ///  写入数据流 
-        ///  content-type: application/json;charset=utf-8
-        /// </summary>
-        /// <param name="request">请求参数</param>
-        /// <param name="requestUri">请求地址</param>
-        /// <param name="data">请求参数</param> 
-        public async Task<string> PostAsync(CRequest request, string requestUri, object data)
-        {
-            string strPath = null;
-            // isOutTime false is passed for ordinary requests; strPath from the factory is handed
-            // to the decoder.
-            HttpClient ac = MakeHttpClient(null, out strPath, isOutTime: false);
-            try
-            {
-                // .Result blocks until the response arrives before the body is read
-                // asynchronously.
-                string response2 = await ac.PostAsync(requestUri, new JsonContent(data)).Result.Content.ReadAsStringAsync();
-                return DecodeHttpResultJson(request, response2, strPath);
-            }
-            finally
-            {
-                // A new client is built per call and released here whether the request succeeds or
-                // throws.
-                ac?.Dispose();
-            }
-        }
-
         private async Task<CTaskData> GetFileDataAsync(CRequest request, HttpMessageHandler handler, string requestUri, bool isChangedExt, string filename, CancellationToken cancellationToken)
         {
-            return await Task.Run(() => GetFileData(request, handler, requestUri, isChangedExt, filename, cancellationToken));
-        }
-        /// <summary>
-        /// 发送Get请求，返回内容
-        /// </summary>
-        /// <param name="request"></param>
-        /// <param name="requestUri"></param>
-        /// <returns></returns>
-        public async Task<string> GetAsync(CRequest request, string requestUri)
-        {
-            string strPath = null;
-            var httpClient = MakeHttpClient(null, out strPath, isOutTime: false);
-            try
-            {
-                string result = await httpClient.GetStringAsync(requestUri);
-                // Raw text is passed through DecodeHttpResultJson before returning, so callers
-                // receive decoded JSON, not the wire body.
-                string decodeJson = DecodeHttpResultJson(request, result, strPath);
-                return decodeJson;
-            }
-            finally
-            {
-                ((IDisposable)httpClient)?.Dispose();
-            }
+            return await Task.Run(() => DownloadFileAsync(request, requestUri, filename, isChangedExt, handler, cancellationToken));
         }
         #endregion
     }

@@ -7,11 +7,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Text.Json;
 using System.Text.Json.Serialization;
-using Model;
 using My.General;
 using My;
 using System.IO.Compression;
-using Newtonsoft.Json;
 using Microsoft;
 using System.Diagnostics.PerformanceData;
 using System.Diagnostics.Tracing;
@@ -62,7 +60,7 @@ namespace CloudBiddingFileTool.Class
                     string error = string.Empty;
                     // Every exception in the inner chain is checked, because the connection error
                     // that decides a server switch may be wrapped several levels deep.
-                    for (var ex = httpResponse.Exception; ex is not null; ex = ex.InnerException)
+                    for (Exception? ex = httpResponse.Exception; ex is not null; ex = ex.InnerException)
                     {
                         if (_URIServerConfig.RequestUseNextPathRoot(ex))
                             NeedReplace = true;
@@ -232,131 +230,6 @@ namespace CloudBiddingFileTool.Class
             });
 
     
-
-        /// <summary>
-        /// Downloads a gzip compressed reply, takes its PackID and unpacks that package from the
-        /// cache folder.
-        /// </summary>
-        public async Task<CTaskData?> GetGetDocumentfileBiddingtenderDownload(CRequest request)
-          => await Task.Run(async () =>
-          {
-              if (request.CancellationTokenSource is null)
-                  request.CancellationTokenSource = new();
-              var cancellationToken = request.CancellationTokenSource.Token;
-              string key = string.Empty;
-              for (int i = 1; i <= MaxAsyncTry; i++)
-              {
-                  using var http = MakeHttpClient(cancellationToken, out key);
-
-#pragma warning disable CS0168 // 声明了变量，但从不使用该变量
-                  try
-                  {
-                      var dataJson = CAES.Encry(request.SendData is string ? request.SendData.ToString() : JsonSerializer.Serialize(request.SendData, CMessage.JSO), key);
-                      string reqJso = string.Format("{{\"data\":\"{0}\"}}", dataJson);
-                      using var content = new StringContent(reqJso, Encoding.UTF8, CPublic.AppJsonType);
-                      using var httpResponse = await http.PostAsync(request.RequestURI, content, cancellationToken);
-
-
-                      string? aetData = null!;
-                      
-
-                      if ((await httpResponse.Content.ReadAsStreamAsync()) is not null)
-                      {
-                          using var gzipStream = new GZipStream((await httpResponse.Content.ReadAsStreamAsync())!, CompressionMode.Decompress);
-                          using var reader = new StreamReader(gzipStream);
-                          var reqData = await reader.ReadToEndAsync();
-                          dynamic? obj = JsonSerializer.Deserialize<dynamic>(reqData);
-                          aetData = GetSuccessJObjEntity(obj, DATA)?.GetProperty("PackID").ToString() ?? string.Empty;
-                      }
-                      string dirPath = @$"{CPublic.UserSetting.CachePath}\OutFilePath\两个标识符\";
-                    
-                      return CApp.GetZipfileData(dirPath, aetData!, request.DecompressType);
-                        }
-                  catch (Exception ex)
-                  {
-                      _log.WriteLog(ex);
-                  }
-#pragma warning restore CS0168 // 声明了变量，但从不使用该变量
-
-                  // Only reached after an exception was logged, so only one attempt is made
-                  // despite the loop.
-                  break;
-
-              }
-            
-              return null;
-          });
-
-        /// <summary>
-        /// Like the download above, but the name of the package depends on DecompressType: 1 takes
-        /// "SKey" from the reply, 2 takes the PackID, and any other value begins from the decrypted
-        /// request data.
-        /// </summary>
-        public async Task<CTaskData?> OutSideGetDocumentfileBiddingtender(CRequest request)
-          => await Task.Run(async () =>
-          {
-              if (request.CancellationTokenSource is null)
-                  request.CancellationTokenSource = new();
-              var cancellationToken = request.CancellationTokenSource.Token;
-              string key = string.Empty;
-              for (int i = 1; i <= MaxAsyncTry; i++)
-              {
-                  using var http = MakeHttpClient(cancellationToken, out key);
-
-                  var refCJJGPath = request.DecompressType == 1 ;
-                  var verBinkCJJGPath = request.DecompressType == 2;
-                
-
-#pragma warning disable CS0168 // 声明了变量，但从不使用该变量
-                  try
-                  {
-                      var dataJson = CAES.Encry(request.SendData is string ? request.SendData.ToString() : JsonSerializer.Serialize(request.SendData, CMessage.JSO), key);
-                      string reqJso = string.Format("{{\"data\":\"{0}\"}}", dataJson);
-                      using var content = new StringContent(reqJso, Encoding.UTF8, CPublic.AppJsonType);
-                      using var httpResponse = await http.PostAsync(request.RequestURI, content, cancellationToken);
-                      
-                      // For types 1 and 2 the name has to come from the reply, so it begins as
-                      // null.
-                      string? aetData = refCJJGPath || verBinkCJJGPath ? null : CPublic.TranSuccessData(dataJson, request.Result!);
-             
-
-
-
-                      if ((await httpResponse.Content.ReadAsStreamAsync()) is not null)
-                      {
-                          using var gzipStream = new GZipStream((await httpResponse.Content.ReadAsStreamAsync())!, CompressionMode.Decompress);
-                          using var reader = new StreamReader(gzipStream);
-                          var reqData = await reader.ReadToEndAsync();
-                          dynamic? obj = JsonSerializer.Deserialize<dynamic>(reqData);
-                          aetData = refCJJGPath ? GetSuccessJObjEntity(obj, "SKey").ToString()! :  GetSuccessJObjEntity(obj, DATA)?.GetProperty("PackID").ToString() ?? string.Empty;
-                      }
-
-             
-                        // The zip name is built from the package name, e.g. a PackID of "123"
-                        // gives "123.zip".
-                        string zipName = $"{aetData}.zip";
-                      string dirPath = @$"{CPublic.UserSetting.CachePath}\OutFilePath\两个标识符\";
-
-                      // The package is unpacked into the cache folder before its files are read
-                      // back from there.
-                      CApp.GetZipfileData(dirPath, aetData!);
-
-                        return CApp.ReadFilesData(@$"{CPublic.UserSetting.CachePath}\OutFilePath\两个标识符\", zipName!, request.DecompressType);
-                    }
-                    catch (Exception ex)
-                  {
-                      _log.WriteLog(ex);
-                  }
-#pragma warning restore CS0168 // 声明了变量，但从不使用该变量
-
-                  // Reached only after a logged exception, so the method makes one attempt and
-                  // then returns null.
-                  break;
-
-              }
-
-              return null;
-          });
 
         #endregion 实例方法
     }

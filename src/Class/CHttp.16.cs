@@ -17,7 +17,7 @@ namespace CloudBiddingFileTool.Class
         /// <exception cref="ArgumentException">当参数无效时抛出</exception>
         /// <exception cref="HttpRequestException">当网络异常时抛出</exception>
         /// <exception cref="Exception">当系统异常时抛出</exception>
-        public async Task<CTaskData> HttpGet(CRequest request)
+        public async Task<CTaskData> HttpGet(CApiRequest request)
         {
             // The body runs on a thread-pool thread, so its awaits resume there and never on the
             // Windows Forms UI thread; the counters and the ItemDS written below are touched from
@@ -172,7 +172,7 @@ namespace CloudBiddingFileTool.Class
         /// <exception cref="ArgumentException">当参数无效时抛出</exception>
         /// <exception cref="HttpRequestException">当网络异常时抛出</exception>
         /// <exception cref="Exception">当系统异常时抛出</exception>
-        public async Task<CTaskData> HttpGetString(CRequest request)
+        public async Task<CTaskData> HttpGetString(CApiRequest request)
         {
             // This is the same flow as HttpGet, except the response body is read as a string and
             // returned in Data.
@@ -309,7 +309,7 @@ namespace CloudBiddingFileTool.Class
         /// Unlike the read methods, this skips the reception gate and the empty-Url check. It also
         /// does not increase HInvokeServer, only HInvokeSucceeded.
         /// </summary>
-        public async Task<CTaskData> HttpPost(CRequest request)
+        public async Task<CTaskData> HttpPost(CApiRequest request)
         {
             #region Post 请求
 
@@ -411,7 +411,7 @@ namespace CloudBiddingFileTool.Class
         /// This is the same flow as HttpPost, except the response body is returned as a string in
         /// Data for both DELETE and POST.
         /// </summary>
-        public async Task<CTaskData> HttpPostString(CRequest request)
+        public async Task<CTaskData> HttpPostString(CApiRequest request)
         {
             #region Post 请求
 
@@ -507,7 +507,7 @@ namespace CloudBiddingFileTool.Class
         /// PUT has no DELETE branch, no reception gate and no Url check. It always sends Data as
         /// JSON to Host + Url.
         /// </summary>
-        public async Task<CTaskData> HttpPut(CRequest request)
+        public async Task<CTaskData> HttpPut(CApiRequest request)
         {
             #region Put 请求
             return await Task.Run(async () =>
@@ -609,7 +609,7 @@ namespace CloudBiddingFileTool.Class
     /// <summary>
     /// 提供接查询的参数声明集
     /// </summary>
-    public struct CRequest
+    public struct CApiRequest
     {
         /// <summary>
         /// 令牌

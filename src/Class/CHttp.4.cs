@@ -9,13 +9,25 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
-using UTCSeal.Sign.Common.Extension;
 
 namespace CloudBiddingFileTool.Class
 { 
     internal partial class CHttp : IDisposable
     {
         #region GET下载文件
+        /// <summary>
+        /// 下载取消源
+        /// </summary>
+        private CancellationTokenSource cancellationTokenSource;
+        /// <summary>
+        /// 下载进度回调
+        /// </summary>
+        private Action<HttpProgressEventArgs> httpReceiveProgress;
+        /// <summary>
+        /// 下载超时（秒）
+        /// </summary>
+        private int timeout = 300;
+
         /// <summary>
         /// HTTP/GET下载文件
         /// </summary>

@@ -1,5 +1,4 @@
 using CloudBiddingFileTool.Class.HttpEntitys;
-using CloudBiddingFileTool.ClassEx.嵌入库.My.框架扩展;
 using My.General;
 using System;
 using System.Collections.Generic;
@@ -9,7 +8,6 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using static CloudBiddingFileTool.Class.HttpJsonClassObj;
-using static UTCSeal.CUTCSealClass;
 
 namespace CloudBiddingFileTool.Class
 {
@@ -67,7 +65,7 @@ namespace CloudBiddingFileTool.Class
                 var downURI = resultObj.Item3;
                 var SavePath = CPublic.GetTempFileName(downURI, "v", ".zip",true);
                 var appURI = $"{_URIServerConfig.AppWebDistZipURI}/{id}/{md5}";
-                var resultTask = await GetFileAsync(request, SavePath, appURI, cancellationToken);
+                var resultTask = await DownloadFileAsync(request, appURI, SavePath, true, null, cancellationToken);
                 if (resultTask.Status == 0)
                 {
                     File.Delete(SavePath);

@@ -1,5 +1,4 @@
 using CloudBiddingFileTool.Class.HttpEntitys;
-using CloudBiddingFileTool.HttpEntitys;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -164,7 +163,7 @@ namespace CloudBiddingFileTool.Class
                 // returned CTaskData carries this same request object, so its MessageData no
                 // longer holds the original tuple.
                 request.MessageData = proVersionDict.Keys.ToList();
-                CTaskData versionResponse = await RequestProjectVersionAsync(request);
+                CTaskData versionResponse = await PostProjectVersionAsync(request);
                 if (versionResponse.Status == 1 )
                 {
                     if (versionResponse.Data is List<ProjectVersion> data)

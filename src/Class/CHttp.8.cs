@@ -9,10 +9,7 @@ using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using System.Windows.Forms.VisualStyles;
 using CloudBiddingFileTool.Class.HttpEntitys;
-using CloudBiddingFileTool.Form;
-using CloudBiddingFileTool.Tool;
 using SqlSugar;
-using wskt.Class;
 
 namespace CloudBiddingFileTool.Class
 {
@@ -73,7 +70,7 @@ namespace CloudBiddingFileTool.Class
                 // The same request object is reused for each call below, and MessageData is
                 // overwritten each time.
                 request.MessageData = bid_version;
-                var result_ver = await RequestProjectVersionAsync(request);
+                var result_ver = await PostProjectVersionAsync(request);
                 if (
                     result_ver.Status != 1
                     || !(result_ver.Data is List<ProjectVersion> remote_pro_versiond))
@@ -186,7 +183,7 @@ namespace CloudBiddingFileTool.Class
                         file_list,
                         false
                     );
-                    var result_file = await RequestProjectPartsSyncAsync(request);
+                    var result_file = await RequestProjectPartStatusAsync(request);
                     if (result_file.Status == 0)
                     {
                         success_file_info.Clear();
@@ -199,7 +196,7 @@ namespace CloudBiddingFileTool.Class
                         select x.ID
                     ).ToList();
                     var result_content =
-                        await RequestProjectFileContentAsync(request);
+                        await RequestTableResourceAsync(request);
                     if (result_content.Status == 0)
                     {
                         success_file_info.Clear();
@@ -374,7 +371,7 @@ namespace CloudBiddingFileTool.Class
                         {
                             // A failed withdrawal is ignored, so the version records below are
                             // still saved.
-                            await RequestFileUndoAllAsync(request);
+                            await B_CancelAllUploadUndo(request);
                         }
                         catch
                         { }

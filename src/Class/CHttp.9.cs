@@ -1,6 +1,5 @@
 using Microsoft.Web.WebView2.WinForms;
 using My.General;
-using My.Taobao;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -14,7 +13,7 @@ using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using static CloudBiddingFileTool.Class.HttpEntitys;
+using CloudBiddingFileTool.Class.HttpEntitys;
 using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 
 namespace CloudBiddingFileTool.Class
@@ -27,7 +26,7 @@ namespace CloudBiddingFileTool.Class
             var responseContent = await PostAsync(request, _URIServerConfig.LXRURI, new RequestParam<string>(_httpRequestFlag.CompanyID));
             // Status 1 carries a List<CBidder> in Data, while Status 0 carries the server message
             // string. Callers must check Status before casting Data.
-            var jsonResult = JsonSerializer.Deserialize<PersonMsg>(responseContent, null);
+            var jsonResult = JsonSerializer.Deserialize<PersonMsg>(responseContent);
             if (jsonResult.code != 200)
             {
                 return new CTaskData { Request = request, Status = 0, Data = jsonResult.msg };
@@ -75,7 +74,7 @@ namespace CloudBiddingFileTool.Class
                 zhaobgsId = zhaobgsID,
             };
             var responseContent = await PostAsync(request, _URIServerConfig.LXRADDURI, param);
-            var jsonResult = JsonSerializer.Deserialize<Msg>(responseContent, null);
+            var jsonResult = JsonSerializer.Deserialize<Msg>(responseContent);
             if (jsonResult.code != 200) return new CTaskData { Request = request, Status = 0, Data = jsonResult.msg };
             // A successful call returns an empty string as Data, never null.
             return new CTaskData { Request = request, Status = 1, Data = string.Empty };
@@ -91,7 +90,7 @@ namespace CloudBiddingFileTool.Class
             var ids = messageData;
 
             var responseContent = await PostAsync(request, _URIServerConfig.LXRDelURI, new RequestData<string>(ids));
-            var jsonResult = JsonSerializer.Deserialize<Msg>(responseContent, null);
+            var jsonResult = JsonSerializer.Deserialize<Msg>(responseContent);
             if (jsonResult.code != 200) return new CTaskData { Request = request, Status = 0, Data = jsonResult.msg };
             return new CTaskData { Request = request, Status = 1, Data = string.Empty };
         }
@@ -104,7 +103,7 @@ namespace CloudBiddingFileTool.Class
             var ids = messageData;
 
             var responseContent = await PostAsync(request, _URIServerConfig.LXRDefURI, new RequestData<string>(ids));
-            var jsonResult = JsonSerializer.Deserialize<Msg>(responseContent, null);
+            var jsonResult = JsonSerializer.Deserialize<Msg>(responseContent);
             if (jsonResult.code != 200) return new CTaskData { Request = request, Status = 0, Data = jsonResult.msg };
             return new CTaskData { Request = request, Status = 1, Data = string.Empty };
         }

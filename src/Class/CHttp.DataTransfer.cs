@@ -21,8 +21,9 @@ namespace CloudBiddingFileTool.Class
         /// </summary>
         /// <param name="request">请求数据</param>
         /// <param name="cancellationToken">取消标记</param>
+        /// <param name="taskProgressChanged">进度汇报</param>
         /// <returns>上传结果</returns>
-        public async Task<CTaskData> FileUpload(CTaskParam request, CancellationToken cancellationToken)
+        public async Task<CTaskData> FileUpload(CRequest request, CancellationToken cancellationToken, Action<CTaskData> taskProgressChanged = null)
         {
             var task_param = request.MessageData as CFileUploadTaskParam;
 
@@ -34,6 +35,8 @@ namespace CloudBiddingFileTool.Class
             long last_time = 0, last_len = 0;
             string progress_filename = string.Empty, progress_message = string.Empty;
             bool progress_isUpload = false;
+            // 汇报总进度（CProgressFile）给任务队列
+            var reporter = new FileProgressReporter { request = request, taskProgressChanged = taskProgressChanged, cancellationToken = cancellationToken };
             // Progress callback shared by encryption and upload. Speed is refreshed at most once
             // per second, in bytes per second: 3,000,000 bytes sent over 1,500 ms gives 2,000,000.
             // The first call after a reset reports 0 because there is no earlier sample.
@@ -63,8 +66,10 @@ namespace CloudBiddingFileTool.Class
                 // The progress object replaces request.MessageData; task_param was read from it at
                 // the start, before any callback could overwrite it.
                 request.MessageData = progress;//设置进度消息
-                _log.WriteLog(ELogType.Error, $"文件传输-进度事件-{progress_message}", null);
-                return true;
+                reporter.progress_isUpload = progress_isUpload;
+                reporter.progress_message = progress_message;
+                reporter.progress_filename = progress_filename;
+                return reporter.ReportProgress(stopwatch, read_progress, read_size, send_len);
             };
 
             #endregion
@@ -80,7 +85,7 @@ namespace CloudBiddingFileTool.Class
             }
 
             //上传文件更改状态
-            MsgData msg_data = await UpdXianChSh(request, 1);
+            MsgData msg_data = await RequestXianChShAsync(request, 1);
 
             #region 生成xml并上传
             var GMPath = task_param.FilesGMPath;
@@ -139,7 +144,7 @@ namespace CloudBiddingFileTool.Class
             var MSG = JsonSerializer.Deserialize<WJXXShChMsg>(xxml);
             if (MSG.code != 200)
             {
-                await UpdXianChSh(request, -1);
+                await RequestXianChShAsync(request, -1);
                 return new CTaskData()
                 {
                     Request = request,
@@ -194,7 +199,7 @@ namespace CloudBiddingFileTool.Class
                         total_size_gmssl += len;
                         continue;
                     }
-                    await UpdXianChSh(request, -1);
+                    await RequestXianChShAsync(request, -1);
                     return new CTaskData()
                     {
                         Request = request,
@@ -206,6 +211,8 @@ namespace CloudBiddingFileTool.Class
 
 
             progress_isUpload = false;//上传文件时不需要
+            reporter.total_size = total_size;
+            reporter.total_size_gmssl = total_size_gmssl;
             // Holds the encrypted MD5s already verified or produced in this run, so a duplicate
             // file is not re-hashed.
             HashSet<string> hs = new HashSet<string>();
@@ -277,7 +284,7 @@ namespace CloudBiddingFileTool.Class
                         var encrypt_result = await CGmSSLAsync.EncryptAsync(tmp_filename, gmssl_filename, task_param.MYMM, progressChanged, stopwatch);
                         if (encrypt_result.Error.Length > 0)
                         {
-                            await UpdXianChSh(request, -1);
+                            await RequestXianChShAsync(request, -1);
                             File.Delete(gmssl_filename);
                             return new CTaskData()
                             {
@@ -291,7 +298,7 @@ namespace CloudBiddingFileTool.Class
                         // encrypted copy is discarded.
                         if (encrypt_result.SrcMD5 != md5.MD5)
                         {
-                            await UpdXianChSh(request, -1);
+                            await RequestXianChShAsync(request, -1);
                             File.Delete(gmssl_filename);
                             return new CTaskData()
                             {
@@ -340,6 +347,7 @@ namespace CloudBiddingFileTool.Class
             progress_isUpload = true;
             CurCount = 0;
             last_time = last_len = 0;
+            reporter.last_time = reporter.last_len = 0;
 
             stopwatch = Stopwatch.StartNew();
             foreach (CSaveFileContent FilesContent in task_param.SaveFile.FilesContent)
@@ -374,11 +382,11 @@ namespace CloudBiddingFileTool.Class
 
                     // A non-empty return string is an error message; any failed file stops the
                     // package and marks the status as failed.
-                    var msg_result = await UploadFileAsync_FenPian(request, upload_param, stopwatch);
+                    var msg_result = await UploadFileNew(request, upload_param, stopwatch);
 
                     if (msg_result.Length > 0)
                     {
-                        await UpdXianChSh(request, -1);
+                        await RequestXianChShAsync(request, -1);
                         return new CTaskData()
                         {
                             Request = request,
@@ -459,7 +467,7 @@ namespace CloudBiddingFileTool.Class
             #endregion
 
             //上传完成
-            msg_data = await UpdXianChSh(request, -1);
+            msg_data = await RequestXianChShAsync(request, -1);
 
             return new CTaskData()
             {

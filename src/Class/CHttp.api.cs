@@ -1,5 +1,4 @@
 using CloudBiddingFileTool.Class.HttpEntitys;
-using CloudBiddingFileTool.Class.HttpEntitys.Requests;
 using My.General;
 using System;
 using System.Diagnostics;
@@ -14,40 +13,6 @@ using System.Windows.Forms;
 
 namespace CloudBiddingFileTool.Class {
   internal partial class CHttp : IDisposable {
-    /// <summary>
-    /// 文件查重接口
-    /// </summary>
-    public async Task<CTaskData> CopyChkFile(CRequest request) {
-      const string msg = "ok";
-      const string save_msg = "no";
-      try {
-        CTaskData result = new CTaskData() { Request = request };
-        if (request.FileUploadAsync_Files is null || request.FileUploadAsync_Files.Count == 0 || string.IsNullOrEmpty(request.FileUploadAsync_Files[0])) {
-          result.Status = -9;
-          result.Message = CLanguage.Lang("提交的文件为NULL");
-          return result;
-        }
-        int FileIDindex = 0;
-        foreach (string fileIDs in request.FileUploadAsync_Files) {
-          if (!string.IsNullOrEmpty(fileIDs)) {
-            _ = await PostAsync(request, _URIServerConfig.WeiYunChenckFileCopy, new { FileID = int.Parse(fileIDs), Msg = msg, FileCode = request.dicRet![save_msg] }); //请求检查操作
-          }
-          // Stops at cancellation between files. A file that has already been sent is not
-          // interrupted.
-          if (request.CancellationTokenSource.Token.IsCancellationRequested || result.Message == String.Empty) { break; }
-          result.ProgressMaxValue = request.FileUploadAsync_Files.Count;
-          result.ProgressValue = ++FileIDindex;
-          UpdateProgress(request, result);
-        }
-        result.Status = 0;
-        result.Message = "DONE";
-        return result;
-      } catch (Exception e) { //如果发生错误，则也返回 msg 对象，但 isSucceed 设为 false，并设置 message 属性为异常消息
-        WriteError(e.ToString());
-        return new CTaskData() { Request = request, Message = e.Message, Status = -9 };
-      }
-    }
-
     /// <summary>
     /// 异步分片上传一个文件，成功返回空字符串，否则返回错误信息
     /// </summary>
@@ -170,7 +135,7 @@ namespace CloudBiddingFileTool.Class {
             // seconds has passed. Passing it cancels the whole request.
             if (GetServerDateTime() > uploadFileParam.JBTime.AddSeconds(88)) {
               string txt11 = string.Format("当前系统时间已超范围，无法{0}文件！\r\n请立即退出程序，检查手动修改后的系统时间。", request.FileUploadProgressMessage);
-              _ = RequestTaskErrMsgAddAsync(new CRequest { MessageData = txt11 });
+              _ = Do19PostAsync(new CRequest { MessageData = txt11 });
               _ = MessageBox.Show(txt11);
               request.CancellationTokenSource.Cancel();
             }
@@ -245,7 +210,7 @@ namespace CloudBiddingFileTool.Class {
           if (taskProgressCountB == 0) {
             if (GetServerDateTime() > uploadFileParam.JBTime.AddSeconds(88)) {
               string txt11 = string.Format("当前系统时间已超范围，无法{0}文件！\r\n请立即退出程序，检查手动修改后的系统时间。", request.FileUploadProgressMessage);
-              _ = RequestTaskErrMsgAddAsync(new CRequest { MessageData = txt11 });
+              _ = Do19PostAsync(new CRequest { MessageData = txt11 });
               _ = MessageBox.Show(txt11);
               request.CancellationTokenSource.Cancel();
             }
@@ -355,7 +320,7 @@ namespace CloudBiddingFileTool.Class {
               Length = len,
               Total = total,
               Message = progress_message,
-              UploadStatus = progress_isUpload ? EUploadStatus.Uploading : EUploadStatus.Encrypting,
+              UploadStatus = progress_isUpload ? EUploadStatus.Uploading : EUploadStatus.UploadGmssl,
               TimeLeft = timeLeftText,
               Speed = speedText
             }

@@ -19,7 +19,6 @@ using Microsoft.Web.WebView2.Core;
 using StringContent = System.Net.Http.StringContent;
 using System.Net.Http.Headers;
 using System.Net;
-using static CloudBiddingFileTool.Class.CJinDuChangedArgs;
 namespace CloudBiddingFileTool.Class
 {
     /// <summary>
@@ -81,7 +80,7 @@ namespace CloudBiddingFileTool.Class
             _log.WriteLog(ELogType.ComputerID, _httpRequestFlag.ToString());
             // This subscribes to a static event, so the process-wide NetworkChange holds a
             // reference to this instance. Dispose does not unsubscribe it.
-            NetworkChange.NetworkAddressChanged += NetworkChange_NetworkAddressChanged;
+            NetworkChange.NetworkAddressChanged += WriteComputerIDLog;
 
         }
 
@@ -131,7 +130,7 @@ namespace CloudBiddingFileTool.Class
                     //进度条句柄
                     using (ProgressMessageHandler progressMessageHandler = new ProgressMessageHandler(clientHandler))
                     {
-                        progressMessageHandler.HttpReceiveProgress = httpReceiveProgress;
+                        progressMessageHandler.HttpReceiveProgress += (sender, e) => httpReceiveProgress?.Invoke(e);
                         using (HttpClient client = new HttpClient(progressMessageHandler))
                         {
                             client.Timeout = TimeSpan.FromSeconds(timeout);
@@ -204,116 +203,112 @@ namespace CloudBiddingFileTool.Class
             {
                 //投票查询
                 case EMessageType.TouMChShRequest:
-                    return RequestTouMChShAsync(request);
+                    return httpPostAsync(request);
                 //程序更新请求
                 case EMessageType.AppVersionRequest:
-                    return RequestAppVersionAsync(request);
+                    return GetAppVersionAsync(request);
                 //程序更新包请求
                 case EMessageType.AppWebDistZipRequest:
-                    return RequestAppWebDistZipAsync(request);
+                    return GetAppAsync(request, request.CancellationTokenSource.Token);
                 //请求代理列表
                 case EMessageType.AgentListRequest:
-                    return RequestAgentsAsync(request);
+                    return GetProjectAsync(request);
                 //请求采购项目列表
                 case EMessageType.ProjectsRequest:
-                // Both project list types share one endpoint, keyed by company ID and service
-                // provider code.
+                // Both project list types share one handler.
                 case EMessageType.BiddingProjectRequest:
-                    return RequestProjectsAsync(request);
+                    return GetBiaobPCMsgAsync(request);
                 //请求开标轮次
                 case EMessageType.BiddingProjectTurnRequest:
-                    return RequestProjectTurnAsync(request);
+                    return GetBiaobLCMsgAsync(request);
                 //请求开标轮次分类
                 case EMessageType.BiddingProjectTurnTypeRequest:
-                    return RequestProjectTurnTypeAsync(request);
+                    return RequestProjectsAsync(request);
                 //请求采购项目分包
                 case EMessageType.ProjectPartsRequest:
                     return RequestProjectPartsAsync(request);
                 //请求采购项目分包同步(投标截止时间响应单位同步)
                 case EMessageType.ProjectPartsSyncRequest:
-                    return RequestProjectPartsSyncAsync(request);
+                    return RequestProjectPartStatusAsync(request);
                 //请求项目文件列表
                 case EMessageType.ProjectFileContentRequest:
-                    return RequestProjectFileContentAsync(request);
+                    return RequestTableResourceAsync(request);
                 //请求投标资料列表
                 case EMessageType.BiddingCheckRequest:
-                    return RequestBiddingCheckAsync(request);
+                    return PostBackValidateRequest(request);
                 //请求投标资料列表
                 case EMessageType.BiddingCheckFileInfoRequest:
-                    return RequestBiddingCheckFileInfoAsync(request);
+                    return RequestSyncProjectFile(request);
                 //请求投标人
                 case EMessageType.BiddersRequest:
-                    return RequestBiddersAsync(request);
+                    return GetBiddersAsync(request);
                 //保存投标单位信息
                 case EMessageType.BiddersSaveRequest:
-                    return RequestBiddersSaveAsync(request);
+                    return AddBidderAsync(request);
                 //保存投标单位信息(默认标识)
                 case EMessageType.BidderDefaultRequest:
-                    return RequestBidderDefaultSaveAsync(request);
+                    return DelDefBidderAsync(request);
                 //保存投标单位信息(删除标识)
                 case EMessageType.BidderDeleteRequest:
-                    return RequestBidderDeleteSaveAsync(request);
+                    return DeleteBidderAsync(request);
                 //保存投标文件
                 case EMessageType.FileSaveRequest:
-                    return RequestFileSaveAsync(request);
+                    return Task.Run(() => FileCacheSave(request));
                 //全部文件
                 case EMessageType.FileUploadRequest:
                     // This is the only request that receives the progress callback.
-                    return RequestSingleFileUploadAsync(request, taskProgressChanged);
+                    return FileUpload(request, request.CancellationTokenSource.Token, taskProgressChanged);
                 //文件撤销全部
                 case EMessageType.FileUndoRequest:
-                    return RequestFileUndoAllAsync(request);
+                    return B_CancelAllUploadUndo(request);
                 //文件提交投标
                 case EMessageType.FileTBTJRequest:
-                    return RequestFileTBTJAsync(request);
+                    return C_UploadTBTJ(request);
                 //上传进度
                 case EMessageType.TouBChGRequest:
-                    return RequestTouBChGAsync(request);
+                    return D_DownFileList(request);
                 //投标资料
                 case EMessageType.TouBZLRequest:
-                    return RequestTouBZLAsync(request);
+                    return EE_GetTBZL(request);
                 //投标情况
                 case EMessageType.TouBQKRequest:
-                    return RequestTouBQKAsync(request);
+                    return EEE_LCXXTBQK(request);
                 //加密提交
                 case EMessageType.JiaMTJRequest:
-                    return RequestJiaMTJAsync(request);
-                //获取投标单位投标上传状态
-                case EMessageType.UploadStatusRequest:
-                    return RequestUploadStatusAsync(request);
+                    return EEEE_GetProjectJuMT(request);
                 //天翼拷贝程序配置
                 case EMessageType.TianYKPXXRequest:
-                    return RequestTianYKPXXAsync(request);
+                    return TYKPXXMsgDataHandle(request);
                 //天翼拷贝程序配置(保存)
                 case EMessageType.TianYKPXXSaveRequest:
-                    return RequestTianYKPXXSaveAsync(request);
+                    return TYKMsgDataSaveHandle(request);
                 //获取IP
                 case EMessageType.GetIPRequest:
-                    return RequestGetIPAsync(request);
+                    return HttpTYCGetIPMsgHandle(request);
                 //上传进度(DaoCh)
                 case EMessageType.ShangChQK_DaoCh_Request:
-                    return RequestShangChQK_DaoCh_Async(request);
+                    return HttpngXXWJ_Download(request, request.CancellationTokenSource.Token);
                 //文件提交投标(DaoCh)
                 case EMessageType.TouBQKTJ_DaoCh_Request:
-                    return RequestTouBQKTJ_DaoCh_Async(request);
+                    return TouBQKTJMsgDataHandle(request, request.CancellationTokenSource.Token);
                 //删除文件
                 case EMessageType.FileDeleteRequest:
-                    return RequestFileDeleteRequestAsync(request);
+                    return Do19PostAsync(request);
                 //指纹验证
                 case EMessageType.JGH_FP_Check:
-                    return RequestFPCheckAsync(request);
+                    return SubmitIdentifyFile(request);
                 //指纹验证列表
                 case EMessageType.JGH_FP_CheckList:
-                    return RequestFPCheckListAsync(request);
+                    return SubmitIdentifyFilesBatch(request);
                 //打开正式投标文件投标至临时文件(天翼)
                 case EMessageType.JGH_FileOpenTempHeTExtendRequest:
-                    return RequestFileOpenTempAsync(request);
+                    return SubmitImportTempHeT(request);
                 //心跳
                 case EMessageType.XinTiao:
-                    return RequestXintiaoAsync(request);
+                    return RecordData(request);
                 //加密提交最大次数
                 case EMessageType.JiaMTJTaskMaxCountRequest:
-                    return RequestJiaMTJPDAsync(request);
+                    return RequestCheck(request);
                 default:
                     // Returns null rather than a faulted task for an unknown type.
                     return null;
@@ -518,68 +513,6 @@ namespace CloudBiddingFileTool.Class
             return new CTaskData(request);
         }
         /// <summary>
-        /// 程序更新
-        /// </summary>
-        /// <returns></returns>
-        private async Task<CTaskData> RequestAppVersionAsync(CRequest request)
-        {
-            string data;
-
-            // For the x86 architecture, the site name alone is used. Any other architecture
-            // appends "/<arch>" to the URL.
-            if (CPublic.gAppArc == "x86")
-            {
-                data = await GetAsync(request, _URIServerConfig.FieldAppUrl + gPublic.gAppSite);
-            }
-            else
-            {
-                data = await GetAsync(request, _URIServerConfig.FieldAppUrl + gPublic.gAppSite + '/' + gPublic.gAppArc);
-            }
-
-            gAppVersionReturnDatas gAppInfoReturnDatas = JsonSerializer.Deserialize<gAppVersionReturnDatas>(data, CMessage.JSO);
-
-            if (gAppInfoReturnDatas != null && gAppInfoReturnDatas.State && gAppInfoReturnDatas.Body != null)
-            {
-                // The result is [true, body] only when the server state is true and a body is
-                // present. Otherwise it is [false, body-or-null].
-                return new CTaskData(request, new object[] { true, gAppInfoReturnDatas.Body });
-            }
-
-            return new CTaskData(request, new object[] { false, gAppInfoReturnDatas == null ? null : gAppInfoReturnDatas.Body });
-        }
-        /// <summary>
-        /// 程序更新(Web页面包)
-        /// </summary>
-        /// <returns></returns>
-        private async Task<CTaskData> RequestAppWebDistZipAsync(CRequest request)
-        {
-            return await GetFileAsync(request, gPublic.RH("dist.zip"), _URIServerConfig.FieldAppWebDistZipRequest + gPublic.gAppSite, CancellationToken.None);
-        }
-        /// <summary>
-        /// 请求项目文件版本
-        /// </summary>
-        /// <returns></returns>
-        private async Task<CTaskData> RequestProjectVersionAsync(CRequest request)
-        {
-            string data = await GetAsync(request, _URIServerConfig.FieldProjectVersionRequest + request.ProjectID + "/" + _httpRequestFlag.CompanyID);
-            if (data != null)
-            {
-                ReturnDataForProjectVersion? resultData = JsonSerializer.Deserialize<ReturnDataForProjectVersion>(data, CMessage.JSO);
-                // The project is treated as changed only when the server version is strictly
-                // greater than FileVersion. A null response or a failed state is reported as
-                // consistent (true).
-                if (resultData != null && resultData.State && resultData.Body != null && gPublic.ParseInt(resultData.Body.project) > request.FileVersion)
-                {
-                    //不一致
-                    //重新请求文件
-                    return new CTaskData(request, false);
-                }
-
-            }
-            //一致
-            return new CTaskData(request, true);
-        }
-        /// <summary>
         /// 请求代理商列表
         /// </summary>
         /// <returns></returns>
@@ -589,15 +522,6 @@ namespace CloudBiddingFileTool.Class
             return new CTaskData(request, data);
         }
 
-        /// <summary>
-        /// 请求项目列表
-        /// </summary>
-        /// <returns></returns>
-        private async Task<CTaskData> RequestProjectsAsync(CRequest request)
-        {
-            string data = await GetAsync(request, _URIServerConfig.FieldProjectUrl + _httpRequestFlag.CompanyID + "/" + request.ServiceProviderCode);
-            return new CTaskData(request, data);
-        }
         /// <summary>
         /// 请求轮次
         /// </summary>
@@ -646,15 +570,6 @@ namespace CloudBiddingFileTool.Class
             return new CTaskData(request, data);
         }
 
-        /// <summary>
-        /// 请求项目分包信息
-        /// </summary>
-        /// <returns></returns>
-        private async Task<CTaskData> RequestProjectPartsAsync(CRequest request)
-        {
-            string data = await GetAsync(request, _URIServerConfig.FieldGetGetProjectParts + request.ProjectID + "/" + _httpRequestFlag.CompanyID);
-            return new CTaskData(request, data);
-        }
         /// <summary>
         /// 请求项目分包截至时间同步
         /// </summary>
@@ -790,26 +705,6 @@ namespace CloudBiddingFileTool.Class
             return new CTaskData(request, data);
         }
         /// <summary>
-        /// 投标单位信息(默认标识)
-        /// </summary>
-        /// <returns></returns>
-        private async Task<CTaskData> RequestBidderDefaultSaveAsync(CRequest request)
-        {
-            string data = await GetAsync(request, _URIServerConfig.FieldRequestBidderSaveDefault + gPublic.gAppCurrentAbsolutePath + "/" + request.BiddingCheckGuidID);
-            return new CTaskData(request, data);
-        }
-        /// <summary>
-        /// 删除远程投标文件
-        /// </summary>
-        /// <returns></returns>
-        private async Task<CTaskData> RequestFileDeleteRequestAsync(CRequest request)
-        {
-            // The file name goes through CPublic.RH before it is placed in the URL path.
-            string data = await GetAsync(request, _URIServerConfig.JGH_FileDeleteRequest + request.ProjectID + "/" + request.PackageID +"/"+_httpRequestFlag.CompanyID+"/"+CPublic.RH(request.FileName)+"/"+request.File_ID);
-            return new CTaskData(request, data);
-        }
-
-        /// <summary>
         /// 保存投标文件
         /// </summary>
         /// <returns></returns>
@@ -827,50 +722,6 @@ namespace CloudBiddingFileTool.Class
                     data = await GetAsync(request, _URIServerConfig.FieldSaveTouBWJUrl + request.ProjectID + "/" + request.PackageID);
                     break;
             }
-            return new CTaskData(request, data);
-        }
-        /// <summary>
-        /// 单文件上传
-        /// </summary>
-        /// <returns></returns>
-        private async Task<CTaskData> RequestSingleFileUploadAsync(CRequest request, Action<CTaskData> taskProgressChanged)
-        {
-            string? uploadOption;
-
-            switch (request.MessageType)
-            {
-                //投标文件上传至服务器(投标临时文件)(天翼)
-                case EMessageType.JGH_TLWJ_ShToServer:
-                    uploadOption = CString.ParseUploadOption(request.MessageType, request.UploadFileOptions, _URIServerConfig.FieldSaveTouBWJUrlYW_TY, _httpRequestFlag);
-                    break;
-                //投标文件上传至服务器(投标临时文件)
-                default:
-                    uploadOption = CString.ParseUploadOption(request.MessageType, request.UploadFileOptions, _URIServerConfig.FieldSaveTouBWJUrlYW, _httpRequestFlag);
-                    break;
-            }
-
-            // A null upload option is returned as a message, not thrown, and no upload is
-            // attempted.
-            if (uploadOption == null)
-            {
-                return new CTaskData(request, new CMessage(EMessageMark.UploadOption, $"找不到UploadOption,file name:{request.FileName}"));
-            }
-            string data = await UploadFileAsync_FenPian(request,
-                new CHttp.CUploadFileParam { JinduType = CJinDu.EJinduType.light, File = request.FileName });
-
-            if (data != null)
-            {
-                ReturnDataForUploadFile? resultData = JsonSerializer.Deserialize<ReturnDataForUploadFile>(data, CMessage.JSO);
-                // The upload counts as done only when both the state and the body are present. The
-                // request is then updated in place, with the server body stored as serialized JSON
-                // in UploadFileOptions.
-                if (resultData != null && resultData.State && resultData.Body != null)
-                {
-                    request.UploadFileState = true;
-                    request.UploadFileOptions = System.Text.Json.JsonSerializer.Serialize<Body_ForUploadFile>(resultData.Body, CMessage.JSO);
-                }
-            }
-
             return new CTaskData(request, data);
         }
     }

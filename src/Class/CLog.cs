@@ -11,7 +11,7 @@ namespace CloudBiddingFileTool.Class
     /// <summary>
     /// ログ・クラス
     /// </summary>
-    internal class CLog : IDisposable
+    internal partial class CLog : IDisposable
     {
         /// <summary>
         /// ログインスタンス
@@ -210,7 +210,7 @@ namespace CloudBiddingFileTool.Class
             {
                 // The returned task is not awaited, so a write is not held up by the server call,
                 // and its outcome is not observed here.
-                gPublic.gTask.Http.RequestTaskErrMsgAddAsync(new CRequest() { MessageData = plainLog });
+                gPublic.gTask?.Http.Do19PostAsync(new CRequest() { MessageData = plainLog });
             }
         }
     }

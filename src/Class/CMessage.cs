@@ -339,7 +339,7 @@ namespace CloudBiddingFileTool.Class
         /// <param name="bidding_updated_list">已更新列表</param>
         /// <returns>消息</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string MakeBiddingJson(List<CBiddingNode> biddingNodes, List<CBiddingNode> bidOverNodes, List<string> bidding_updated_list)
+        public static string MakeBiddingJson(List<CBiddingNode> biddingNodes, List<CBiddingNode> bidOverNodes, List<string> bidding_updated_list = null)
         {
             // Anonymous-type property names become the JSON field names verbatim, so renaming
             // these locals changes the wire format the page reads.

@@ -69,10 +69,10 @@ namespace CloudBiddingFileTool.Class
 
                 try
                 {
-                    // ParseExact needs the text to match DateTimeUtil.DATETIME_FORMAT exactly; a
+                    // ParseExact needs the text to match CDateTime.FORMAT_YMD_HMS exactly; a
                     // null provider means the current culture is used for the format symbols.
                     _jbsj = DateTime.ParseExact(value,
-                                              DateTimeUtil.DATETIME_FORMAT,
+                                              Model.CDateTime.FORMAT_YMD_HMS,
                                               null);
                 }
                 catch
@@ -104,6 +104,11 @@ namespace CloudBiddingFileTool.Class
         /// </summary>
         [JsonPropertyName("bzwd")]
         public string Bzwd { get; set; }
+        /// <summary>
+        /// 供应商名称
+        /// </summary>
+        [JsonIgnore]
+        public string SD_GYSMC { get; set; }
 
         /// <summary>
         /// 报价结束时间，系统自动获取
@@ -137,11 +142,11 @@ namespace CloudBiddingFileTool.Class
         {
             get
             {
-                // The key joins both IDs with an underscore, for example ID "7" and LunCID "3"
-                // give "7_3", so the same section in different rounds gets distinct keys.
+                // The key joins both IDs with a comma, as the bid tree's round node does, for
+                // example ID "7" and LunCID "3" give "7,3", so the same section in different rounds gets distinct keys.
                 if (ID != null && LunCID != null)
                 {
-                    return $"{ID}_{LunCID}";
+                    return $"{ID},{LunCID}";
                 }
                 else if (ID != null)
                 {
@@ -149,9 +154,9 @@ namespace CloudBiddingFileTool.Class
                 }
                 else if (LunCID != null)
                 {
-                    // The leading underscore keeps a round-only key from matching a key made from
+                    // The leading comma keeps a round-only key from matching a key made from
                     // an ID alone.
-                    return $"_{LunCID}";
+                    return $",{LunCID}";
                 }
 
                 // With neither ID set, every such section shares this empty key.

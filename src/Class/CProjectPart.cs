@@ -1,6 +1,4 @@
 using CloudBiddingFileTool.Class;
-using CloudBiddingFileTool.MySql;
-using CloudBiddingFileTool.Page;
 using SqlSugar;
 using System.Text.Json.Serialization;
 
@@ -145,8 +143,14 @@ namespace CloudBiddingFileTool.Class
         }
 
         /// <summary>
+        /// 文件状态，0为可撤回
+        /// </summary>
+        [JsonPropertyName("state")]
+        public int State { get; set; }
+
+        /// <summary>
         /// Like ID, this setter rebuilds NodeWJ2LXID; with ID "12" and type "3" the key becomes
-        /// "12&amp;3".
+        /// "12,3".
         /// </summary>
         [JsonPropertyName("sswjlx")]
         public string WenJLXID
@@ -210,7 +214,7 @@ namespace CloudBiddingFileTool.Class
 
         /// <summary>
         /// Setting the batch id rebuilds NodePCLunCID together with LunCID; with batch "P1" and
-        /// round "2" the key is "P1&amp;2".
+        /// round "2" the key is "P1,2".
         /// </summary>
         [JsonPropertyName("sspc")]
         public string ProjectID
@@ -348,24 +352,24 @@ namespace CloudBiddingFileTool.Class
         private string _nodePCLunCID = null;
         /// <summary>
         /// Keys on null only: an empty-string id still counts as set, so batch "" with round "2"
-        /// gives "&amp;2", the same key as a missing batch.
+        /// gives ",2", the same key as a missing batch.
         /// </summary>
         private void SetNodePCLunCID()
         {
             if (this._PCID != null && this._LunCID != null)
             {
-                this._nodePCLunCID = $"{this._PCID}&{this._LunCID}";
+                this._nodePCLunCID = $"{this._PCID},{this._LunCID}";
             }
             else if (this._PCID != null)
             {
-                // With only the batch known, the key is the bare batch id, with no trailing "&".
+                // With only the batch known, the key is the bare batch id, with no trailing ",".
                 this._nodePCLunCID = this._PCID;
             }
             else if (this._LunCID != null)
             {
-                // A leading "&" marks a round with no batch, so "&2" cannot collide with a batch
+                // A leading "," marks a round with no batch, so ",2" cannot collide with a batch
                 // id "2".
-                this._nodePCLunCID = $"&{this._LunCID}";
+                this._nodePCLunCID = $",{this._LunCID}";
             }
             else
             {
@@ -380,14 +384,14 @@ namespace CloudBiddingFileTool.Class
         private string _WJLXID = null;
         private string _nodeWJ2LXID = null;
         /// <summary>
-        /// Same rules as SetNodePCLunCID: "id&amp;type" when both are set, the bare id when only
-        /// the id is set, "&amp;type" when only the type is set, and null when neither is.
+        /// Same rules as SetNodePCLunCID: "id,type" when both are set, the bare id when only
+        /// the id is set, ",type" when only the type is set, and null when neither is.
         /// </summary>
         private void SetNodeWJ2LXID()
         {
             if (this._WJID != null && this._WJLXID != null)
             {
-                this._nodeWJ2LXID = $"{this._WJID}&{this._WJLXID}";
+                this._nodeWJ2LXID = $"{this._WJID},{this._WJLXID}";
             }
             else if (this._WJID != null)
             {
@@ -395,7 +399,7 @@ namespace CloudBiddingFileTool.Class
             }
             else if (this._WJLXID != null)
             {
-                this._nodeWJ2LXID = $"&{this._WJLXID}";
+                this._nodeWJ2LXID = $",{this._WJLXID}";
             }
             else
             {

@@ -1,5 +1,5 @@
-using CloudBiddingFileTool.Model;
 using System;
+using System.IO;
 using System.Runtime.CompilerServices;
 using System.Threading;
 
@@ -42,6 +42,21 @@ namespace CloudBiddingFileTool.Class
         /// 请求完成事件
         /// </summary>
         public Action<int, EMessageType, int, object?>? Completed { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        #region 其他程序粘贴来的请求方法（CHttp.cs、CHttp.15.cs）使用的参数，本程序的任务不设置
+        public string? ProjectID { get; set; }
+        public string? ServiceProviderCode { get; set; }
+        public string? ClassificationCode { get; set; }
+        public string? PackageID { get; set; }
+        public string? StandardFileGuidID { get; set; }
+        public string? BiddingCheckGuidID { get; set; }
+        public string? Hid { get; set; }
+        public object? SendData { get; set; }
+        public string? RequestURI { get; set; }
+        public ERequestMethord RequestMethord { get; set; }
+        public Stream? BackData { get; set; }
+        #endregion
+
         /// <summary>
         /// 静态ID
         /// </summary>
@@ -79,6 +94,28 @@ namespace CloudBiddingFileTool.Class
     internal class CTaskData
     {
         /// <summary>
+        /// 状态：失败
+        /// </summary>
+        public const int STATUS_ERROR = 0;
+        /// <summary>
+        /// 状态：完成
+        /// </summary>
+        public const int STATUS_COMPLETED = 1;
+
+        public CTaskData()
+        {
+        }
+
+        /// <summary>
+        /// 完成的任务数据（其他程序粘贴来的请求方法使用）
+        /// </summary>
+        public CTaskData(CRequest request, object? data = null)
+        {
+            Request = request;
+            Status = data is Exception ? STATUS_ERROR : STATUS_COMPLETED;
+            Data = data;
+        }
+        /// <summary>
         /// 请求
         /// </summary>
         public CRequest? Request { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
@@ -90,5 +127,15 @@ namespace CloudBiddingFileTool.Class
         /// 数据
         /// </summary>
         public object? Data { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
+
+        #region 其他程序粘贴来的请求方法（CHttp.cs、CHttp.16.cs）使用的结果
+        public string? File { get; set; }
+        public Stream? Stream { get; set; }
+        public long? Length { get; set; }
+        public string? Source { get; set; }
+        public string? Message { get; set; }
+        public string? Type { get; set; }
+        public (long, long) ItemDS { get; set; }
+        #endregion
     }
 }

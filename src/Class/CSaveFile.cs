@@ -134,21 +134,6 @@ namespace CloudBiddingFileTool.Class
     }
 
     /// <summary>
-    /// 文件上传状态枚举
-    /// </summary>
-    enum EUploadStatus
-    {
-        /// <summary>
-        /// The order of these members sets their integer values from 0 to 3, so reordering changes
-        /// any stored or compared numeric status.
-        /// </summary>
-        UploadAwaiting,   // 等待上传
-        UploadGmssl,        // 正在核验
-        Uploading,      // 正在上传
-        UploadFailed    // 上传失败
-    }
-
-    /// <summary>
     /// 文件上传后进度类
     /// </summary>
     internal class CProgressFile
@@ -308,5 +293,40 @@ namespace CloudBiddingFileTool.Class
         /// 上传状态：已上传，上传中
         /// </summary>
         public string tjzt { get; set; }
+
+        /// <summary>
+        /// 投标企业ID
+        /// </summary>
+        public string tbqyID { get; set; }
+
+        /// <summary>
+        /// 分包标段ID
+        /// </summary>
+        public string FBBDID { get; set; }
+
+        /// <summary>
+        /// 文件名称
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// 文件所在的完整路径（批次 - 标段 - 包）
+        /// </summary>
+        public string Path { get; set; }
+
+        /// <summary>
+        /// 序号
+        /// </summary>
+        public string XuH { get; set; }
+
+        /// <summary>
+        /// 执行人ID
+        /// </summary>
+        public string zixrID { get; set; }
+
+        /// <summary>
+        /// 执行人电话
+        /// </summary>
+        public string zixrDH { get; set; }
     }
 }

@@ -1,8 +1,4 @@
-using CloudBiddingFileTool.My;
-using CloudBiddingFileTool.My.DataMessage;
 using My;
-using My.DataMessage;
-using My.DataTransport;
 using My.General;
 using System;
 using System.Collections.Concurrent;
@@ -156,7 +152,8 @@ namespace CloudBiddingFileTool.Class
 					MessageType = messageType,
 					MessageData = messageData,
 					ProgressChanged = progressChanged,
-					Completed = completed
+					Completed = completed,
+					CancellationTokenSource = new CancellationTokenSource()
 				};
 				bool flag2 = isLong;
 				if (flag2)

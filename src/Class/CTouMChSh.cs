@@ -273,6 +273,18 @@ namespace CloudBiddingFileTool.Class
         /// </summary>
         [JsonPropertyName("name")]
         public string? Name { get; set; }
+
+        /// <summary>
+        /// 执行人ID（投标查询中的zixrID）
+        /// </summary>
+        [JsonPropertyName("nameid")]
+        public string? NameID { get; set; }
+
+        /// <summary>
+        /// 执行人电话（投标查询中的zixrDH）
+        /// </summary>
+        [JsonPropertyName("phone")]
+        public string? Phone { get; set; }
     }
 
     /// <summary>

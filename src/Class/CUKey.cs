@@ -268,8 +268,14 @@ namespace CloudBiddingFileTool.Class
             err = "检查供应商信息失败";
             return false;
         }
+        /// <summary>
+        /// 读取USB Key：按当前供应商查询证书，Key 信息变化时通过 OnPlugChanged 通知
+        /// </summary>
         public void Refresh()
         {
+            // The key is asked for the company saved at the last login; CheckCompany fills Info
+            // and raises OnPlugChanged when the key answers, and clears Info when it no longer does.
+            CheckCompany(gPublic.gCompany, out _);
         }
 
 

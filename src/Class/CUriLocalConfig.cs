@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using CloudBiddingFileTool.My;
 using My.General;
 
 namespace CloudBiddingFileTool.Class

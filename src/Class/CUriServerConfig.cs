@@ -103,6 +103,31 @@ namespace CloudBiddingFileTool.Class
         public string XianChShURI { get { return PATH_ROOT + PATH_XianChSh; } }
         public string errMsgAddURI { get { return PATH_ROOT + PATH_errMsgAdd; } }
 
+        /// <summary>
+        /// 其他程序粘贴来的请求方法(CHttp.cs)所用的地址；本程序的服务器没有这些接口，未配置
+        /// </summary>
+        public string FieldTouBChRequest { get; set; }
+        public string FieldGetAgentUrl { get; set; }
+        public string FieldGetProjectTurnUrlCoverTianY { get; set; }
+        public string FieldGetProjectTurnUrl { get; set; }
+        public string FieldGetProjectTurnTypeUrl { get; set; }
+        public string FieldGetProjectTurnTypeTianY { get; set; }
+        public string FieldGetProjectTurnType { get; set; }
+        public string FieldGetGetProjectPartsSync { get; set; }
+        public string FieldGetStandardFilelistContent { get; set; }
+        public string FileTBTJGetFileList { get; set; }
+        public string FieldRequestBiddingCheckTy { get; set; }
+        public string FieldRequestBiddingCheck { get; set; }
+        public string FileTBTJCheckFile { get; set; }
+        public string FieldRequestBiddingCheckFileInfoTy { get; set; }
+        public string FieldRequestBiddingCheckFileInfo { get; set; }
+        public string JGH_CheckProjectTBLX { get; set; }
+        public string FieldRequestBidders { get; set; }
+        public string FieldRequestBiddersSave { get; set; }
+        public string FieldRequestBidderSaveDelete { get; set; }
+        public string TBTJ_SaveTouBWJ { get; set; }
+        public string FieldSaveTouBWJUrl { get; set; }
+
         #region 备用node
         /// <summary>
         /// 当前地址连接失败时，转入下一个地址继续使用(此过程用户无感)

@@ -14,6 +14,10 @@ namespace CloudBiddingFileTool.Class
 
         private static string _s_dist_path = null;
 
+        // 升级包文件名：{前缀}_{版本}_{校验码}{后缀}，按 '_' 拆分为 4 段
+        private static readonly string _s_dist_prefix = "dist_upgrade";
+        private static readonly string _s_dist_suffix = ".zip";
+
         // 获取Dist目录
         public static string GetDistPath()
         {

@@ -24,7 +24,10 @@ namespace CloudBiddingFileTool.Class
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static SqlSugarClient GetNewDb()
         {
-            string conn = "<connection string>";
+            // 数据库文件在程序的 Data 目录下（与各公司的 Data\<公司>\ 数据同处）
+            string folder = $"{My.General.CPublic.GetAppPath()}Data{System.IO.Path.DirectorySeparatorChar}";
+            System.IO.Directory.CreateDirectory(folder);
+            string conn = $"Data Source={folder}HeTFaP.db";
 
             return new SqlSugarClient(new ConnectionConfig
             {

@@ -232,5 +232,10 @@ namespace CloudBiddingFileTool.Class
         /// any existing code.
         /// </summary>
         JiaMTJTaskMaxCountRequest,
+        //以下只出现在其他程序粘贴来的请求方法(CHttp.cs)中，本程序不发送
+        JGH_TBTJ_GetTBTJList,
+        JGH_TBTJ_Check,
+        JiaMPXXRequest,
+        JGH_TBTJ_SaveTouBWJ,
     }
 }

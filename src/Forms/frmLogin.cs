@@ -24,7 +24,7 @@ namespace CloudBiddingFileTool.Forms
         {
             InitializeComponent();
 
-            gPublic.InitializeWebViewAsync(webView, WebJsonReceived, null, true);
+            gPublic.InitializeWebViewAsync(webView, WebJsonReceived, wv => { if (this.IsHandleCreated) wv.CoreWebView2.Navigate(gPublic.gUriLocalConfig.LoginURI); }, true);
 
             this.Size = gConfig.GetLoginFormSize();
         }
@@ -40,6 +40,7 @@ namespace CloudBiddingFileTool.Forms
 
             // The web view is initialised asynchronously, so CoreWebView2 may still be null here,
             // and then no navigation happens in Load.
+            // The init-completed callback passed in the constructor navigates then.
             if (webView.CoreWebView2 != null)
             {
                 try

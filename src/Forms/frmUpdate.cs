@@ -116,7 +116,7 @@ namespace CloudBiddingFileTool.Forms
             if (_downloadTask.IsCompleted)
             {
                 this.timer.Stop();
-                if (_downloadTask.IsFaulted)
+                if (_downloadTask.IsFaulted || !_downloadTask.IsCanceled && _downloadTask.Result == null)
                 {
                     string errMsg = string.Empty;
                     for (Exception ex = _downloadTask.Exception; ex != null; ex = ex.InnerException)

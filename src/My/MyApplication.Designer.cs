@@ -1,4 +1,4 @@
-namespace CloudBiddingFileTool.My
+namespace CloudBiddingFileTool
 {
     internal partial class MyApplication
     {

@@ -177,6 +177,18 @@ namespace CloudBiddingFileTool.Class.HttpEntitys
         public string Type { set; get; }
 
         /// <summary>
+        /// 发票查验状态
+        /// </summary>
+        [SugarColumn(IsNullable = true)]
+        public string FapState { set; get; }
+
+        /// <summary>
+        /// 发票查验扩展参数（JSON）
+        /// </summary>
+        [SugarColumn(IsNullable = true)]
+        public string FapExtendParamJson { set; get; }
+
+        /// <summary>
         /// 发票文件信息
         /// </summary>
         [Navigate(NavigateType.OneToOne, nameof(ID))]

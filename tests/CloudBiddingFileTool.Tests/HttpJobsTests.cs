@@ -1,0 +1,313 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using CloudBiddingFileTool;
+using CloudBiddingFileTool.Class;
+using CloudBiddingFileTool.Class.HttpEntitys;
+using My.General;
+using Xunit;
+
+namespace CloudBiddingFileTool.Tests
+{
+    /// <summary>
+    /// The server jobs of the main and login windows (J3–J27), each queued as the windows queue it:
+    /// gTask.Add → CTask → CHttp.RequestAsync → the handler → the server replacement on loopback, the
+    /// result coming back through CTask's completion callback.
+    /// </summary>
+    [Collection("Server")]
+    public sealed class HttpJobsTests
+    {
+        readonly ServerFixture _server;
+        readonly JsonElement _seed;
+        readonly string _company = "测试单位" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        readonly string _companyID = "co-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        public HttpJobsTests(ServerFixture server)
+        {
+            _server = server;
+            _seed = JsonDocument.Parse(File.ReadAllText(Path.Combine(server.DataDir, "seed.json"))).RootElement;
+            Login(_companyID, _company);
+        }
+
+        static void Login(string id, string name)
+        {
+            gPublic.gCompany = new CProvider { ID = id, Name = name };
+            gPublic.gTask.Http.SetCompanyInfo(id, name);
+        }
+
+        /// <summary>Queues a request as frmMain.AddTask does and waits for its completion.</summary>
+        static (int Status, object Data) Run(EMessageType type, object data, CTask task = null)
+        {
+            var done = new TaskCompletionSource<(int, object)>();
+            (task ?? gPublic.gTask).Add(false, type, data, null, (id, t, status, d) => done.TrySetResult((status, d)));
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), type + " got no completion");
+            return done.Task.Result;
+        }
+
+        static T Ok<T>((int Status, object Data) r)
+        {
+            Assert.True(r.Status == 1, "Status 0: " + r.Data);
+            return Assert.IsType<T>(r.Data);
+        }
+
+        IEnumerable<JsonElement> Seed(string name) => _seed.GetProperty(name).EnumerateArray();
+
+        /// <summary>Waits until a file of the server's data folder contains the text.</summary>
+        bool ServerHolds(string text, string folder = null)
+        {
+            for (int i = 0; i < 100; i++)
+            {
+                var dir = folder == null ? _server.DataDir : Path.Combine(_server.DataDir, folder);
+                if (Directory.Exists(dir) && Directory.GetFiles(dir).Any(f => !f.EndsWith(".zip") && File.ReadAllText(f).Contains(text)))
+                    return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        CProject FirstProject()
+        {
+            var projects = Ok<List<CProject>>(Run(EMessageType.ProjectsRequest, Tuple.Create(string.Empty, string.Empty)));
+            return projects.First(p => DateTime.Parse(p.JieBShJ) > DateTime.Now && Seed("parts").Count(x => x.GetProperty("sslc").GetString() == p.LunCID) >= 2);
+        }
+
+        // J3: the login page's agent list (POST /agents) holds the enabled agents of the platform.
+        [Fact]
+        public void AgentList_IsThePlatformsEnabledAgents()
+        {
+            var agents = Ok<List<CAgent>>(Run(EMessageType.AgentListRequest, null));
+            var expected = Seed("agents").Where(a => !a.TryGetProperty("enablestate", out var s) || s.ToString() != "0")
+                .Select(a => a.GetProperty("id").GetString());
+            Assert.Equal(expected, agents.Select(a => a.ID));
+        }
+
+        // J4: the version check answers the web version, and the web zip of that version downloads
+        // whole (its MD5 is the one the check gave); a version the server lacks fails and leaves no file.
+        [Fact]
+        public void AppUpdate_ChecksVersionAndDownloadsWebZip()
+        {
+            var version = Ok<AppVersion>(Run(EMessageType.AppVersionRequest, null));
+            string app = Path.Combine(Path.GetTempPath(), "cbft-app-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(app);
+            var file = Ok<string>(Run(EMessageType.AppWebDistZipRequest, Tuple.Create(version.webVersion, version.webDistZipMD5, app)));
+            Assert.True(File.Exists(file));
+            Assert.Equal(version.webDistZipMD5, CPublic.HashFileMD5String(file), StringComparer.OrdinalIgnoreCase);
+
+            var failed = Run(EMessageType.AppWebDistZipRequest, Tuple.Create(version.webVersion + 1, string.Empty, app));
+            Assert.Equal(0, failed.Status);
+            Assert.Equal(new[] { file }, Directory.GetFiles(Path.GetDirectoryName(file), "*.zip").Where(f => f.StartsWith(Path.GetDirectoryName(file))).Where(f => f != file && f.Contains("v" + (version.webVersion + 1))));
+        }
+
+        // J8: the page's pass-through posts its data to the given address of the platform and gets
+        // the server's data back in the same message.
+        [Fact]
+        public void PassThrough_ReturnsTheServersData()
+        {
+            var msg = Ok<CTouMChSh>(Run(EMessageType.TouMChShRequest, new CTouMChSh { Guid = "g1", Addr = "/agents" }));
+            Assert.Equal("g1", msg.Guid);
+            Assert.Equal(Seed("agents").First().GetProperty("id").GetString(), ((JsonElement)msg.Data)[0].GetProperty("id").GetString());
+        }
+
+        // J9 and J11: the heartbeat is recorded for the company; the public IP is the address the
+        // server sees.
+        [Fact]
+        public void HeartbeatAndPublicIP()
+        {
+            Assert.Equal(1, Run(EMessageType.XinTiao, new Tuple<int>(1)).Status);
+            Assert.True(ServerHolds(_companyID));
+            Assert.Equal("127.0.0.1", Ok<string>(Run(EMessageType.GetIPRequest, null)));
+        }
+
+        // J12: an error written to the log is reported to the server; a task that fails is mailed
+        // when the task queue closes.
+        [Fact]
+        public void ErrorReport_GoesToServerAndMail()
+        {
+            string marker = "err-" + Guid.NewGuid().ToString("N");
+            gPublic.gLog.WriteLog(ELogType.Error, marker);
+            Assert.True(ServerHolds(marker));
+
+            string root = gPublic.gHttpServerUri;
+            gPublic.gHttpServerUri = "http://127.0.0.1:1";
+            var offline = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
+            gPublic.gHttpServerUri = root;
+            offline.SetCompanyInfo(_companyID, _company);
+            var task = new CTask(offline, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
+            var failed = Run(EMessageType.AgentListRequest, null, task);
+            task.Dispose();
+            Assert.Equal(0, failed.Status);
+            Assert.True(ServerHolds(_company, "mail"));
+            Assert.True(ServerHolds(nameof(EMessageType.AgentListRequest), "mail"));
+        }
+
+        // J13: projects, the rounds of a project and the file categories of a round.
+        [Fact]
+        public void ProjectsRoundsAndCategories()
+        {
+            var project = FirstProject();
+            var rounds = Ok<List<BiaobLC>>(Run(EMessageType.BiddingProjectTurnRequest, project.ID));
+            Assert.Contains(rounds, r => r.turnId == project.LunCID);
+            var used = Seed("parts").Where(x => x.GetProperty("sslc").GetString() == project.LunCID).Select(x => x.GetProperty("classify").GetString()).Distinct();
+            var categories = Ok<List<BiaobLCFL>>(Run(EMessageType.BiddingProjectTurnTypeRequest, project.LunCID));
+            Assert.Equal(used.OrderBy(c => c), categories.Select(c => c.classify).OrderBy(c => c));
+        }
+
+        // J13 branches: without a company the platform refuses (a non-200 code becomes Status 0 with
+        // its message); a company the platform has no credit record of is looked up at TianYanCha,
+        // saved, and then gets the project list.
+        [Fact]
+        public void Projects_NoCompanyIsRefused_UnknownCompanyFallsBackToTianYanCha()
+        {
+            Login(string.Empty, string.Empty);
+            var refused = Run(EMessageType.ProjectsRequest, Tuple.Create(string.Empty, string.Empty));
+            Assert.Equal(0, refused.Status);
+            Assert.Equal("请先选择投标单位", refused.Data);
+
+            string name = Seed("companies").Select(c => c.GetProperty("name").GetString()).First(n => !ServerHoldsNow(n));
+            Login(_companyID, name);
+            Assert.NotEmpty(Ok<List<CProject>>(Run(EMessageType.ProjectsRequest, Tuple.Create(string.Empty, string.Empty))));
+            Assert.True(ServerHolds(name));
+        }
+
+        bool ServerHoldsNow(string text) =>
+            Directory.GetFiles(_server.DataDir).Where(f => Path.GetFileName(f) != "seed.json" && !f.EndsWith(".zip")).Any(f => File.ReadAllText(f).Contains(text));
+
+        // J14: a round's parts page by page; numbering runs on across pages and the total is the
+        // round's.
+        [Fact]
+        public void ProjectParts_ArePaged()
+        {
+            var project = FirstProject();
+            Tuple<int, List<CProjectPart>> Page(int n) => Ok<Tuple<int, List<CProjectPart>>>(Run(EMessageType.ProjectPartsRequest,
+                Tuple.Create(new CProjectPage { Project = project, SearchParam = new CProjectPartPageParam { PageNum = n, PageSize = 1 } }, new List<CBiddingNode>())));
+            var p1 = Page(1);
+            var p2 = Page(2);
+            Assert.Equal(Seed("parts").Count(x => x.GetProperty("sslc").GetString() == project.LunCID), p1.Item1);
+            Assert.Equal("1", p1.Item2.Single().XuH);
+            Assert.Equal("2", p2.Item2.Single().XuH);
+            Assert.NotEqual(p1.Item2[0].ID, p2.Item2[0].ID);
+        }
+
+        // J15: adding parts fetches their current state with the round's version, and their file
+        // slots.
+        [Fact]
+        public void AddingParts_GetsStateVersionAndSlots()
+        {
+            var project = FirstProject();
+            var parts = Ok<Tuple<int, List<CProjectPart>>>(Run(EMessageType.ProjectPartsRequest,
+                Tuple.Create(new CProjectPage { Project = project, SearchParam = new CProjectPartPageParam { PageNum = 1, PageSize = 20 } }, new List<CBiddingNode>()))).Item2;
+            var state = Ok<Tuple<List<CProjectPart>, Dictionary<string, int>>>(Run(EMessageType.ProjectPartsSyncRequest, Tuple.Create(parts, true)));
+            Assert.Equal(parts.Select(p => p.ID), state.Item1.Select(p => p.ID));
+            Assert.True(state.Item2.ContainsKey(project.LunCID));
+
+            var slots = Ok<Dictionary<string, List<CFileContent>>>(Run(EMessageType.ProjectFileContentRequest, parts.Select(p => p.ID).ToList()));
+            Assert.Equal(parts.Select(p => p.ID), slots.Keys);
+            Assert.All(slots, s => Assert.All(s.Value, c => Assert.Equal(s.Key, c.ZhaoBiaoWJID)));
+        }
+
+        // J16: refreshing my bids keeps the nodes of open rounds and drops those of unknown rounds.
+        [Fact]
+        public void RefreshingMyBids_SplitsOpenFromGone()
+        {
+            var project = FirstProject();
+            var open = new CBiddingNode { ID = project.ID + "," + project.LunCID, PiCId = project.ID, Name = "open" };
+            var gone = new CBiddingNode { ID = project.ID + ",no-such-round", PiCId = project.ID, Name = "gone" };
+            var nodes = new List<CBiddingNode> { open, gone };
+            var result = Ok<Tuple<List<CBiddingNode>, List<CBiddingNode>>>(Run(EMessageType.BiddingCheckRequest,
+                Tuple.Create(nodes, new List<CProject> { project }, new List<CBiddingNode>())));
+            Assert.Equal(new[] { open }, result.Item1);
+            Assert.Equal(new[] { gone }, result.Item2);
+        }
+
+        // J18: bidders are added, set as default and deleted; deleting one that is gone is refused.
+        [Fact]
+        public void Bidders_AddDefaultDelete()
+        {
+            var first = new CBidder { Template = "甲", Legal = "张三", Contact = "李四", Phone = "123", EMail = "a@b.c", Address = "地址" };
+            Assert.Equal(1, Run(EMessageType.BiddersSaveRequest, Tuple.Create("agent", "sn", first)).Status);
+            Assert.Equal(1, Run(EMessageType.BiddersSaveRequest, Tuple.Create("agent", "sn", new CBidder { Template = "乙" })).Status);
+            var bidders = Ok<List<CBidder>>(Run(EMessageType.BiddersRequest, null));
+            Assert.Equal(new[] { "甲", "乙" }, bidders.Select(b => b.Template));
+            Assert.Equal("张三", bidders[0].Legal);
+
+            string second = bidders[1].ID;
+            Assert.Equal(1, Run(EMessageType.BidderDefaultRequest, second).Status);
+            Assert.Equal(1, Run(EMessageType.BidderDeleteRequest, second).Status);
+            Assert.Equal(new[] { "甲" }, Ok<List<CBidder>>(Run(EMessageType.BiddersRequest, null)).Select(b => b.Template));
+            Assert.Equal(0, Run(EMessageType.BidderDeleteRequest, second).Status);
+        }
+
+        // J19: the chosen files are copied into the cache under their MD5; a missing file stops the
+        // save.
+        [Fact]
+        public void SavingChosenFiles_CopiesThemIntoTheCache()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "cbft-cache-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(dir);
+            string source = dir + "a.pdf";
+            File.WriteAllText(source, "bid file");
+            CBiddingNode Node(string file) => new CBiddingNode
+            {
+                ID = "p,b",
+                Name = "node",
+                FileContents = new List<CFileContent> { new CFileContent { ID = "c", Name = "content", FileNames = new List<CFileName> { new CFileName { FileName = file } } } }
+            };
+            var saved = Ok<List<Tuple<CBiddingNode, CSaveFile>>>(Run(EMessageType.FileSaveRequest, Tuple.Create(dir + "cache" + Path.DirectorySeparatorChar, new List<CBiddingNode> { Node(source) })));
+            string md5 = saved.Single().Item2.FilesContent.Single().FilesMD5.Single().MD5;
+            Assert.Equal("bid file", File.ReadAllText(dir + "cache" + Path.DirectorySeparatorChar + md5));
+
+            Assert.Equal(0, Run(EMessageType.FileSaveRequest, Tuple.Create(dir + "cache" + Path.DirectorySeparatorChar, new List<CBiddingNode> { Node(dir + "missing.pdf") })).Status);
+        }
+
+        // J23: a registered file is withdrawn; withdrawing it again is refused with the server's reason.
+        [Fact]
+        public void Withdraw_RegisteredFile()
+        {
+            var project = FirstProject();
+            var part = Ok<Tuple<int, List<CProjectPart>>>(Run(EMessageType.ProjectPartsRequest,
+                Tuple.Create(new CProjectPage { Project = project, SearchParam = new CProjectPartPageParam { PageNum = 1, PageSize = 1 } }, new List<CBiddingNode>()))).Item2[0];
+            var slot = Ok<Dictionary<string, List<CFileContent>>>(Run(EMessageType.ProjectFileContentRequest, new List<string> { part.ID }))[part.ID][0];
+            var register = new CTouMChSh
+            {
+                Addr = "/tender/file_info",
+                Data = new { gysId = _companyID, bbwjxxID = part.ID, bbwjscxx = new[] { new { bbwjscxxID = slot.ID, wjxx = new[] { new { id = "f1", ysmd5 = "0123456789abcdef0123456789abcdef" } } } } }
+            };
+            Assert.Equal(1, Run(EMessageType.TouMChShRequest, register).Status);
+
+            string entry = part.ID + "," + part.WenJLXID;
+            var undone = Ok<Tuple<string, List<string>>>(Run(EMessageType.FileUndoRequest, new List<string> { entry }));
+            Assert.Null(undone.Item1);
+            Assert.Equal(new[] { entry }, undone.Item2);
+            Assert.NotNull(Ok<Tuple<string, List<string>>>(Run(EMessageType.FileUndoRequest, new List<string> { entry })).Item1);
+        }
+
+        // J25: statistics, upload records, process documents and progress answer from the server.
+        [Fact]
+        public void StatisticsRecordsProcessAndProgress()
+        {
+            var project = FirstProject();
+            Assert.Equal(1, Run(EMessageType.FileTBTJRequest, project.LunCID).Status);
+            var records = Ok<Tuple<string, List<CTouBCG>>>(Run(EMessageType.TouBChGRequest, Tuple.Create(project.LunCID, "records")));
+            Assert.Equal("records", records.Item1);
+            Assert.Equal(1, Run(EMessageType.TouBZLRequest, new CTouBZLChXTJ()).Status);
+            Assert.Equal(1, Run(EMessageType.TouBQKRequest, new CTouBQKChXTJ { turnId = project.LunCID }).Status);
+        }
+
+        // J27: invoicing details are read (prefilled with the company name), saved, and read back.
+        [Fact]
+        public void InvoicingDetails_ReadSaveReadBack()
+        {
+            var first = Ok<TYKPXX>(Run(EMessageType.TianYKPXXRequest, null));
+            Assert.Equal(_company, first.dwName);
+            first.nshrshbh = "91310000TEST";
+            first.gsdh = "021-1234";
+            Assert.Equal(1, Run(EMessageType.TianYKPXXSaveRequest, first).Status);
+            var again = Ok<TYKPXX>(Run(EMessageType.TianYKPXXRequest, null));
+            Assert.Equal(("91310000TEST", "021-1234"), (again.nshrshbh, again.gsdh));
+        }
+    }
+}

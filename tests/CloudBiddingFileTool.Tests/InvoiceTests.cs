@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CloudBiddingFileTool;
+using CloudBiddingFileTool.Class;
+using CloudBiddingFileTool.Class.HttpEntitys;
+using NPOI.XSSF.UserModel;
+using Xunit;
+
+namespace CloudBiddingFileTool.Tests
+{
+    /// <summary>
+    /// The contract and invoice register jobs: J29 import (JGH_FileOpenTempHeTExtendRequest →
+    /// SubmitImportTempHeT → ImportFaPData) and J30 verification (JGH_FP_Check → SubmitIdentifyFile →
+    /// HandleFaPXXAsync), through CHttp.RequestAsync as CTask calls it, against the invoice service
+    /// of the server replacement.
+    /// </summary>
+    [Collection("Server")]
+    public sealed class InvoiceTests : IDisposable
+    {
+        static readonly string[] Columns = { "XuH", "HetName", "GongYSh", "JiaF", "YiF", "HetQdrq", "FaPDM", "FaPHM", "KaiPRQ", "FaPJE", "XiaoYM" };
+        readonly ServerFixture _server;
+        readonly string _company = "发票测试公司" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        readonly List<string> _files = new List<string>();
+
+        public InvoiceTests(ServerFixture server)
+        {
+            _server = server;
+            gPublic.gCompany = new CProvider { ID = "inv-" + _company, Name = _company };
+            gPublic.gTask.Http.SetCompanyInfo(gPublic.gCompany.ID, _company);
+            // frmMain_Load creates the register's tables the same way.
+            DbHelper.DB.CodeFirst.InitTables<HeTFaPXX, FapInfos>();
+        }
+
+        public void Dispose()
+        {
+            foreach (var f in _files) try { File.Delete(f); } catch { }
+        }
+
+        static string[] Row(string xuh, InvoiceSeed.Invoice inv) =>
+            new[] { xuh, "合同" + xuh, "供应商", "甲方单位", "乙方单位", "20230101", inv.Code, inv.Number, inv.Date, inv.Amount, inv.CheckCode };
+
+        string Workbook(string[] header, params string[][] rows)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "cbft-import-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            _files.Add(file);
+            using (var wb = new XSSFWorkbook())
+            {
+                var sheet = wb.CreateSheet("Sheet1");
+                var all = new[] { header }.Concat(rows).ToArray();
+                for (int r = 0; r < all.Length; r++)
+                {
+                    var row = sheet.CreateRow(r);
+                    for (int c = 0; c < all[r].Length; c++) row.CreateCell(c).SetCellValue(all[r][c]);
+                }
+                using (var fs = File.Create(file)) wb.Write(fs);
+            }
+            return file;
+        }
+
+        static CTaskData Run(CHttp http, EMessageType type, object data)
+        {
+            var request = new CRequest { MessageType = type, MessageData = data, CancellationTokenSource = new System.Threading.CancellationTokenSource() };
+            return http.RequestAsync(request, null).Result;
+        }
+
+        CTaskData Import(string file) =>
+            Run(gPublic.gTask.Http, EMessageType.JGH_FileOpenTempHeTExtendRequest,
+                Tuple.Create(EMessageType.JGH_FileOpenTempHeTExtendRequest, (CJGHTYChapter)null, file, (FrmLoading)null));
+
+        List<HeTFaPXX> Register() => DbHelper.DB.Queryable<HeTFaPXX>().Where(z => z.CompanyName == _company).ToList();
+
+        static HeTFaPXX Invoice(InvoiceSeed.Invoice inv) => new HeTFaPXX
+        {
+            XuH = "1", HetName = "合同", GongYSh = "供应商", JiaF = "甲方", YiF = "乙方", HetQdrq = "20230101",
+            FaPDM = inv.Code, FaPHM = inv.Number, KaiPRQ = inv.Date, FaPJE = inv.Amount, XiaoYM = inv.CheckCode
+        };
+
+        [Fact]
+        public void ImportGoodSheetVerifiesAndStoresRows()
+        {
+            var known = InvoiceSeed.Known(_server);
+            string file = Workbook(Columns, Row("1", known[0]), Row("2", known[1]), Row("3", InvoiceSeed.Unknown));
+
+            var result = Import(file);
+
+            Assert.True(result.Status == 1, result.Data as string);
+            var rows = Register();
+            Assert.Equal(3, rows.Count);
+            Assert.All(rows, r => Assert.Equal(Commons.MakeFaPCShMD5(r), r.ChouXID));
+            var imported = (List<HeTFaPXX>)result.Data;
+            Assert.NotNull(imported.Single(r => r.XuH == "1").FapInfo.FapInfo);
+            Assert.NotNull(imported.Single(r => r.XuH == "2").FapInfo.FapInfo);
+            Assert.Null(imported.Single(r => r.XuH == "3").FapInfo.FapInfo);
+        }
+
+        [Fact]
+        public void ImportRefusesSheetWithMissingColumn()
+        {
+            var known = InvoiceSeed.Known(_server);
+            string file = Workbook(Columns.Where(c => c != "FaPHM").ToArray(), Row("1", known[0]).Where((v, i) => i != 7).ToArray());
+
+            var result = Import(file);
+
+            Assert.Equal(0, result.Status);
+            Assert.Contains("FaPHM", (string)result.Data);
+            Assert.Empty(Register());
+        }
+
+        [Fact]
+        public void ImportRefusesDuplicates()
+        {
+            var known = InvoiceSeed.Known(_server);
+            Assert.Equal(1, Import(Workbook(Columns, Row("1", known[0]))).Status);
+
+            // Row 2 is stored already, rows 3 and 4 repeat one invoice number within the file.
+            var result = Import(Workbook(Columns, Row("2", known[0]), Row("3", known[1]), Row("4", known[1])));
+
+            Assert.Equal(0, result.Status);
+            Assert.Contains("3,4（文件内重复）", (string)result.Data);
+            Assert.Contains("2（已导入）", (string)result.Data);
+            Assert.Single(Register());
+        }
+
+        [Fact]
+        public void VerifyPassingAndFailingInvoice()
+        {
+            var known = InvoiceSeed.Known(_server)[0];
+
+            var passed = (HeTFaPXX)Run(gPublic.gTask.Http, EMessageType.JGH_FP_Check, Invoice(known)).Data;
+            var wrong = known.With(amount: "1.00");
+            var failed = (HeTFaPXX)Run(gPublic.gTask.Http, EMessageType.JGH_FP_Check, Invoice(wrong)).Data;
+
+            Assert.Equal("fapinfo", passed.Type);
+            Assert.Contains(known.Number, (string)passed.FapInfo.FapInfo);
+            Assert.Equal(Commons.MakeFaPCShMD5(passed), passed.ChouXID);
+            Assert.Equal("fapinfo", failed.Type);
+            Assert.Null(failed.FapInfo.FapInfo);
+            Assert.False(string.IsNullOrEmpty(failed.Title));
+        }
+
+        [Fact]
+        public void VerifiedInvoiceIsAnsweredFromCache()
+        {
+            var known = InvoiceSeed.Known(_server)[1];
+            var first = (HeTFaPXX)Run(gPublic.gTask.Http, EMessageType.JGH_FP_Check, Invoice(known)).Data;
+            Assert.NotNull(first.FapInfo.FapInfo);
+
+            // A client whose invoice service is unreachable still answers the same invoice.
+            string root = gPublic.gHttpServerJGHFPUri;
+            CHttp offline;
+            try
+            {
+                gPublic.gHttpServerJGHFPUri = "http://127.0.0.1:9/fp";
+                offline = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
+            }
+            finally { gPublic.gHttpServerJGHFPUri = root; }
+            offline.SetCompanyInfo(gPublic.gCompany.ID, _company);
+            var again = (HeTFaPXX)Run(offline, EMessageType.JGH_FP_Check, Invoice(known)).Data;
+
+            Assert.Equal(first.FapInfo.FapInfo, again.FapInfo.FapInfo);
+            Assert.Equal(first.Title, again.Title);
+        }
+    }
+
+    /// <summary>
+    /// The invoices the invoice service of the server replacement knows (seed.json "invoices"), as
+    /// the register writes them: dates yyyyMMdd, the last six digits of the check code.
+    /// </summary>
+    static class InvoiceSeed
+    {
+        public sealed class Invoice
+        {
+            public string Code, Number, Date, Amount, CheckCode;
+            public Invoice With(string amount) => new Invoice { Code = Code, Number = Number, Date = Date, Amount = amount, CheckCode = CheckCode };
+        }
+
+        public static readonly Invoice Unknown = new Invoice { Code = "011002100111", Number = "99999999", Date = "20260101", Amount = "1.00", CheckCode = "123456" };
+
+        public static List<Invoice> Known(ServerFixture server)
+        {
+            using (var doc = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(server.DataDir, "seed.json"))))
+            {
+                return doc.RootElement.GetProperty("invoices").EnumerateArray().Select(i =>
+                {
+                    string check = i.GetProperty("checkCode").GetString() ?? "";
+                    return new Invoice
+                    {
+                        Code = i.GetProperty("invoiceCode").GetString() ?? "",
+                        Number = i.GetProperty("invoiceNo").GetString(),
+                        Date = new string(i.GetProperty("invoiceDate").GetString().Where(char.IsDigit).ToArray()),
+                        Amount = i.GetProperty("invoiceAmount").GetString(),
+                        CheckCode = check.Length > 6 ? check.Substring(check.Length - 6) : check
+                    };
+                }).ToList();
+            }
+        }
+    }
+}
