@@ -207,7 +207,7 @@ namespace CloudBiddingServer
         #region 导出
 
         /// <summary>
-        /// 上传情况导出：/toc_bd_upload_and_download_list/{文件名}，本单位全部上传记录
+        /// 上传情况导出：/toc_bd_upload_and_download_list/{文件名}，本单位全部上传记录（没有记录时只有表头）
         /// </summary>
         private Reply UploadListExport(Ctx ctx)
         {
@@ -215,7 +215,6 @@ namespace CloudBiddingServer
             string name = Path.GetFileName(ctx.Path.Substring("/toc_bd_upload_and_download_list/".Length));
             if (name.Length == 0) return Reply.FileError(400, "缺少文件名");
             var recs = Records(ctx.CompanyId);
-            if (recs.Count == 0) return Reply.FileError(404, "没有上传记录");
             if (Path.GetExtension(name).Length == 0) name += ".xlsx";
             return Reply.Download(Workbook("上传情况", recs, false), name);
         }
@@ -235,7 +234,6 @@ namespace CloudBiddingServer
             if (gysName != ctx.CompanyName) return Reply.FileError(403, "供应商与登录信息不一致");
             var recs = Records(ctx.CompanyId).Where(r => codes.Length == 0 || codes.Contains((string)r.Project?["pcItemCode"]))
                 .Where(r => variant != "1" || (string)r.Sub["status"] == "uploaded").ToList();
-            if (recs.Count == 0) return Reply.FileError(404, "所选项目没有投标记录");
             string file = $"{title}_{string.Join(",", codes)}_{ctx.CompanyName}.xlsx";
             return Reply.Download(Workbook(title, recs, title.Contains("树状")), file);
         }

@@ -56,17 +56,20 @@ namespace CloudBiddingFileTool.Tests
 
         IEnumerable<JsonElement> Seed(string name) => _seed.GetProperty(name).EnumerateArray();
 
-        /// <summary>Waits until a file of the server's data folder contains the text.</summary>
+        /// <summary>Whether a file the server wrote into its data folder (not the seed) contains the text.</summary>
+        bool ServerHoldsNow(string text, string folder = null)
+        {
+            var dir = folder == null ? _server.DataDir : Path.Combine(_server.DataDir, folder);
+            return Directory.Exists(dir) && Directory.GetFiles(dir).Where(f => Path.GetFileName(f) != "seed.json" && !f.EndsWith(".zip"))
+                .Any(f => File.ReadAllText(f).Contains(text));
+        }
+
+        /// <summary>Waits up to 10 s until the server holds the text.</summary>
         bool ServerHolds(string text, string folder = null)
         {
-            for (int i = 0; i < 100; i++)
-            {
-                var dir = folder == null ? _server.DataDir : Path.Combine(_server.DataDir, folder);
-                if (Directory.Exists(dir) && Directory.GetFiles(dir).Any(f => !f.EndsWith(".zip") && File.ReadAllText(f).Contains(text)))
-                    return true;
+            for (int i = 0; i < 100 && !ServerHoldsNow(text, folder); i++)
                 Thread.Sleep(100);
-            }
-            return false;
+            return ServerHoldsNow(text, folder);
         }
 
         CProject FirstProject()
@@ -94,12 +97,17 @@ namespace CloudBiddingFileTool.Tests
             string app = Path.Combine(Path.GetTempPath(), "cbft-app-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(app);
             var file = Ok<string>(Run(EMessageType.AppWebDistZipRequest, Tuple.Create(version.webVersion, version.webDistZipMD5, app)));
-            Assert.True(File.Exists(file));
-            Assert.Equal(version.webDistZipMD5, CPublic.HashFileMD5String(file), StringComparer.OrdinalIgnoreCase);
+            try
+            {
+                Assert.Equal(version.webDistZipMD5, CPublic.HashFileMD5String(file), StringComparer.OrdinalIgnoreCase);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
 
-            var failed = Run(EMessageType.AppWebDistZipRequest, Tuple.Create(version.webVersion + 1, string.Empty, app));
-            Assert.Equal(0, failed.Status);
-            Assert.Equal(new[] { file }, Directory.GetFiles(Path.GetDirectoryName(file), "*.zip").Where(f => f.StartsWith(Path.GetDirectoryName(file))).Where(f => f != file && f.Contains("v" + (version.webVersion + 1))));
+            Assert.Equal(0, Run(EMessageType.AppWebDistZipRequest, Tuple.Create(version.webVersion + 1, string.Empty, app)).Status);
+            Assert.Empty(Directory.GetFiles(app));
         }
 
         // J8: the page's pass-through posts its data to the given address of the platform and gets
@@ -172,9 +180,6 @@ namespace CloudBiddingFileTool.Tests
             Assert.NotEmpty(Ok<List<CProject>>(Run(EMessageType.ProjectsRequest, Tuple.Create(string.Empty, string.Empty))));
             Assert.True(ServerHolds(name));
         }
-
-        bool ServerHoldsNow(string text) =>
-            Directory.GetFiles(_server.DataDir).Where(f => Path.GetFileName(f) != "seed.json" && !f.EndsWith(".zip")).Any(f => File.ReadAllText(f).Contains(text));
 
         // J14: a round's parts page by page; numbering runs on across pages and the total is the
         // round's.
@@ -250,17 +255,17 @@ namespace CloudBiddingFileTool.Tests
             Directory.CreateDirectory(dir);
             string source = dir + "a.pdf";
             File.WriteAllText(source, "bid file");
-            CBiddingNode Node(string file) => new CBiddingNode
+            CBiddingNode Node(CFileName file) => new CBiddingNode
             {
                 ID = "p,b",
                 Name = "node",
-                FileContents = new List<CFileContent> { new CFileContent { ID = "c", Name = "content", FileNames = new List<CFileName> { new CFileName { FileName = file } } } }
+                FileContents = new List<CFileContent> { new CFileContent { ID = "c", Name = "content", FileNames = new List<CFileName> { file } } }
             };
-            var saved = Ok<List<Tuple<CBiddingNode, CSaveFile>>>(Run(EMessageType.FileSaveRequest, Tuple.Create(dir + "cache" + Path.DirectorySeparatorChar, new List<CBiddingNode> { Node(source) })));
+            var saved = Ok<List<Tuple<CBiddingNode, CSaveFile>>>(Run(EMessageType.FileSaveRequest, Tuple.Create(dir + "cache" + Path.DirectorySeparatorChar, new List<CBiddingNode> { Node(new CFileName(source)) })));
             string md5 = saved.Single().Item2.FilesContent.Single().FilesMD5.Single().MD5;
             Assert.Equal("bid file", File.ReadAllText(dir + "cache" + Path.DirectorySeparatorChar + md5));
 
-            Assert.Equal(0, Run(EMessageType.FileSaveRequest, Tuple.Create(dir + "cache" + Path.DirectorySeparatorChar, new List<CBiddingNode> { Node(dir + "missing.pdf") })).Status);
+            Assert.Equal(0, Run(EMessageType.FileSaveRequest, Tuple.Create(dir + "cache" + Path.DirectorySeparatorChar, new List<CBiddingNode> { Node(new CFileName { Path = dir, Name = "missing.pdf" }) })).Status);
         }
 
         // J23: a registered file is withdrawn; withdrawing it again is refused with the server's reason.

@@ -1,197 +1,99 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using System.Threading;
 using System.Windows.Forms;
-using CloudBiddingFileTool;
 using CloudBiddingFileTool.Class;
-using Microsoft.Web.WebView2.WinForms;
 using Xunit;
 
 namespace CloudBiddingFileTool.Tests
 {
     /// <summary>
-    /// The main window's page jobs as the program joins them: a page message typed into the WebView2
-    /// stand-in's input box reaches frmMain.WebJsonReceived, and the reply is read from the stand-in's
-    /// log (or the file the job writes is read from the data folder).
+    /// The main window's local page jobs and the upload's checks, as WindowTests drives the window:
+    /// the bid tree is in the data folder as the program saves it, a page message goes into
+    /// frmMain.WebJsonReceived, and the reply posted to the page (the WebView2 stand-in's log) or the
+    /// file the job writes is checked.
     /// </summary>
     [Collection("Server")]
-    public class PageJobsTests
+    public class PageJobsTests : IDisposable
     {
+        const BindingFlags F = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
         const string CreditCode = "91110000PAGEJOB01X";
-        const string Agent = "测试服务大厅";
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "cbft-page-" + Guid.NewGuid().ToString("N"));
+        readonly string _company = "页面测试公司" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        readonly string _file;
+        readonly string _data;
+        readonly frmMain _main;
 
+        /// <summary>
+        /// One round with one section and package and two file slots under the sample seed's
+        /// agent A001: "投标书" (W1,T1) has its file, "技术文件" (W2,T2) has a required slot with no
+        /// file; both are uploaded and have saved-file entries.
+        /// </summary>
         public PageJobsTests(ServerFixture server)
         {
+            Directory.CreateDirectory(_dir);
+            gPublic.gAgent = new CAgent { ID = "A001", Name = "页面测试大厅" };
+            gPublic.gCompany = new CProvider { ID = CreditCode, Name = _company };
+            gPublic.gTask.Http.SetCompanyInfo(CreditCode, _company);
+            File.WriteAllText(Path.Combine(_dir, "key.json"), "{\"CompanyName\":\"" + _company + "\",\"CompanyCode\":\"" + CreditCode + "\",\"PIN\":\"1234\",\"SubjectName\":\"" + _company + "\",\"CertAlg\":\"SM2\"}");
+            Environment.SetEnvironmentVariable("CBFT_UKEY_FILE", Path.Combine(_dir, "key.json"));
+            _file = Path.Combine(_dir, "投标书.pdf");
+            File.WriteAllText(_file, "投标书内容");
+            _main = new frmMain();
+            _ = _main.Handle;
+            _data = (string)typeof(frmMain).GetMethod("GetSavePathData", F).Invoke(_main, new object[] { true });
+            WriteBidTree("PC1,LC1");
         }
 
-        /// <summary>
-        /// The bid tree on disk: one round (PC1,LC1) with one section and package and two file slots.
-        /// "投标书" (W1,T1) is uploaded and has its file; "技术文件" (W2,T2) has a required slot with no
-        /// file. Both have saved-file entries in files.json.
-        /// </summary>
-        static void WriteBidTree(string dataPath, string filePath)
+        public void Dispose()
         {
-            Directory.CreateDirectory(Path.Combine(dataPath, "Bidding"));
-            Directory.CreateDirectory(Path.Combine(dataPath, "Files"));
-            File.WriteAllText(filePath, "投标书内容");
-            var dir = Path.GetDirectoryName(filePath) + Path.DirectorySeparatorChar;
-            var name = Path.GetFileName(filePath);
-            string Slot(string id, string label, string flag, string files) =>
-                "{\"id\":\"" + id + "\",\"label\":\"" + label + "\",\"flag\":\"" + flag + "\",\"level\":4,\"classify\":\"技术\",\"children\":[],"
+            _main.Dispose();
+            try { Directory.Delete(_dir, true); } catch { }
+            try { Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(_data))), true); } catch { }
+        }
+
+        void WriteBidTree(string roundID)
+        {
+            string Slot(string id, string label, string files) =>
+                "{\"id\":\"" + id + "\",\"label\":\"" + label + "\",\"flag\":\"已上传文件\",\"level\":4,\"children\":[],"
                 + "\"leixing\":[{\"id\":\"C-" + id + "\",\"name\":\"正文\",\"sfbt\":\"1\",\"wjlb\":[" + files + "]}]}";
-            var file = "{\"name\":" + JsonSerializer.Serialize(name) + ",\"path\":" + JsonSerializer.Serialize(dir) + ",\"size\":15}";
-            var tree = "[{\"id\":\"PC1,LC1\",\"label\":\"项目一\",\"level\":1,\"flag\":\"已上传文件\",\"bzwd\":\"标段:20,包件:2000\",\"children\":["
-                + "{\"id\":\"B1\",\"label\":\"标段一\",\"level\":2,\"flag\":\"已上传文件\",\"children\":["
-                + "{\"id\":\"K1\",\"label\":\"包一\",\"level\":3,\"flag\":\"已上传文件\",\"children\":["
-                + Slot("W1,T1", "投标书", "已上传文件", file) + "," + Slot("W2,T2", "技术文件", "已上传文件", "") + "]}]}]}]";
-            File.WriteAllText(Path.Combine(dataPath, "Bidding", "bidding.json"), tree);
+            var file = "{\"name\":\"投标书.pdf\",\"path\":" + JsonSerializer.Serialize(_dir + Path.DirectorySeparatorChar) + ",\"size\":15}";
+            File.WriteAllText(_data + "bidding.json", "[{\"id\":\"" + roundID + "\",\"label\":\"项目一\",\"level\":1,\"flag\":\"已上传文件\",\"bzwd\":\"标段:20,包件:2000\",\"children\":["
+                + "{\"id\":\"B1\",\"label\":\"标段一\",\"level\":2,\"flag\":\"已上传文件\",\"children\":[{\"id\":\"K1\",\"label\":\"包一\",\"level\":3,\"flag\":\"已上传文件\",\"children\":["
+                + Slot("W1,T1", "投标书", file) + "," + Slot("W2,T2", "技术文件", "") + "]}]}]}]");
             string Save(string id, string label, string files) =>
                 "{\"id\":\"" + id + "\",\"name\":\"项目一 - 标段一 - 包一 - " + label + "\",\"contents\":[{\"id\":\"C-" + id + "\",\"name\":\"正文\",\"files\":[" + files + "]}]}";
-            var md5 = "{\"filename\":" + JsonSerializer.Serialize(filePath) + ",\"md5\":\"0123456789abcdef0123456789abcdef\"}";
-            File.WriteAllText(Path.Combine(dataPath, "Files", "files.json"), "[" + Save("W1,T1", "投标书", md5) + "," + Save("W2,T2", "技术文件", "") + "]");
+            var files = (string)typeof(frmMain).GetMethod("GetSavePathFiles", F).Invoke(_main, new object[] { true });
+            File.WriteAllText(files + "files.json", "[" + Save("W1,T1", "投标书", "{\"filename\":" + JsonSerializer.Serialize(_file) + ",\"md5\":\"0123456789abcdef0123456789abcdef\"}")
+                + "," + Save("W2,T2", "技术文件", "") + "]");
+            typeof(frmMain).GetMethod("LoadLocalData", F).Invoke(_main, null);
         }
 
-        /// <summary>
-        /// Runs a job in the main window as the program starts it: settings in gPublic as after the
-        /// login, the plugged USB key, the bid tree in the data folder, then frmMain shown on its own
-        /// UI thread so that the task queue's completions come back to that thread.
-        /// </summary>
-        static void WithMainWindow(Action<MainWindow> job)
+        /// <summary>Sends the page's message to the window and returns the reply posted for it.</summary>
+        JsonElement Page(string type, string data)
         {
-            Exception error = null;
-            var thread = new Thread(() =>
-            {
-                var oldAgent = gPublic.gAgent;
-                var oldCompany = gPublic.gCompany;
-                var oldTask = gPublic.gTask;
-                var oldKey = Environment.GetEnvironmentVariable("CBFT_UKEY_FILE");
-                var company = "页面测试公司" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                var keyFile = Path.Combine(Path.GetTempPath(), "cbft-ukey-" + Guid.NewGuid().ToString("N") + ".json");
-                var dataPath = Path.Combine(My.General.CPublic.GetAppPath(), "Data", company, Agent);
-                var filePath = Path.Combine(Path.GetTempPath(), company + "-投标书.pdf");
-                frmMain form = null;
-                try
-                {
-                    SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                    File.WriteAllText(keyFile, "{\"CompanyName\":\"" + company + "\",\"CompanyCode\":\"" + CreditCode + "\",\"PIN\":\"123456\",\"SubjectName\":\"CN=" + company + "\",\"CertAlg\":\"SM2\"}");
-                    Environment.SetEnvironmentVariable("CBFT_UKEY_FILE", keyFile);
-                    gPublic.gAgent = new CAgent { ID = "AG1", Name = Agent };
-                    gPublic.gCompany = new CProvider { ID = CreditCode, Name = company };
-                    WriteBidTree(dataPath, filePath);
-                    // The window's Load creates the task queue on this thread, as the program does.
-                    gPublic.gTask = null;
-                    form = new frmMain();
-                    form.Show();
-                    var window = new MainWindow(form, dataPath, filePath);
-                    window.Pump(() => window.Log.Contains("navigate "));
-                    job(window);
-                }
-                catch (Exception ex)
-                {
-                    error = ex;
-                }
-                finally
-                {
-                    form?.Dispose();
-                    gPublic.gTask?.Dispose();
-                    gPublic.gTask = oldTask;
-                    gPublic.gAgent = oldAgent;
-                    gPublic.gCompany = oldCompany;
-                    Environment.SetEnvironmentVariable("CBFT_UKEY_FILE", oldKey);
-                    try { File.Delete(keyFile); File.Delete(filePath); } catch { }
-                    try { Directory.Delete(Path.GetDirectoryName(dataPath), true); } catch { }
-                }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            Assert.True(thread.Join(TimeSpan.FromMinutes(2)), "the window did not finish");
-            if (error != null) throw new Exception(error.Message, error);
+            int before = Replies(type).Length;
+            typeof(frmMain).GetMethod("WebJsonReceived", F).Invoke(_main, new object[] { JsonDocument.Parse("{\"msg_type\":\"" + type + "\",\"msg_data\":" + data + "}").RootElement });
+            WaitFor(() => Replies(type).Length > before);
+            return Replies(type)[before];
         }
 
-        sealed class MainWindow
+        JsonElement[] Replies(string type) =>
+            ((Control)typeof(frmMain).GetField("webView", F).GetValue(_main)).Controls["log"].Text.Split('\n')
+                .Where(l => l.StartsWith("< ")).Select(l => JsonDocument.Parse(l.Substring(2)).RootElement)
+                .Where(e => e.GetProperty("msg_type").GetString() == type).ToArray();
+
+        static void WaitFor(Func<bool> done, int seconds = 30)
         {
-            readonly WebView2 _view;
-            readonly TextBox _log, _input;
-            public frmMain Form { get; }
-            public string DataPath { get; }
-            public string FilePath { get; }
-
-            public MainWindow(frmMain form, string dataPath, string filePath)
-            {
-                Form = form;
-                DataPath = dataPath;
-                FilePath = filePath;
-                _view = Find<WebView2>(form);
-                _log = (TextBox)_view.Controls["log"];
-                _input = (TextBox)_view.Controls["input"];
-            }
-
-            static T Find<T>(Control parent) where T : Control
-            {
-                foreach (Control c in parent.Controls)
-                {
-                    if (c is T t) return t;
-                    var inner = Find<T>(c);
-                    if (inner != null) return inner;
-                }
-                return null;
-            }
-
-            public string Log => _log.Text;
-
-            public void Pump(Func<bool> until, int seconds = 20)
-            {
-                var end = DateTime.Now.AddSeconds(seconds);
-                while (!until())
-                {
-                    Assert.True(DateTime.Now < end, "timed out; log:\n" + Log);
-                    Application.DoEvents();
-                    Thread.Sleep(10);
-                }
-            }
-
-            /// <summary>
-            /// Lets queued tasks finish and their completions reach the window.
-            /// </summary>
-            public void Settle(int seconds)
-            {
-                var end = DateTime.Now.AddSeconds(seconds);
-                while (DateTime.Now < end)
-                {
-                    Application.DoEvents();
-                    Thread.Sleep(10);
-                }
-            }
-
-            /// <summary>
-            /// The page's part: the message is typed into the input box and sent with Enter.
-            /// </summary>
-            public JsonElement Send(string msgType, string msgData)
-            {
-                int before = Replies(msgType).Count;
-                _input.Text = "{\"msg_type\":\"" + msgType + "\",\"msg_data\":" + msgData + "}";
-                typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic)
-                    .Invoke(_input, new object[] { new KeyEventArgs(Keys.Enter) });
-                Pump(() => Replies(msgType).Count > before);
-                return Replies(msgType)[before];
-            }
-
-            public List<JsonElement> Replies(string msgType) =>
-                Log.Split(new[] { Environment.NewLine, "\n" }, StringSplitOptions.RemoveEmptyEntries)
-                    .Where(l => l.StartsWith("< {"))
-                    .Select(l => JsonDocument.Parse(l.Substring(2)).RootElement)
-                    .Where(e => e.TryGetProperty("msg_type", out var t) && t.GetString() == msgType)
-                    .ToList();
-
-            public string ReadData(params string[] parts) => File.ReadAllText(Path.Combine(new[] { DataPath }.Concat(parts).ToArray()));
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(20); }
+            Assert.True(done());
         }
 
-        static void AssertSuccess(JsonElement reply) =>
-            Assert.True(reply.GetProperty("msg_result").GetString() == "success", reply.ToString());
+        static void AssertSuccess(JsonElement reply) => Assert.True(reply.GetProperty("msg_result").GetString() == "success", reply.ToString());
 
         static string Error(JsonElement reply)
         {
@@ -199,90 +101,97 @@ namespace CloudBiddingFileTool.Tests
             return reply.GetProperty("msg_info").GetString();
         }
 
-        [Fact]
-        public void TitleAndInvoiceHelpAreAnswered()
-        {
-            WithMainWindow(w =>
-            {
-                var title = w.Send("apptitle_request", "null");
-                Assert.Equal($"{gPublic.gAppTitle}-v{gPublic.gAppVersion}", title.GetProperty("msg_data").GetString());
+        const string DeleteW2 = "{\"id\":\"W2,T2\",\"label\":\"技术文件\",\"level\":4}";
 
-                var help = w.Send("faphelp_request", "null").GetProperty("msg_data");
-                Assert.EndsWith("help-FaP.mp4", help.GetProperty("FaPZBAnlMp4").GetString());
-                // The invoice help page ships beside the program.
-                Assert.True(File.Exists(help.GetProperty("FaPCFSy").GetString()), help.ToString());
-                Assert.True(File.Exists(gPublic.gUriLocalConfig.HelpURI));
-            });
+        /// <summary>J7: the title and the invoice help are answered; both help pages ship beside the program.</summary>
+        [Fact]
+        public void TitleAndInvoiceHelp_AreAnswered()
+        {
+            Assert.Equal($"{gPublic.gAppTitle}-v{gPublic.gAppVersion}", Page("apptitle_request", "null").GetProperty("msg_data").GetString());
+
+            var help = Page("faphelp_request", "null").GetProperty("msg_data");
+            Assert.Equal(gPublic.gUriLocalConfig.HelpURIFaPMp4, help.GetProperty("FaPZBAnlMp4").GetString());
+            Assert.Equal(gPublic.gUriLocalConfig.HelpURIFaP, help.GetProperty("FaPCFSy").GetString());
+            Assert.True(File.Exists(gPublic.gUriLocalConfig.HelpURIFaP));
+            Assert.True(File.Exists(gPublic.gUriLocalConfig.HelpURI));
         }
 
+        /// <summary>J17: removing a file slot rewrites the tree and the saved files; the audit line sent to the server gets no second reply.</summary>
         [Fact]
-        public void DeletingAFileSlotRewritesTheTreeAndTheSavedFiles()
+        public void FileDelete_RewritesTreeAndSavedFiles()
         {
-            WithMainWindow(w =>
-            {
-                AssertSuccess(w.Send("filedelete_request", "{\"id\":\"W2,T2\",\"label\":\"技术文件\",\"level\":4}"));
+            AssertSuccess(Page("filedelete_request", DeleteW2));
 
-                Assert.DoesNotContain("W2,T2", w.ReadData("Bidding", "bidding.json"));
-                Assert.Contains("W1,T1", w.ReadData("Bidding", "bidding.json"));
-                Assert.DoesNotContain("W2,T2", w.ReadData("Files", "files.json"));
-                // The audit line goes to the server; its completion posts no second (error) reply.
-                w.Settle(3);
-                Assert.Single(w.Replies("filedelete_request"));
-            });
+            Assert.DoesNotContain("W2,T2", File.ReadAllText(_data + "bidding.json"));
+            Assert.Contains("W1,T1", File.ReadAllText(_data + "bidding.json"));
+            Assert.DoesNotContain("W2,T2", File.ReadAllText(Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(_data)), "Files", "files.json")));
+            var end = DateTime.Now.AddSeconds(3);
+            while (DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(20); }
+            Assert.Single(Replies("filedelete_request"));
         }
 
+        /// <summary>J20: building marks an uploaded file as matched in bidding.json; its package stays until every file is matched.</summary>
         [Fact]
-        public void BuildingMarksTheFileMatched()
+        public void FileBuild_MarksFileMatched()
         {
-            WithMainWindow(w =>
-            {
-                AssertSuccess(w.Send("filebuild_request", "[\"W1,T1\"]"));
+            AssertSuccess(Page("filebuild_request", "[\"W1,T1\"]"));
 
-                var tree = JsonDocument.Parse(w.ReadData("Bidding", "bidding.json")).RootElement;
-                var package = tree[0].GetProperty("children")[0].GetProperty("children")[0];
-                Assert.Equal("已匹配完成", package.GetProperty("children")[0].GetProperty("flag").GetString());
-                Assert.Equal("已上传文件", package.GetProperty("children")[1].GetProperty("flag").GetString());
-                Assert.Equal("已上传文件", package.GetProperty("flag").GetString());
-            });
+            var package = JsonDocument.Parse(File.ReadAllText(_data + "bidding.json")).RootElement[0].GetProperty("children")[0].GetProperty("children")[0];
+            Assert.Equal("已匹配完成", package.GetProperty("children")[0].GetProperty("flag").GetString());
+            Assert.Equal("已上传文件", package.GetProperty("children")[1].GetProperty("flag").GetString());
+            Assert.Equal("已上传文件", package.GetProperty("flag").GetString());
         }
 
+        /// <summary>J21: the sizes per category count the file nodes and sum the saved files; a complete file validates.</summary>
         [Fact]
-        public void SizesAndValidationBeforeUpload()
+        public void SizesAndValidation_BeforeUpload()
         {
-            WithMainWindow(w =>
-            {
-                var sizes = w.Send("filesize_request", "{\"jsh\":[\"W1,T1\"],\"sw\":[\"W2,T2\"]}").GetProperty("msg_data");
-                Assert.Equal(1, sizes.GetProperty("jCurrent").GetProperty("count").GetInt32());
-                Assert.Equal(new FileInfo(w.FilePath).Length, sizes.GetProperty("jCurrent").GetProperty("size").GetInt64());
-                Assert.Equal(1, sizes.GetProperty("conformityLetter").GetProperty("count").GetInt32());
-                Assert.Equal(0, sizes.GetProperty("conformityLetter").GetProperty("size").GetInt64());
+            var sizes = Page("filesize_request", "{\"jsh\":[\"W1,T1\"],\"sw\":[\"K1\"]}").GetProperty("msg_data");
+            Assert.Equal(1, sizes.GetProperty("jCurrent").GetProperty("count").GetInt32());
+            Assert.Equal(new FileInfo(_file).Length, sizes.GetProperty("jCurrent").GetProperty("size").GetInt64());
+            Assert.Equal(2, sizes.GetProperty("conformityLetter").GetProperty("count").GetInt32());
+            Assert.Equal(new FileInfo(_file).Length, sizes.GetProperty("conformityLetter").GetProperty("size").GetInt64());
 
-                AssertSuccess(w.Send("jiamvalidate_request", "[\"W1,T1\"]"));
-            });
+            AssertSuccess(Page("jiamvalidate_request", "[\"W1,T1\"]"));
         }
 
+        /// <summary>J21 branch: a required slot without a file fails the validation and is named.</summary>
         [Fact]
-        public void DeleteIsRefusedWhileAnUploadRuns()
+        public void Validation_ReportsMissingRequiredSlot()
         {
-            WithMainWindow(w =>
-            {
-                AssertSuccess(w.Send("fileupload_request", "{\"bidder\":{\"id\":\"BD1\"},\"ids\":[\"W1,T1\"]}"));
-                Assert.Contains("W1,T1", w.ReadData("Bidding", "Uploadings.json"));
-
-                Assert.Contains("不能删除", Error(w.Send("filedelete_request", "{\"id\":\"W2,T2\",\"label\":\"技术文件\",\"level\":4}")));
-                Assert.Contains("W2,T2", w.ReadData("Bidding", "bidding.json"));
-            });
+            var info = Error(Page("jiamvalidate_request", "[\"K1\"]"));
+            Assert.Contains("技术文件 - 正文: 文件不存在", info);
+            Assert.DoesNotContain("投标书 - 正文", info);
         }
 
+        /// <summary>J17 branch: while an upload has a progress row, deleting is refused and the tree stays.</summary>
         [Fact]
-        public void ValidationReportsAMissingRequiredSlot()
+        public void FileDelete_IsRefusedWhileAnUploadRuns()
         {
-            WithMainWindow(w =>
-            {
-                var info = Error(w.Send("jiamvalidate_request", "[\"K1\"]"));
-                Assert.Contains("技术文件 - 正文: 文件不存在", info);
-                Assert.DoesNotContain("投标书 - 正文", info);
-            });
+            AssertSuccess(Page("fileupload_request", "{\"bidder\":{\"id\":\"BD1\"},\"ids\":[\"W1,T1\"]}"));
+            Assert.Contains("不能删除", Error(Page("filedelete_request", DeleteW2)));
+
+            Assert.Contains("W2,T2", File.ReadAllText(_data + "bidding.json"));
+            Assert.Contains("W1,T1", File.ReadAllText(_data + "Uploadings.json"));
+        }
+
+        /// <summary>
+        /// J22 rule: with the round's list from the server, an upload for a round whose deadline
+        /// (seed: P002 round L0021, 2026-06-30) has passed is refused with the program's message and
+        /// nothing is queued; a round still open (P001 round L0012) is accepted.
+        /// </summary>
+        [Fact]
+        public void Upload_PastTheRoundsDeadline_IsRefused()
+        {
+            WriteBidTree("P002,L0021");
+            Page("projects_request", "null");
+
+            var info = Error(Page("fileupload_request", "{\"bidder\":{\"id\":\"BD1\"},\"ids\":[\"W1,T1\"]}"));
+            Assert.Equal("投标的项目已经过了截标时间(项目: 2026年办公用品框架招标)", info);
+            Assert.False(File.Exists(_data + "Uploadings.json"));
+
+            WriteBidTree("P001,L0012");
+            AssertSuccess(Page("fileupload_request", "{\"bidder\":{\"id\":\"BD1\"},\"ids\":[\"W1,T1\"]}"));
         }
     }
 }

@@ -58,6 +58,7 @@ namespace CloudBiddingFileTool.Tests
         public void ResetAppVersion_WeighsTheFirstThreeParts()
         {
             int old = gPublic.app_version_code;
+            string oldVersion = gPublic.gAppVersion;
             try
             {
                 ResetAppVersion("2.3.4.5");
@@ -66,6 +67,7 @@ namespace CloudBiddingFileTool.Tests
             finally
             {
                 gPublic.app_version_code = old;
+                gPublic.gAppVersion = oldVersion;
             }
         }
 
@@ -73,6 +75,7 @@ namespace CloudBiddingFileTool.Tests
         public void ResetAppVersion_KeepsCodeAndVersionWhenShortOrNotNumeric()
         {
             int old = gPublic.app_version_code;
+            string oldVersion = gPublic.gAppVersion;
             try
             {
                 gPublic.app_version_code = 100;
@@ -85,6 +88,7 @@ namespace CloudBiddingFileTool.Tests
             finally
             {
                 gPublic.app_version_code = old;
+                gPublic.gAppVersion = oldVersion;
             }
         }
 

@@ -24,6 +24,7 @@ namespace CloudBiddingFileTool.Tests
         const BindingFlags F = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
         readonly string _dir = Path.Combine(Path.GetTempPath(), "cbft-win-" + Guid.NewGuid().ToString("N"));
         readonly frmMain _main;
+        readonly System.Windows.Forms.Timer _answer = new System.Windows.Forms.Timer { Interval = 100 };
 
         public WindowTests(ServerFixture server)
         {
@@ -39,6 +40,7 @@ namespace CloudBiddingFileTool.Tests
 
         public void Dispose()
         {
+            _answer.Dispose();
             _main.Dispose();
             try { Directory.Delete(_dir, true); } catch { }
         }
@@ -63,21 +65,20 @@ namespace CloudBiddingFileTool.Tests
         /// <summary>
         /// Once a window that <paramref name="find"/> accepts is open, runs <paramref name="act"/> on it (on the UI thread).
         /// </summary>
-        static void WhenOpen(Func<Form, bool> find, Action<Form> act)
+        void WhenOpen(Func<Form, bool> find, Action<Form> act)
         {
-            var t = new System.Windows.Forms.Timer { Interval = 100 };
-            t.Tick += (s, e) =>
+            _answer.Tick += (s, e) =>
             {
                 var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && find(f));
                 if (form == null) return;
-                t.Stop();
+                _answer.Stop();
                 act(form);
             };
-            t.Start();
+            _answer.Start();
         }
 
         /// <summary>Types <paramref name="path"/> into the open file dialog's name box and presses its accept button.</summary>
-        static void AnswerFileDialog(string path) => WhenOpen(f => f.AcceptButton != null && f.GetType().FullName.Contains("DialogForm"), f =>
+        void AnswerFileDialog(string path) => WhenOpen(f => f.AcceptButton != null && f.GetType().FullName.Contains("DialogForm"), f =>
         {
             var combo = All(f).Where(c => c.GetType() == typeof(ComboBox)).Cast<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown);
             combo.Text = path;
@@ -86,6 +87,17 @@ namespace CloudBiddingFileTool.Tests
 
         static System.Collections.Generic.IEnumerable<Control> All(Control c) =>
             c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(All(x)));
+
+        /// <summary>
+        /// Registers a file for the sample seed's part WJ0001 (project 2026-001) through the page's
+        /// server pass-through, so that the server holds a record to export.
+        /// </summary>
+        void RegisterFile()
+        {
+            Page(_main, "{\"msg_type\":\"toumchsh_request\",\"msg_data\":{\"guid\":\"reg\",\"root\":\"\",\"addr\":\"/tender/file_info\",\"params\":\"\",\"data\":" +
+                "{\"gysId\":\"91110000MA0TEST001\",\"bbwjxxID\":\"WJ0001\",\"bbwjscxx\":[{\"bbwjscxxID\":\"NR000101\",\"wjxx\":[{\"id\":\"f1\",\"ysmd5\":\"0123456789abcdef0123456789abcdef\",\"name\":\"投标函.pdf\"}]}]}}}");
+            WaitFor(() => Reply(_main, "toumchsh_request") != null);
+        }
 
         /// <summary>J5: login_request opens the login window; choosing another service hall there reloads the main window for it.</summary>
         [Fact]
@@ -170,10 +182,11 @@ namespace CloudBiddingFileTool.Tests
         [Fact]
         public void ShangChQKExport_SavesServerFileWhereChosen()
         {
+            RegisterFile();
             var target = Path.Combine(_dir, "报名及开标记录情况表.xlsx");
             AnswerFileDialog(target);
 
-            Page(_main, "{\"msg_type\":\"shangchqkdaoch_request\",\"msg_data\":\"PC001\"}");
+            Page(_main, "{\"msg_type\":\"shangchqkdaoch_request\",\"msg_data\":\"上传情况\"}");
 
             WaitFor(() => Reply(_main, "shangchqkdaoch_request") != null);
             Assert.Equal(target, Reply(_main, "shangchqkdaoch_request").Value.GetProperty("msg_data").GetString());
@@ -184,10 +197,11 @@ namespace CloudBiddingFileTool.Tests
         [Fact]
         public void TouBQKTJExport_SavesServerFileWhereChosen()
         {
+            RegisterFile();
             var target = Path.Combine(_dir, "投标情况统计.xlsx");
             AnswerFileDialog(target);
 
-            Page(_main, "{\"msg_type\":\"toubqktjdaoch_request\",\"msg_data\":{\"typename\":\"1\",\"form\":{\"pcCode\":[\"PC001\"],\"gysName\":\"测试投标公司\",\"btnType\":\"1\"}}}");
+            Page(_main, "{\"msg_type\":\"toubqktjdaoch_request\",\"msg_data\":{\"typename\":\"0\",\"form\":{\"pcCode\":[\"2026-001\"],\"gysName\":\"测试投标公司\",\"btnType\":\"1\"}}}");
 
             WaitFor(() => Reply(_main, "toubqktjdaoch_request") != null);
             Assert.Equal("success", Reply(_main, "toubqktjdaoch_request").Value.GetProperty("msg_result").GetString());
