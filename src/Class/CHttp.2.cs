@@ -21,7 +21,6 @@ namespace CloudBiddingFileTool.Class
 {
     internal partial class CHttp : IDisposable
     {
-
         /// <summary>
         /// 构建文件上传内容 1.14.2
         /// </summary>

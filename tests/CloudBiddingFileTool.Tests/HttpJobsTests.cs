@@ -72,9 +72,16 @@ namespace CloudBiddingFileTool.Tests
             return ServerHoldsNow(text, folder);
         }
 
+        /// <summary>The projects of the first agent, queued as frmMain does with the agent's ID and name.</summary>
+        List<CProject> Projects()
+        {
+            var agent = Seed("agents").First();
+            return Ok<List<CProject>>(Run(EMessageType.ProjectsRequest, Tuple.Create(agent.GetProperty("id").GetString(), agent.GetProperty("name").GetString())));
+        }
+
         CProject FirstProject()
         {
-            var projects = Ok<List<CProject>>(Run(EMessageType.ProjectsRequest, Tuple.Create(string.Empty, string.Empty)));
+            var projects = Projects();
             return projects.First(p => DateTime.Parse(p.JieBShJ) > DateTime.Now && Seed("parts").Count(x => x.GetProperty("sslc").GetString() == p.LunCID) >= 2);
         }
 
@@ -108,6 +115,7 @@ namespace CloudBiddingFileTool.Tests
 
             Assert.Equal(0, Run(EMessageType.AppWebDistZipRequest, Tuple.Create(version.webVersion + 1, string.Empty, app)).Status);
             Assert.Empty(Directory.GetFiles(app));
+            Directory.Delete(app);
         }
 
         // J8: the page's pass-through posts its data to the given address of the platform and gets
@@ -152,10 +160,14 @@ namespace CloudBiddingFileTool.Tests
             Assert.True(ServerHolds(nameof(EMessageType.AgentListRequest), "mail"));
         }
 
-        // J13: projects, the rounds of a project and the file categories of a round.
+        // J13: the agent's projects, the rounds of a project and the file categories of a round.
         [Fact]
         public void ProjectsRoundsAndCategories()
         {
+            var agent = Seed("agents").First();
+            var projects = Projects();
+            Assert.Equal(Seed("projects").Where(p => p.GetProperty("organization").GetString() == agent.GetProperty("id").GetString()).Select(p => p.GetProperty("id").GetString()), projects.Select(p => p.ID));
+            Assert.All(projects, p => Assert.Equal(agent.GetProperty("name").GetString(), p.ZhaoBDLJG));
             var project = FirstProject();
             var rounds = Ok<List<BiaobLC>>(Run(EMessageType.BiddingProjectTurnRequest, project.ID));
             Assert.Contains(rounds, r => r.turnId == project.LunCID);
@@ -177,7 +189,7 @@ namespace CloudBiddingFileTool.Tests
 
             string name = Seed("companies").Select(c => c.GetProperty("name").GetString()).First(n => !ServerHoldsNow(n));
             Login(_companyID, name);
-            Assert.NotEmpty(Ok<List<CProject>>(Run(EMessageType.ProjectsRequest, Tuple.Create(string.Empty, string.Empty))));
+            Assert.NotEmpty(Projects());
             Assert.True(ServerHolds(name));
         }
 
@@ -295,11 +307,11 @@ namespace CloudBiddingFileTool.Tests
         public void StatisticsRecordsProcessAndProgress()
         {
             var project = FirstProject();
-            Assert.Equal(1, Run(EMessageType.FileTBTJRequest, project.LunCID).Status);
+            Ok<List<TBTJ>>(Run(EMessageType.FileTBTJRequest, project.LunCID));
             var records = Ok<Tuple<string, List<CTouBCG>>>(Run(EMessageType.TouBChGRequest, Tuple.Create(project.LunCID, "records")));
             Assert.Equal("records", records.Item1);
-            Assert.Equal(1, Run(EMessageType.TouBZLRequest, new CTouBZLChXTJ()).Status);
-            Assert.Equal(1, Run(EMessageType.TouBQKRequest, new CTouBQKChXTJ { turnId = project.LunCID }).Status);
+            Assert.NotEmpty(Ok<List<TBZL>>(Run(EMessageType.TouBZLRequest, new CTouBZLChXTJ())));
+            Ok<List<TBQK>>(Run(EMessageType.TouBQKRequest, new CTouBQKChXTJ { turnId = project.LunCID }));
         }
 
         // J27: invoicing details are read (prefilled with the company name), saved, and read back.
