@@ -26,6 +26,7 @@ namespace CloudBiddingServer
                 ServerHost.CopySeed(dataDir);
                 Console.WriteLine("sample seed copied to " + dataDir);
             }
+            ServerHost.Verbose = true;
             var host = ServerHost.Start(dataDir, httpPort, smtpPort);
             Console.WriteLine($"CloudBiddingServer: {host.BaseUri} (tyc: /tyc, invoices: /fp), smtp 127.0.0.1:{smtpPort}, data {dataDir}");
             var stop = new ManualResetEventSlim();

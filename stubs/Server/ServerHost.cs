@@ -145,11 +145,16 @@ namespace CloudBiddingServer
                 else
                     reply = handler(ctx);
             }
+            catch (JsonException ex)
+            {
+                reply = Reply.Fail(400, "请求格式不正确：" + ex.Message);
+            }
             catch (Exception ex)
             {
                 Log("error " + path + ": " + ex);
                 reply = new Reply { Status = 500, Json = new JObject { ["code"] = 500, ["msg"] = "服务器内部错误：" + ex.Message, ["data"] = null } };
             }
+            if (Verbose) Log($"{c.Request.HttpMethod} {path} -> {reply.Status} {(reply.File != null ? reply.FileName : (string)reply.Json["code"] + " " + (string)reply.Json["msg"])}");
             try
             {
                 reply.Write(c.Response);
@@ -164,6 +169,9 @@ namespace CloudBiddingServer
                 if (path.StartsWith(p.Key, StringComparison.OrdinalIgnoreCase)) return p.Value;
             return null;
         }
+
+        /// <summary>控制台程序把每个请求记到标准输出</summary>
+        internal static bool Verbose;
 
         internal static void Log(string text)
         {
