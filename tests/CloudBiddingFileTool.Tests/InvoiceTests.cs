@@ -89,6 +89,7 @@ namespace CloudBiddingFileTool.Tests
             var rows = Register();
             Assert.Equal(3, rows.Count);
             Assert.All(rows, r => Assert.Equal(Commons.MakeFaPCShMD5(r), r.ChouXID));
+            Assert.Equal(new[] { "1", "1", "0" }, rows.OrderBy(r => r.XuH).Select(r => r.FapState));
             var imported = (List<HeTFaPXX>)result.Data;
             Assert.NotNull(imported.Single(r => r.XuH == "1").FapInfo.FapInfo);
             Assert.NotNull(imported.Single(r => r.XuH == "2").FapInfo.FapInfo);
@@ -134,10 +135,31 @@ namespace CloudBiddingFileTool.Tests
 
             Assert.Equal("fapinfo", passed.Type);
             Assert.Contains(known.Number, (string)passed.FapInfo.FapInfo);
+            Assert.Contains(known.Number, File.ReadAllText(Path.Combine(_server.DataDir, "state.json"))); // reported to /UploadPriceFile
             Assert.Equal(Commons.MakeFaPCShMD5(passed), passed.ChouXID);
             Assert.Equal("fapinfo", failed.Type);
             Assert.Null(failed.FapInfo.FapInfo);
             Assert.False(string.IsNullOrEmpty(failed.Title));
+        }
+
+        [Fact]
+        public void BatchVerificationWritesResultsIntoRegister()
+        {
+            var known = InvoiceSeed.Known(_server)[0];
+            // Two rows saved in the register without a check, as the register's own save does.
+            var saved = new List<HeTFaPXX> { Invoice(known), Invoice(InvoiceSeed.Unknown) };
+            saved[1].XuH = "2";
+            foreach (var r in saved) { r.CompanyName = _company; r.FapInfo = new FapInfos(); }
+            DbHelper.DB.InsertNav(saved).Include(z => z.FapInfo).ExecuteCommand();
+
+            var page = Register(); // the page sends back the rows it lists
+            var result = Run(gPublic.gTask.Http, EMessageType.JGH_FP_CheckList, Tuple.Create(page, (FrmLoading)null));
+
+            Assert.Equal(1, result.Status);
+            var rows = Register().OrderBy(r => r.XuH).ToList();
+            Assert.Equal(new[] { "1", "0" }, rows.Select(r => r.FapState));
+            Assert.Contains("\"FapInfo\":null", rows[1].FapExtendParamJson);
+            Assert.Contains(known.Number, (string)DbHelper.DB.Queryable<FapInfos>().Where(f => f.ID == rows[0].ID).First().FapInfo);
         }
 
         [Fact]

@@ -55,23 +55,23 @@ namespace CloudBiddingFileTool.Tests
             try { Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(_data))), true); } catch { }
         }
 
-        void WriteBidTree(string roundID, string w1 = "W1,T1", string slot1 = "C-W1,T1")
+        void WriteBidTree(string roundID, string w1 = "W1,T1", string slot1 = "C-W1,T1", string xq1 = "XQ-W1")
         {
             string md5;
             using (var hash = System.Security.Cryptography.MD5.Create())
                 md5 = string.Concat(hash.ComputeHash(File.ReadAllBytes(_file)).Select(b => b.ToString("x2")));
             string Slot(string id, string label, string files) =>
                 "{\"id\":\"" + id + "\",\"label\":\"" + label + "\",\"flag\":\"已上传文件\",\"level\":4,\"children\":[],"
-                + "\"leixing\":[{\"id\":\"" + (id == w1 ? slot1 : "C-" + id) + "\",\"name\":\"正文\",\"sfbt\":\"1\",\"wjlb\":[" + files + "]}]}";
+                + "\"leixing\":[{\"id\":\"" + (id == w1 ? slot1 : "C-" + id) + "\",\"wjxqId\":\"" + (id == w1 ? xq1 : "XQ-" + id) + "\",\"name\":\"正文\",\"sfbt\":\"1\",\"wjlb\":[" + files + "]}]}";
             var file = "{\"name\":\"投标书.pdf\",\"path\":" + JsonSerializer.Serialize(_dir + Path.DirectorySeparatorChar) + ",\"size\":15}";
             File.WriteAllText(_data + "bidding.json", "[{\"id\":\"" + roundID + "\",\"label\":\"项目一\",\"level\":1,\"flag\":\"已上传文件\",\"bzwd\":\"标段:20,包件:2000\",\"children\":["
                 + "{\"id\":\"B1\",\"label\":\"标段一\",\"level\":2,\"flag\":\"已上传文件\",\"children\":[{\"id\":\"K1\",\"label\":\"包一\",\"level\":3,\"flag\":\"已上传文件\",\"children\":["
                 + Slot(w1, "投标书", file) + "," + Slot("W2,T2", "技术文件", "") + "]}]}]}]");
             string Save(string id, string label, string files) =>
-                "{\"id\":\"" + id + "\",\"name\":\"项目一 - 标段一 - 包一 - " + label + "\",\"contents\":[{\"id\":\"" + (id == w1 ? slot1 : "C-" + id) + "\",\"name\":\"正文\",\"files\":[" + files + "]}]}";
+                "{\"id\":\"" + id + "\",\"name\":\"项目一 - 标段一 - 包一 - " + label + "\",\"contents\":[{\"id\":\"" + (id == w1 ? slot1 : "C-" + id) + "\",\"xqid\":\"" + (id == w1 ? xq1 : "XQ-" + id) + "\",\"name\":\"正文\",\"files\":[" + files + "]}]}";
             var files = (string)typeof(frmMain).GetMethod("GetSavePathFiles", F).Invoke(_main, new object[] { true });
             File.Copy(_file, files + md5, true); // the cached copy, named by its MD5
-            File.WriteAllText(files + "files.json", "[" + Save(w1, "投标书", "{\"filename\":" + JsonSerializer.Serialize(_file) + ",\"md5\":\"" + md5 + "\"}")
+            File.WriteAllText(files + "files.json", "[" + Save(w1, "投标书", "{\"filename\":" + JsonSerializer.Serialize(_file) + ",\"md5\":\"" + md5 + "\",\"ext\":\".pdf\"}")
                 + "," + Save("W2,T2", "技术文件", "") + "]");
             typeof(frmMain).GetMethod("LoadLocalData", F).Invoke(_main, null);
         }
@@ -205,7 +205,7 @@ namespace CloudBiddingFileTool.Tests
         [Fact]
         public void Upload_Finished_LeavesUploadingList()
         {
-            WriteBidTree("P001,L0012", "WJ0001,1", "NR000101");
+            WriteBidTree("P001,L0012", "WJ0001,1", "NR000101", "XQ000101");
             AssertSuccess(Page("fileupload_request", "{\"bidder\":{\"id\":\"BD1\"},\"ids\":[\"WJ0001,1\"]}"));
             Assert.Contains("WJ0001,1", File.ReadAllText(_data + "Uploadings.json"));
 
