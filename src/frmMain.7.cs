@@ -827,7 +827,7 @@ namespace CloudBiddingFileTool
                     if (_uploadSaveFileDic.TryGetValue(requestID, out var saveFile))
                     {
                         _uploadSaveFileDic.Remove(requestID);
-                        var uploadingFile = _uploadingFiles.FirstOrDefault(a => a.FileID == saveFile.Name);
+                        var uploadingFile = _uploadingFiles.FirstOrDefault(a => a.FileID == saveFile.ID);
                         if (uploadingFile is not null)
                         {
                             // A successful upload drops its pending record. A failed one stays in

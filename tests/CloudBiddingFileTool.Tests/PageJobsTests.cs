@@ -26,6 +26,7 @@ namespace CloudBiddingFileTool.Tests
         readonly string _file;
         readonly string _data;
         readonly frmMain _main;
+        readonly string _key = Environment.GetEnvironmentVariable("CBFT_UKEY_FILE");
 
         /// <summary>
         /// One round with one section and package and two file slots under the sample seed's
@@ -51,6 +52,10 @@ namespace CloudBiddingFileTool.Tests
         public void Dispose()
         {
             _main.Dispose();
+            // The key is pulled, so that the key info checked here does not stay for the next window.
+            File.Delete(Path.Combine(_dir, "key.json"));
+            gPublic.gUKey.Refresh();
+            Environment.SetEnvironmentVariable("CBFT_UKEY_FILE", _key);
             try { Directory.Delete(_dir, true); } catch { }
             try { Directory.Delete(Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(_data))), true); } catch { }
         }
@@ -80,10 +85,13 @@ namespace CloudBiddingFileTool.Tests
         JsonElement Page(string type, string data)
         {
             int before = Replies(type).Length;
-            typeof(frmMain).GetMethod("WebJsonReceived", F).Invoke(_main, new object[] { JsonDocument.Parse("{\"msg_type\":\"" + type + "\",\"msg_data\":" + data + "}").RootElement });
+            Send(type, data);
             WaitFor(() => Replies(type).Length > before);
             return Replies(type)[before];
         }
+
+        void Send(string type, string data) =>
+            typeof(frmMain).GetMethod("WebJsonReceived", F).Invoke(_main, new object[] { JsonDocument.Parse("{\"msg_type\":\"" + type + "\",\"msg_data\":" + data + "}").RootElement });
 
         JsonElement[] Replies(string type) =>
             ((Control)typeof(frmMain).GetField("webView", F).GetValue(_main)).Controls["log"].Text.Split('\n')
@@ -219,6 +227,31 @@ namespace CloudBiddingFileTool.Tests
             WaitFor(Finished, 60);
             Assert.True(rows.GetArrayLength() == 0, rows.ToString());
             Assert.DoesNotContain("WJ0001,1", File.ReadAllText(_data + "Uploadings.json"));
+        }
+
+        /// <summary>
+        /// J22 stop and retry of a failed upload (the server knows no part W1): the failed row
+        /// carries the file ID; retry sends the upload through the handler again; stop drops it
+        /// from Uploadings.json.
+        /// </summary>
+        [Fact]
+        public void Upload_Failed_IsRetriedOrDropped()
+        {
+            WriteBidTree("P001,L0012");
+            AssertSuccess(Page("fileupload_request", "{\"bidder\":{\"id\":\"BD1\"},\"ids\":[\"W1,T1\"]}"));
+            JsonElement failed = default;
+            WaitFor(() => (failed = Page("fileuploadprogress_request", "null").GetProperty("msg_data").EnumerateArray()
+                .FirstOrDefault(r => r.GetProperty("fileid").GetString() == "W1,T1")).ValueKind != JsonValueKind.Undefined);
+            Assert.NotEqual("", failed.GetProperty("err").GetString());
+
+            Send("fileuploadretry_request", failed.ToString());
+            WaitFor(() => Replies("fileupload_request").Length == 2);
+            AssertSuccess(Replies("fileupload_request")[1]);
+
+            WaitFor(() => (failed = Page("fileuploadprogress_request", "null").GetProperty("msg_data").EnumerateArray()
+                .FirstOrDefault(r => r.GetProperty("fileid").GetString() == "W1,T1")).ValueKind != JsonValueKind.Undefined);
+            Send("fileuploadstop_request", failed.ToString());
+            Assert.DoesNotContain("W1,T1", File.ReadAllText(_data + "Uploadings.json"));
         }
     }
 }

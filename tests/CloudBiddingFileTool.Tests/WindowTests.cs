@@ -23,6 +23,7 @@ namespace CloudBiddingFileTool.Tests
     {
         const BindingFlags F = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
         readonly string _dir = Path.Combine(Path.GetTempPath(), "cbft-win-" + Guid.NewGuid().ToString("N"));
+        readonly string _key = Environment.GetEnvironmentVariable("CBFT_UKEY_FILE");
         readonly frmMain _main;
         readonly System.Windows.Forms.Timer _answer = new System.Windows.Forms.Timer { Interval = 100 };
 
@@ -42,6 +43,7 @@ namespace CloudBiddingFileTool.Tests
         {
             _answer.Dispose();
             _main.Dispose();
+            Environment.SetEnvironmentVariable("CBFT_UKEY_FILE", _key);
             try { Directory.Delete(_dir, true); } catch { }
         }
 
@@ -113,6 +115,7 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal("A2", gPublic.gAgent.ID);
             Assert.Contains("reload", Log(_main));
             gPublic.gFormLogin.Dispose();
+            gPublic.gFormLogin = null;
         }
 
         /// <summary>J19: fileselect_request opens the file picker and replies with the chosen file's name, folder and size.</summary>
