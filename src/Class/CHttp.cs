@@ -73,8 +73,8 @@ namespace CloudBiddingFileTool.Class
             _rsa = new CRSA();
             // The RSA public key is only used to encrypt the per-request uuid in MakeHttpClient.
             _rsa.SetPublicKey(publicKey, string.Empty);
-            // This starts from the local clock. Until something rebases _serverDateTime and
-            // restarts the stopwatch, GetServerDateTime only tracks local time.
+            // This starts from the local clock until the first answer of the server rebases it
+            // (SetServerDateTime).
             _serverDateTime =  DateTime.Now;
             _serverDateTimeWatch = Stopwatch.StartNew();
             _log.WriteLog(ELogType.ComputerID, _httpRequestFlag.ToString());
@@ -415,6 +415,7 @@ namespace CloudBiddingFileTool.Class
                 // type.
                 HttpContent hc = data == null ? new StringContent(string.Empty) : data is MultipartFormDataContent ? (HttpContent)data : new StringContent(JsonSerializer.Serialize(data, data.GetType(), CMessage.JSO), Encoding.UTF8, "application/json");
                 HttpResponseMessage response = await client.PostAsync(requestUri, hc);
+                SetServerDateTime(response);
                 // Non-success status codes throw before the body is read or decrypted.
                 response.EnsureSuccessStatusCode();
                 string jmstring = await response.Content.ReadAsStringAsync();
@@ -430,9 +431,24 @@ namespace CloudBiddingFileTool.Class
             using (var client = MakeHttpClient(null, out string uuid, false))
             {
                 HttpResponseMessage response = await client.GetAsync(requestUri);
+                SetServerDateTime(response);
                 response.EnsureSuccessStatusCode();
                 string jmstring = await response.Content.ReadAsStringAsync();
                 return DecodeHttpResultJson(request, jmstring, uuid);
+            }
+        }
+        /// <summary>
+        /// 以应答头的时间校准服务器时钟（UTC 加 8 小时为服务器所在地时间）
+        /// </summary>
+        private void SetServerDateTime(HttpResponseMessage response)
+        {
+            if (response.Headers.Date is not null)
+            {
+                lock (_serverDateTimeWatch)
+                {
+                    _serverDateTime = response.Headers.Date.Value.DateTime.AddHours(8);
+                    _serverDateTimeWatch.Restart();
+                }
             }
         }
 

@@ -89,7 +89,10 @@ namespace CloudBiddingServer
 
         public const string TimeFormat = "yyyy-MM-dd HH:mm:ss";
 
-        public static string Now => DateTime.Now.ToString(TimeFormat, CultureInfo.InvariantCulture);
+        /// <summary>平台的时钟是北京时间（UTC+8），截止时间和记录时间都按它计</summary>
+        public static DateTime PlatformNow => DateTime.UtcNow.AddHours(8);
+
+        public static string Now => PlatformNow.ToString(TimeFormat, CultureInfo.InvariantCulture);
 
         public static DateTime? ParseTime(string text) =>
             DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var t) ? t : (DateTime?)null;
@@ -98,7 +101,7 @@ namespace CloudBiddingServer
         public static bool IsClosed(JObject round)
         {
             var end = ParseTime((string)round?["zbEndDate"]);
-            return end != null && DateTime.Now > end.Value;
+            return end != null && PlatformNow > end.Value;
         }
 
         #endregion

@@ -95,6 +95,16 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal(expected, agents.Select(a => a.ID));
         }
 
+        // J10: an answer of the server rebases the server clock (title bar, deadlines) on its Date
+        // header, which is UTC: the platform's clock is eight hours ahead of it.
+        [Fact]
+        public void ServerClock_FollowsTheServersAnswer()
+        {
+            Ok<List<CAgent>>(Run(EMessageType.AgentListRequest, null));
+            var offset = gPublic.gTask.Http.GetServerDateTime() - DateTime.UtcNow.AddHours(8);
+            Assert.True(Math.Abs(offset.TotalSeconds) < 5, "server clock off by " + offset);
+        }
+
         // J4: the version check answers the web version, and the web zip of that version downloads
         // whole (its MD5 is the one the check gave); a version the server lacks fails and leaves no file.
         [Fact]

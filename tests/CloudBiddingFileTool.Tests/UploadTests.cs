@@ -68,7 +68,7 @@ namespace CloudBiddingFileTool.Tests
                 FilesGMPath = _dir + "Files" + Path.DirectorySeparatorChar + "GM" + Path.DirectorySeparatorChar,
                 MYMM = _key,
                 BidderID = UploadSeed.BidderID,
-                JBTime = DateTime.Now.AddHours(2),
+                JBTime = gPublic.gTask.Http.GetServerDateTime().AddHours(2),
             };
         }
 
