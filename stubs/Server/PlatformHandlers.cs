@@ -521,10 +521,10 @@ namespace CloudBiddingServer
             if (fphm.Length == 0 || kprq.Length == 0 || je.Length == 0) return Reply.Fail(500, "请提供所有必填项");
             var inv = _s.SeedList("invoices").FirstOrDefault(i => (string)i["invoiceNo"] == fphm && (fpdm.Length == 0 || (string)i["invoiceCode"] == fpdm));
             string result;
-            if (inv == null) result = "未查询到该发票";
+            if (inv == null) result = "增值税发票不存在";
             else if (!SameDate((string)inv["invoiceDate"], kprq) || !(SameAmount((string)inv["invoiceAmount"], je) || SameAmount((string)inv["totalAmount"], je))
                 || !((string)inv["checkCode"] ?? "").EndsWith(jym))
-                result = "请求素材不匹配";
+                result = "发票校验码不正确、关键要素不匹配、非通行发票";
             else result = null;
             lock (_s.Lock)
             {

@@ -139,7 +139,7 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal(Commons.MakeFaPCShMD5(passed), passed.ChouXID);
             Assert.Equal("fapinfo", failed.Type);
             Assert.Null(failed.FapInfo.FapInfo);
-            Assert.False(string.IsNullOrEmpty(failed.Title));
+            Assert.Equal("发票校验码不正确、关键要素不匹配、非通行发票", failed.Title); // the service's own message
         }
 
         [Fact]
