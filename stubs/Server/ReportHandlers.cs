@@ -193,7 +193,7 @@ namespace CloudBiddingServer
             if (deny != null) return deny;
             var ids = new HashSet<string>((ctx.Obj["xmIDs"] as JArray ?? new JArray()).Select(t => (string)t));
             var rows = Records(ctx.CompanyId)
-                .Where(r => (string)r.Sub["status"] == "uploaded" && ids.Contains((string)r.Project?["id"]) && Store.IsClosed(r.Round))
+                .Where(r => (string)r.Sub["status"] == "uploaded" && ids.Contains((string)r.Part?["id"]) && Store.IsClosed(r.Round))
                 .GroupBy(r => (string)r.Part["ssfbaoid"])
                 .Select(g => new JObject
                 {

@@ -68,7 +68,7 @@ namespace CloudBiddingFileTool.Tests
                 FilesGMPath = _dir + "Files" + Path.DirectorySeparatorChar + "GM" + Path.DirectorySeparatorChar,
                 MYMM = _key,
                 BidderID = UploadSeed.BidderID,
-                JBTime = gPublic.gTask.Http.GetServerDateTime().AddHours(2),
+                JBTime = DateTime.Now.AddDays(1),
             };
         }
 
@@ -162,6 +162,7 @@ namespace CloudBiddingFileTool.Tests
 
             Assert.Equal(1, cancelled);
             Assert.Equal(0, result.Item1);
+            Assert.Contains("取消", (string)result.Item2); // cancelled, not failed
         }
 
         [Fact]
