@@ -98,6 +98,7 @@ namespace CloudBiddingFileTool
             InitializeComponent();
             gPublic.InitializeWebViewAsync(this.webView, this.WebJsonReceived, wv => { if (this.IsHandleCreated) wv.CoreWebView2.Navigate(gPublic.gUriLocalConfig.MainURI); });
             this.frmLoading = new FrmLoading(this);
+            Config.frmMainInstance = this;
         }
         #endregion
 

@@ -196,7 +196,11 @@ namespace CloudBiddingServer
         /// <summary>文件下载类请求（错误以 text/html 的 JSON 返回）</summary>
         public bool IsDownload => Request.HttpMethod == "GET" && !Path.EndsWith("/getIpInfo", StringComparison.OrdinalIgnoreCase);
         public string BaseUri => "http://" + (Request.Headers["Host"] ?? Request.Url.Authority);
-        public string RemoteIp => Request.RemoteEndPoint?.Address.ToString() ?? string.Empty;
+        public string RemoteIp
+        {
+            // Mono throws here once the client has closed the connection.
+            get { try { return Request.RemoteEndPoint?.Address.ToString() ?? string.Empty; } catch (NullReferenceException) { return string.Empty; } }
+        }
 
         private JToken _json;
         private bool _jsonRead;
