@@ -360,7 +360,7 @@ namespace CloudBiddingFileTool.Class
                         // State.
                         ids.AddRange(
                             value.Where(x => x.File.State == 0)
-                            .Select(x => x.File.ID)
+                            .Select(x => x.File.NodeWJ2LXID)
                             .ToList()
                         );
                     }
