@@ -112,7 +112,12 @@ namespace CloudBiddingFileTool.Class
                     // An empty or null stored result means the earlier check failed, so the
                     // invoice is checked again instead of skipped.
                     if (faPxx.FapInfo.FapInfo != null && faPxx.FapInfo.FapInfo.ToString() != "")
+                    {
+                        // 已保存的通过结果：批量查验会把这两列写回登记表，不能留空
+                        faPxx.FapState = "1";
+                        faPxx.FapExtendParamJson = JsonSerializer.Serialize(new FaPZhT { Type = faPxx.Type, Title = faPxx.Title, FapInfo = faPxx.FapInfo.FapInfo }, CMessage.JSO);
                         continue;
+                    }
                 }
                 if (frmLoading != null)
                 {

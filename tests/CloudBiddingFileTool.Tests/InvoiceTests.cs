@@ -160,6 +160,15 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal(new[] { "1", "0" }, rows.Select(r => r.FapState));
             Assert.Contains("\"FapInfo\":null", rows[1].FapExtendParamJson);
             Assert.Contains(known.Number, (string)DbHelper.DB.Queryable<FapInfos>().Where(f => f.ID == rows[0].ID).First().FapInfo);
+
+            // After a restart (empty answer cache) the page sends the listed rows back with their type and
+            // check ID, as imported rows carry them: a saved pass stays a pass.
+            var cache = (System.Collections.IDictionary)typeof(Commons).GetField("__s_fp_check_result_dic", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            lock (cache) cache.Clear();
+            var listed = Register();
+            foreach (var r in listed) { r.Type = "fapinfo"; r.ChouXID = Commons.MakeFaPCShMD5(r); r.FapState = r.FapExtendParamJson = null; } // the list reply has no state
+            Run(gPublic.gTask.Http, EMessageType.JGH_FP_CheckList, Tuple.Create(listed, (FrmLoading)null));
+            Assert.Equal(new[] { "1", "0" }, Register().OrderBy(r => r.XuH).Select(r => r.FapState));
         }
 
         [Fact]
