@@ -88,18 +88,7 @@ namespace CloudBiddingFileTool.Class
                 }
 
                 result = await httpResponse.Result.Content.ReadAsStringAsync();
-                if (httpResponse.Result.Headers.Date is not null)
-                {
-                    lock (_serverDateTimeWatch)
-                    {
-                        // The Date header is UTC; adding 8 hours turns it into the server's local
-                        // clock, e.g. 02:00 UTC becomes 10:00. The stopwatch restarted in the same
-                        // lock lets readers add elapsed time to this value without seeing a
-                        // mismatched pair.
-                        _serverDateTime = httpResponse.Result.Headers.Date.Value.DateTime.AddHours(8);
-                        _serverDateTimeWatch.Restart();
-                    }
-                }
+                SetServerDateTime(httpResponse.Result);
 
                 // An empty body is retried like a fault, except on the last attempt, where the
                 // empty result goes on to decoding.

@@ -446,6 +446,10 @@ namespace CloudBiddingFileTool.Class
             {
                 lock (_serverDateTimeWatch)
                 {
+                    // The Date header is UTC; adding 8 hours turns it into the server's local
+                    // clock, e.g. 02:00 UTC becomes 10:00. The stopwatch restarted in the same
+                    // lock lets readers add elapsed time to this value without seeing a
+                    // mismatched pair.
                     _serverDateTime = response.Headers.Date.Value.DateTime.AddHours(8);
                     _serverDateTimeWatch.Restart();
                 }
