@@ -364,12 +364,12 @@ partial class frmMain : Form
                                         // A required content (ShiFBT "1") with no files is
                                         // reported once. Otherwise each listed file is checked on
                                         // disk, and each missing one is reported.
-                                        if (fc.ShiFBT == @"1" && fc.FileNames.Count < 1)
+                                        if (fc.ShiFBT == @"1" && (fc.FileNames?.Count ?? 0) < 1)
                                         {
                                             feeSB.AppendLine(jmtj.con + cid.Name + @" - " + fc.Name + @": 文件不存在");
                                             continue;
                                         }
-                                        foreach (var f in fc.FileNames)
+                                        foreach (var f in fc.FileNames ?? new List<CFileName>())
                                         {
                                             if (!File.Exists(Path.Combine(f.Path, f.Name)))
                                             {

@@ -176,6 +176,20 @@ namespace CloudBiddingFileTool.Tests
             Assert.DoesNotContain("投标书 - 正文", info);
         }
 
+        /// <summary>J21 branch: a slot the parts sync made has no file list until a file is saved into it; required, it is named, optional, it passes.</summary>
+        [Fact]
+        public void Validation_SlotWithoutFileList()
+        {
+            string tree = File.ReadAllText(_data + "bidding.json");
+            File.WriteAllText(_data + "bidding.json", tree.Replace("\"sfbt\":\"1\",\"wjlb\":[]", "\"sfbt\":\"0\",\"wjlb\":null"));
+            typeof(frmMain).GetMethod("LoadLocalData", F).Invoke(_main, null);
+            AssertSuccess(Page("jiamvalidate_request", "[\"K1\"]"));
+
+            File.WriteAllText(_data + "bidding.json", tree.Replace("\"wjlb\":[]", "\"wjlb\":null"));
+            typeof(frmMain).GetMethod("LoadLocalData", F).Invoke(_main, null);
+            Assert.Contains("技术文件 - 正文: 文件不存在", Error(Page("jiamvalidate_request", "[\"K1\"]")));
+        }
+
         /// <summary>J17 branch: while an upload has a progress row, deleting is refused and the tree stays.</summary>
         [Fact]
         public void FileDelete_IsRefusedWhileAnUploadRuns()
