@@ -78,19 +78,19 @@ namespace CloudBiddingFileTool.Class
                 }
                 else
                 {
-                    // 同様にファイルの種類を ',' で区切った文字列を作る
+                    // 同様にファイルの種類を ';' で区切った文字列を作る
                     string[] exts = value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                     // Extensions are expected without dots; empty items are dropped, so
-                    // "pdf,,docx" gives ".pdf" and ".docx".
+                    // "pdf,,docx" gives "*.pdf" and "*.docx".
                     for (int i = 0; i < exts.Length; i++)
                     {
-                        exts[i] = "." + exts[i];
+                        exts[i] = "*." + exts[i];
                     }
 
-                    // Filter ends as "ファイルの種類 (.pdf,.docx) | .pdf,.docx"; the part after the bar
-                    // is used as the match pattern, so entries with no wildcard may match nothing.
-                    string temp = string.Join(",", exts);
-                    _filter = $"ファイルの種類 ({temp}) | {temp}";
+                    // Filter ends as "ファイルの種類 (*.pdf;*.docx)|*.pdf;*.docx"; the part after the bar
+                    // is the match pattern, whose patterns a file dialog separates with ';'.
+                    string temp = string.Join(";", exts);
+                    _filter = $"ファイルの種類 ({temp})|{temp}";
                 }
             }
         }

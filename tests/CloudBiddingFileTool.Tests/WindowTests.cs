@@ -134,6 +134,28 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal(5, chosen.GetProperty("size").GetInt64());
         }
 
+        /// <summary>J19 branch: a filter of several extensions lists the files of each kind in the picker, and no others.</summary>
+        [Fact]
+        public void FileSelect_FilterListsEachExtension()
+        {
+            foreach (var name in new[] { "投标函.pdf", "报价单.docx", "说明.txt" })
+                File.WriteAllText(Path.Combine(_dir, name), "x");
+            string[] listed = null;
+            WhenOpen(f => f.AcceptButton != null && f.GetType().FullName.Contains("DialogForm"), f =>
+            {
+                All(f).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = _dir;
+                f.AcceptButton.PerformClick(); // opens the folder, whose list fills in the background
+                for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(50); }
+                listed = All(f).OfType<ListView>().First().Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+                f.CancelButton.PerformClick();
+            });
+
+            Page(_main, "{\"msg_type\":\"fileselect_request\",\"msg_data\":{\"filter\":\"pdf,docx\",\"multiselect\":true}}");
+
+            WaitFor(() => Reply(_main, "fileselect_request") != null);
+            Assert.Equal(new[] { "投标函.pdf", "报价单.docx" }.OrderBy(n => n), listed.OrderBy(n => n));
+        }
+
         /// <summary>J19 branch: a chosen name over 80 characters rejects the selection with an error.</summary>
         [Fact]
         public void FileSelect_NameOver80Characters_IsRefused()
