@@ -114,7 +114,7 @@ namespace CloudBiddingFileTool.Class
         /// <summary>
         /// 文件下载
         /// </summary>
-        /// <param name="path">本地文件路径</param>
+        /// <param name="path">本地保存文件夹，文件按服务器给的文件名保存在其中</param>
         /// <param name="requestUri">远程文件路径</param>
         /// <param name="cancellationTokenSource">任务线程停止</param>
         /// <param name="httpReceiveProgress">下载进度条</param>
@@ -152,7 +152,7 @@ namespace CloudBiddingFileTool.Class
                                 {
                                     resultFile = responseMessage.Content.Headers.ContentLocation.OriginalString;
                                 }
-                                path += Path.GetExtension(resultFile);
+                                path = Path.Combine(path, Path.GetFileName(resultFile));
                                 // FileMode.Create overwrites any existing file at that path.
                                 using (FileStream fs = new FileStream(path, System.IO.FileMode.Create))
                                 {

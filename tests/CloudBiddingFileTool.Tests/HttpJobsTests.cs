@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using CloudBiddingFileTool;
 using CloudBiddingFileTool.Class;
 using CloudBiddingFileTool.Class.HttpEntitys;
+using CloudBiddingFileTool.Forms;
 using My.General;
 using Xunit;
 
@@ -126,6 +129,34 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal(0, Run(EMessageType.AppWebDistZipRequest, Tuple.Create(version.webVersion + 1, string.Empty, app)).Status);
             Assert.Empty(Directory.GetFiles(app));
             Directory.Delete(app);
+        }
+
+        // J4: the update window saves the program the version check offers under the server's file
+        // name in the chosen folder and unpacks it into a subfolder of that name.
+        [Fact]
+        public void AppUpdate_SavesProgramUnderItsNameAndUnpacksIt()
+        {
+            Directory.CreateDirectory(Path.Combine(_server.DataDir, "download"));
+            using (var zip = ZipFile.Open(Path.Combine(_server.DataDir, "download", "CloudBiddingFileTool.zip"), ZipArchiveMode.Create))
+            using (var entry = new StreamWriter(zip.CreateEntry("readme.txt").Open()))
+                entry.Write("new version");
+            string folder = Path.Combine(Path.GetTempPath(), "cbft-update-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            var version = Ok<AppVersion>(Run(EMessageType.AppVersionRequest, null));
+
+            using (var window = new frmUpdate { HttpUri = version.path, SavePath = folder })
+            {
+                window.Show();
+                for (int i = 0; i < 300 && !File.Exists(Path.Combine(folder, "CloudBiddingFileTool", "readme.txt")); i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(100);
+                }
+            }
+
+            Assert.True(File.Exists(Path.Combine(folder, "CloudBiddingFileTool.zip")));
+            Assert.Equal("new version", File.ReadAllText(Path.Combine(folder, "CloudBiddingFileTool", "readme.txt")));
+            Directory.Delete(folder, true);
         }
 
         // J8: the page's pass-through posts its data to the given address of the platform and gets
