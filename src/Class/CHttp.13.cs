@@ -110,9 +110,6 @@ namespace CloudBiddingFileTool.Class
                     item.FaPJE = Commons.String2Json(Convert.ToString(row[columns[9]]));
                     item.XiaoYM = Commons.String2Json(Convert.ToString(row[columns[10]]));
                     item.CompanyName = GongYShName;
-                    // This must run after every field and CompanyName are set, because the value
-                    // is derived from the item.
-                    item.ChouXID = Commons.MakeFaPCShMD5(item);
                     list.Add(item);
                 }
 
@@ -140,6 +137,12 @@ namespace CloudBiddingFileTool.Class
                 {
                     msg = string.Join("\r\n", validateErrors);
                     return new CTaskData { Request = request, Status = 0, Data = msg };
+                }
+                // This must run after every field and CompanyName are set and ValidateData has
+                // formatted the amount and dates, because the value is derived from the item as stored.
+                foreach (var item in list)
+                {
+                    item.ChouXID = Commons.MakeFaPCShMD5(item);
                 }
 
                 // 发票重复

@@ -124,6 +124,22 @@ namespace CloudBiddingFileTool.Tests
             Assert.Single(Register());
         }
 
+        // A re-import is refused when the amount is not written with two decimals ("10000"): the
+        // key compared is made from the amount as stored ("10000.00").
+        [Fact]
+        public void ImportRefusesReimportOfAmountWithoutDecimals()
+        {
+            var known = InvoiceSeed.Known(_server)[0];
+            string file = Workbook(Columns, Row("1", known.With(decimal.Parse(known.Amount).ToString("0.##"))));
+            Assert.Equal(1, Import(file).Status);
+
+            var result = Import(file);
+
+            Assert.Equal(0, result.Status);
+            Assert.Contains("1（已导入）", (string)result.Data);
+            Assert.Single(Register());
+        }
+
         [Fact]
         public void VerifyPassingAndFailingInvoice()
         {
