@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -31,15 +30,7 @@ namespace CloudBiddingFileTool.Tests
             SmtpPort = FreePort();
             Host = CloudBiddingServer.ServerHost.Start(DataDir, FreePort(), SmtpPort);
 
-            var list = new List<string>
-            {
-                Properties.Resources.FileKey,
-                Properties.Resources.HttpRequestRSAPublicKey,
-                Properties.Resources.HttpServerUri,
-                Properties.Resources.HttpServerTYCUri,
-                Properties.Resources.MailConfig,
-                Properties.Resources.HttpServerJGHFPUri
-            };
+            var list = StartTests.ResourceStrings();
             Assert.True(gPublic.MakeResources(list));
             gPublic.gFileKey = list[0];
             gPublic.gHttpRequestRSAPublicKey = list[1];

@@ -13,7 +13,8 @@ namespace CloudBiddingFileTool.Tests
     /// </summary>
     public class StartTests
     {
-        static List<string> ResourceStrings() => new List<string>
+        /// <summary>The six resource strings in the order Program.Main hands them to gPublic.MakeResources.</summary>
+        internal static List<string> ResourceStrings() => new List<string>
         {
             Properties.Resources.FileKey,
             Properties.Resources.HttpRequestRSAPublicKey,
