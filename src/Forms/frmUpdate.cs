@@ -139,6 +139,10 @@ namespace CloudBiddingFileTool.Forms
                     {
                         string filePath = _downloadTask.Result;
                         string dirTempPath = Path.Combine(Path.GetDirectoryName(filePath), Path.GetFileNameWithoutExtension(filePath));
+                        if (Directory.Exists(dirTempPath))
+                        {
+                            Directory.Delete(dirTempPath, true);
+                        }
                         if (!Directory.Exists(dirTempPath))
                         {
                             Directory.CreateDirectory(dirTempPath);

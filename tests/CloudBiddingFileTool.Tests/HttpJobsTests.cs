@@ -132,30 +132,36 @@ namespace CloudBiddingFileTool.Tests
         }
 
         // J4: the update window saves the program the version check offers under the server's file
-        // name in the chosen folder and unpacks it into a subfolder of that name.
+        // name in the chosen folder and unpacks it into a subfolder of that name; a later update
+        // replaces what the earlier one left there.
         [Fact]
         public void AppUpdate_SavesProgramUnderItsNameAndUnpacksIt()
         {
-            Directory.CreateDirectory(Path.Combine(_server.DataDir, "download"));
-            using (var zip = ZipFile.Open(Path.Combine(_server.DataDir, "download", "CloudBiddingFileTool.zip"), ZipArchiveMode.Create))
-            using (var entry = new StreamWriter(zip.CreateEntry("readme.txt").Open()))
-                entry.Write("new version");
+            string zipPath = Path.Combine(_server.DataDir, "download", "CloudBiddingFileTool.zip");
+            Directory.CreateDirectory(Path.GetDirectoryName(zipPath));
             string folder = Path.Combine(Path.GetTempPath(), "cbft-update-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             var version = Ok<AppVersion>(Run(EMessageType.AppVersionRequest, null));
 
-            using (var window = new frmUpdate { HttpUri = version.path, SavePath = folder })
+            foreach (string content in new[] { "first version", "second version" })
             {
-                window.Show();
-                for (int i = 0; i < 300 && !File.Exists(Path.Combine(folder, "CloudBiddingFileTool", "readme.txt")); i++)
+                File.Delete(zipPath);
+                using (var zip = ZipFile.Open(zipPath, ZipArchiveMode.Create))
+                using (var entry = new StreamWriter(zip.CreateEntry("readme.txt").Open()))
+                    entry.Write(content);
+                using (var window = new frmUpdate { HttpUri = version.path, SavePath = folder })
                 {
-                    Application.DoEvents();
-                    Thread.Sleep(100);
+                    window.Show();
+                    for (int i = 0; i < 300 && window.DialogResult == DialogResult.None; i++)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(100);
+                    }
                 }
-            }
 
-            Assert.True(File.Exists(Path.Combine(folder, "CloudBiddingFileTool.zip")));
-            Assert.Equal("new version", File.ReadAllText(Path.Combine(folder, "CloudBiddingFileTool", "readme.txt")));
+                Assert.True(File.Exists(Path.Combine(folder, "CloudBiddingFileTool.zip")));
+                Assert.Equal(content, File.ReadAllText(Path.Combine(folder, "CloudBiddingFileTool", "readme.txt")));
+            }
             Directory.Delete(folder, true);
         }
 
