@@ -143,10 +143,7 @@ namespace CloudBiddingFileTool.Forms
                         {
                             Directory.Delete(dirTempPath, true);
                         }
-                        if (!Directory.Exists(dirTempPath))
-                        {
-                            Directory.CreateDirectory(dirTempPath);
-                        }
+                        Directory.CreateDirectory(dirTempPath);
                         ZipFile.ExtractToDirectory(filePath, dirTempPath);
                         var filePathTemps = Directory.GetFiles(dirTempPath, "*.exe", SearchOption.AllDirectories);
                         if (filePathTemps.Length == 0)
