@@ -158,7 +158,6 @@ namespace CloudBiddingFileTool.Class {
             throw res.Exception!;
           }
         } else if (res.IsCanceled) {
-          res.Result?.Dispose();
           return "用户已取消操作！";
         } else {
           retry_count = 0;
@@ -233,7 +232,6 @@ namespace CloudBiddingFileTool.Class {
             throw res1.Exception!;
           }
         } else if (res1.IsCanceled) {
-          res1.Result?.Dispose();
           return "用户已取消操作！";
         } else {
           retry_count_25x = 0;
