@@ -47,8 +47,7 @@ namespace CloudBiddingFileTool.Tests
         {
             var done = new TaskCompletionSource<(int, object)>();
             (task ?? gPublic.gTask).Add(false, type, data, null, (id, t, status, d) => done.TrySetResult((status, d)));
-            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), type + " got no completion");
-            return done.Task.Result;
+            return ServerFixture.Await(done.Task, 60, type + " got no completion");
         }
 
         static T Ok<T>((int Status, object Data) r)

@@ -62,7 +62,7 @@ namespace CloudBiddingFileTool.Tests
         static CTaskData Run(CHttp http, EMessageType type, object data)
         {
             var request = new CRequest { MessageType = type, MessageData = data, CancellationTokenSource = new System.Threading.CancellationTokenSource() };
-            return http.RequestAsync(request, null).Result;
+            return ServerFixture.Await(http.RequestAsync(request, null), 60, type + " got no answer");
         }
 
         CTaskData Import(string file) =>

@@ -98,12 +98,7 @@ namespace CloudBiddingFileTool.Tests
                 .Where(l => l.StartsWith("< ")).Select(l => JsonDocument.Parse(l.Substring(2)).RootElement)
                 .Where(e => e.GetProperty("msg_type").GetString() == type).ToArray();
 
-        static void WaitFor(Func<bool> done, int seconds = 30)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!done() && DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(20); }
-            Assert.True(done());
-        }
+        static void WaitFor(Func<bool> done, int seconds = 30) => Assert.True(ServerFixture.Pump(done, seconds));
 
         static void AssertSuccess(JsonElement reply) => Assert.True(reply.GetProperty("msg_result").GetString() == "success", reply.ToString());
 

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
 using CloudBiddingFileTool;
 using CloudBiddingFileTool.Class;
 using Xunit;
@@ -45,6 +47,24 @@ namespace CloudBiddingFileTool.Tests
             if (gPublic.gUriLocalConfig == null) gPublic.gUriLocalConfig = new CUriLocalConfig();
             gPublic.gTask = null;
             gPublic.InitializeUI();
+        }
+
+        /// <summary>
+        /// Runs the UI thread's messages, as the program's message loop does, until done or the time is up:
+        /// the task queue reports progress and completions there.
+        /// </summary>
+        public static bool Pump(Func<bool> done, int seconds)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(20); }
+            return done();
+        }
+
+        /// <summary>The task's result once it is done, pumping the UI thread meanwhile (a plain Result would block the thread its awaits resume on).</summary>
+        public static T Await<T>(System.Threading.Tasks.Task<T> task, int seconds, string what)
+        {
+            Assert.True(Pump(() => task.IsCompleted, seconds), what);
+            return task.Result;
         }
 
         static int FreePort()

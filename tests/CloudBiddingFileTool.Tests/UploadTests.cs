@@ -86,8 +86,7 @@ namespace CloudBiddingFileTool.Tests
 
         static Tuple<int, object> Wait(Task<Tuple<int, object>> done)
         {
-            Assert.True(done.Wait(TimeSpan.FromMinutes(3)), "upload did not complete");
-            return done.Result;
+            return ServerFixture.Await(done, 180, "upload did not complete");
         }
 
         /// <summary>The server replacement's whole copy of a file: files/&lt;encrypted MD5&gt;.</summary>
@@ -122,7 +121,7 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal(file.MD5_GmSSL, CPublic.HashFileMD5String(stored));
             Assert.Equal(2, Directory.GetFiles(Path.Combine(_server.DataDir, "chunks", file.MD5_GmSSL)).Length);
             string plain = _dir + "decrypted";
-            var dec = CGmSSLAsync.DecryptAsync(stored, plain, _key, null).Result;
+            var dec = ServerFixture.Await(CGmSSLAsync.DecryptAsync(stored, plain, _key, null), 60, "decryption did not finish");
             Assert.Equal(string.Empty, dec.Error);
             Assert.Equal(original, File.ReadAllBytes(plain));
         }
@@ -170,14 +169,14 @@ namespace CloudBiddingFileTool.Tests
         {
             byte[] original = RandomBytes(100_003, 5);
             File.WriteAllBytes(_dir + "plain", original);
-            var enc = CGmSSLAsync.EncryptAsync(_dir + "plain", _dir + "enc", _key, null).Result;
+            var enc = ServerFixture.Await(CGmSSLAsync.EncryptAsync(_dir + "plain", _dir + "enc", _key, null), 60, "encryption did not finish");
 
             Assert.Equal(string.Empty, enc.Error);
             Assert.Equal(CPublic.HashFileMD5String(_dir + "plain"), enc.SrcMD5);
             Assert.Equal(CPublic.HashFileMD5String(_dir + "enc"), enc.DstMD5);
             Assert.Equal(100_016L, new FileInfo(_dir + "enc").Length);
             Assert.NotEqual(original.Take(64), File.ReadAllBytes(_dir + "enc").Take(64));
-            var dec = CGmSSLAsync.DecryptAsync(_dir + "enc", _dir + "dec", _key, null).Result;
+            var dec = ServerFixture.Await(CGmSSLAsync.DecryptAsync(_dir + "enc", _dir + "dec", _key, null), 60, "decryption did not finish");
             Assert.Equal(string.Empty, dec.Error);
             Assert.Equal(original, File.ReadAllBytes(_dir + "dec"));
         }

@@ -57,12 +57,7 @@ namespace CloudBiddingFileTool.Tests
             .Select(l => (JsonElement?)JsonDocument.Parse(l.Substring(2)).RootElement)
             .LastOrDefault(e => e.Value.GetProperty("msg_type").GetString() == type);
 
-        static void WaitFor(Func<bool> done, int seconds = 30)
-        {
-            var end = DateTime.Now.AddSeconds(seconds);
-            while (!done() && DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(20); }
-            Assert.True(done());
-        }
+        static void WaitFor(Func<bool> done, int seconds = 30) => Assert.True(ServerFixture.Pump(done, seconds));
 
         /// <summary>
         /// Once a window that <paramref name="find"/> accepts is open, runs <paramref name="act"/> on it (on the UI thread).
