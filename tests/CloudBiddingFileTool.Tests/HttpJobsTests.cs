@@ -151,11 +151,7 @@ namespace CloudBiddingFileTool.Tests
                 using (var window = new frmUpdate { HttpUri = version.path, SavePath = folder })
                 {
                     window.Show();
-                    for (int i = 0; i < 300 && window.DialogResult == DialogResult.None; i++)
-                    {
-                        Application.DoEvents();
-                        Thread.Sleep(100);
-                    }
+                    ServerFixture.Pump(() => window.DialogResult != DialogResult.None, 30);
                 }
 
                 Assert.True(File.Exists(Path.Combine(folder, "CloudBiddingFileTool.zip")));

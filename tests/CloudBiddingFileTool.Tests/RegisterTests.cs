@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
-using System.Threading;
 using System.Windows.Forms;
 using CloudBiddingFileTool;
 using CloudBiddingFileTool.Class;
@@ -84,8 +83,7 @@ namespace CloudBiddingFileTool.Tests
         {
             int before = Replies(form, type).Count;
             form.GetType().GetMethod("WebJsonReceived", F).Invoke(form, new object[] { JsonDocument.Parse("{\"msg_type\":\"" + type + "\",\"msg_data\":" + data + "}").RootElement });
-            var end = DateTime.Now.AddSeconds(10);
-            while (Replies(form, type).Count == before && DateTime.Now < end) { Application.DoEvents(); Thread.Sleep(10); }
+            ServerFixture.Pump(() => Replies(form, type).Count > before, 10);
             return Replies(form, type)[before];
         }
 
