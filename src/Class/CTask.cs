@@ -313,7 +313,7 @@ namespace CloudBiddingFileTool.Class
 					cancelRequestID = 0;
 				}
 				// The list is walked backwards because finished entries are removed during the
-				// walk. The break means at most one finished task is handled per pass.
+				// walk. The walk goes on past a finished task, so a cancel ID reaches every entry.
 				bool flag9 = list.Count > 0;
 				if (flag9)
 				{
@@ -420,7 +420,7 @@ namespace CloudBiddingFileTool.Class
 								shortTaskCount--;
 							}
 							list.RemoveAt(i);
-							break;
+							continue;
 						}
 						// A cancel ID is compared against every entry still running in this pass.
 						// If the ID matches nothing, the request is ignored.

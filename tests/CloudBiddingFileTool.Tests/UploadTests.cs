@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using CloudBiddingFileTool;
@@ -162,6 +163,33 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal(1, cancelled);
             Assert.Equal(0, result.Item1);
             Assert.Contains("取消", (string)result.Item2); // cancelled, not failed
+        }
+
+        /// <summary>
+        /// A stop that the queue takes in the same pass as an older task's completion still reaches
+        /// the running upload: the walk goes on past the finished task.
+        /// </summary>
+        [Fact]
+        public void StopCancelsRunningUploadWhileAnotherTaskFinishes()
+        {
+            var file = CacheFile(RandomBytes(300_000, 6), "stopped.pdf");
+            var done = new TaskCompletionSource<Tuple<int, object>>();
+            object longQueue = typeof(CTask).GetField("_messageRequestsLong", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(gPublic.gTask);
+            // While the test holds the long queue, the queue's loop waits in its start step, so the
+            // older task (an upload without data, finished at once) and the upload start in one pass
+            // and the stop is taken in the next, with the finished task first in the walk.
+            lock (longQueue)
+            {
+                gPublic.gTask.Add(true, EMessageType.FileUploadRequest, null, null, null);
+                System.Threading.Thread.Sleep(500);
+                int id = gPublic.gTask.Add(false, EMessageType.FileUploadRequest, MakeParam(file), null,
+                    (rid, type, status, data) => done.TrySetResult(Tuple.Create(status, data)));
+                gPublic.gTask.CancelTaskAsync(id);
+            }
+            var result = Wait(done.Task);
+
+            Assert.Equal(0, result.Item1);
+            Assert.Contains("取消", (string)result.Item2);
         }
 
         [Fact]
