@@ -85,12 +85,12 @@ namespace CloudBiddingFileTool.Class
                     string backup_name = $@"{app_path}\dist_backup_{DateTime.Now:yyyyMMddHHmmss}.zip";
                     ZipFile.CreateFromDirectory(dist_path, backup_name, CompressionLevel.Fastest, true);
                     keep_backup = backup_name;
+                    old_ver_dist_backup = true;
 
                     // 设置目录为正常属性
                     System.IO.File.SetAttributes(dist_path, System.IO.FileAttributes.Normal);
                     //删除旧目录
                     System.IO.Directory.Delete(dist_path, true);
-                    old_ver_dist_backup = true;
                 }
 
                 // 解压归档到当前目录
