@@ -84,7 +84,7 @@ namespace CloudBiddingFileTool.Class
               && db.DbMaintenance.GetColumnInfosByTableName(tableName, false).Select(x => new
               {
                   字段名 = x.DbColumnName
-              }).Where(x => x.字段名.ToLower().Contains(columnName.ToLower())).Any();
+              }).Where(x => x.字段名.ToLower() == columnName.ToLower()).Any();
         }
 
         /// <summary>

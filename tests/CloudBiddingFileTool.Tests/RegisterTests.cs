@@ -182,6 +182,8 @@ namespace CloudBiddingFileTool.Tests
         {
             DbHelper.DB.CodeFirst.InitTables<Old.HeTFaPXX, FapInfos>();
             AddOld("旧合同");
+            // The check names a column by its whole name: "Name" is only part of CompanyName and HetName.
+            Assert.False(Commons.CheckColumnExists(DbHelper.DB, nameof(HeTFaPXX), "Name"));
 
             Open().Dispose();
             var columns = DbHelper.DB.DbMaintenance.GetColumnInfosByTableName(nameof(HeTFaPXX), false).Select(c => c.DbColumnName).ToList();
