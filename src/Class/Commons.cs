@@ -111,6 +111,9 @@ namespace CloudBiddingFileTool.Class
 
             // 计算开始索引
             int startIndex = (pageIndex - 1) * pageSize;
+            // 页码超过最后一页时返回空页
+            if (startIndex >= sourceList.Count)
+                return new List<T>();
 
             // 获取需要返回的记录数（处理最后一页可能不满一页的情况）
             int recordsToTake = Math.Min(pageSize, sourceList.Count - startIndex);
