@@ -56,7 +56,10 @@ namespace CloudBiddingFileTool.Class
                     length = bytes.Length;
                 Array.Copy(bs, bytes, length);
                 aes.Key = bytes;// 秘钥
-                aes.IV = Encoding.UTF8.GetBytes(iv);// 偏移量
+                bs = Encoding.UTF8.GetBytes(iv);
+                bytes = new byte[16];
+                Array.Copy(bs, bytes, Math.Min(bs.Length, bytes.Length));
+                aes.IV = bytes;// 偏移量，与秘钥一样不足16字节补0、超出取前16字节
                 var aesEncrypt = aes.CreateEncryptor();
                 var val = Encoding.UTF8.GetBytes(text);
                 return Convert.ToBase64String(aesEncrypt.TransformFinalBlock(val, 0, val.Length));
@@ -79,7 +82,10 @@ namespace CloudBiddingFileTool.Class
                     length = bytes.Length;
                 Array.Copy(bs, bytes, length);
                 aes.Key = bytes;// 秘钥
-                aes.IV = Encoding.UTF8.GetBytes(iv);// 偏移量
+                bs = Encoding.UTF8.GetBytes(iv);
+                bytes = new byte[16];
+                Array.Copy(bs, bytes, Math.Min(bs.Length, bytes.Length));
+                aes.IV = bytes;// 偏移量，与秘钥一样不足16字节补0、超出取前16字节
                 var resultArray = aes.CreateDecryptor().TransformFinalBlock(val, 0, val.Length);
                 return Encoding.UTF8.GetString(resultArray);
             }

@@ -52,7 +52,7 @@ namespace CloudBiddingServer
         }
 
         /// <summary>
-        /// Class/CAES.cs 的 DEncry：密钥超过 16 位时前 16 位为密钥、后 16 位为 IV，密钥不足 16 字节补 0
+        /// Class/CAES.cs 的 DEncry：密钥超过 16 位时前 16 位为密钥、后 16 位为 IV，两者都按 16 字节补 0 或截取
         /// </summary>
         public static string AesDecrypt(string text, string key)
         {
@@ -72,7 +72,10 @@ namespace CloudBiddingServer
                 byte[] bs = Encoding.UTF8.GetBytes(key);
                 Array.Copy(bs, keyBytes, Math.Min(bs.Length, 16));
                 aes.Key = keyBytes;
-                aes.IV = Encoding.UTF8.GetBytes(iv);
+                byte[] ivBytes = new byte[16];
+                bs = Encoding.UTF8.GetBytes(iv);
+                Array.Copy(bs, ivBytes, Math.Min(bs.Length, 16));
+                aes.IV = ivBytes;
                 byte[] val = Convert.FromBase64String(text);
                 return Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(val, 0, val.Length));
             }
