@@ -26,9 +26,9 @@ namespace DelegateProxies
             {
                 // The field's row number is reused as a MethodDef token. This relies on fields and
                 // methods being in matching metadata order.
-                method = (MethodInfo)ManifestModule.ResolveMethod(field.MetadataToken + 0x6000000);
+                method = (MethodInfo)ManifestModule.ResolveMethod((field.MetadataToken & 0xFFFFFF) + 0x6000000);
                 // A null target means each bound method must be static.
-                field.SetValue(null, (MulticastDelegate)System.Delegate.CreateDelegate(type, method));
+                field.SetValue(null, (MulticastDelegate)System.Delegate.CreateDelegate(field.FieldType, method));
             }
         }
         internal delegate void ProxyDelegate(object o);
