@@ -239,7 +239,7 @@ namespace CloudBiddingFileTool.Class
             if (msg.data != null && msg.data.Count > 0)
             {
                 StringBuilder sb = new StringBuilder();
-                // The result is an HTML fragment with opening div tags that are never closed, so
+                // The result is an HTML fragment with an opening div tag that is never closed, so
                 // it only works when shown in an HTML host such as WebView2.
                 sb.Append("* 温馨提示3：当前所选的项目已经解密该公司建设项目投标文件制作工具制作的投标（响应）文件。");
                 sb.Append("<div class='blockquote'>项目包件解密情况如下：");
@@ -254,7 +254,6 @@ namespace CloudBiddingFileTool.Class
                     sb.Append("、<strong>分包名称：</strong>");
                     sb.Append(item.fenbaoName);
                     sb.Append("；<br>");
-                    sb.Append("<div class='blockquote'>项目包件解密情况如下：");
                 }
                 megssage1 = sb.ToString();
             }

@@ -322,6 +322,41 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal(0, Run(EMessageType.FileSaveRequest, Tuple.Create(dir + "cache" + Path.DirectorySeparatorChar, new List<CBiddingNode> { Node(new CFileName { Path = dir, Name = "missing.pdf" }) })).Status);
         }
 
+        // J21: the decryption warning lists each decrypted package of the chosen parts under one
+        // heading; the platform here holds a file uploaded to a part of a round now closed.
+        [Fact]
+        public void DecryptionWarning_ListsEachDecryptedPackageOnce()
+        {
+            var closed = Seed("projects").SelectMany(p => p.GetProperty("rounds").EnumerateArray())
+                .Where(r => DateTime.Parse(r.GetProperty("zbEndDate").GetString()) < DateTime.Now).Select(r => r.GetProperty("turnId").GetString());
+            var part = Seed("parts").First(x => closed.Contains(x.GetProperty("sslc").GetString()));
+            string dir = Path.Combine(Path.GetTempPath(), "cbft-decrypted-" + Guid.NewGuid().ToString("N"));
+            CloudBiddingServer.ServerHost.CopySeed(dir);
+            File.WriteAllText(Path.Combine(dir, "state.json"), "{\"submissions\":[{\"gysId\":\"" + _companyID + "\",\"partId\":\"" + part.GetProperty("id").GetString()
+                + "\",\"status\":\"uploaded\",\"files\":[{\"gmMd5\":\"0123456789abcdef0123456789abcdef\",\"status\":\"uploaded\"}]}]}");
+            int FreePort() { var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); l.Start(); int p = ((System.Net.IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }
+            var host = CloudBiddingServer.ServerHost.Start(dir, FreePort(), FreePort());
+            string root = gPublic.gHttpServerUri;
+            gPublic.gHttpServerUri = host.BaseUri;
+            var platform = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
+            gPublic.gHttpServerUri = root;
+            platform.SetCompanyInfo(_companyID, _company);
+            var task = new CTask(platform, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
+            string warning;
+            try
+            {
+                warning = Ok<string>(Run(EMessageType.JiaMTJRequest, new List<string> { part.GetProperty("id").GetString() }, task));
+            }
+            finally
+            {
+                task.Dispose();
+                host.Stop();
+                try { Directory.Delete(dir, true); } catch { }
+            }
+            Assert.Contains(part.GetProperty("ssfbaomc").GetString(), warning);
+            Assert.Single(warning.Split(new[] { "项目包件解密情况如下" }, StringSplitOptions.None).Skip(1));
+        }
+
         // J23: a registered file is withdrawn; withdrawing it again is refused with the server's reason.
         [Fact]
         public void Withdraw_RegisteredFile()
