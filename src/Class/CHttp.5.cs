@@ -256,6 +256,11 @@ namespace CloudBiddingFileTool.Class
                                 resultData = await PostAsync(request, _URIServerConfig.BIAOBPCURI, new ContentBiaobPCParams<string, int>(CompanyName, 1));
                             }
                         }
+                        else
+                        {
+                            //平台已登记该公司，重新投标信用查询
+                            resultData = await PostAsync(request, _URIServerConfig.BIAOBPCURI, new ContentBiaobPCParams<string, int>(CompanyName, 0));
+                        }
                         resultObj = JsonSerializer.Deserialize<BiaobPCMsg>(resultData);
                         if (resultObj.code != 200)
                         {
@@ -266,6 +271,8 @@ namespace CloudBiddingFileTool.Class
                     catch
                     {
                         //天眼查API网络错误
+                        result = new CTaskData { Request = request, Status = 0, Data = resultObj.msg };
+                        return result;
                     }
                 }
                 else if (resultObj.code != 200)

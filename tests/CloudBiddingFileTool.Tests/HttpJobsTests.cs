@@ -233,6 +233,18 @@ namespace CloudBiddingFileTool.Tests
             Login(_companyID, name);
             Assert.NotEmpty(Projects());
             Assert.True(ServerHolds(name));
+
+            // The lookup failing (TianYanCha unreachable) refuses with the platform's answer.
+            string tyc = gPublic.gHttpServerTYCUri;
+            gPublic.gHttpServerTYCUri = "http://127.0.0.1:9/tyc";
+            var offline = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
+            gPublic.gHttpServerTYCUri = tyc;
+            offline.SetCompanyInfo(_companyID, _company);
+            var task = new CTask(offline, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
+            var failed = Run(EMessageType.ProjectsRequest, Tuple.Create(string.Empty, string.Empty), task);
+            task.Dispose();
+            Assert.Equal(0, failed.Status);
+            Assert.Equal("投标信用查询失败，请检查填报的单位名称是否存在。", failed.Data);
         }
 
         // J14: a round's parts page by page; numbering runs on across pages and the total is the
