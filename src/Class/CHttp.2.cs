@@ -70,10 +70,10 @@ namespace CloudBiddingFileTool.Class
         void ValidateRowsColumns(DataTable dt, IList<string> columns, ref string err_msg)
         {
             List<string> columnNames = dt.Columns.OfType<DataColumn>().Select(c => c.ColumnName).ToList();
-            // A required column counts as present when any table column name ends with it, so a
-            // prefixed header such as "1.金额" matches "金额". On the first missing column set the
+            // A required column counts as present only when a table column has exactly its name,
+            // since the rows are read by that name. On the first missing column set the
             // method stops, and the row scan below never runs.
-            var err_columns = columns.Where(a => !columnNames.Any(b => b.EndsWith(a))).ToList();
+            var err_columns = columns.Where(a => !columnNames.Any(b => b == a)).ToList();
             if (err_columns.Count > 0)
             {
                 err_msg = "表格列不是投标供应商费用信息内规定的格式，请更新文件或新增列" + string.Join(" ", err_columns);

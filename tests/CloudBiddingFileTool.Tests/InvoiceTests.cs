@@ -107,6 +107,12 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal(0, result.Status);
             Assert.Contains("FaPHM", (string)result.Data);
             Assert.Empty(Register());
+
+            // A header with a prefix before the name is not the column either.
+            var prefixed = Import(Workbook(Columns.Select(c => c == "FaPHM" ? "1.FaPHM" : c).ToArray(), Row("1", known[0])));
+            Assert.Equal(0, prefixed.Status);
+            Assert.Equal(result.Data, prefixed.Data);
+            Assert.Empty(Register());
         }
 
         [Fact]
