@@ -236,7 +236,6 @@ namespace CloudBiddingFileTool.Class
 
             var columnsToDelete = dtColumns
                 .Where(col => col.StartsWith(prefix))
-                .Where(col => !dtColumns.Contains(col))
                 .ToArray();
 
             foreach (var col in columnsToDelete)
