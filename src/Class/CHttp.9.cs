@@ -204,7 +204,7 @@ namespace CloudBiddingFileTool.Class
                         saveContent.FilesMD5.Add(new CSaveFileMd5 { FileName = file.FileName, MD5 = md5, MD5_GmSSL = string.Empty, Ext = Path.GetExtension(source_file_name) });
                     }
                     //对不同的文件使用同一文件名进行检查
-                    var fileGroup = saveContent.FilesMD5.GroupBy(e => e.FileName).Where(e => e.Count() > 1);
+                    var fileGroup = saveContent.FilesMD5.GroupBy(e => Path.GetFileName(e.FileName)).Where(e => e.Select(f => f.FileName.ToLower()).Distinct().Count() > 1);
                     if (fileGroup.Any())
                     {
                         var logs = new StringBuilder();
