@@ -165,7 +165,12 @@ namespace CloudBiddingFileTool.Forms
                             Process.Start("explorer.exe", "/select,\"" + filePath);
                         }
                     }
-                    catch{ }
+                    catch (Exception ex)
+                    {
+                        this.labInfo.Text = "更新失败";
+                        this.labErr.Text = ex.Message;
+                        return;
+                    }
                     this.DialogResult = DialogResult.OK;
                 }
             }

@@ -132,7 +132,8 @@ namespace CloudBiddingFileTool.Tests
 
         // J4: the update window saves the program the version check offers under the server's file
         // name in the chosen folder and unpacks it into a subfolder of that name; a later update
-        // replaces what the earlier one left there.
+        // replaces what the earlier one left there; a download that can't be unpacked is shown as
+        // a failed update.
         [Fact]
         public void AppUpdate_SavesProgramUnderItsNameAndUnpacksIt()
         {
@@ -151,11 +152,22 @@ namespace CloudBiddingFileTool.Tests
                 using (var window = new frmUpdate { HttpUri = version.path, SavePath = folder })
                 {
                     window.Show();
-                    ServerFixture.Pump(() => window.DialogResult != DialogResult.None, 30);
+                    ServerFixture.Pump(() => window.Controls["labInfo"].Text.StartsWith("更新"), 30);
                 }
 
                 Assert.True(File.Exists(Path.Combine(folder, "CloudBiddingFileTool.zip")));
                 Assert.Equal(content, File.ReadAllText(Path.Combine(folder, "CloudBiddingFileTool", "readme.txt")));
+            }
+
+            // The window shows the unpack's error and stays open, as after a failed download.
+            File.WriteAllText(zipPath, "no archive");
+            using (var window = new frmUpdate { HttpUri = version.path, SavePath = folder })
+            {
+                window.Show();
+                Assert.True(ServerFixture.Pump(() => window.Controls["labInfo"].Text.StartsWith("更新"), 30));
+                Assert.Equal("更新失败", window.Controls["labInfo"].Text);
+                Assert.NotEqual("", window.Controls["labErr"].Text);
+                Assert.NotEqual(DialogResult.OK, window.DialogResult);
             }
             Directory.Delete(folder, true);
         }
