@@ -532,7 +532,7 @@ namespace CloudBiddingFileTool
 							// selection. Level 3 nodes must have a non-null Children list.
 							if (node.Level == 3 && node.Children.Any((CBiddingNode a) => a.Level == 4))
 							{
-								CBiddingNode cBiddingNode = biddingNodes.FirstOrDefault((CBiddingNode a) => a.Level == 2 && a.ID == node.Parent.ID);
+								CBiddingNode cBiddingNode = node.Parent?.Level == 2 ? node.Parent : null;
 								List<CBiddingNode> list = (from a in biddingNodes
 								where a.Level == 3 && a.ID != node.ID
 								select a).ToList();
@@ -550,7 +550,7 @@ namespace CloudBiddingFileTool
 									string text2 = ProtectedStrings.Decoder.Get(4522) + node.Name + ProtectedStrings.Decoder.Get(4552) + node.ID + ProtectedStrings.Decoder.Get(4656);
 									AddTask(false, EMessageType.FileDeleteRequest, text2);
 									gPublic.gLog.WriteLog(ELogType.ModifyNode, text2, ProtectedStrings.Decoder.Get(4610));
-									// With no level-2 match in this list, the selection update and
+									// With no level-2 parent, the selection update and
 									// its log entry are skipped.
 									if (cBiddingNode != null)
 									{

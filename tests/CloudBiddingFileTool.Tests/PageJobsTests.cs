@@ -137,6 +137,23 @@ namespace CloudBiddingFileTool.Tests
             Assert.Single(Replies("filedelete_request"));
         }
 
+        /// <summary>J17 branch: removing a lot that holds file slots leaves its section selecting the lots that remain.</summary>
+        [Fact]
+        public void FileDelete_LotLeavesSectionSelectingTheOthers()
+        {
+            // A second lot K2 after K1: the last five characters close the section's list, the
+            // section, the round's list, the round and the tree.
+            string tree = File.ReadAllText(_data + "bidding.json");
+            File.WriteAllText(_data + "bidding.json", tree.Insert(tree.Length - 5, ",{\"id\":\"K2\",\"label\":\"包二\",\"level\":3,\"flag\":\"已上传文件\",\"children\":[]}"));
+            typeof(frmMain).GetMethod("LoadLocalData", F).Invoke(_main, null);
+            AssertSuccess(Page("filedelete_request", "{\"id\":\"K1\",\"label\":\"包一\",\"level\":3}"));
+
+            var section = JsonDocument.Parse(File.ReadAllText(_data + "bidding.json")).RootElement[0].GetProperty("children")[0];
+            Assert.Equal("K2", section.GetProperty("children")[0].GetProperty("id").GetString());
+            Assert.Equal("K2", section.GetProperty("id_selected").GetString());
+            Assert.Equal("包二", section.GetProperty("label_selected").GetString());
+        }
+
         /// <summary>J20: building marks an uploaded file as matched in bidding.json; its package stays until every file is matched.</summary>
         [Fact]
         public void FileBuild_MarksFileMatched()
