@@ -91,7 +91,7 @@ namespace CloudBiddingFileTool
                     List<string> biao_id_list = new List<string>(), biao_mch_list = new List<string>();
                     foreach (var node2 in node.Children)
                     {
-                        foreach (var node3 in node2.Children)
+                        foreach (var node3 in node2.Children ?? new List<CBiddingNode>())
                         {
                             if (biddingFileInfoDic.TryGetValue(node3.ID1, out var fileInfo))
                             {
