@@ -23,7 +23,7 @@ public partial class frmMain : Form
         var mt = fileDialogTuple.Item1;
         var fileDialog = fileDialogTuple.Item2;
         saveFileDialog.Filter = fileDialog.Filter;
-        saveFileDialog.DefaultExt = fileDialog.Filter;
+        saveFileDialog.DefaultExt = fileDialog.DefaultExt;
         saveFileDialog.Title = fileDialog.Title;
         saveFileDialog.FileName = Path.GetFileName(fileDialog.FileName);
         if (saveFileDialog.ShowDialog() == DialogResult.OK)
