@@ -182,7 +182,9 @@ namespace CloudBiddingFileTool.Class {
         using HttpClient client2 = MakeHttpClient(progress, out wb, true);
         using MultipartFormDataContent content = MakeUploadFormData(uploadFileParam, curre_page_MD5, i, taskPageCount, 5242880, curre_size_chunk, total_size, file_featureMD5);
         // The piece data is added only to the upload form, not to the check form.
-        content.Add(new StreamContent(curre_stream), "file", uploadFileParam.filename);
+        // A single piece is sent from a file stream of its own: disposing the form closes the
+        // stream it holds, and the shared one must stay open for a retry.
+        content.Add(new StreamContent(taskPageCount > 1 ? curre_stream : new FileStream(uploadFileParam.filenameGmSSL, FileMode.Open, FileAccess.Read, FileShare.Read)), "file", uploadFileParam.filename);
         using Task<HttpResponseMessage> res1 = client2.PostAsync(uploadFileParam.requestUri, content, uploadFileParam.cancellationToken);
         taskProgressCountA = 0;
         taskProgressCountB = -1;

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -128,6 +132,52 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal(0, Run(EMessageType.AppWebDistZipRequest, Tuple.Create(version.webVersion + 1, string.Empty, app)).Status);
             Assert.Empty(Directory.GetFiles(app));
             Directory.Delete(app);
+        }
+
+        /// <summary>
+        /// A server on a free loopback port (at Root) that reads each request and writes
+        /// back what <paramref name="answer"/> makes of its path, for replies the server replacement
+        /// doesn't give; it stops when disposed.
+        /// </summary>
+        internal sealed class Answering : IDisposable
+        {
+            readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+            public readonly string Root;
+
+            public Answering(Func<string, byte[]> answer)
+            {
+                _listener.Start();
+                Root = "http://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port;
+                Task.Run(() =>
+                {
+                    while (true)
+                        try
+                        {
+                            using var client = _listener.AcceptTcpClient();
+                            var stream = client.GetStream();
+                            var head = new StringBuilder();
+                            for (int b; !head.ToString().EndsWith("\r\n\r\n"); head.Append((char)b))
+                                if ((b = stream.ReadByte()) < 0) throw new IOException("closed");
+                            if (head.ToString().IndexOf("Expect: 100-continue", StringComparison.OrdinalIgnoreCase) >= 0)
+                                stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
+                            var length = Regex.Match(head.ToString(), @"Content-Length: *(\d+)", RegexOptions.IgnoreCase);
+                            var body = new byte[81920];
+                            for (long n = length.Success ? long.Parse(length.Groups[1].Value) : 0, r; n > 0; n -= r)
+                                if ((r = stream.Read(body, 0, (int)Math.Min(n, body.Length))) == 0) throw new IOException("closed");
+                            byte[] reply = answer(head.ToString().Split(' ')[1]);
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                        catch (ObjectDisposedException) { return; }
+                        catch (SocketException) { return; }
+                        catch (IOException) { }
+                });
+            }
+
+            /// <summary>A 200 reply with these header lines, the body's length and the body.</summary>
+            public static byte[] Reply(byte[] body, params string[] headers) =>
+                Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\n" + string.Concat(headers.Select(h => h + "\r\n")) + $"Content-Length: {body.Length}\r\nConnection: close\r\n\r\n").Concat(body).ToArray();
+
+            public void Dispose() => _listener.Stop();
         }
 
         // J4: the update window saves the program the version check offers under the server's file

@@ -165,6 +165,33 @@ namespace CloudBiddingFileTool.Tests
         }
 
         [Fact]
+        public void OnePieceFileIsSentAgainAfterItsUploadFaulted()
+        {
+            var file = CacheFile(RandomBytes(300_000, 8), "retry.pdf");
+            var sent = new List<int>();
+            // Every request is answered as done, except the first upload of the piece, which gets no HTTP reply.
+            using var server = new HttpJobsTests.Answering(path =>
+            {
+                if (path == "/tender") sent.Add(sent.Count);
+                return path == "/tender" && sent.Count == 1 ? Encoding.ASCII.GetBytes("no reply\r\n\r\n")
+                    : HttpJobsTests.Answering.Reply(Encoding.UTF8.GetBytes("{\"code\":200,\"msg\":\"ok\",\"data\":null}"), "Content-Type: application/json");
+            });
+            string serverRoot = gPublic.gHttpServerUri;
+            gPublic.gHttpServerUri = server.Root;
+            var http = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
+            gPublic.gHttpServerUri = serverRoot;
+            http.SetCompanyInfo(UploadSeed.CompanyID, UploadSeed.CompanyName);
+            var task = new CTask(http, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
+            var done = new TaskCompletionSource<Tuple<int, object>>();
+            task.Add(true, EMessageType.FileUploadRequest, MakeParam(file), null, (rid, type, status, data) => done.TrySetResult(Tuple.Create(status, data)));
+            var result = Wait(done.Task);
+            task.Dispose();
+
+            Assert.True(result.Item1 == 1, result.Item2 as string);
+            Assert.Equal(2, sent.Count); // sent again after the fault
+        }
+
+        [Fact]
         public void Sm4RoundTripWithFileKey()
         {
             byte[] original = RandomBytes(100_003, 5);
