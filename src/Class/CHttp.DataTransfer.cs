@@ -443,7 +443,7 @@ namespace CloudBiddingFileTool.Class
             #endregion
 
             #region 合同附件
-            // A failed attachment save returns failure without setting the status to -1, unlike
+            // A failed attachment save returns failure and sets the status to -1, as do
             // the earlier failures.
             if (task_param.HeTFaPxxs != null)
             {
@@ -452,6 +452,7 @@ namespace CloudBiddingFileTool.Class
                 if (heTFaPMsg.code != 200)
                 {
                     _log.WriteLog(ELogType.Error, $"合同附件保存失败，{heTFaPMsg.msg}", null);
+                    await RequestXianChShAsync(request, -1);
                     return new CTaskData()
                     {
                         Request = request,

@@ -164,6 +164,29 @@ namespace CloudBiddingFileTool.Tests
             Assert.Contains("取消", (string)result.Item2); // cancelled, not failed
         }
 
+        /// <summary>The company's count of running uploads on the server (getWordExportNew xcnum ±1).</summary>
+        int UploadsRunning()
+        {
+            string file = Path.Combine(_server.DataDir, "state.json");
+            if (!File.Exists(file)) return 0;
+            var state = System.Text.Json.JsonDocument.Parse(File.ReadAllText(file)).RootElement;
+            return state.TryGetProperty("uploadCounter", out var map) && map.TryGetProperty(UploadSeed.CompanyID, out var n) ? n.GetInt32() : 0;
+        }
+
+        [Fact]
+        public void RefusedContractInfoFailsTheUploadAndEndsItsRunningCount()
+        {
+            var param = MakeParam(CacheFile(RandomBytes(1000, 7), "contract.pdf"));
+            param.HeTFaPxxs = new HeTFaPInformation(); // no contract: the server refuses the list
+            int before = UploadsRunning();
+
+            var result = Wait(Queue(param).done);
+
+            Assert.Equal(0, result.Item1);
+            Assert.Contains("没有合同信息", (string)result.Item2);
+            Assert.Equal(before, UploadsRunning());
+        }
+
         [Fact]
         public void OnePieceFileIsSentAgainAfterItsUploadFaulted()
         {
