@@ -454,9 +454,9 @@ namespace CloudBiddingFileTool.Class
             #endregion
 
             using var stream = await response.Content.ReadAsStreamAsync();
-            // OpenOrCreate does not truncate, so a longer file already at this name keeps its
+            // Create truncates, so a longer file already at this name keeps none of its
             // trailing bytes beyond the new content.
-            using var fileIO = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
+            using var fileIO = new FileStream(filename, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
             await stream.CopyToAsync(fileIO, 81_920, cancellationToken);
 
 

@@ -213,6 +213,21 @@ namespace CloudBiddingFileTool.Tests
             Assert.Equal("PK", Encoding.ASCII.GetString(File.ReadAllBytes(target), 0, 2));
         }
 
+        /// <summary>J26: an export saved over a longer earlier file leaves none of that file's bytes behind.</summary>
+        [Fact]
+        public void ShangChQKExport_OverALongerFile_LeavesOnlyTheNewFile()
+        {
+            var target = Path.Combine(_dir, "报名及开标记录情况表.xlsx");
+            File.WriteAllBytes(target, Enumerable.Repeat((byte)'X', 300_000).ToArray());
+            var done = new System.Threading.Tasks.TaskCompletionSource<int>();
+            // The queued export as the save dialog's OK queues it (frmMain.4.cs).
+            gPublic.gTask.Add(false, EMessageType.ShangChQK_DaoCh_Request, new Tuple<string, string>("上传情况", target), null, (id, t, status, d) => done.TrySetResult(status));
+
+            Assert.Equal(1, ServerFixture.Await(done.Task, 60, "export got no completion"));
+            var bytes = File.ReadAllBytes(target);
+            Assert.Equal("PK\u0005\u0006", Encoding.ASCII.GetString(bytes, bytes.Length - 22, 4)); // the zip's end record ends the file
+        }
+
         /// <summary>J26: toubqktjdaoch_request asks where to save, and the server's statistics file lands there.</summary>
         [Fact]
         public void TouBQKTJExport_SavesServerFileWhereChosen()
