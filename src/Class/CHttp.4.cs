@@ -373,7 +373,7 @@ namespace CloudBiddingFileTool.Class
             HttpResponseMessage response = task.Result;//获取返回值
 
             //! 判断返回类型
-            if (response.Content.Headers.ContentType.MediaType.Equals("text/html", StringComparison.CurrentCultureIgnoreCase))
+            if (response.Content.Headers.ContentType?.MediaType.Equals("text/html", StringComparison.CurrentCultureIgnoreCase) == true)
             {
                 //json二次解析
                 var ret = await response.Content.ReadAsStringAsync();
@@ -395,7 +395,7 @@ namespace CloudBiddingFileTool.Class
                     {
                         for (int i = 0; i < filevals.Length; i++)
                         {
-                            filevals[i] = filevals[i].Trim();
+                            filevals[i] = filevals[i].Trim().TrimEnd('"');
                             if (filevals[i].StartsWith("filename="))//返回的数据流包含文件格式
                             {
                                 //获取请求的文件扩展名

@@ -180,6 +180,39 @@ namespace CloudBiddingFileTool.Tests
             public void Dispose() => _listener.Stop();
         }
 
+        // J4: the web zip also downloads whole when the server quotes its file name, as is common,
+        // or sends it without a content type.
+        [Fact]
+        public void AppUpdate_WebZipWithQuotedNameOrNoContentType()
+        {
+            string app = Path.Combine(Path.GetTempPath(), "cbft-app-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(app);
+            foreach (bool quoted in new[] { true, false })
+            {
+                byte[] zip = Guid.NewGuid().ToByteArray();
+                string md5 = CPublic.HashMD5String(new MemoryStream(zip));
+                using var server = new Answering(path => Answering.Reply(zip, quoted
+                    ? new[] { "Content-Type: application/octet-stream", "Content-Disposition: attachment; filename=\"dist_1.zip\"" }
+                    : new[] { "Content-Disposition: attachment; filename=dist_1.zip" }));
+                string serverRoot = gPublic.gHttpServerUri;
+                gPublic.gHttpServerUri = server.Root;
+                var http = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
+                gPublic.gHttpServerUri = serverRoot;
+                var task = new CTask(http, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
+                var result = Run(EMessageType.AppWebDistZipRequest, Tuple.Create(1, md5, app), task);
+                task.Dispose();
+                try
+                {
+                    Assert.Equal(md5, CPublic.HashFileMD5String(Ok<string>(result)), StringComparer.OrdinalIgnoreCase);
+                }
+                finally
+                {
+                    if (result.Data is string file && File.Exists(file)) File.Delete(file);
+                }
+            }
+            Directory.Delete(app, true);
+        }
+
         // J4: the update window saves the program the version check offers under the server's file
         // name in the chosen folder and unpacks it into a subfolder of that name; a later update
         // replaces what the earlier one left there.
