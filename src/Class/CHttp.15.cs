@@ -83,7 +83,6 @@ namespace CloudBiddingFileTool.Class
 
                 if (httpResponse.IsCanceled)
                 {
-                    httpResponse.Result?.Dispose();
                     throw new Exception("异步请求被用户中断了。");
                 }
 

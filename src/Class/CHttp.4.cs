@@ -95,7 +95,6 @@ namespace CloudBiddingFileTool.Class
                 // 检查任务是否出现异常
                 if (task.IsFaulted || task.IsCanceled)
                 {
-                    task.Result?.Dispose();
                     if (task.Exception != null) throw task.Exception;//! 这里捕获可恢复的异常
                     else throw new TaskCanceledException();
                 }
@@ -365,7 +364,6 @@ namespace CloudBiddingFileTool.Class
             if (task.IsFaulted || task.IsCanceled)
             {
                 if (isTimeout) return new CTaskData { Request = request, Status = CTaskData.STATUS_ERROR, Data = "下载超时，已取消" };
-                task.Result?.Dispose();
                 if (task.Exception != null) throw task.Exception;//! 这里捕获可恢复的异常
                 else throw new TaskCanceledException();
             }
