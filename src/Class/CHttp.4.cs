@@ -347,6 +347,8 @@ namespace CloudBiddingFileTool.Class
                     // stall check fired, so the faulted or cancelled result below becomes an error
                     // result instead of an exception.
                     request.CancellationTokenSource.Cancel();
+                    // The client's pending GET is cancelled as well, since it may run on another token.
+                    httpclient.CancelPendingRequests();
                 }
             }
 
