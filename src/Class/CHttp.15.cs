@@ -179,7 +179,7 @@ namespace CloudBiddingFileTool.Class
             });
 
         /// <summary>
-        /// Posts the download request and stores the response stream on the request as BackData.
+        /// Posts the download request and stores a copy of the response body on the request as BackData.
         /// </summary>
         public async Task<CTaskData?> OutSideBiddingtenderInformationDownload(CRequest request)
             => await Task.Run(async () =>
@@ -202,8 +202,10 @@ namespace CloudBiddingFileTool.Class
                         using Stream stream = await httpResponse.Content.ReadAsStreamAsync();
 
                         // The stream is disposed when this block ends, so whoever reads BackData
-                        // later gets a disposed stream.
-                        request.BackData = stream;
+                        // later reads a copy of the body in memory.
+                        request.BackData = new MemoryStream();
+                        await stream.CopyToAsync(request.BackData, 81920, cancellationToken);
+                        request.BackData.Position = 0;
 
                         break;
                     }

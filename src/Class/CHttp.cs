@@ -498,8 +498,10 @@ namespace CloudBiddingFileTool.Class
                                 // The stream is disposed when this using block exits, which
                                 // happens before the caller receives td. The response and client
                                 // are disposed on return as well, so the caller gets a stream that
-                                // is already closed.
-                                td.Stream = stream;
+                                // holds a copy of the body in memory.
+                                td.Stream = new MemoryStream();
+                                await stream.CopyToAsync(td.Stream, 81920, cancellationToken);
+                                td.Stream.Position = 0;
                                 td.Length = responseMessage.Content.Headers.ContentLength;
                                 return td;
                             }
