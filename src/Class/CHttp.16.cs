@@ -104,6 +104,8 @@ namespace CloudBiddingFileTool.Class
                         }
                         catch (Exception ex)
                         {
+                            // A cancellation or timeout goes on to the handlers below, which return null Data.
+                            if (ex is OperationCanceledException) throw;
                             // Each failure is logged first and then rethrown as a new exception
                             // with an explanatory message. The new exception does not carry the
                             // original as an inner exception, so only the log keeps ex.Message.
@@ -251,6 +253,8 @@ namespace CloudBiddingFileTool.Class
                         }
                         catch (Exception ex)
                         {
+                            // A cancellation or timeout goes on to the handlers below, which return null Data.
+                            if (ex is OperationCanceledException) throw;
                             CLog.WriteLog($"在请求 API 时发生异常，已记录当前异常信息；异常信息：{ex.Message}", LogLevel.Error);
                             if (ex is HttpRequestException)
                             {
