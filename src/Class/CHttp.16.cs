@@ -82,6 +82,8 @@ namespace CloudBiddingFileTool.Class
                         {
                             // Every HttpType other than 1, including null, is sent as GET.
                             var res = await httpClient.GetAsync(request.Host + request.Url, cancellationToken);
+                            // An error status such as 404 or 500 is a request error, not a success.
+                            res.EnsureSuccessStatusCode();
                             CLog.AddLog("请求成功，收到响应，已序列化");
                             CLog.AddLog("=====请求 API 结束=====");
 
@@ -228,6 +230,8 @@ namespace CloudBiddingFileTool.Class
                         try
                         {
                             var res = await httpClient.GetAsync(request.Host + request.Url, cancellationToken);
+                            // An error status such as 404 or 500 is a request error, not a success.
+                            res.EnsureSuccessStatusCode();
                             // The body is read without the cancellation token. Cancelling after
                             // the headers arrive does not stop this read.
                             var reb = await res.Content.ReadAsStringAsync();
