@@ -121,7 +121,7 @@ namespace CloudBiddingFileTool.Class
                                 // Path separators are split out and only the last segment is kept,
                                 // so a server-supplied name cannot point outside the download
                                 // folder. For example, "a%2F..%2Fb.txt" becomes "b.txt".
-                                var filetmp = Uri.UnescapeDataString(filevals[i].Substring(9)).Split(['/', '\\'], StringSplitOptions.RemoveEmptyEntries);
+                                var filetmp = Uri.UnescapeDataString(filevals[i].Substring(9).Trim('"')).Split(['/', '\\'], StringSplitOptions.RemoveEmptyEntries);
                                 if (filetmp == null || filetmp.Length == 0) break;
                                 var filetmpName = filetmp[filetmp.Length-1];
                                 // A final segment of "." or ".." would name a directory, so the
