@@ -102,7 +102,7 @@ namespace CloudBiddingFileTool.Class
                 HttpResponseMessage response = task.Result;//获取返回值
 
                 //! 判断返回类型
-                if (!response.Content.Headers.ContentType.MediaType.Equals("application/octet-stream",StringComparison.CurrentCultureIgnoreCase)) throw new Exception("数据不符合文件下载请求");
+                if (response.Content.Headers.ContentType?.MediaType.Equals("application/octet-stream",StringComparison.CurrentCultureIgnoreCase) != true) throw new Exception("数据不符合文件下载请求");
 
                 //取回的文件名
                 string filename_ret = null;
