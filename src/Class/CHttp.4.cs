@@ -42,8 +42,8 @@ namespace CloudBiddingFileTool.Class
             if (!path.EndsWith(Path.DirectorySeparatorChar.ToString())) path += Path.DirectorySeparatorChar;
             if (string.IsNullOrWhiteSpace(requestUri)) throw new Exception("下载的链接不能为空");
 
-            //取消源为空则创建新的 否则沿用已有的取消源
-            if (cancellationTokenSource == null) cancellationTokenSource = new CancellationTokenSource();//自己的,可以控制超时
+            //取消源为空或已取消则创建新的 否则沿用已有的取消源
+            if (cancellationTokenSource == null || cancellationTokenSource.IsCancellationRequested) cancellationTokenSource = new CancellationTokenSource();//自己的,可以控制超时
             var cancelToken = cancellationTokenSource.Token;
             var handler = new ProgressMessageHandler(new HttpClientHandler());
 
