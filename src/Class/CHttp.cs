@@ -79,7 +79,7 @@ namespace CloudBiddingFileTool.Class
             _serverDateTimeWatch = Stopwatch.StartNew();
             _log.WriteLog(ELogType.ComputerID, _httpRequestFlag.ToString());
             // This subscribes to a static event, so the process-wide NetworkChange holds a
-            // reference to this instance. Dispose does not unsubscribe it.
+            // reference to this instance until Dispose unsubscribes it.
             NetworkChange.NetworkAddressChanged += WriteComputerIDLog;
 
         }
@@ -102,6 +102,7 @@ namespace CloudBiddingFileTool.Class
         {
             if (!disposedValue)
             {
+                NetworkChange.NetworkAddressChanged -= WriteComputerIDLog;
                 disposedValue = true;
             }
         }
