@@ -19,6 +19,7 @@ using Microsoft.Web.WebView2.Core;
 using StringContent = System.Net.Http.StringContent;
 using System.Net.Http.Headers;
 using System.Net;
+using System.Text.RegularExpressions;
 namespace CloudBiddingFileTool.Class
 {
     /// <summary>
@@ -391,12 +392,11 @@ namespace CloudBiddingFileTool.Class
             {
                 throw new Exception("非法响应:解密异常", e);
             }
-            // A "callBack[...]" wrapper is rewritten to "{...}". Every ']' in the whole string is
-            // replaced, not only the closing one, so a payload that contains ']' itself will be
-            // altered.
+            // A "callBack[...]" wrapper is rewritten to "{...}". Only the wrapper's last ']' is
+            // replaced, so a payload that contains ']' itself (a JSON array) keeps it.
             if (mstring != null && mstring.StartsWith("callBack["))
             {
-                mstring = mstring.Replace("callBack[", "{").Replace("]", "}");
+                mstring = Regex.Replace(mstring, @"^callBack\[(.*)\]", "{$1}", RegexOptions.Singleline);
             }
             return mstring;
 
