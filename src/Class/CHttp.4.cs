@@ -373,7 +373,8 @@ namespace CloudBiddingFileTool.Class
             HttpResponseMessage response = task.Result;//获取返回值
 
             //! 判断返回类型
-            if (response.Content.Headers.ContentType?.MediaType.Equals("text/html", StringComparison.CurrentCultureIgnoreCase) == true)
+            // An error status is the server's message too, whatever its content type.
+            if (!response.IsSuccessStatusCode || response.Content.Headers.ContentType?.MediaType.Equals("text/html", StringComparison.CurrentCultureIgnoreCase) == true)
             {
                 //json二次解析
                 var ret = await response.Content.ReadAsStringAsync();

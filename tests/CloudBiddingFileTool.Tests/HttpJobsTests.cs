@@ -213,6 +213,30 @@ namespace CloudBiddingFileTool.Tests
             Directory.Delete(app, true);
         }
 
+        // J4: an error status with a JSON reply is a failed web zip download, even when the update
+        // gives no MD5 to check the file against.
+        [Fact]
+        public void AppUpdate_WebZipErrorStatusIsAFailure()
+        {
+            string app = Path.Combine(Path.GetTempPath(), "cbft-app-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(app);
+            byte[] body = Encoding.UTF8.GetBytes("{\"code\":500,\"msg\":\"网页组件暂不可用\",\"data\":null}");
+            using var server = new Answering(path => Encoding.ASCII.GetBytes("HTTP/1.1 500 Internal Server Error\r\nContent-Type: application/json\r\n" +
+                $"Content-Length: {body.Length}\r\nConnection: close\r\n\r\n").Concat(body).ToArray());
+            string serverRoot = gPublic.gHttpServerUri;
+            gPublic.gHttpServerUri = server.Root;
+            var http = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
+            gPublic.gHttpServerUri = serverRoot;
+            var task = new CTask(http, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
+            var result = Run(EMessageType.AppWebDistZipRequest, Tuple.Create(1, string.Empty, app), task);
+            task.Dispose();
+            if (result.Data is string file && File.Exists(file)) File.Delete(file);
+
+            Assert.Equal((0, (object)"网页组件暂不可用"), result);
+            Assert.Empty(Directory.GetFiles(app));
+            Directory.Delete(app);
+        }
+
         // J4: the update window saves the program the version check offers under the server's file
         // name in the chosen folder and unpacks it into a subfolder of that name; a later update
         // replaces what the earlier one left there.
