@@ -149,7 +149,7 @@ namespace CloudBiddingFileTool.Class
                                 // back to filename*, then Content-Location. If both the
                                 // Content-Disposition and Content-Location headers are absent, a
                                 // NullReferenceException is thrown and is caught below.
-                                string resultFile = string.IsNullOrEmpty(contentDispostion?.FileName) ? contentDispostion?.FileNameStar : contentDispostion.FileName;
+                                string resultFile = string.IsNullOrEmpty(contentDispostion?.FileName) ? contentDispostion?.FileNameStar : contentDispostion.FileName.Trim('"');
                                 if (string.IsNullOrEmpty(resultFile))
                                 {
                                     resultFile = responseMessage.Content.Headers.ContentLocation.OriginalString;

@@ -268,28 +268,32 @@ namespace CloudBiddingFileTool.Tests
         }
 
         // J4: a server that names the program by Content-Location alone, without Content-Disposition,
-        // still gets it saved under that name and unpacked.
+        // or quotes its name in Content-Disposition, as is common, still gets it saved under that
+        // name and unpacked.
         [Fact]
-        public void AppUpdate_ProgramNamedByContentLocation()
+        public void AppUpdate_ProgramNamedByContentLocationOrQuotedName()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "cbft-update-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
             var zip = new MemoryStream();
             using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
             using (var entry = new StreamWriter(archive.CreateEntry("readme.txt").Open()))
-                entry.Write("located");
-            using var server = new Answering(path => Answering.Reply(zip.ToArray(), "Content-Type: application/octet-stream", "Content-Location: /download/CloudBiddingFileTool.zip"));
+                entry.Write("named");
             // A failed download shows its message in a box; it is closed so that the test fails instead of waiting.
             using var closer = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
             closer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
-            using (var window = new frmUpdate { HttpUri = server.Root + "/download/CloudBiddingFileTool.zip", SavePath = folder })
+            foreach (string name in new[] { "Content-Location: /download/CloudBiddingFileTool.zip", "Content-Disposition: attachment; filename=\"CloudBiddingFileTool.zip\"" })
             {
-                window.Show();
-                ServerFixture.Pump(() => window.DialogResult != DialogResult.None, 30);
-            }
+                string folder = Path.Combine(Path.GetTempPath(), "cbft-update-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(folder);
+                using var server = new Answering(path => Answering.Reply(zip.ToArray(), "Content-Type: application/octet-stream", name));
+                using (var window = new frmUpdate { HttpUri = server.Root + "/download/CloudBiddingFileTool.zip", SavePath = folder })
+                {
+                    window.Show();
+                    ServerFixture.Pump(() => window.DialogResult != DialogResult.None, 30);
+                }
 
-            Assert.Equal("located", File.ReadAllText(Path.Combine(folder, "CloudBiddingFileTool", "readme.txt")));
-            Directory.Delete(folder, true);
+                Assert.Equal("named", File.ReadAllText(Path.Combine(folder, "CloudBiddingFileTool", "readme.txt")));
+                Directory.Delete(folder, true);
+            }
         }
 
         // J8: the page's pass-through posts its data to the given address of the platform and gets
