@@ -82,6 +82,8 @@ namespace CloudBiddingFileTool.Class
                         {
                             // Every HttpType other than 1, including null, is sent as GET.
                             var res = await httpClient.GetAsync(request.Host + request.Url, cancellationToken);
+                            // An error status such as 404 or 500 is a request error, not a success.
+                            res.EnsureSuccessStatusCode();
                             CLog.AddLog("请求成功，收到响应，已序列化");
                             CLog.AddLog("=====请求 API 结束=====");
 
@@ -104,6 +106,8 @@ namespace CloudBiddingFileTool.Class
                         }
                         catch (Exception ex)
                         {
+                            // A cancellation or timeout goes on to the handlers below, which return null Data.
+                            if (ex is OperationCanceledException) throw;
                             // Each failure is logged first and then rethrown as a new exception
                             // with an explanatory message. The new exception does not carry the
                             // original as an inner exception, so only the log keeps ex.Message.
@@ -226,6 +230,8 @@ namespace CloudBiddingFileTool.Class
                         try
                         {
                             var res = await httpClient.GetAsync(request.Host + request.Url, cancellationToken);
+                            // An error status such as 404 or 500 is a request error, not a success.
+                            res.EnsureSuccessStatusCode();
                             // The body is read without the cancellation token. Cancelling after
                             // the headers arrive does not stop this read.
                             var reb = await res.Content.ReadAsStringAsync();
@@ -251,6 +257,8 @@ namespace CloudBiddingFileTool.Class
                         }
                         catch (Exception ex)
                         {
+                            // A cancellation or timeout goes on to the handlers below, which return null Data.
+                            if (ex is OperationCanceledException) throw;
                             CLog.WriteLog($"在请求 API 时发生异常，已记录当前异常信息；异常信息：{ex.Message}", LogLevel.Error);
                             if (ex is HttpRequestException)
                             {

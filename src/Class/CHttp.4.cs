@@ -42,8 +42,8 @@ namespace CloudBiddingFileTool.Class
             if (!path.EndsWith(Path.DirectorySeparatorChar.ToString())) path += Path.DirectorySeparatorChar;
             if (string.IsNullOrWhiteSpace(requestUri)) throw new Exception("下载的链接不能为空");
 
-            //取消源为空则创建新的 否则沿用已有的取消源
-            if (cancellationTokenSource == null) cancellationTokenSource = new CancellationTokenSource();//自己的,可以控制超时
+            //取消源为空或已取消则创建新的 否则沿用已有的取消源
+            if (cancellationTokenSource == null || cancellationTokenSource.IsCancellationRequested) cancellationTokenSource = new CancellationTokenSource();//自己的,可以控制超时
             var cancelToken = cancellationTokenSource.Token;
             var handler = new ProgressMessageHandler(new HttpClientHandler());
 
@@ -95,7 +95,6 @@ namespace CloudBiddingFileTool.Class
                 // 检查任务是否出现异常
                 if (task.IsFaulted || task.IsCanceled)
                 {
-                    task.Result?.Dispose();
                     if (task.Exception != null) throw task.Exception;//! 这里捕获可恢复的异常
                     else throw new TaskCanceledException();
                 }
@@ -103,7 +102,7 @@ namespace CloudBiddingFileTool.Class
                 HttpResponseMessage response = task.Result;//获取返回值
 
                 //! 判断返回类型
-                if (!response.Content.Headers.ContentType.MediaType.Equals("application/octet-stream",StringComparison.CurrentCultureIgnoreCase)) throw new Exception("数据不符合文件下载请求");
+                if (response.Content.Headers.ContentType?.MediaType.Equals("application/octet-stream",StringComparison.CurrentCultureIgnoreCase) != true) throw new Exception("数据不符合文件下载请求");
 
                 //取回的文件名
                 string filename_ret = null;
@@ -122,7 +121,7 @@ namespace CloudBiddingFileTool.Class
                                 // Path separators are split out and only the last segment is kept,
                                 // so a server-supplied name cannot point outside the download
                                 // folder. For example, "a%2F..%2Fb.txt" becomes "b.txt".
-                                var filetmp = Uri.UnescapeDataString(filevals[i].Substring(9)).Split(['/', '\\'], StringSplitOptions.RemoveEmptyEntries);
+                                var filetmp = Uri.UnescapeDataString(filevals[i].Substring(9).Trim('"')).Split(['/', '\\'], StringSplitOptions.RemoveEmptyEntries);
                                 if (filetmp == null || filetmp.Length == 0) break;
                                 var filetmpName = filetmp[filetmp.Length-1];
                                 // A final segment of "." or ".." would name a directory, so the
@@ -348,6 +347,8 @@ namespace CloudBiddingFileTool.Class
                     // stall check fired, so the faulted or cancelled result below becomes an error
                     // result instead of an exception.
                     request.CancellationTokenSource.Cancel();
+                    // The client's pending GET is cancelled as well, since it may run on another token.
+                    httpclient.CancelPendingRequests();
                 }
             }
 
@@ -365,7 +366,6 @@ namespace CloudBiddingFileTool.Class
             if (task.IsFaulted || task.IsCanceled)
             {
                 if (isTimeout) return new CTaskData { Request = request, Status = CTaskData.STATUS_ERROR, Data = "下载超时，已取消" };
-                task.Result?.Dispose();
                 if (task.Exception != null) throw task.Exception;//! 这里捕获可恢复的异常
                 else throw new TaskCanceledException();
             }
@@ -373,7 +373,8 @@ namespace CloudBiddingFileTool.Class
             HttpResponseMessage response = task.Result;//获取返回值
 
             //! 判断返回类型
-            if (response.Content.Headers.ContentType.MediaType.Equals("text/html", StringComparison.CurrentCultureIgnoreCase))
+            // An error status is the server's message too, whatever its content type.
+            if (!response.IsSuccessStatusCode || response.Content.Headers.ContentType?.MediaType.Equals("text/html", StringComparison.CurrentCultureIgnoreCase) == true)
             {
                 //json二次解析
                 var ret = await response.Content.ReadAsStringAsync();
@@ -395,7 +396,7 @@ namespace CloudBiddingFileTool.Class
                     {
                         for (int i = 0; i < filevals.Length; i++)
                         {
-                            filevals[i] = filevals[i].Trim();
+                            filevals[i] = filevals[i].Trim().TrimEnd('"');
                             if (filevals[i].StartsWith("filename="))//返回的数据流包含文件格式
                             {
                                 //获取请求的文件扩展名
@@ -454,9 +455,9 @@ namespace CloudBiddingFileTool.Class
             #endregion
 
             using var stream = await response.Content.ReadAsStreamAsync();
-            // OpenOrCreate does not truncate, so a longer file already at this name keeps its
+            // Create truncates, so a longer file already at this name keeps none of its
             // trailing bytes beyond the new content.
-            using var fileIO = new FileStream(filename, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.Read);
+            using var fileIO = new FileStream(filename, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
             await stream.CopyToAsync(fileIO, 81_920, cancellationToken);
 
 

@@ -19,6 +19,7 @@ using Microsoft.Web.WebView2.Core;
 using StringContent = System.Net.Http.StringContent;
 using System.Net.Http.Headers;
 using System.Net;
+using System.Text.RegularExpressions;
 namespace CloudBiddingFileTool.Class
 {
     /// <summary>
@@ -79,7 +80,7 @@ namespace CloudBiddingFileTool.Class
             _serverDateTimeWatch = Stopwatch.StartNew();
             _log.WriteLog(ELogType.ComputerID, _httpRequestFlag.ToString());
             // This subscribes to a static event, so the process-wide NetworkChange holds a
-            // reference to this instance. Dispose does not unsubscribe it.
+            // reference to this instance until Dispose unsubscribes it.
             NetworkChange.NetworkAddressChanged += WriteComputerIDLog;
 
         }
@@ -102,6 +103,7 @@ namespace CloudBiddingFileTool.Class
         {
             if (!disposedValue)
             {
+                NetworkChange.NetworkAddressChanged -= WriteComputerIDLog;
                 disposedValue = true;
             }
         }
@@ -147,7 +149,7 @@ namespace CloudBiddingFileTool.Class
                                 // back to filename*, then Content-Location. If both the
                                 // Content-Disposition and Content-Location headers are absent, a
                                 // NullReferenceException is thrown and is caught below.
-                                string resultFile = string.IsNullOrEmpty(contentDispostion.FileName) ? contentDispostion.FileNameStar : contentDispostion.FileName;
+                                string resultFile = string.IsNullOrEmpty(contentDispostion?.FileName) ? contentDispostion?.FileNameStar : contentDispostion.FileName.Trim('"');
                                 if (string.IsNullOrEmpty(resultFile))
                                 {
                                     resultFile = responseMessage.Content.Headers.ContentLocation.OriginalString;
@@ -390,12 +392,11 @@ namespace CloudBiddingFileTool.Class
             {
                 throw new Exception("非法响应:解密异常", e);
             }
-            // A "callBack[...]" wrapper is rewritten to "{...}". Every ']' in the whole string is
-            // replaced, not only the closing one, so a payload that contains ']' itself will be
-            // altered.
+            // A "callBack[...]" wrapper is rewritten to "{...}". Only the wrapper's last ']' is
+            // replaced, so a payload that contains ']' itself (a JSON array) keeps it.
             if (mstring != null && mstring.StartsWith("callBack["))
             {
-                mstring = mstring.Replace("callBack[", "{").Replace("]", "}");
+                mstring = Regex.Replace(mstring, @"^callBack\[(.*)\]", "{$1}", RegexOptions.Singleline);
             }
             return mstring;
 
@@ -498,8 +499,10 @@ namespace CloudBiddingFileTool.Class
                                 // The stream is disposed when this using block exits, which
                                 // happens before the caller receives td. The response and client
                                 // are disposed on return as well, so the caller gets a stream that
-                                // is already closed.
-                                td.Stream = stream;
+                                // holds a copy of the body in memory.
+                                td.Stream = new MemoryStream();
+                                await stream.CopyToAsync(td.Stream, 81920, cancellationToken);
+                                td.Stream.Position = 0;
                                 td.Length = responseMessage.Content.Headers.ContentLength;
                                 return td;
                             }

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -130,6 +134,109 @@ namespace CloudBiddingFileTool.Tests
             Directory.Delete(app);
         }
 
+        /// <summary>
+        /// A server on a free loopback port (at Root) that reads each request and writes
+        /// back what <paramref name="answer"/> makes of its path, for replies the server replacement
+        /// doesn't give; it stops when disposed.
+        /// </summary>
+        internal sealed class Answering : IDisposable
+        {
+            readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+            public readonly string Root;
+
+            public Answering(Func<string, byte[]> answer)
+            {
+                _listener.Start();
+                Root = "http://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port;
+                Task.Run(() =>
+                {
+                    while (true)
+                        try
+                        {
+                            using var client = _listener.AcceptTcpClient();
+                            var stream = client.GetStream();
+                            var head = new StringBuilder();
+                            for (int b; !head.ToString().EndsWith("\r\n\r\n"); head.Append((char)b))
+                                if ((b = stream.ReadByte()) < 0) throw new IOException("closed");
+                            if (head.ToString().IndexOf("Expect: 100-continue", StringComparison.OrdinalIgnoreCase) >= 0)
+                                stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"), 0, 25);
+                            var length = Regex.Match(head.ToString(), @"Content-Length: *(\d+)", RegexOptions.IgnoreCase);
+                            var body = new byte[81920];
+                            for (long n = length.Success ? long.Parse(length.Groups[1].Value) : 0, r; n > 0; n -= r)
+                                if ((r = stream.Read(body, 0, (int)Math.Min(n, body.Length))) == 0) throw new IOException("closed");
+                            byte[] reply = answer(head.ToString().Split(' ')[1]);
+                            stream.Write(reply, 0, reply.Length);
+                        }
+                        catch (ObjectDisposedException) { return; }
+                        catch (SocketException) { return; }
+                        catch (IOException) { }
+                });
+            }
+
+            /// <summary>A 200 reply with these header lines, the body's length and the body.</summary>
+            public static byte[] Reply(byte[] body, params string[] headers) =>
+                Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\n" + string.Concat(headers.Select(h => h + "\r\n")) + $"Content-Length: {body.Length}\r\nConnection: close\r\n\r\n").Concat(body).ToArray();
+
+            public void Dispose() => _listener.Stop();
+        }
+
+        // J4: the web zip also downloads whole when the server quotes its file name, as is common,
+        // or sends it without a content type.
+        [Fact]
+        public void AppUpdate_WebZipWithQuotedNameOrNoContentType()
+        {
+            string app = Path.Combine(Path.GetTempPath(), "cbft-app-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(app);
+            foreach (bool quoted in new[] { true, false })
+            {
+                byte[] zip = Guid.NewGuid().ToByteArray();
+                string md5 = CPublic.HashMD5String(new MemoryStream(zip));
+                using var server = new Answering(path => Answering.Reply(zip, quoted
+                    ? new[] { "Content-Type: application/octet-stream", "Content-Disposition: attachment; filename=\"dist_1.zip\"" }
+                    : new[] { "Content-Disposition: attachment; filename=dist_1.zip" }));
+                string serverRoot = gPublic.gHttpServerUri;
+                gPublic.gHttpServerUri = server.Root;
+                var http = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
+                gPublic.gHttpServerUri = serverRoot;
+                var task = new CTask(http, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
+                var result = Run(EMessageType.AppWebDistZipRequest, Tuple.Create(1, md5, app), task);
+                task.Dispose();
+                try
+                {
+                    Assert.Equal(md5, CPublic.HashFileMD5String(Ok<string>(result)), StringComparer.OrdinalIgnoreCase);
+                }
+                finally
+                {
+                    if (result.Data is string file && File.Exists(file)) File.Delete(file);
+                }
+            }
+            Directory.Delete(app, true);
+        }
+
+        // J4: an error status with a JSON reply is a failed web zip download, even when the update
+        // gives no MD5 to check the file against.
+        [Fact]
+        public void AppUpdate_WebZipErrorStatusIsAFailure()
+        {
+            string app = Path.Combine(Path.GetTempPath(), "cbft-app-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(app);
+            byte[] body = Encoding.UTF8.GetBytes("{\"code\":500,\"msg\":\"网页组件暂不可用\",\"data\":null}");
+            using var server = new Answering(path => Encoding.ASCII.GetBytes("HTTP/1.1 500 Internal Server Error\r\nContent-Type: application/json\r\n" +
+                $"Content-Length: {body.Length}\r\nConnection: close\r\n\r\n").Concat(body).ToArray());
+            string serverRoot = gPublic.gHttpServerUri;
+            gPublic.gHttpServerUri = server.Root;
+            var http = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
+            gPublic.gHttpServerUri = serverRoot;
+            var task = new CTask(http, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
+            var result = Run(EMessageType.AppWebDistZipRequest, Tuple.Create(1, string.Empty, app), task);
+            task.Dispose();
+            if (result.Data is string file && File.Exists(file)) File.Delete(file);
+
+            Assert.Equal((0, (object)"网页组件暂不可用"), result);
+            Assert.Empty(Directory.GetFiles(app));
+            Directory.Delete(app);
+        }
+
         // J4: the update window saves the program the version check offers under the server's file
         // name in the chosen folder and unpacks it into a subfolder of that name; a later update
         // replaces what the earlier one left there; a download that can't be unpacked is shown as
@@ -170,6 +277,35 @@ namespace CloudBiddingFileTool.Tests
                 Assert.NotEqual(DialogResult.OK, window.DialogResult);
             }
             Directory.Delete(folder, true);
+        }
+
+        // J4: a server that names the program by Content-Location alone, without Content-Disposition,
+        // or quotes its name in Content-Disposition, as is common, still gets it saved under that
+        // name and unpacked.
+        [Fact]
+        public void AppUpdate_ProgramNamedByContentLocationOrQuotedName()
+        {
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (var entry = new StreamWriter(archive.CreateEntry("readme.txt").Open()))
+                entry.Write("named");
+            // A failed download shows its message in a box; it is closed so that the test fails instead of waiting.
+            using var closer = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
+            closer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f => f.Close());
+            foreach (string name in new[] { "Content-Location: /download/CloudBiddingFileTool.zip", "Content-Disposition: attachment; filename=\"CloudBiddingFileTool.zip\"" })
+            {
+                string folder = Path.Combine(Path.GetTempPath(), "cbft-update-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(folder);
+                using var server = new Answering(path => Answering.Reply(zip.ToArray(), "Content-Type: application/octet-stream", name));
+                using (var window = new frmUpdate { HttpUri = server.Root + "/download/CloudBiddingFileTool.zip", SavePath = folder })
+                {
+                    window.Show();
+                    ServerFixture.Pump(() => window.DialogResult != DialogResult.None, 30);
+                }
+
+                Assert.Equal("named", File.ReadAllText(Path.Combine(folder, "CloudBiddingFileTool", "readme.txt")));
+                Directory.Delete(folder, true);
+            }
         }
 
         // J8: the page's pass-through posts its data to the given address of the platform and gets

@@ -192,6 +192,56 @@ namespace CloudBiddingFileTool.Tests
             Assert.Contains("取消", (string)result.Item2);
         }
 
+        /// <summary>The company's count of running uploads on the server (getWordExportNew xcnum ±1).</summary>
+        int UploadsRunning()
+        {
+            string file = Path.Combine(_server.DataDir, "state.json");
+            if (!File.Exists(file)) return 0;
+            var state = System.Text.Json.JsonDocument.Parse(File.ReadAllText(file)).RootElement;
+            return state.TryGetProperty("uploadCounter", out var map) && map.TryGetProperty(UploadSeed.CompanyID, out var n) ? n.GetInt32() : 0;
+        }
+
+        [Fact]
+        public void RefusedContractInfoFailsTheUploadAndEndsItsRunningCount()
+        {
+            var param = MakeParam(CacheFile(RandomBytes(1000, 7), "contract.pdf"));
+            param.HeTFaPxxs = new HeTFaPInformation(); // no contract: the server refuses the list
+            int before = UploadsRunning();
+
+            var result = Wait(Queue(param).done);
+
+            Assert.Equal(0, result.Item1);
+            Assert.Contains("没有合同信息", (string)result.Item2);
+            Assert.Equal(before, UploadsRunning());
+        }
+
+        [Fact]
+        public void OnePieceFileIsSentAgainAfterItsUploadFaulted()
+        {
+            var file = CacheFile(RandomBytes(300_000, 8), "retry.pdf");
+            var sent = new List<int>();
+            // Every request is answered as done, except the first upload of the piece, which gets no HTTP reply.
+            using var server = new HttpJobsTests.Answering(path =>
+            {
+                if (path == "/tender") sent.Add(sent.Count);
+                return path == "/tender" && sent.Count == 1 ? Encoding.ASCII.GetBytes("no reply\r\n\r\n")
+                    : HttpJobsTests.Answering.Reply(Encoding.UTF8.GetBytes("{\"code\":200,\"msg\":\"ok\",\"data\":null}"), "Content-Type: application/json");
+            });
+            string serverRoot = gPublic.gHttpServerUri;
+            gPublic.gHttpServerUri = server.Root;
+            var http = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
+            gPublic.gHttpServerUri = serverRoot;
+            http.SetCompanyInfo(UploadSeed.CompanyID, UploadSeed.CompanyName);
+            var task = new CTask(http, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
+            var done = new TaskCompletionSource<Tuple<int, object>>();
+            task.Add(true, EMessageType.FileUploadRequest, MakeParam(file), null, (rid, type, status, data) => done.TrySetResult(Tuple.Create(status, data)));
+            var result = Wait(done.Task);
+            task.Dispose();
+
+            Assert.True(result.Item1 == 1, result.Item2 as string);
+            Assert.Equal(2, sent.Count); // sent again after the fault
+        }
+
         [Fact]
         public void Sm4RoundTripWithFileKey()
         {
