@@ -300,7 +300,7 @@ namespace CloudBiddingFileTool.Tests
                 using (var window = new frmUpdate { HttpUri = server.Root + "/download/CloudBiddingFileTool.zip", SavePath = folder })
                 {
                     window.Show();
-                    ServerFixture.Pump(() => window.DialogResult != DialogResult.None, 30);
+                    ServerFixture.Pump(() => window.Controls["labInfo"].Text.StartsWith("更新"), 30);
                 }
 
                 Assert.Equal("named", File.ReadAllText(Path.Combine(folder, "CloudBiddingFileTool", "readme.txt")));
