@@ -194,10 +194,7 @@ namespace CloudBiddingFileTool.Tests
                 using var server = new Answering(path => Answering.Reply(zip, quoted
                     ? new[] { "Content-Type: application/octet-stream", "Content-Disposition: attachment; filename=\"dist_1.zip\"" }
                     : new[] { "Content-Disposition: attachment; filename=dist_1.zip" }));
-                string serverRoot = gPublic.gHttpServerUri;
-                gPublic.gHttpServerUri = server.Root;
-                var http = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
-                gPublic.gHttpServerUri = serverRoot;
+                var http = ServerFixture.HttpWith(ref gPublic.gHttpServerUri, server.Root);
                 var task = new CTask(http, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
                 var result = Run(EMessageType.AppWebDistZipRequest, Tuple.Create(1, md5, app), task);
                 task.Dispose();
@@ -223,10 +220,7 @@ namespace CloudBiddingFileTool.Tests
             byte[] body = Encoding.UTF8.GetBytes("{\"code\":500,\"msg\":\"网页组件暂不可用\",\"data\":null}");
             using var server = new Answering(path => Encoding.ASCII.GetBytes("HTTP/1.1 500 Internal Server Error\r\nContent-Type: application/json\r\n" +
                 $"Content-Length: {body.Length}\r\nConnection: close\r\n\r\n").Concat(body).ToArray());
-            string serverRoot = gPublic.gHttpServerUri;
-            gPublic.gHttpServerUri = server.Root;
-            var http = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
-            gPublic.gHttpServerUri = serverRoot;
+            var http = ServerFixture.HttpWith(ref gPublic.gHttpServerUri, server.Root);
             var task = new CTask(http, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
             var result = Run(EMessageType.AppWebDistZipRequest, Tuple.Create(1, string.Empty, app), task);
             task.Dispose();
@@ -337,10 +331,7 @@ namespace CloudBiddingFileTool.Tests
             gPublic.gLog.WriteLog(ELogType.Error, marker);
             Assert.True(ServerHolds(marker));
 
-            string root = gPublic.gHttpServerUri;
-            gPublic.gHttpServerUri = "http://127.0.0.1:1";
-            var offline = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
-            gPublic.gHttpServerUri = root;
+            var offline = ServerFixture.HttpWith(ref gPublic.gHttpServerUri, "http://127.0.0.1:1");
             offline.SetCompanyInfo(_companyID, _company);
             var task = new CTask(offline, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
             var failed = Run(EMessageType.AgentListRequest, null, task);
@@ -383,10 +374,7 @@ namespace CloudBiddingFileTool.Tests
             Assert.True(ServerHolds(name));
 
             // The lookup failing (TianYanCha unreachable) refuses with the platform's answer.
-            string tyc = gPublic.gHttpServerTYCUri;
-            gPublic.gHttpServerTYCUri = "http://127.0.0.1:9/tyc";
-            var offline = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
-            gPublic.gHttpServerTYCUri = tyc;
+            var offline = ServerFixture.HttpWith(ref gPublic.gHttpServerTYCUri, "http://127.0.0.1:9/tyc");
             offline.SetCompanyInfo(_companyID, _company);
             var task = new CTask(offline, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
             var failed = Run(EMessageType.ProjectsRequest, Tuple.Create(string.Empty, string.Empty), task);
@@ -496,10 +484,7 @@ namespace CloudBiddingFileTool.Tests
                 + "\",\"status\":\"uploaded\",\"files\":[{\"gmMd5\":\"0123456789abcdef0123456789abcdef\",\"status\":\"uploaded\"}]}]}");
             int FreePort() { var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); l.Start(); int p = ((System.Net.IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }
             var host = CloudBiddingServer.ServerHost.Start(dir, FreePort(), FreePort());
-            string root = gPublic.gHttpServerUri;
-            gPublic.gHttpServerUri = host.BaseUri;
-            var platform = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
-            gPublic.gHttpServerUri = root;
+            var platform = ServerFixture.HttpWith(ref gPublic.gHttpServerUri, host.BaseUri);
             platform.SetCompanyInfo(_companyID, _company);
             var task = new CTask(platform, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
             string warning;

@@ -201,14 +201,7 @@ namespace CloudBiddingFileTool.Tests
             Assert.NotNull(first.FapInfo.FapInfo);
 
             // A client whose invoice service is unreachable still answers the same invoice.
-            string root = gPublic.gHttpServerJGHFPUri;
-            CHttp offline;
-            try
-            {
-                gPublic.gHttpServerJGHFPUri = "http://127.0.0.1:9/fp";
-                offline = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
-            }
-            finally { gPublic.gHttpServerJGHFPUri = root; }
+            var offline = ServerFixture.HttpWith(ref gPublic.gHttpServerJGHFPUri, "http://127.0.0.1:9/fp");
             offline.SetCompanyInfo(gPublic.gCompany.ID, _company);
             var again = (HeTFaPXX)Run(offline, EMessageType.JGH_FP_Check, Invoice(known)).Data;
 

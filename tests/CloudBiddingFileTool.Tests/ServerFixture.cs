@@ -67,6 +67,15 @@ namespace CloudBiddingFileTool.Tests
             return task.Result;
         }
 
+        /// <summary>A client made while one of the program's server settings points elsewhere (a test's own responder or an unreachable port); the setting is put back at once.</summary>
+        internal static CHttp HttpWith(ref string setting, string value)
+        {
+            string kept = setting;
+            setting = value;
+            try { return new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey); }
+            finally { setting = kept; }
+        }
+
         static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);

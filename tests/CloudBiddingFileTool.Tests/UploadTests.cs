@@ -227,10 +227,7 @@ namespace CloudBiddingFileTool.Tests
                 return path == "/tender" && sent.Count == 1 ? Encoding.ASCII.GetBytes("no reply\r\n\r\n")
                     : HttpJobsTests.Answering.Reply(Encoding.UTF8.GetBytes("{\"code\":200,\"msg\":\"ok\",\"data\":null}"), "Content-Type: application/json");
             });
-            string serverRoot = gPublic.gHttpServerUri;
-            gPublic.gHttpServerUri = server.Root;
-            var http = new CHttp(new CUriServerConfig(), gPublic.gLog, gPublic.gHttpRequestRSAPublicKey);
-            gPublic.gHttpServerUri = serverRoot;
+            var http = ServerFixture.HttpWith(ref gPublic.gHttpServerUri, server.Root);
             http.SetCompanyInfo(UploadSeed.CompanyID, UploadSeed.CompanyName);
             var task = new CTask(http, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));
             var done = new TaskCompletionSource<Tuple<int, object>>();
