@@ -482,8 +482,7 @@ namespace CloudBiddingFileTool.Tests
             CloudBiddingServer.ServerHost.CopySeed(dir);
             File.WriteAllText(Path.Combine(dir, "state.json"), "{\"submissions\":[{\"gysId\":\"" + _companyID + "\",\"partId\":\"" + part.GetProperty("id").GetString()
                 + "\",\"status\":\"uploaded\",\"files\":[{\"gmMd5\":\"0123456789abcdef0123456789abcdef\",\"status\":\"uploaded\"}]}]}");
-            int FreePort() { var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0); l.Start(); int p = ((System.Net.IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return p; }
-            var host = CloudBiddingServer.ServerHost.Start(dir, FreePort(), FreePort());
+            var host = CloudBiddingServer.ServerHost.Start(dir, ServerFixture.FreePort(), ServerFixture.FreePort());
             var platform = ServerFixture.HttpWith(ref gPublic.gHttpServerUri, host.BaseUri);
             platform.SetCompanyInfo(_companyID, _company);
             var task = new CTask(platform, gPublic.gLog, new CMailConfig(gPublic.gMailConfig));

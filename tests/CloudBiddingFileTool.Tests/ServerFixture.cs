@@ -76,7 +76,7 @@ namespace CloudBiddingFileTool.Tests
             finally { setting = kept; }
         }
 
-        static int FreePort()
+        internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
