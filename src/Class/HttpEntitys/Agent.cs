@@ -10,7 +10,7 @@ namespace CloudBiddingFileTool.Class.HttpEntitys
     {
         /// <summary>
         /// Audit and key fields are plain strings, so values such as createTime arrive as text and
-        /// are never parsed here. Unlike the inv.cs records, no JSON name attributes are used, so
+        /// are never parsed here. Unlike the HeTFaPXX.cs records, no JSON name attributes are used, so
         /// these lowercase property names must match the incoming field names exactly.
         /// </summary>
         public String createBy { get; set; }
