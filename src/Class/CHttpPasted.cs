@@ -3,8 +3,8 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
 
-// What the request methods pasted from other programs (CHttp.cs "Field…" requests, CHttp.15.cs,
-// CHttp.16.cs) need in order to compile. No job of this program reaches that code; these members
+// What the request methods pasted from other programs (CHttp.cs "Field…" requests, CHttp.RetryPost.cs,
+// CHttp.ApiRequests.cs) need in order to compile. No job of this program reaches that code; these members
 // only let it build, with the plainest behaviour their names and callers imply.
 namespace CloudBiddingFileTool.Class
 {
