@@ -371,7 +371,7 @@ namespace CloudBiddingFileTool.Class
                         {
                             // A failed withdrawal is ignored, so the version records below are
                             // still saved.
-                            await B_CancelAllUploadUndo(request);
+                            await CancelAllUploadUndo(request);
                         }
                         catch
                         { }

@@ -13,7 +13,7 @@ namespace CloudBiddingFileTool.Class
     internal partial class CHttp : IDisposable
     {
         #region 发送与处理函数
-        public async Task<CTaskData> B_CancelUploadUndo(CRequest request)
+        public async Task<CTaskData> CancelUploadUndo(CRequest request)
         {
             // MessageData must be a List<string> whose entries have the form "id,file"; any other
             // type returns Status 0 with the error text and sends nothing.
@@ -23,18 +23,18 @@ namespace CloudBiddingFileTool.Class
             }
             List<string> reSeDetailIDList = new List<string>();
             string fail = null;
-            int num = 0;
+            int commaIndex = 0;
             foreach (var reSeDetailID in reSeDetailIDs)
             {
                 // Only the first comma splits the entry, so the file part may itself contain
                 // commas. Entries without a comma are skipped silently and never reach the
                 // returned list.
-                num = reSeDetailID.IndexOf(',');
+                commaIndex = reSeDetailID.IndexOf(',');
                 string id;
-                if (num != -1)
+                if (commaIndex != -1)
                 {
-                    id = reSeDetailID.Substring(0, num);
-                    string file = reSeDetailID.Substring(num + 1);
+                    id = reSeDetailID.Substring(0, commaIndex);
+                    string file = reSeDetailID.Substring(commaIndex + 1);
                     // One request per entry, awaited in sequence, so withdrawals happen in list
                     // order.
                     Msg msg = JsonSerializer.Deserialize<Msg>(await PostAsync(request, _URIServerConfig.UploadUndoURI, new
@@ -66,7 +66,7 @@ namespace CloudBiddingFileTool.Class
         /// Withdraws every well-formed "id,file" entry in a single request. Only the id part before
         /// the first comma is sent.
         /// </summary>
-        public async Task<CTaskData> B_CancelAllUploadUndo(CRequest request)
+        public async Task<CTaskData> CancelAllUploadUndo(CRequest request)
         {
             if (request.MessageData is List<string> reSeDetailIDs == false)
             {
@@ -74,13 +74,13 @@ namespace CloudBiddingFileTool.Class
             }
             List<string> idList = new List<string>();
             List<string> reSeDetailIDList = new List<string>();
-            int num = 0;
+            int commaIndex = 0;
             foreach (var reSeDetailID in reSeDetailIDs)
             {
-                num = reSeDetailID.IndexOf(',');
-                if (num != -1)
+                commaIndex = reSeDetailID.IndexOf(',');
+                if (commaIndex != -1)
                 {
-                    idList.Add(reSeDetailID.Substring(0, num));
+                    idList.Add(reSeDetailID.Substring(0, commaIndex));
                     // The full entry is recorded before the server answers, so Item2 lists every
                     // entry that was sent, whether or not the batch succeeded. Check Item1 first.
                     reSeDetailIDList.Add(reSeDetailID);
@@ -112,7 +112,7 @@ namespace CloudBiddingFileTool.Class
             };
         }
 
-        public async Task<CTaskData> C_UploadTBTJ(CRequest request)
+        public async Task<CTaskData> UploadTBTJ(CRequest request)
         {
             // MessageData is the single detail id to submit. A non-string value is rejected before
             // any request is made.
@@ -135,14 +135,14 @@ namespace CloudBiddingFileTool.Class
         /// MessageData is (id, file). The file name is echoed back in the result so the caller can
         /// match replies to requests.
         /// </summary>
-        public async Task<CTaskData> D_DownFileList(CRequest request)
+        public async Task<CTaskData> GetTouBCGList(CRequest request)
         {
-            if (request.MessageData is Tuple<string, string> rrItem == false)
+            if (request.MessageData is Tuple<string, string> idFile == false)
             {
                 return new CTaskData() { Request = request, Status = 0, Data = "任务指令参数错误！！！", };
             }
-            string id = rrItem.Item1;
-            string file = rrItem.Item2;
+            string id = idFile.Item1;
+            string file = idFile.Item2;
             // The supplier id comes from the current login flag, not from the request, so results
             // always belong to the signed-in company.
             string gysId = _httpRequestFlag.CompanyID;
@@ -181,7 +181,7 @@ namespace CloudBiddingFileTool.Class
             return new CTaskData() { Request = request, Status = 1, Data = new Tuple<string, List<CTouBCG>>(file, touBCGList), };
         }
 
-        public async Task<CTaskData> EE_GetTBZL(CRequest request)
+        public async Task<CTaskData> GetTBZL(CRequest request)
         {
             if (request.MessageData is CTouBZLChXTJ touBZL == false)
             {
@@ -198,7 +198,7 @@ namespace CloudBiddingFileTool.Class
             return new CTaskData() { Request = request, Status = 1, Data = msg.data, };
         }
 
-        public async Task<CTaskData> EEE_LCXXTBQK(CRequest request)
+        public async Task<CTaskData> GetLCXXTBQK(CRequest request)
         {
             if (request.MessageData is CTouBQKChXTJ touBQK == false)
             {
@@ -215,7 +215,7 @@ namespace CloudBiddingFileTool.Class
             return new CTaskData() { Request = request, Status = 1, Data = msg.data, };
         }
 
-        public async Task<CTaskData> EEEE_GetProjectJuMT(CRequest request)
+        public async Task<CTaskData> GetProjectJuMT(CRequest request)
         {
             if (request.MessageData is List<string> xmIDs == false)
             {
@@ -235,7 +235,7 @@ namespace CloudBiddingFileTool.Class
             }
             // An empty string with Status 1 means no package of the chosen projects has been
             // decrypted. The caller must test for emptiness, not for Status.
-            string megssage1 = string.Empty;
+            string message = string.Empty;
             if (msg.data != null && msg.data.Count > 0)
             {
                 StringBuilder sb = new StringBuilder();
@@ -255,13 +255,13 @@ namespace CloudBiddingFileTool.Class
                     sb.Append(item.fenbaoName);
                     sb.Append("；<br>");
                 }
-                megssage1 = sb.ToString();
+                message = sb.ToString();
             }
             return new CTaskData
             {
                 Request = request,
                 Status = 1,
-                Data = megssage1,
+                Data = message,
             };
         }
         #endregion

@@ -262,22 +262,22 @@ namespace CloudBiddingFileTool.Class
                     return FileUpload(request, request.CancellationTokenSource.Token, taskProgressChanged);
                 //文件撤销全部
                 case EMessageType.FileUndoRequest:
-                    return B_CancelAllUploadUndo(request);
+                    return CancelAllUploadUndo(request);
                 //文件提交投标
                 case EMessageType.FileTBTJRequest:
-                    return C_UploadTBTJ(request);
+                    return UploadTBTJ(request);
                 //上传进度
                 case EMessageType.TouBChGRequest:
-                    return D_DownFileList(request);
+                    return GetTouBCGList(request);
                 //投标资料
                 case EMessageType.TouBZLRequest:
-                    return EE_GetTBZL(request);
+                    return GetTBZL(request);
                 //投标情况
                 case EMessageType.TouBQKRequest:
-                    return EEE_LCXXTBQK(request);
+                    return GetLCXXTBQK(request);
                 //加密提交
                 case EMessageType.JiaMTJRequest:
-                    return EEEE_GetProjectJuMT(request);
+                    return GetProjectJuMT(request);
                 //天翼拷贝程序配置
                 case EMessageType.TianYKPXXRequest:
                     return TYKPXXMsgDataHandle(request);
