@@ -14,9 +14,9 @@ namespace CloudBiddingFileTool.Class
     internal partial class CHttp : IDisposable
     {
         /// <summary>
-        /// 创建Post请求 服务器外网地址 19
+        /// 向服务器发送错误信息
         /// </summary>
-        public async Task<CTaskData> Do19PostAsync(CRequest request)
+        public async Task<CTaskData> PostErrorMessageAsync(CRequest request)
         {
             string json = request.MessageData as string;
             if (json == null)
@@ -82,17 +82,17 @@ namespace CloudBiddingFileTool.Class
                 faPxx.FaPJE = Commons.FormatInvoiceAmount(faPxx.FaPJE);
                 if (faPxx.FapInfo == null)
                     faPxx.FapInfo = new FapInfos();
-                var tq = new FaPCSh();
-                tq.fphm = faPxx.FaPHM;
-                tq.fpdm = faPxx.FaPDM;
-                tq.kprq = faPxx.KaiPRQ;
-                tq.jym = faPxx.XiaoYM;
-                tq.je = faPxx.FaPJE;
-                string fPCheckResult = Commons.MakeFaPCShMD5(tq);
+                var faPCSh = new FaPCSh();
+                faPCSh.fphm = faPxx.FaPHM;
+                faPCSh.fpdm = faPxx.FaPDM;
+                faPCSh.kprq = faPxx.KaiPRQ;
+                faPCSh.jym = faPxx.XiaoYM;
+                faPCSh.je = faPxx.FaPJE;
+                string fPCheckMD5 = Commons.MakeFaPCShMD5(faPCSh);
                 // 缓存中已有本发票的查验结果，不再重复查验
-                if (Commons.GetFPCheckResult(fPCheckResult) is FaPZhT fPCheckCache)
+                if (Commons.GetFPCheckResult(fPCheckMD5) is FaPZhT fPCheckCache)
                 {
-                    faPxx.ChouXID = fPCheckResult;
+                    faPxx.ChouXID = fPCheckMD5;
                     faPxx.Type = fPCheckCache.Type;
                     faPxx.Title = fPCheckCache.Title;
                     faPxx.FapInfo.FapInfo = fPCheckCache.FapInfo;
@@ -103,7 +103,7 @@ namespace CloudBiddingFileTool.Class
                 // A cached entry is reused only when it was stored as "fapinfo" and its ChouXID
                 // equals the MD5 of the current invoice fields; any change to number, code, date,
                 // check code or amount forces a new check.
-                if (!String.IsNullOrEmpty(faPxx.Type) && faPxx.Type == "fapinfo" && fPCheckResult == faPxx.ChouXID)
+                if (!String.IsNullOrEmpty(faPxx.Type) && faPxx.Type == "fapinfo" && fPCheckMD5 == faPxx.ChouXID)
                 {
                     var faPInfos = DbHelper.DB.Queryable<FapInfos>().Where(a => a.ID == faPxx.ID).ToList();
                     // FirstOrDefault throws here if no FapInfos row has this ID, so a cached
@@ -133,13 +133,13 @@ namespace CloudBiddingFileTool.Class
                 }
                 // Stored before the request so the invoice carries the hash of the fields it was
                 // checked with, even when the check fails.
-                faPxx.ChouXID = fPCheckResult;
-                var urlresult = await PostAsync(request, _URIServerConfig.JGHFPCheckURI, tq);
+                faPxx.ChouXID = fPCheckMD5;
+                var urlresult = await PostAsync(request, _URIServerConfig.JGHFPCheckURI, faPCSh);
                 var msg = JsonSerializer.Deserialize<FaPXXMsg>(urlresult);
                 FaPZhT fapinfo = new FaPZhT();
                 if (msg.code != 200)
                 {
-                    string sendjson = JsonSerializer.Serialize(tq);
+                    string sendjson = JsonSerializer.Serialize(faPCSh);
                     string content = "响应内容：" + urlresult + "\n请求内容：" + sendjson;
                     _log.WriteLog(ELogType.HetFap, "获取发票信息：" + content, null);
                     var result = msg.msg ?? string.Empty;
@@ -192,7 +192,7 @@ namespace CloudBiddingFileTool.Class
                     {
                         // Failure results other than input errors are cached under the hash, so
                         // repeated runs do not spend further checks on them.
-                        Commons.SetFPCheckResult(fPCheckResult, fapinfo);
+                        Commons.SetFPCheckResult(fPCheckMD5, fapinfo);
                     }
                 }
                 else
@@ -205,7 +205,7 @@ namespace CloudBiddingFileTool.Class
                     faPxx.Type = fapinfo.Type;
                     faPxx.Title = fapinfo.Title;
                     faPxx.FapInfo.FapInfo = fapinfo.FapInfo;
-                    Commons.SetFPCheckResult(fPCheckResult, fapinfo);
+                    Commons.SetFPCheckResult(fPCheckMD5, fapinfo);
                 }
                 // 查验状态（1 通过，0 未通过）与结果，批量查验只把这两列写回登记表
                 faPxx.FapState = fapinfo.FapInfo == null ? "0" : "1";
@@ -246,7 +246,7 @@ namespace CloudBiddingFileTool.Class
         #endregion
 
         /// <summary>
-        /// 19解析文件数据中的excel数据，数据保存到表中
+        /// 解析文件数据中的excel数据，数据保存到表中
         /// </summary>
         public async Task<CTaskData> AnalyseFileExcel(CRequest request, FrmLoading frmLoading,string fileName)
         {

@@ -135,7 +135,7 @@ namespace CloudBiddingFileTool.Class {
             // seconds has passed. Passing it cancels the whole request.
             if (GetServerDateTime() > uploadFileParam.JBTime.AddSeconds(88)) {
               string txt11 = string.Format("当前系统时间已超范围，无法{0}文件！\r\n请立即退出程序，检查手动修改后的系统时间。", request.FileUploadProgressMessage);
-              _ = Do19PostAsync(new CRequest { MessageData = txt11 });
+              _ = PostErrorMessageAsync(new CRequest { MessageData = txt11 });
               _ = MessageBox.Show(txt11);
               request.CancellationTokenSource.Cancel();
             }
@@ -211,7 +211,7 @@ namespace CloudBiddingFileTool.Class {
           if (taskProgressCountB == 0) {
             if (GetServerDateTime() > uploadFileParam.JBTime.AddSeconds(88)) {
               string txt11 = string.Format("当前系统时间已超范围，无法{0}文件！\r\n请立即退出程序，检查手动修改后的系统时间。", request.FileUploadProgressMessage);
-              _ = Do19PostAsync(new CRequest { MessageData = txt11 });
+              _ = PostErrorMessageAsync(new CRequest { MessageData = txt11 });
               _ = MessageBox.Show(txt11);
               request.CancellationTokenSource.Cancel();
             }

@@ -295,7 +295,7 @@ namespace CloudBiddingFileTool.Class
                     return TouBQKTJMsgDataHandle(request, request.CancellationTokenSource.Token);
                 //删除文件
                 case EMessageType.FileDeleteRequest:
-                    return Do19PostAsync(request);
+                    return PostErrorMessageAsync(request);
                 //指纹验证
                 case EMessageType.JGH_FP_Check:
                     return SubmitIdentifyFile(request);

@@ -210,7 +210,7 @@ namespace CloudBiddingFileTool.Class
             {
                 // The returned task is not awaited, so a write is not held up by the server call,
                 // and its outcome is not observed here.
-                gPublic.gTask?.Http.Do19PostAsync(new CRequest() { MessageData = plainLog });
+                gPublic.gTask?.Http.PostErrorMessageAsync(new CRequest() { MessageData = plainLog });
             }
         }
     }
