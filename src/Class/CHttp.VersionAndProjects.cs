@@ -55,21 +55,21 @@ namespace CloudBiddingFileTool.Class
             CTaskData result;
             try
             {
-                if (!(request.MessageData is System.Tuple<int, string, string> resultObj))
+                if (!(request.MessageData is System.Tuple<int, string, string> appInfo))
                 {
                     result = new CTaskData { Request = request, Status = 0, Data = "传入参数格式不正确" };
                     return result;
                 }
-                var id = resultObj.Item1;
-                var md5 = String.IsNullOrWhiteSpace(resultObj.Item2) ? String.Empty : resultObj.Item2.Trim();
-                var downURI = resultObj.Item3;
+                var id = appInfo.Item1;
+                var md5 = String.IsNullOrWhiteSpace(appInfo.Item2) ? String.Empty : appInfo.Item2.Trim();
+                var downURI = appInfo.Item3;
                 var SavePath = CPublic.GetTempFileName(downURI, "v", ".zip",true);
                 var appURI = $"{_URIServerConfig.AppWebDistZipURI}/{id}/{md5}";
-                var resultTask = await DownloadFileAsync(request, appURI, SavePath, true, null, cancellationToken);
-                if (resultTask.Status == 0)
+                var downloadResult = await DownloadFileAsync(request, appURI, SavePath, true, null, cancellationToken);
+                if (downloadResult.Status == 0)
                 {
                     File.Delete(SavePath);
-                    result = resultTask;
+                    result = downloadResult;
                     return result;
                 }
                 var MD5 = CPublic.HashFileMD5String(SavePath);
@@ -160,7 +160,7 @@ namespace CloudBiddingFileTool.Class
             return result;
         }
 
-        public async Task<CTaskData> GetProjectAsync(CRequest request)
+        public async Task<CTaskData> GetAgentsAsync(CRequest request)
         {
             CTaskData result;
             try
@@ -230,17 +230,17 @@ namespace CloudBiddingFileTool.Class
                     try
                     {
                         resultData = await PostAsync(request, _URIServerConfig.TYCCheckURI, new ContentTYCParams<string>(_httpRequestFlag.CompanyName));
-                        var resultObj2 = JsonSerializer.Deserialize<TianYChMsg>(resultData);
-                        if (resultObj2.code != 200)
+                        var tycCheckObj = JsonSerializer.Deserialize<TianYChMsg>(resultData);
+                        if (tycCheckObj.code != 200)
                         {
-                            var resultData3 = await PostAsync(request, _URIServerConfig.TYCURI, new ContentTYCParams<string>(_httpRequestFlag.CompanyName));
-                            var resultObj3 = JsonSerializer.Deserialize<TianYChMsg>(resultData3);
-                            if (resultObj3.code == 200)
+                            var tycData = await PostAsync(request, _URIServerConfig.TYCURI, new ContentTYCParams<string>(_httpRequestFlag.CompanyName));
+                            var tycObj = JsonSerializer.Deserialize<TianYChMsg>(tycData);
+                            if (tycObj.code == 200)
                             {
                                 //重新获取了其他公司则保存到服务器
-                                var resultData4 = await PostAsync(request, _URIServerConfig.TYCSaveURI, resultObj3.data);
-                                var resultObj4 = JsonSerializer.Deserialize<Msg>(resultData4);
-                                if (resultObj4.code == 200)
+                                var tycSaveData = await PostAsync(request, _URIServerConfig.TYCSaveURI, tycObj.data);
+                                var tycSaveObj = JsonSerializer.Deserialize<Msg>(tycSaveData);
+                                if (tycSaveObj.code == 200)
                                 {
                                     //重新投标信用查询新公司
                                     resultData = await PostAsync(request, _URIServerConfig.BIAOBPCURI, new ContentBiaobPCParams<string, int>(CompanyName, 0));

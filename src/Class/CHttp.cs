@@ -214,7 +214,7 @@ namespace CloudBiddingFileTool.Class
                     return GetAppAsync(request, request.CancellationTokenSource.Token);
                 //请求代理列表
                 case EMessageType.AgentListRequest:
-                    return GetProjectAsync(request);
+                    return GetAgentsAsync(request);
                 //请求采购项目列表
                 case EMessageType.ProjectsRequest:
                 // Both project list types share one handler.
