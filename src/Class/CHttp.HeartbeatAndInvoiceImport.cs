@@ -10,18 +10,18 @@ namespace CloudBiddingFileTool.Class
 {
     internal partial class CHttp : IDisposable
     {
-        private async Task<CTaskData> RecordData(CRequest request)
+        private async Task<CTaskData> SendXinTiao(CRequest request)
         {
             // MessageData must be a Tuple<int>. Any other type returns Status 0 without contacting
             // the server.
             var t = request.MessageData as Tuple<int>;
             if (t == null) return new CTaskData { Request = request, Status = 0, Data = $"查询信息发送异常" };
-            var mtd = new CTaskData();
+            var result = new CTaskData();
             int haveData = t.Item1;
             // One timestamp fills OperationTime, ClientTime and ServerTime, so the three fields
             // always match.
             string now = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-            var rc = await PostAsync(request, UriServerConfig.XinTiaoURI, new
+            var response = await PostAsync(request, UriServerConfig.XinTiaoURI, new
             {
                 _httpRequestFlag.CompanyID,
                 _httpRequestFlag.CompanyName,
@@ -36,36 +36,36 @@ namespace CloudBiddingFileTool.Class
             });
             // This call sits outside any try block, so a bad response or a failed post throws to
             // the caller.
-            var data = JsonSerializer.Deserialize<MsgData>(rc);
-            mtd = new CTaskData { Request = request, Status = 1, Data = data.msg };
-            return mtd;
+            var data = JsonSerializer.Deserialize<MsgData>(response);
+            result = new CTaskData { Request = request, Status = 1, Data = data.msg };
+            return result;
         }
 
         // 合同编号是否已登记
-        private async Task<CTaskData> RequestCheck(CRequest request)
+        private async Task<CTaskData> RequestTaskMaxCount(CRequest request)
         {
             // Starts at 1 so a failed call, a non-200 code or an exception all still report 1 to
             // the caller.
-            int mtd = 0;
+            int maxCount = 0;
             var t = request.MessageData as Tuple<int>;
             if (t == null) return new CTaskData { Request = request, Status = 0, Data = $"合同登记登记信息发送异常" };
             var companyID = gPublic.gCompany.ID;
             var url = UriServerConfig.XianChShURI;
-            mtd = 1;
+            maxCount = 1;
             try
             {
-                var s = await PostAsync(request, url, new { CompanyID = companyID, HavaData = t.Item1 });
-                var data = JsonSerializer.Deserialize<MsgData>(s);
-                if (data.code != 200) return new CTaskData { Request = request, Status = 1, Data = mtd };
+                var response = await PostAsync(request, url, new { CompanyID = companyID, HavaData = t.Item1 });
+                var data = JsonSerializer.Deserialize<MsgData>(response);
+                if (data.code != 200) return new CTaskData { Request = request, Status = 1, Data = maxCount };
                 // A missing or non-integer data field also falls back to 1 rather than 0.
-                if (data.data == null || !int.TryParse(data.data.ToString(), out mtd)) mtd = 1;
-                return new CTaskData { Request = request, Status = 1, Data = mtd };
+                if (data.data == null || !int.TryParse(data.data.ToString(), out maxCount)) maxCount = 1;
+                return new CTaskData { Request = request, Status = 1, Data = maxCount };
             }
             catch (Exception)
             {
                 // Connection failures are reported with Status 1 and the default value 1, so the
                 // caller shows no error.
-                return new CTaskData { Request = request, Status = 1, Data = mtd }; //服务器连接异常，不做提示
+                return new CTaskData { Request = request, Status = 1, Data = maxCount }; //服务器连接异常，不做提示
             }
         }
 

@@ -50,21 +50,21 @@ namespace CloudBiddingFileTool.Class
             if (!(request.MessageData is Tuple<EMessageType, CJGHTYChapter, string, FrmLoading> payload))
                 return new CTaskData() { Request = request, Status = 0, Data = "参数错误" };
 
-            var __data = new CTaskData();
+            var importResult = new CTaskData();
             var eMessageType = payload.Item1;
             var hTYChapter = payload.Item2;
             var fileName = payload.Item3;
             var frmLoading = payload.Item4;
-            // Only the template-contract request type is handled; any other type leaves __data
+            // Only the template-contract request type is handled; any other type leaves importResult
             // empty, so its default Status and Data are returned.
             switch (eMessageType)
             {
                 case EMessageType.JGH_FileOpenTempHeTExtendRequest:
-                    __data = await ImportFaPData(request, fileName, frmLoading);
+                    importResult = await ImportFaPData(request, fileName, frmLoading);
                     break;
             }
 
-            return new CTaskData() { Request = request, Status = __data.Status, Data = __data.Data };
+            return new CTaskData() { Request = request, Status = importResult.Status, Data = importResult.Data };
         }
     }
 }

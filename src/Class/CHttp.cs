@@ -307,10 +307,10 @@ namespace CloudBiddingFileTool.Class
                     return SubmitImportTempHeT(request);
                 //心跳
                 case EMessageType.XinTiao:
-                    return RecordData(request);
+                    return SendXinTiao(request);
                 //加密提交最大次数
                 case EMessageType.JiaMTJTaskMaxCountRequest:
-                    return RequestCheck(request);
+                    return RequestTaskMaxCount(request);
                 default:
                     // Returns null rather than a faulted task for an unknown type.
                     return null;
