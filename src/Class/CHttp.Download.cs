@@ -311,7 +311,7 @@ namespace CloudBiddingFileTool.Class
             }
 
             
-            using var httpclient = MakeHttpClient(handler, out string changeExtension, true);
+            using var httpclient = MakeHttpClient(handler, out string uuid, true);
 
             // 取消时可分为两种情况：主动取消和超时取消
             using var task = httpclient.GetAsync(requestUri, cancellationToken);
@@ -378,7 +378,7 @@ namespace CloudBiddingFileTool.Class
             {
                 //json二次解析
                 var ret = await response.Content.ReadAsStringAsync();
-                ret = DecodeHttpResultJson(request, ret, changeExtension);
+                ret = DecodeHttpResultJson(request, ret, uuid);
                 var tmpJsonData = JsonSerializer.Deserialize<Msg>(ret);
 
                 return new CTaskData { Request = request, Status = CTaskData.STATUS_ERROR, Data = tmpJsonData.msg };
@@ -410,20 +410,20 @@ namespace CloudBiddingFileTool.Class
                                 if (string.IsNullOrEmpty(fileExt)) break;
 
                                 //取出返回的文件扩展名
-                                var fileReCvFileName = filevals[i].Substring(fileExtpos);
+                                var receivedExt = filevals[i].Substring(fileExtpos);
                                 // An extension taken from the last dot that still contains a
                                 // separator came from a directory part, so it is ignored.
-                                if (fileReCvFileName.IndexOfAny(['/', '\\']) >= 0) break;
+                                if (receivedExt.IndexOfAny(['/', '\\']) >= 0) break;
 
-                                if (fileExt.Equals(fileReCvFileName, StringComparison.CurrentCultureIgnoreCase)) break;
+                                if (fileExt.Equals(receivedExt, StringComparison.CurrentCultureIgnoreCase)) break;
 
 
                                 //根据不相等的值值再次修改获取到的文件名 :toxxxx.doc >> toxxxx.docx
                                 //将自动改正的文件改正
-                                var fileReCvFileName2 = filename.Substring(0, (filename.Length - fileExt.Length)) + fileReCvFileName;
+                                var correctedFileName = filename.Substring(0, (filename.Length - fileExt.Length)) + receivedExt;
 
                                 //重名检查
-                                if (File.Exists(fileReCvFileName2)) break;
+                                if (File.Exists(correctedFileName)) break;
 
                                 //文件已存在则先改名，改名成功后使用新文件名
                                 if (File.Exists(filename))
@@ -433,8 +433,8 @@ namespace CloudBiddingFileTool.Class
                                         // An existing file at the original name is renamed first,
                                         // so the download then writes into it under the corrected
                                         // name.
-                                        File.Move(filename, fileReCvFileName2);
-                                        filename = fileReCvFileName2;
+                                        File.Move(filename, correctedFileName);
+                                        filename = correctedFileName;
                                     }
                                     catch
                                     {
@@ -444,7 +444,7 @@ namespace CloudBiddingFileTool.Class
                                 }
                                 else //不修改文件名，可以此后缀文件名为准。
                                 {
-                                    filename = fileReCvFileName2;
+                                    filename = correctedFileName;
                                 }
                                 break;
                             }

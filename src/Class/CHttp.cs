@@ -457,7 +457,7 @@ namespace CloudBiddingFileTool.Class
             }
         }
 
-        private async Task<CTaskData> GetFileAsync(CRequest request,string filename, string requestUri, CancellationToken cancellationToken, HttpMessageHandler? handler = null, bool isChangedExt = true)
+        private async Task<CTaskData> GetFileAsync(CRequest request,string folder, string requestUri, CancellationToken cancellationToken, HttpMessageHandler? handler = null, bool isChangedExt = true)
         {
             using (var client = MakeHttpClient(handler, out string uuid, true))
             {
@@ -484,7 +484,7 @@ namespace CloudBiddingFileTool.Class
                                 // and the path becomes the folder itself.
                                 fileName = Path.GetFileName(requestUri);
                             }
-                            var path = Path.Combine(filename, fileName);
+                            var path = Path.Combine(folder, fileName);
                             // 获取输出文件的路径
                             if (isChangedExt)
                                 path += Path.GetExtension(fileName);
