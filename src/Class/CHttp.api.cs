@@ -29,8 +29,8 @@ namespace CloudBiddingFileTool.Class {
       long total_bytesTransferred = 0;
       int total_progressPercentage = 0;
       int retry_count = 0; //预检查重试计数器
-      int retry_count_25x = 0; //分片上传重试计数器
-      string wb = string.Empty;
+      int retry_count_upload = 0; //分片上传重试计数器
+      string uuid = string.Empty;
       string file_featureMD5 = string.Empty;
       string[] file_HashMD5 = new string[taskPageCount];
 
@@ -104,21 +104,21 @@ namespace CloudBiddingFileTool.Class {
               sb.Append("Hash行统计");
             }
             //2024.10.09.13 v2.0.17.115 ①通过文件特征MD5，与保存文件ID，记录文件ID ②采用MD5求交计算逻辑
-            string txt11 = CPublic.HashMD5String(string.Format("{0}{1}{2}{3}{4}{5}{6}", uploadFileParam.filenameID, uploadFileParam.filename, uploadFileParam.fileMD5, uploadFileParam.fileGmSSLMD5, total_size, uploadFileParam.saveFileID, uploadFileParam.gysId)); //UploadFileMD5
-            string txt22 = CPublic.HashMD5String(sb.ToString());
+            string fieldsMD5 = CPublic.HashMD5String(string.Format("{0}{1}{2}{3}{4}{5}{6}", uploadFileParam.filenameID, uploadFileParam.filename, uploadFileParam.fileMD5, uploadFileParam.fileGmSSLMD5, total_size, uploadFileParam.saveFileID, uploadFileParam.gysId)); //UploadFileMD5
+            string piecesMD5 = CPublic.HashMD5String(sb.ToString());
             // The feature code is two 32-character MD5 strings joined: one over the file's
             // identifying fields, one over all piece hashes in order.
-            file_featureMD5 = txt11 + txt22;
+            file_featureMD5 = fieldsMD5 + piecesMD5;
           }
         }
 
         //上传前检查分片是否已存在
-        using HttpClient client = MakeHttpClient(null, out wb, false);
+        using HttpClient client = MakeHttpClient(null, out uuid, false);
         using MultipartFormDataContent content_check = MakeUploadFormData(uploadFileParam, curre_page_MD5, i, taskPageCount, 5242880, curre_size_chunk, total_size, file_featureMD5);
-        using Task<HttpResponseMessage> res = client.PostAsync(uploadFileParam.requestCheckUri, content_check, uploadFileParam.cancellationToken);
+        using Task<HttpResponseMessage> checkTask = client.PostAsync(uploadFileParam.requestCheckUri, content_check, uploadFileParam.cancellationToken);
         int taskProgressCountA = 0;
         int taskProgressCountB = -1;
-        while (!res.IsCompleted) {
+        while (!checkTask.IsCompleted) {
           // Polling blocks this thread instead of awaiting, so progress is pushed on a timer while
           // the request runs.
           Thread.Sleep(36); //每秒钟刷新获取28次进度，并不意味着每秒钟读取28次进度，在上传任务少时，读取速度比较快，可通过超短路径解决，上传大量任务时只能等待
@@ -134,14 +134,14 @@ namespace CloudBiddingFileTool.Class {
             // The server clock, not the local one, decides whether the bid deadline plus 88
             // seconds has passed. Passing it cancels the whole request.
             if (GetServerDateTime() > uploadFileParam.JBTime.AddSeconds(88)) {
-              string txt11 = string.Format("当前系统时间已超范围，无法{0}文件！\r\n请立即退出程序，检查手动修改后的系统时间。", request.FileUploadProgressMessage);
-              _ = PostErrorMessageAsync(new CRequest { MessageData = txt11 });
-              _ = MessageBox.Show(txt11);
+              string timeoutMessage = string.Format("当前系统时间已超范围，无法{0}文件！\r\n请立即退出程序，检查手动修改后的系统时间。", request.FileUploadProgressMessage);
+              _ = PostErrorMessageAsync(new CRequest { MessageData = timeoutMessage });
+              _ = MessageBox.Show(timeoutMessage);
               request.CancellationTokenSource.Cancel();
             }
           }
         }
-        if (res.IsFaulted) {
+        if (checkTask.IsFaulted) {
           // Up to three retries per piece for the existence check. The counter resets after any
           // success, so the limit applies to consecutive failures.
           if (++retry_count <= 3) {
@@ -151,25 +151,25 @@ namespace CloudBiddingFileTool.Class {
               uploadFileParam.progressChanged(stopwatch, total_progressPercentage, total_bytesTransferred, total_size);
             }
             string errors = string.Empty;
-            for (Exception? sq = res.Exception; sq != null; sq = sq.InnerException) { errors += sq.Message; }
+            for (Exception? ex = checkTask.Exception; ex != null; ex = ex.InnerException) { errors += ex.Message; }
             _log.WriteLog(ELogType.Retry, $"Retry Pre_check {retry_count}/3\r\n{errors}");
             continue;
           } else {
-            throw res.Exception!;
+            throw checkTask.Exception!;
           }
-        } else if (res.IsCanceled) {
+        } else if (checkTask.IsCanceled) {
           return "用户已取消操作！";
         } else {
           retry_count = 0;
         }
-        string op3_1 = await res.Result.Content.ReadAsStringAsync();
-        Msg? msg3_1 = JsonSerializer.Deserialize<Msg>(DecodeHttpResultJson(request, op3_1, wb));
-        if (msg3_1!.code != 200) { return msg3_1.msg; }
+        string checkReply = await checkTask.Result.Content.ReadAsStringAsync();
+        Msg? checkMsg = JsonSerializer.Deserialize<Msg>(DecodeHttpResultJson(request, checkReply, uuid));
+        if (checkMsg!.code != 200) { return checkMsg.msg; }
         // A 32-character message means the server already holds this piece. The message becomes
         // the file ID and the piece counts as done without sending data.
-        if (!string.IsNullOrEmpty(msg3_1.msg) && msg3_1.msg.Length == 32) {
+        if (!string.IsNullOrEmpty(checkMsg.msg) && checkMsg.msg.Length == 32) {
           //分片已存在，直接记为完成
-          uploadFileParam.filenameID = msg3_1.msg;
+          uploadFileParam.filenameID = checkMsg.msg;
           total_bytesTransferred = curre_size + curre_size_chunk;
           total_progressPercentage = total_size == 0 ? 100 : (int)(total_bytesTransferred * 100 / total_size);
           uploadFileParam.progressChanged(stopwatch, total_progressPercentage, total_bytesTransferred, total_size);
@@ -179,18 +179,18 @@ namespace CloudBiddingFileTool.Class {
           continue;
         }
         //---------------------------------公有云分片上传前台代码-----------------------------------
-        using HttpClient client2 = MakeHttpClient(progress, out wb, true);
+        using HttpClient client2 = MakeHttpClient(progress, out uuid, true);
         using MultipartFormDataContent content = MakeUploadFormData(uploadFileParam, curre_page_MD5, i, taskPageCount, 5242880, curre_size_chunk, total_size, file_featureMD5);
         // The piece data is added only to the upload form, not to the check form.
         // A single piece is sent from a file stream of its own: disposing the form closes the
         // stream it holds, and the shared one must stay open for a retry.
         content.Add(new StreamContent(taskPageCount > 1 ? curre_stream : new FileStream(uploadFileParam.filenameGmSSL, FileMode.Open, FileAccess.Read, FileShare.Read)), "file", uploadFileParam.filename);
-        using Task<HttpResponseMessage> res1 = client2.PostAsync(uploadFileParam.requestUri, content, uploadFileParam.cancellationToken);
+        using Task<HttpResponseMessage> uploadTask = client2.PostAsync(uploadFileParam.requestUri, content, uploadFileParam.cancellationToken);
         taskProgressCountA = 0;
         taskProgressCountB = -1;
         long total_bytesTransferred_last = 0;
         int total_bytesTransferred_count = 0;
-        while (!res1.IsCompleted) {
+        while (!uploadTask.IsCompleted) {
           Thread.Sleep(36); //每秒钟刷新获取28次进度，并不意味着每秒钟读取28次进度，在上传任务少时，读取速度比较快，可通过超短路径解决，上传大量任务时只能等待
           taskProgressCountA = (taskProgressCountA + 1) % 38;
           if (taskProgressCountA == 0) {
@@ -210,46 +210,46 @@ namespace CloudBiddingFileTool.Class {
           taskProgressCountB = (taskProgressCountB + 1) % 866;
           if (taskProgressCountB == 0) {
             if (GetServerDateTime() > uploadFileParam.JBTime.AddSeconds(88)) {
-              string txt11 = string.Format("当前系统时间已超范围，无法{0}文件！\r\n请立即退出程序，检查手动修改后的系统时间。", request.FileUploadProgressMessage);
-              _ = PostErrorMessageAsync(new CRequest { MessageData = txt11 });
-              _ = MessageBox.Show(txt11);
+              string timeoutMessage = string.Format("当前系统时间已超范围，无法{0}文件！\r\n请立即退出程序，检查手动修改后的系统时间。", request.FileUploadProgressMessage);
+              _ = PostErrorMessageAsync(new CRequest { MessageData = timeoutMessage });
+              _ = MessageBox.Show(timeoutMessage);
               request.CancellationTokenSource.Cancel();
             }
           }
         }
-        if (res1.IsFaulted) {
+        if (uploadTask.IsFaulted) {
           // The upload retry counter is separate from the check counter, so each step gets its own
           // three consecutive retries.
-          if (++retry_count_25x <= 3) {
+          if (++retry_count_upload <= 3) {
             fileStream.Position = file_position;
             for (int j = 0; j < 2; j++) {
               Thread.Sleep(800);
               uploadFileParam.progressChanged(stopwatch, total_progressPercentage, total_bytesTransferred, total_size);
             }
             string errors = string.Empty;
-            for (Exception? se = res1.Exception; se != null; se = se.InnerException) { errors += se.Message; }
-            _log.WriteLog(ELogType.Retry, $"Retry proload {retry_count_25x}/3\r\n{errors}");
+            for (Exception? ex = uploadTask.Exception; ex != null; ex = ex.InnerException) { errors += ex.Message; }
+            _log.WriteLog(ELogType.Retry, $"Retry proload {retry_count_upload}/3\r\n{errors}");
             continue;
           } else {
-            throw res1.Exception!;
+            throw uploadTask.Exception!;
           }
-        } else if (res1.IsCanceled) {
+        } else if (uploadTask.IsCanceled) {
           return "用户已取消操作！";
         } else {
-          retry_count_25x = 0;
+          retry_count_upload = 0;
         }
-        string op3_2 = await res1.Result.Content.ReadAsStringAsync();
-        res1.Result.Dispose();
-        Msg? msg3_2 = JsonSerializer.Deserialize<Msg>(DecodeHttpResultJson(request, op3_2, wb));
-        if (msg3_2!.code != 200) { return msg3_2.msg; }
+        string uploadReply = await uploadTask.Result.Content.ReadAsStringAsync();
+        uploadTask.Result.Dispose();
+        Msg? uploadMsg = JsonSerializer.Deserialize<Msg>(DecodeHttpResultJson(request, uploadReply, uuid));
+        if (uploadMsg!.code != 200) { return uploadMsg.msg; }
         //-------------------------分片上传记录------------------
         _log.WriteLog(ELogType.Progress, $"{i}/{taskPageCount} PartFile upload succeed【{uploadFileParam.filenameID}】{curre_page_MD5}");
         curre_size += curre_size_chunk;
         i++;
       }
       //尝试上传完毕，做上传检查，检查文件大小等
-      Msg? msg3_3 = JsonSerializer.Deserialize<Msg>(await PostAsync(request, _URIServerConfig.UploadCheckFileURI, new { FidMD5 = uploadFileParam.filenameID, ChunkNum = taskPageCount }));
-      if (msg3_3!.code != 200) { return string.Format("FID【{0}】文件主动转换MD5记录失败！原因：{1}", uploadFileParam.filenameID, msg3_3.msg); }
+      Msg? checkFileMsg = JsonSerializer.Deserialize<Msg>(await PostAsync(request, _URIServerConfig.UploadCheckFileURI, new { FidMD5 = uploadFileParam.filenameID, ChunkNum = taskPageCount }));
+      if (checkFileMsg!.code != 200) { return string.Format("FID【{0}】文件主动转换MD5记录失败！原因：{1}", uploadFileParam.filenameID, checkFileMsg.msg); }
       _log.WriteLog(ELogType.Log, string.Format("{0}文件上传成功，存储编码：FID【{1}】", request.FileUploadProgressMessage, uploadFileParam.filenameID));
       return string.Empty;
     }
