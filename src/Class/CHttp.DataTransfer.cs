@@ -100,7 +100,7 @@ namespace CloudBiddingFileTool.Class
             var BBWJXXID = index_comma == -1 ? task_param.SaveFile.ID : task_param.SaveFile.ID.Substring(0, index_comma);
 
             Console.WriteLine(task_param.SaveFile.BaoID_Selected);
-            Cbbwjsc msg = new Cbbwjsc()
+            Cbbwjsc bbwjsc = new Cbbwjsc()
             {
                 gysId = _httpRequestFlag.CompanyID,
                 tblxrId = task_param.BidderID,
@@ -133,23 +133,23 @@ namespace CloudBiddingFileTool.Class
                         name = Path.GetFileName(file.FileName)
                     });
                 }
-                msg.bbwjscxx.Add(bbwjscxx);
+                bbwjsc.bbwjscxx.Add(bbwjscxx);
             }
 
 
             // The file list must be registered and accepted with code 200 before anything is
             // encrypted or uploaded.
-            var xxml = await PostAsync(request, _URIServerConfig.UploadWJXXURI, msg);
+            var wjxxReply = await PostAsync(request, _URIServerConfig.UploadWJXXURI, bbwjsc);
 
-            var MSG = JsonSerializer.Deserialize<WJXXShChMsg>(xxml);
-            if (MSG.code != 200)
+            var wjxxMsg = JsonSerializer.Deserialize<WJXXShChMsg>(wjxxReply);
+            if (wjxxMsg.code != 200)
             {
                 await RequestXianChShAsync(request, -1);
                 return new CTaskData()
                 {
                     Request = request,
                     Status = 0,
-                    Data = MSG.msg
+                    Data = wjxxMsg.msg
                 };
             }
             #endregion
@@ -215,7 +215,7 @@ namespace CloudBiddingFileTool.Class
             reporter.total_size_gmssl = total_size_gmssl;
             // Holds the encrypted MD5s already verified or produced in this run, so a duplicate
             // file is not re-hashed.
-            HashSet<string> hs = new HashSet<string>();
+            HashSet<string> verifiedGmSSLMD5s = new HashSet<string>();
             //国密加密文件
             Stopwatch stopwatch = Stopwatch.StartNew();
             foreach (CSaveFileContent FilesContent in task_param.SaveFile.FilesContent)
@@ -253,7 +253,7 @@ namespace CloudBiddingFileTool.Class
                     // A known encrypted MD5 is reused only if the file named by it in GMPath still
                     // hashes to that value; a missing or mismatched file clears MD5_GmSSL so it is
                     // encrypted again, and a mismatched file is deleted first.
-                    if (md5.MD5_GmSSL.Length > 0 && !hs.Contains(md5.MD5_GmSSL))
+                    if (md5.MD5_GmSSL.Length > 0 && !verifiedGmSSLMD5s.Contains(md5.MD5_GmSSL))
                     {
                         bool re_create_gmssl = true;
                         string filename = GMPath + md5.MD5_GmSSL;
@@ -267,7 +267,7 @@ namespace CloudBiddingFileTool.Class
                         if (re_create_gmssl)
                             md5.MD5_GmSSL = string.Empty;
                         else
-                            hs.Add(md5.MD5_GmSSL);
+                            verifiedGmSSLMD5s.Add(md5.MD5_GmSSL);
 
                     }
                     progress_filename = Path.GetFileName(md5.FileName);
@@ -321,7 +321,7 @@ namespace CloudBiddingFileTool.Class
                                 File.Move(gmssl_filename, GMMD5FileName);
                             md5.MD5_GmSSL = encrypt_result.DstMD5;
                         }
-                        hs.Add(md5.MD5_GmSSL);
+                        verifiedGmSSLMD5s.Add(md5.MD5_GmSSL);
                         //3.记录日志
                         _log.WriteLog(ELogType.Progress, $"{progress_message}---文件加密完成！", null);
                         gmssl_filename = null;
@@ -447,8 +447,8 @@ namespace CloudBiddingFileTool.Class
             // the earlier failures.
             if (task_param.HeTFaPxxs != null)
             {
-                var tyc = await PostAsync(request, _URIServerConfig.JGHHeTFaPSaveURI, task_param.HeTFaPxxs);
-                var heTFaPMsg = JsonSerializer.Deserialize<Msg>(tyc);
+                var heTFaPReply = await PostAsync(request, _URIServerConfig.JGHHeTFaPSaveURI, task_param.HeTFaPxxs);
+                var heTFaPMsg = JsonSerializer.Deserialize<Msg>(heTFaPReply);
                 if (heTFaPMsg.code != 200)
                 {
                     _log.WriteLog(ELogType.Error, $"合同附件保存失败，{heTFaPMsg.msg}", null);
