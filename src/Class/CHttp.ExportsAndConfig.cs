@@ -41,23 +41,23 @@ namespace CloudBiddingFileTool.Class
                 // batch codes and the supplier name, e.g. codes A1 and B2 for supplier X give
                 // "_(A1,B2)_X".
                 String fileName = $"_({String.Join(",", data.FormData.PcCode)})_{data.FormData.GysName}";
-                String _URI = string.Empty;
+                String uri = string.Empty;
                 switch (data.TypeName)
                 {
                     case "0":
-                        _URI = _URIServerConfig.TouBQKTJ_DaoCh_URI1;
+                        uri = _URIServerConfig.TouBQKTJ_DaoCh_URI1;
                         break;
                     case "1":
-                        _URI = _URIServerConfig.TouBQKTJ_DaoCh_URI2;
+                        uri = _URIServerConfig.TouBQKTJ_DaoCh_URI2;
                         break;
                     case "2":
-                        _URI = _URIServerConfig.TouBQKTJ_DaoCh_URI3;
+                        uri = _URIServerConfig.TouBQKTJ_DaoCh_URI3;
                         break;
                     case "3":
-                        _URI = _URIServerConfig.TouBQKTJ_DaoCh_URI4;
+                        uri = _URIServerConfig.TouBQKTJ_DaoCh_URI4;
                         break;
                     case "4":
-                        _URI = _URIServerConfig.TouBQKTJ_DaoCh_URI5;
+                        uri = _URIServerConfig.TouBQKTJ_DaoCh_URI5;
                         break;
                     case "5":
                         // Only type "5" varies by button type: the exact text "投标" adds "_1", any
@@ -71,13 +71,13 @@ namespace CloudBiddingFileTool.Class
                         {
                             fileName += "_2";
                         }
-                        _URI = _URIServerConfig.TouBQKTJ_DaoCh_URI6;
+                        uri = _URIServerConfig.TouBQKTJ_DaoCh_URI6;
                         break;
                     case "6":
-                        _URI = _URIServerConfig.TouBQKTJ_DaoCh_URI7;
+                        uri = _URIServerConfig.TouBQKTJ_DaoCh_URI7;
                         break;
                     case "7":
-                        _URI = _URIServerConfig.TouBQKTJ_DaoCh_URI8;
+                        uri = _URIServerConfig.TouBQKTJ_DaoCh_URI8;
                         break;
                     // An unknown type returns before any request is sent, so no file is written
                     // for it.
@@ -91,7 +91,7 @@ namespace CloudBiddingFileTool.Class
                 }
                 // A failed download is passed back unchanged so the caller sees the error from
                 // GetFileAsync; on success the caller gets the save path, not the response data.
-                var response = await DownloadFileAsync(request, _URI + fileName, savePath, true, null, cancellationToken);
+                var response = await DownloadFileAsync(request, uri + fileName, savePath, true, null, cancellationToken);
                 if (response.Status == 0)
                 {
                     return response;
@@ -130,7 +130,7 @@ namespace CloudBiddingFileTool.Class
         /// </summary>
         public async Task<CTaskData> TYKMsgDataSaveHandle(CRequest request)
         {
-            if (request.MessageData is not TYKPXX tYKPPX)
+            if (request.MessageData is not TYKPXX tykpxx)
             {
                 return new CTaskData
                 {
@@ -141,8 +141,8 @@ namespace CloudBiddingFileTool.Class
             }
             // The company ID from the current session always overwrites any gysId in the payload,
             // so details are saved only under the signed-in company.
-            tYKPPX.gysId = _httpRequestFlag.CompanyID;
-            var responseMsg = await PostAsync(request, _URIServerConfig.TYKPXXSaveURI, tYKPPX);
+            tykpxx.gysId = _httpRequestFlag.CompanyID;
+            var responseMsg = await PostAsync(request, _URIServerConfig.TYKPXXSaveURI, tykpxx);
             var msData = JsonSerializer.Deserialize<TYKPXXMsg>(responseMsg);
             if (msData.code != 200)
             {
@@ -162,7 +162,7 @@ namespace CloudBiddingFileTool.Class
             return new CTaskData { Request = request, Status = 1, Data = StrObj.data };
         }
 
-        public async Task<CTaskData> HttpngXXWJ_Download(CRequest request
+        public async Task<CTaskData> ShangChQK_DaoCh_Download(CRequest request
             , CancellationToken cancellationToken)
         {
             if (request.MessageData is Tuple<string, string> tuple)

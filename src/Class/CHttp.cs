@@ -289,7 +289,7 @@ namespace CloudBiddingFileTool.Class
                     return HttpTYCGetIPMsgHandle(request);
                 //上传进度(DaoCh)
                 case EMessageType.ShangChQK_DaoCh_Request:
-                    return HttpngXXWJ_Download(request, request.CancellationTokenSource.Token);
+                    return ShangChQK_DaoCh_Download(request, request.CancellationTokenSource.Token);
                 //文件提交投标(DaoCh)
                 case EMessageType.TouBQKTJ_DaoCh_Request:
                     return TouBQKTJMsgDataHandle(request, request.CancellationTokenSource.Token);
