@@ -66,26 +66,26 @@ namespace CloudBiddingFileTool.Class
                         success_file_info
                     )
                 };
-                var bid_version = proj_file_dict.Keys.Select(x => x.LunCID).ToList();
+                var lunci_ids = proj_file_dict.Keys.Select(x => x.LunCID).ToList();
                 // The same request object is reused for each call below, and MessageData is
                 // overwritten each time.
-                request.MessageData = bid_version;
+                request.MessageData = lunci_ids;
                 var result_ver = await PostProjectVersionAsync(request);
                 if (
                     result_ver.Status != 1
-                    || !(result_ver.Data is List<ProjectVersion> remote_pro_versiond))
+                    || !(result_ver.Data is List<ProjectVersion> remote_pro_versions))
                     return result;
                 // A project the server doesn't report counts as version 0. It is refreshed only
                 // when there is no local record for this company, since any stored version is at
                 // least as high.
-                foreach (var lunciId in bid_version)
+                foreach (var lunciId in lunci_ids)
                 {
                     if (
-                        remote_pro_versiond.FirstOrDefault(x => x.lcId == lunciId)
+                        remote_pro_versions.FirstOrDefault(x => x.lcId == lunciId)
                         == null
                     )
                     {
-                        remote_pro_versiond.Add(
+                        remote_pro_versions.Add(
                             new ProjectVersion
                             {
                                 lcId = lunciId,
@@ -97,14 +97,14 @@ namespace CloudBiddingFileTool.Class
                 // Versions are worked out on a copy, so the caller's list stays unchanged unless
                 // every project syncs without a failed request.
                 var proj_version_list = new List<CProjectVersion>(local_proj_version_list);
-                foreach (var pro_ver in remote_pro_versiond)
+                foreach (var pro_ver in remote_pro_versions)
                 {
                     var localver = proj_version_list.FirstOrDefault(x =>
                         x.LunCID == pro_ver.lcId
                         && x.GongYShMCh == _httpRequestFlag.CompanyName
                     );
                     // Only a project with no local record, or an older one, is refreshed.
-                    // Otherwise its files are dropped from the work set, so the loop at 120 skips
+                    // Otherwise its files are dropped from the work set, so the loop below skips
                     // it.
                     if (localver == null || localver.Version < pro_ver.version)
                     {
@@ -122,11 +122,11 @@ namespace CloudBiddingFileTool.Class
                     }
                     else
                     {
-                        var file_info = proj_file_dict.Keys.FirstOrDefault(x =>
+                        var proj_key = proj_file_dict.Keys.FirstOrDefault(x =>
                             x.LunCID == pro_ver.lcId
                         );
-                        if (file_info != null)
-                            proj_file_dict.Remove(file_info);
+                        if (proj_key != null)
+                            proj_file_dict.Remove(proj_key);
                     }
                 }
                 foreach (var proj_file_pair in proj_file_dict)
