@@ -15,10 +15,10 @@ namespace CloudBiddingFileTool.Class
     internal partial class CHttp : IDisposable
     {
         /// <summary>
-        /// 会社IDとデスク番号を添えてリクエストを送信し、応答メッセージを取得する
+        /// 会社IDと実行中アップロード数の増減を添えてリクエストを送信し、応答メッセージを取得する
         /// </summary>
         /// <param name="request">リクエスト</param>
-        /// <param name="xcnum">デスク番号</param>
+        /// <param name="xcnum">実行中アップロード数の増減（開始時 1、終了時 -1）</param>
         /// <returns>応答メッセージ（失敗時は null）</returns>
         public async Task<MsgData> RequestXianChShAsync(CRequest request, int xcnum)
         {
