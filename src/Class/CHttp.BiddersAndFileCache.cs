@@ -20,7 +20,7 @@ namespace CloudBiddingFileTool.Class
 {
     internal partial class CHttp : IDisposable
     {
-        // 新增方法：获取投标人
+        // 获取投标人
         public async Task<CTaskData> GetBiddersAsync(CRequest request)
         {
             var responseContent = await PostAsync(request, _URIServerConfig.LXRURI, new RequestParam<string>(_httpRequestFlag.CompanyID));
@@ -49,7 +49,7 @@ namespace CloudBiddingFileTool.Class
             return new CTaskData { Request = request, Status = 1, Data = bidders };
         }
 
-        // 新增方法：添加投标人
+        // 添加投标人
         public async Task<CTaskData> AddBidderAsync(CRequest request)
         {
             // Item1 is sent as zhaobgsId and Item2 as ukId, so the tuple order must match.
@@ -80,7 +80,7 @@ namespace CloudBiddingFileTool.Class
             return new CTaskData { Request = request, Status = 1, Data = string.Empty };
         }
 
-        // 新增方法：删除投标人
+        // 删除投标人
         public async Task<CTaskData> DeleteBidderAsync(CRequest request)
         {
             var messageData = request.MessageData as string;
@@ -96,7 +96,7 @@ namespace CloudBiddingFileTool.Class
         }
 
         // 设置为默认投标人
-        public async Task<CTaskData> DelDefBidderAsync(CRequest request)
+        public async Task<CTaskData> SetDefaultBidderAsync(CRequest request)
         {
             var messageData = request.MessageData as string;
             if (messageData == null) return new CTaskData { Request = request, Status = 0, Data = "无效的请求数据" };

@@ -249,7 +249,7 @@ namespace CloudBiddingFileTool.Class
                     return AddBidderAsync(request);
                 //保存投标单位信息(默认标识)
                 case EMessageType.BidderDefaultRequest:
-                    return DelDefBidderAsync(request);
+                    return SetDefaultBidderAsync(request);
                 //保存投标单位信息(删除标识)
                 case EMessageType.BidderDeleteRequest:
                     return DeleteBidderAsync(request);
