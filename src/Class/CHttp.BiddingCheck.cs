@@ -74,9 +74,9 @@ namespace CloudBiddingFileTool.Class
                 }
                 // A null baoJiaEndTime never counts as open. The period stays open only while its
                 // end time is later than the server clock.
-                var re = ProjectInfos.FirstOrDefault(d => (d.ID == node.ID1 && (d.baoJiaEndTime != null && Convert.ToDateTime(d.baoJiaEndTime) > server_time))&& blecbj);
+                var openProject = ProjectInfos.FirstOrDefault(d => (d.ID == node.ID1 && (d.baoJiaEndTime != null && Convert.ToDateTime(d.baoJiaEndTime) > server_time))&& blecbj);
 
-                if (msg.data.Contains(node.ID2) || re != null)
+                if (msg.data.Contains(node.ID2) || openProject != null)
                 {
                     ds.Add(node);
                     continue;

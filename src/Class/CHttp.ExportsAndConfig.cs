@@ -90,7 +90,7 @@ namespace CloudBiddingFileTool.Class
                         };
                 }
                 // A failed download is passed back unchanged so the caller sees the error from
-                // GetFileAsync; on success the caller gets the save path, not the response data.
+                // DownloadFileAsync; on success the caller gets the save path, not the response data.
                 var response = await DownloadFileAsync(request, uri + fileName, savePath, true, null, cancellationToken);
                 if (response.Status == 0)
                 {
