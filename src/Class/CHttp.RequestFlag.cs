@@ -315,18 +315,6 @@ namespace CloudBiddingFileTool.Class
             private string _saveFileID;
             private string _saveFileContentID;
             private string _wenJXQID;
-            private string xq;
-            private string xr;
-            private string xs;
-            private string xt;
-
-            private string xu;
-            private string xv;
-            private string xw;
-            private DateTime xx;
-
-            private Func<Stopwatch, int, long, long, bool> xy;
-            private CancellationToken xz;
             /// <summary>
             /// 请求Url
             /// </summary>
