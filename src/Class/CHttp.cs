@@ -144,12 +144,12 @@ namespace CloudBiddingFileTool.Class
                             {
                                 cancellationTokenSource?.Token.ThrowIfCancellationRequested();
                                 responseMessage.EnsureSuccessStatusCode();
-                                ContentDispositionHeaderValue contentDispostion = responseMessage.Content.Headers.ContentDisposition;
+                                ContentDispositionHeaderValue contentDisposition = responseMessage.Content.Headers.ContentDisposition;
                                 // The file name comes from Content-Disposition filename, falling
                                 // back to filename*, then Content-Location. If both the
                                 // Content-Disposition and Content-Location headers are absent, a
                                 // NullReferenceException is thrown and is caught below.
-                                string resultFile = string.IsNullOrEmpty(contentDispostion?.FileName) ? contentDispostion?.FileNameStar : contentDispostion.FileName.Trim('"');
+                                string resultFile = string.IsNullOrEmpty(contentDisposition?.FileName) ? contentDisposition?.FileNameStar : contentDisposition.FileName.Trim('"');
                                 if (string.IsNullOrEmpty(resultFile))
                                 {
                                     resultFile = responseMessage.Content.Headers.ContentLocation.OriginalString;
