@@ -144,12 +144,12 @@ namespace CloudBiddingFileTool.Class
                             {
                                 cancellationTokenSource?.Token.ThrowIfCancellationRequested();
                                 responseMessage.EnsureSuccessStatusCode();
-                                ContentDispositionHeaderValue contentDispostion = responseMessage.Content.Headers.ContentDisposition;
+                                ContentDispositionHeaderValue contentDisposition = responseMessage.Content.Headers.ContentDisposition;
                                 // The file name comes from Content-Disposition filename, falling
                                 // back to filename*, then Content-Location. If both the
                                 // Content-Disposition and Content-Location headers are absent, a
                                 // NullReferenceException is thrown and is caught below.
-                                string resultFile = string.IsNullOrEmpty(contentDispostion?.FileName) ? contentDispostion?.FileNameStar : contentDispostion.FileName.Trim('"');
+                                string resultFile = string.IsNullOrEmpty(contentDisposition?.FileName) ? contentDisposition?.FileNameStar : contentDisposition.FileName.Trim('"');
                                 if (string.IsNullOrEmpty(resultFile))
                                 {
                                     resultFile = responseMessage.Content.Headers.ContentLocation.OriginalString;
@@ -214,7 +214,7 @@ namespace CloudBiddingFileTool.Class
                     return GetAppAsync(request, request.CancellationTokenSource.Token);
                 //请求代理列表
                 case EMessageType.AgentListRequest:
-                    return GetProjectAsync(request);
+                    return GetAgentsAsync(request);
                 //请求采购项目列表
                 case EMessageType.ProjectsRequest:
                 // Both project list types share one handler.
@@ -249,7 +249,7 @@ namespace CloudBiddingFileTool.Class
                     return AddBidderAsync(request);
                 //保存投标单位信息(默认标识)
                 case EMessageType.BidderDefaultRequest:
-                    return DelDefBidderAsync(request);
+                    return SetDefaultBidderAsync(request);
                 //保存投标单位信息(删除标识)
                 case EMessageType.BidderDeleteRequest:
                     return DeleteBidderAsync(request);
@@ -262,22 +262,22 @@ namespace CloudBiddingFileTool.Class
                     return FileUpload(request, request.CancellationTokenSource.Token, taskProgressChanged);
                 //文件撤销全部
                 case EMessageType.FileUndoRequest:
-                    return B_CancelAllUploadUndo(request);
+                    return CancelAllUploadUndo(request);
                 //文件提交投标
                 case EMessageType.FileTBTJRequest:
-                    return C_UploadTBTJ(request);
+                    return UploadTBTJ(request);
                 //上传进度
                 case EMessageType.TouBChGRequest:
-                    return D_DownFileList(request);
+                    return GetTouBCGList(request);
                 //投标资料
                 case EMessageType.TouBZLRequest:
-                    return EE_GetTBZL(request);
+                    return GetTBZL(request);
                 //投标情况
                 case EMessageType.TouBQKRequest:
-                    return EEE_LCXXTBQK(request);
+                    return GetLCXXTBQK(request);
                 //加密提交
                 case EMessageType.JiaMTJRequest:
-                    return EEEE_GetProjectJuMT(request);
+                    return GetProjectJuMT(request);
                 //天翼拷贝程序配置
                 case EMessageType.TianYKPXXRequest:
                     return TYKPXXMsgDataHandle(request);
@@ -289,13 +289,13 @@ namespace CloudBiddingFileTool.Class
                     return HttpTYCGetIPMsgHandle(request);
                 //上传进度(DaoCh)
                 case EMessageType.ShangChQK_DaoCh_Request:
-                    return HttpngXXWJ_Download(request, request.CancellationTokenSource.Token);
+                    return ShangChQK_DaoCh_Download(request, request.CancellationTokenSource.Token);
                 //文件提交投标(DaoCh)
                 case EMessageType.TouBQKTJ_DaoCh_Request:
                     return TouBQKTJMsgDataHandle(request, request.CancellationTokenSource.Token);
                 //删除文件
                 case EMessageType.FileDeleteRequest:
-                    return Do19PostAsync(request);
+                    return PostErrorMessageAsync(request);
                 //指纹验证
                 case EMessageType.JGH_FP_Check:
                     return SubmitIdentifyFile(request);
@@ -307,10 +307,10 @@ namespace CloudBiddingFileTool.Class
                     return SubmitImportTempHeT(request);
                 //心跳
                 case EMessageType.XinTiao:
-                    return RecordData(request);
+                    return SendXinTiao(request);
                 //加密提交最大次数
                 case EMessageType.JiaMTJTaskMaxCountRequest:
-                    return RequestCheck(request);
+                    return RequestTaskMaxCount(request);
                 default:
                     // Returns null rather than a faulted task for an unknown type.
                     return null;
@@ -457,7 +457,7 @@ namespace CloudBiddingFileTool.Class
             }
         }
 
-        private async Task<CTaskData> GetFileAsync(CRequest request,string filename, string requestUri, CancellationToken cancellationToken, HttpMessageHandler? handler = null, bool isChangedExt = true)
+        private async Task<CTaskData> GetFileAsync(CRequest request,string folder, string requestUri, CancellationToken cancellationToken, HttpMessageHandler? handler = null, bool isChangedExt = true)
         {
             using (var client = MakeHttpClient(handler, out string uuid, true))
             {
@@ -484,7 +484,7 @@ namespace CloudBiddingFileTool.Class
                                 // and the path becomes the folder itself.
                                 fileName = Path.GetFileName(requestUri);
                             }
-                            var path = Path.Combine(filename, fileName);
+                            var path = Path.Combine(folder, fileName);
                             // 获取输出文件的路径
                             if (isChangedExt)
                                 path += Path.GetExtension(fileName);
