@@ -63,9 +63,9 @@ namespace CloudBiddingFileTool.Class
             {
                 try
                 {
-                    Org.BouncyCastle.Crypto.Parameters.ParametersWithIV prmkey2 = new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(Org.BouncyCastle.Security.ParameterUtilities.CreateKeyParameter(My.VI.Cst_CIPHER_NAME, key), iv);
+                    Org.BouncyCastle.Crypto.Parameters.ParametersWithIV keyParameter = new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(Org.BouncyCastle.Security.ParameterUtilities.CreateKeyParameter(My.VI.Cst_CIPHER_NAME, key), iv);
                     Org.BouncyCastle.Crypto.IBufferedCipher sm4 = Org.BouncyCastle.Security.CipherUtilities.GetCipher(My.VI.Cst_CIPHER_MODENAME);
-                    sm4.Init(true, prmkey2);
+                    sm4.Init(true, keyParameter);
                     return sm4.DoFinal(input);
                 }
                 catch
@@ -87,9 +87,9 @@ namespace CloudBiddingFileTool.Class
             {
                 try
                 {
-                    Org.BouncyCastle.Crypto.Parameters.ParametersWithIV prmkey2 = new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(Org.BouncyCastle.Security.ParameterUtilities.CreateKeyParameter(My.VI.Cst_CIPHER_NAME, key), iv);
+                    Org.BouncyCastle.Crypto.Parameters.ParametersWithIV keyParameter = new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(Org.BouncyCastle.Security.ParameterUtilities.CreateKeyParameter(My.VI.Cst_CIPHER_NAME, key), iv);
                     Org.BouncyCastle.Crypto.IBufferedCipher sm4 = Org.BouncyCastle.Security.CipherUtilities.GetCipher(My.VI.Cst_CIPHER_MODENAME);
-                    sm4.Init(false, prmkey2);
+                    sm4.Init(false, keyParameter);
                     return sm4.DoFinal(input);
                 }
                 catch
@@ -112,18 +112,18 @@ namespace CloudBiddingFileTool.Class
             // These locals are captured by the Task.Run lambda, so each call gets its own buffers
             // and counters and concurrent calls do not share state.
             string error = string.Empty;
-            bool flag = true;
+            bool proceed = true;
             const int cBufSize = 1024 * 8;
             // The output buffer is 128 bytes larger than the input buffer because the cipher may
             // release more bytes than it was given, for example a block held back from the
             // previous call plus the current one, or padding from DoFinal.
-            const int cBufSize4 = cBufSize + 128;
-            byte[] buf1 = new byte[cBufSize];
-            byte[] buf2 = new byte[cBufSize4]; // 原始可能要比处理的数据大
+            const int cOutBufSize = cBufSize + 128;
+            byte[] inBuf = new byte[cBufSize];
+            byte[] outBuf = new byte[cOutBufSize]; // 原始可能要比处理的数据大
             long srclen = 0;
             long dstlen = 0;
             long srclen_cur = 0;
-            int iact = 0;
+            int outLength = 0;
             return await System.Threading.Tasks.Task.Run(() =>
             {
                 var result = new CGmSSLResult();
@@ -155,9 +155,9 @@ namespace CloudBiddingFileTool.Class
                 Array.Copy(key_iv_32, 16, iv, 0, 16);
                 try
                 {
-                    Org.BouncyCastle.Crypto.Parameters.ParametersWithIV prmkey2 = new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(Org.BouncyCastle.Security.ParameterUtilities.CreateKeyParameter(My.VI.Cst_CIPHER_NAME, key), iv);
+                    Org.BouncyCastle.Crypto.Parameters.ParametersWithIV keyParameter = new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(Org.BouncyCastle.Security.ParameterUtilities.CreateKeyParameter(My.VI.Cst_CIPHER_NAME, key), iv);
                     Org.BouncyCastle.Crypto.IBufferedCipher sm4 = Org.BouncyCastle.Security.CipherUtilities.GetCipher(My.VI.Cst_CIPHER_MODENAME);
-                    sm4.Init(true, prmkey2); // NOTE: 加密
+                    sm4.Init(true, keyParameter); // NOTE: 加密
 
                     using (var hs_md5 = System.Security.Cryptography.MD5.Create())
                     {
@@ -168,22 +168,22 @@ namespace CloudBiddingFileTool.Class
                                 using (System.IO.FileStream fsw = new System.IO.FileStream(dst_file, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None))
                                 {
                                     srclen = fsr.Length;
-                                    int rlen = buf1.Length;
+                                    int rlen = inBuf.Length;
                                     // A read shorter than 8192 bytes ends the loop after that
                                     // chunk is processed, so a stream that returns partial reads
                                     // before the end would leave the rest of the file unread.
-                                    while (flag && rlen == buf1.Length)
+                                    while (proceed && rlen == inBuf.Length)
                                     {
-                                        rlen = fsr.Read(buf1, 0, buf1.Length);
+                                        rlen = fsr.Read(inBuf, 0, inBuf.Length);
                                         if (rlen == 0)
                                             break;
-                                        hs_md5.TransformBlock(buf1, 0, rlen, null, 0);
-                                        iact = sm4.ProcessBytes(buf1, 0, rlen, buf2, 0);
-                                        if (iact != 0)
+                                        hs_md5.TransformBlock(inBuf, 0, rlen, null, 0);
+                                        outLength = sm4.ProcessBytes(inBuf, 0, rlen, outBuf, 0);
+                                        if (outLength != 0)
                                         {
-                                            hd_md5.TransformBlock(buf2, 0, iact, null, 0);
-                                            fsw.Write(buf2, 0, iact);
-                                            dstlen += iact;
+                                            hd_md5.TransformBlock(outBuf, 0, outLength, null, 0);
+                                            fsw.Write(outBuf, 0, outLength);
+                                            dstlen += outLength;
                                         }
 
                                         srclen_cur += rlen;
@@ -199,39 +199,39 @@ namespace CloudBiddingFileTool.Class
                                             // continue; returning false stops the loop after the
                                             // current chunk, and then no hash or DoFinal output is
                                             // produced.
-                                            flag = progressChanged(stopwatch, prog, srclen_cur, srclen);
+                                            proceed = progressChanged(stopwatch, prog, srclen_cur, srclen);
                                         }
                                     }
                                     // On cancellation the MD5 strings stay empty and the cipher is
                                     // not finalized, so the target file holds only the bytes
                                     // already written and DstLen counts just those.
-                                    if (flag)
+                                    if (proceed)
                                     {
                                         // The source hash is closed with an empty final block
                                         // because every byte was already fed through
                                         // TransformBlock; the Hash property is only valid after
                                         // this call.
-                                        hs_md5.TransformFinalBlock(buf1, 0, 0);
-                                        byte[] _hs_md5 = hs_md5.Hash;
-                                        fsmd5 = My.Protocol.CCalc.ByteToAsciiString(_hs_md5, 0, _hs_md5.Length);
+                                        hs_md5.TransformFinalBlock(inBuf, 0, 0);
+                                        byte[] srcHash = hs_md5.Hash;
+                                        fsmd5 = My.Protocol.CCalc.ByteToAsciiString(srcHash, 0, srcHash.Length);
 
                                         // DoFinal flushes the bytes the cipher still buffers,
                                         // including any padding, and they must go into both the
                                         // target file and the target hash before that hash is
                                         // closed.
-                                        iact = sm4.DoFinal(buf2, 0);
-                                        if (iact != 0)
+                                        outLength = sm4.DoFinal(outBuf, 0);
+                                        if (outLength != 0)
                                         {
-                                            hd_md5.TransformBlock(buf2, 0, iact, null, 0);
-                                            fsw.Write(buf2, 0, iact);
-                                            dstlen += iact;
+                                            hd_md5.TransformBlock(outBuf, 0, outLength, null, 0);
+                                            fsw.Write(outBuf, 0, outLength);
+                                            dstlen += outLength;
                                         }
                                         // The target hash is finalized only after the DoFinal
                                         // output, so DstMD5 covers every byte written to the
                                         // target file.
-                                        hd_md5.TransformFinalBlock(buf2, 0, 0);
-                                        byte[] _hd_md5 = hd_md5.Hash;
-                                        fdmd5 = My.Protocol.CCalc.ByteToAsciiString(_hd_md5, 0, _hd_md5.Length);
+                                        hd_md5.TransformFinalBlock(outBuf, 0, 0);
+                                        byte[] dstHash = hd_md5.Hash;
+                                        fdmd5 = My.Protocol.CCalc.ByteToAsciiString(dstHash, 0, dstHash.Length);
                                     }
                                 }
                             }
@@ -248,7 +248,7 @@ namespace CloudBiddingFileTool.Class
                 // text takes precedence over the cancellation text.
                 if (error.Length == 0)
                 {
-                    if (!flag)
+                    if (!proceed)
                         error = "取消加密";
                 }
 
@@ -273,15 +273,15 @@ namespace CloudBiddingFileTool.Class
            System.Diagnostics.Stopwatch stopwatch = null)
         {
             string error = string.Empty;
-            bool flag = true;
+            bool proceed = true;
             const int cBufSize = 1024 * 8;
-            const int cBufSize4 = cBufSize + 128;
-            byte[] buf1 = new byte[cBufSize];
-            byte[] buf2 = new byte[cBufSize4]; /* 原始可能要比处理的数据大 */
+            const int cOutBufSize = cBufSize + 128;
+            byte[] inBuf = new byte[cBufSize];
+            byte[] outBuf = new byte[cOutBufSize]; /* 原始可能要比处理的数据大 */
             long srclen = 0;
             long dstlen = 0;
             long srclen_cur = 0;
-            int iact = 0;
+            int outLength = 0;
             return await System.Threading.Tasks.Task.Run(() =>
             {
                 var result = new CGmSSLResult();
@@ -312,9 +312,9 @@ namespace CloudBiddingFileTool.Class
                 Array.Copy(key_iv_32, 16, iv, 0, 16);
                 try
                 {
-                    Org.BouncyCastle.Crypto.Parameters.ParametersWithIV prmkey2 = new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(Org.BouncyCastle.Security.ParameterUtilities.CreateKeyParameter(My.VI.Cst_CIPHER_NAME, key), iv);
+                    Org.BouncyCastle.Crypto.Parameters.ParametersWithIV keyParameter = new Org.BouncyCastle.Crypto.Parameters.ParametersWithIV(Org.BouncyCastle.Security.ParameterUtilities.CreateKeyParameter(My.VI.Cst_CIPHER_NAME, key), iv);
                     Org.BouncyCastle.Crypto.IBufferedCipher sm4 = Org.BouncyCastle.Security.CipherUtilities.GetCipher(My.VI.Cst_CIPHER_MODENAME);
-                    sm4.Init(false, prmkey2); /* NOTE: 解密 */
+                    sm4.Init(false, keyParameter); /* NOTE: 解密 */
 
                     using (var hs_md5 = System.Security.Cryptography.MD5.Create())
                     {
@@ -328,23 +328,23 @@ namespace CloudBiddingFileTool.Class
                                 using (System.IO.FileStream fsw = new System.IO.FileStream(dst_file, System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.Read))
                                 {
                                     srclen = fsr.Length;
-                                    int rlen = buf1.Length;
+                                    int rlen = inBuf.Length;
                                     // The loop runs only while each read fills the whole 8192-byte
                                     // buffer; a short read is taken as end of file. If the read
                                     // returns 0 the loop stops before any hashing or progress
                                     // report.
-                                    while (flag && rlen == buf1.Length)
+                                    while (proceed && rlen == inBuf.Length)
                                     {
-                                        rlen = fsr.Read(buf1, 0, buf1.Length);
+                                        rlen = fsr.Read(inBuf, 0, inBuf.Length);
                                         if (rlen == 0)
                                             break;
-                                        hs_md5.TransformBlock(buf1, 0, rlen, null, 0);
-                                        iact = sm4.ProcessBytes(buf1, 0, rlen, buf2, 0);
-                                        if (iact != 0)
+                                        hs_md5.TransformBlock(inBuf, 0, rlen, null, 0);
+                                        outLength = sm4.ProcessBytes(inBuf, 0, rlen, outBuf, 0);
+                                        if (outLength != 0)
                                         {
-                                            hd_md5.TransformBlock(buf2, 0, iact, null, 0);
-                                            fsw.Write(buf2, 0, iact);
-                                            dstlen += iact;
+                                            hd_md5.TransformBlock(outBuf, 0, outLength, null, 0);
+                                            fsw.Write(outBuf, 0, outLength);
+                                            dstlen += outLength;
                                         }
 
                                         srclen_cur += rlen;
@@ -352,29 +352,29 @@ namespace CloudBiddingFileTool.Class
                                         if (progressChanged != null)
                                         {
                                             int prog = srclen == 0 ? 100 : (int)((srclen_cur * 100) / srclen);
-                                            flag = progressChanged(stopwatch, prog, srclen_cur, srclen);
+                                            proceed = progressChanged(stopwatch, prog, srclen_cur, srclen);
                                         }
                                     }
 
-                                    if (flag)
+                                    if (proceed)
                                     {
-                                        hs_md5.TransformFinalBlock(buf1, 0, 0);
-                                        byte[] _hs_md5 = hs_md5.Hash;
-                                        fsmd5 = My.Protocol.CCalc.ByteToAsciiString(_hs_md5, 0, _hs_md5.Length);
+                                        hs_md5.TransformFinalBlock(inBuf, 0, 0);
+                                        byte[] srcHash = hs_md5.Hash;
+                                        fsmd5 = My.Protocol.CCalc.ByteToAsciiString(srcHash, 0, srcHash.Length);
 
                                         // In decryption, DoFinal is where a wrong key or damaged
                                         // input can raise an exception; the message lands in Error
                                         // while the partially written target file is left on disk.
-                                        iact = sm4.DoFinal(buf2, 0);
-                                        if (iact != 0)
+                                        outLength = sm4.DoFinal(outBuf, 0);
+                                        if (outLength != 0)
                                         {
-                                            hd_md5.TransformBlock(buf2, 0, iact, null, 0);
-                                            fsw.Write(buf2, 0, iact);
-                                            dstlen += iact;
+                                            hd_md5.TransformBlock(outBuf, 0, outLength, null, 0);
+                                            fsw.Write(outBuf, 0, outLength);
+                                            dstlen += outLength;
                                         }
-                                        hd_md5.TransformFinalBlock(buf2, 0, 0);
-                                        byte[] _hd_md5 = hd_md5.Hash;
-                                        fdmd5 = My.Protocol.CCalc.ByteToAsciiString(_hd_md5, 0, _hd_md5.Length);
+                                        hd_md5.TransformFinalBlock(outBuf, 0, 0);
+                                        byte[] dstHash = hd_md5.Hash;
+                                        fdmd5 = My.Protocol.CCalc.ByteToAsciiString(dstHash, 0, dstHash.Length);
                                     }
 
                                 }
@@ -390,7 +390,7 @@ namespace CloudBiddingFileTool.Class
                 if (error.Length == 0)
                 {
                     // Decryption reuses the same cancellation text as encryption.
-                    if (!flag)
+                    if (!proceed)
                         error = "取消加密";
                 }
 
