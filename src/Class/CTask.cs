@@ -146,7 +146,7 @@ namespace CloudBiddingFileTool.Class
 			}
 			else
 			{
-				CRequest item = new CRequest
+				CRequest request = new CRequest
 				{
 					IsLong = isLong,
 					MessageType = messageType,
@@ -159,15 +159,15 @@ namespace CloudBiddingFileTool.Class
 				if (flag2)
 				{
 					Queue<CRequest> messageRequestsLong = this._messageRequestsLong;
-					bool flag3 = false;
+					bool lockTaken = false;
 					try
 					{
-						Monitor.Enter(messageRequestsLong, ref flag3);
-						this._messageRequestsLong.Enqueue(item);
+						Monitor.Enter(messageRequestsLong, ref lockTaken);
+						this._messageRequestsLong.Enqueue(request);
 					}
 					finally
 					{
-						if (flag3)
+						if (lockTaken)
 						{
 							Monitor.Exit(messageRequestsLong);
 						}
@@ -176,21 +176,21 @@ namespace CloudBiddingFileTool.Class
 				else
 				{
 					Queue<CRequest> messageRequestsShort = this._messageRequestsShort;
-					bool flag4 = false;
+					bool lockTaken = false;
 					try
 					{
-						Monitor.Enter(messageRequestsShort, ref flag4);
-						this._messageRequestsShort.Enqueue(item);
+						Monitor.Enter(messageRequestsShort, ref lockTaken);
+						this._messageRequestsShort.Enqueue(request);
 					}
 					finally
 					{
-						if (flag4)
+						if (lockTaken)
 						{
 							Monitor.Exit(messageRequestsShort);
 						}
 					}
 				}
-				result = item.ID;
+				result = request.ID;
 			}
 			return result;
 		}
@@ -214,24 +214,24 @@ namespace CloudBiddingFileTool.Class
 			// queue, and this loop forwards them one per pass.
 			CTask.ProgressDataCollector progressCollector = new CTask.ProgressDataCollector();
 			BackgroundWorker backgroundWorker = sender as BackgroundWorker;
-			bool flag = backgroundWorker == null;
-			if (flag)
+			bool noWorker = backgroundWorker == null;
+			if (noWorker)
 			{
 				return;
 			}
-			CMailSender cMailSender = null;
-			StringBuilder stringBuilder = null;
+			CMailSender mailSender = null;
+			StringBuilder errorReport = null;
 			Stopwatch stopwatch = null;
 			bool usePrivateServer = false;
 			// If any of these fail, the builder stays null and error reports are neither collected
 			// nor mailed.
 			try
 			{
-				cMailSender = new CMailSender(this._mailConfig.SmtpHost, this._mailConfig.FromAddress, this._mailConfig.FromPassword, gPublic.gAppTitle, this._mailConfig.SmtpPort, this._mailConfig.SmtpEnabledSSL)
+				mailSender = new CMailSender(this._mailConfig.SmtpHost, this._mailConfig.FromAddress, this._mailConfig.FromPassword, gPublic.gAppTitle, this._mailConfig.SmtpPort, this._mailConfig.SmtpEnabledSSL)
 				{
 					SendTimeout = 38
 				};
-				stringBuilder = new StringBuilder(10240);
+				errorReport = new StringBuilder(10240);
 				stopwatch = new Stopwatch();
 			}
 			catch
@@ -239,50 +239,50 @@ namespace CloudBiddingFileTool.Class
 			}
 			progressCollector.taskProgressDataQueue = new Queue<CTaskData>();
 			Action<CTaskData> progressCallback = new Action<CTaskData>(progressCollector.AddProgressData);
-			List<Tuple<CRequest, Task<CTaskData>>> list = new List<Tuple<CRequest, Task<CTaskData>>>();
+			List<Tuple<CRequest, Task<CTaskData>>> runningTasks = new List<Tuple<CRequest, Task<CTaskData>>>();
 			int longTaskCount = 0;
 			int shortTaskCount = 0;
 			int cancelRequestID = 0;
-			StringBuilder stringBuilder2 = new StringBuilder();
+			StringBuilder exceptionMessages = new StringBuilder();
 			while (!backgroundWorker.CancellationPending)
 			{
 				// Pending progress goes out first. The 10 ms sleep only happens when there is
 				// neither progress to report nor a report to mail, so a busy loop does not stall.
-				bool flag2 = progressCollector.taskProgressDataQueue.Count > 0;
-				if (flag2)
+				bool hasProgress = progressCollector.taskProgressDataQueue.Count > 0;
+				if (hasProgress)
 				{
-					CTaskData data;
+					CTaskData progressData;
 					Queue<CTaskData> taskProgressDataQueue = progressCollector.taskProgressDataQueue;
-					bool flag3 = false;
+					bool lockTaken = false;
 					try
 					{
-						Monitor.Enter(taskProgressDataQueue, ref flag3);
-						data = progressCollector.taskProgressDataQueue.Dequeue();
+						Monitor.Enter(taskProgressDataQueue, ref lockTaken);
+						progressData = progressCollector.taskProgressDataQueue.Dequeue();
 					}
 					finally
 					{
-						if (flag3)
+						if (lockTaken)
 						{
 							Monitor.Exit(taskProgressDataQueue);
 						}
 					}
-					bool flag4 = data.Request.ProgressChanged != null;
-					if (flag4)
+					bool hasProgressCallback = progressData.Request.ProgressChanged != null;
+					if (hasProgressCallback)
 					{
-						backgroundWorker.ReportProgress(90, data);
+						backgroundWorker.ReportProgress(90, progressData);
 					}
 				}
 				else
 				{
-					bool flag5 = stringBuilder != null && stringBuilder.Length > 0;
+					bool hasReport = errorReport != null && errorReport.Length > 0;
 					// The collected report is mailed once it passes 819200 characters or when no
 					// new error has arrived for 60 seconds, since the stopwatch restarts on every
 					// logged error.
-					bool flag6 = flag5 && (stringBuilder.Length > 819200 || stopwatch.ElapsedMilliseconds > 60000L);
-					if (flag6)
+					bool reportDue = hasReport && (errorReport.Length > 819200 || stopwatch.ElapsedMilliseconds > 60000L);
+					if (reportDue)
 					{
-						cMailSender.SendAsync(this._mailConfig.ToAddress, string.Format("星软云接标辅助工具异常日志 ({0} {1})", usePrivateServer ? "私有服务器" : "常规服务器", this._http.GongYShName), stringBuilder.ToString(), false, new string[0]);
-						stringBuilder.Clear();
+						mailSender.SendAsync(this._mailConfig.ToAddress, string.Format("星软云接标辅助工具异常日志 ({0} {1})", usePrivateServer ? "私有服务器" : "常规服务器", this._http.GongYShName), errorReport.ToString(), false, new string[0]);
+						errorReport.Clear();
 						usePrivateServer = false;
 					}
 					else
@@ -290,19 +290,19 @@ namespace CloudBiddingFileTool.Class
 						Thread.Sleep(10);
 					}
 				}
-				bool flag7 = this._cancelTaskQueue.Count > 0;
-				if (flag7)
+				bool hasCancelRequest = this._cancelTaskQueue.Count > 0;
+				if (hasCancelRequest)
 				{
 					Queue<int> cancelTaskQueue = this._cancelTaskQueue;
-					bool flag8 = false;
+					bool lockTaken = false;
 					try
 					{
-						Monitor.Enter(cancelTaskQueue, ref flag8);
+						Monitor.Enter(cancelTaskQueue, ref lockTaken);
 						cancelRequestID = this._cancelTaskQueue.Dequeue();
 					}
 					finally
 					{
-						if (flag8)
+						if (lockTaken)
 						{
 							Monitor.Exit(cancelTaskQueue);
 						}
@@ -314,70 +314,70 @@ namespace CloudBiddingFileTool.Class
 				}
 				// The list is walked backwards because finished entries are removed during the
 				// walk. The walk goes on past a finished task, so a cancel ID reaches every entry.
-				bool flag9 = list.Count > 0;
-				if (flag9)
+				bool hasRunningTasks = runningTasks.Count > 0;
+				if (hasRunningTasks)
 				{
-					for (int i = list.Count - 1; i >= 0; i--)
+					for (int i = runningTasks.Count - 1; i >= 0; i--)
 					{
-						Tuple<CRequest, Task<CTaskData>> tuple = list[i];
+						Tuple<CRequest, Task<CTaskData>> tuple = runningTasks[i];
 						bool isCompleted = tuple.Item2.IsCompleted;
 						if (isCompleted)
 						{
-							bool flag10 = tuple.Item1.Completed != null;
-							if (flag10)
+							bool hasCompletedCallback = tuple.Item1.Completed != null;
+							if (hasCompletedCallback)
 							{
-								CTaskData data2 = null;
+								CTaskData completedData = null;
 								bool isFaulted = tuple.Item2.IsFaulted;
 								if (isFaulted)
 								{
-									string text = "任务执行异常";
-									bool flag11 = tuple.Item2.Exception != null;
-									if (flag11)
+									string errorText = "任务执行异常";
+									bool hasException = tuple.Item2.Exception != null;
+									if (hasException)
 									{
-										stringBuilder2.Clear();
+										exceptionMessages.Clear();
 										for (Exception ex = tuple.Item2.Exception; ex != null; ex = ex.InnerException)
 										{
 											// If any exception in the inner chain is recognised by
 											// the server config, the next mail subject is marked
 											// as the private server.
-											bool flag12 = this.Http.UriServerConfig.RequestUseNextPathRoot(ex);
-											if (flag12)
+											bool rootSwitched = this.Http.UriServerConfig.RequestUseNextPathRoot(ex);
+											if (rootSwitched)
 											{
 												usePrivateServer = true;
 											}
-											stringBuilder2.Append(ex.Message);
+											exceptionMessages.Append(ex.Message);
 										}
-										text = string.Format("{0}：{1}", text, stringBuilder2.ToString());
+										errorText = string.Format("{0}：{1}", errorText, exceptionMessages.ToString());
 									}
-									data2 = new CTaskData
+									completedData = new CTaskData
 									{
 										Request = tuple.Item1,
 										Status = 0,
-										Data = ((tuple.Item1.FileUploadProgressMessage == null) ? text : string.Format("{0}\r\n\r\n{1}", tuple.Item1.FileUploadProgressMessage, text))
+										Data = ((tuple.Item1.FileUploadProgressMessage == null) ? errorText : string.Format("{0}\r\n\r\n{1}", tuple.Item1.FileUploadProgressMessage, errorText))
 									};
-									bool flag13 = stringBuilder != null;
-									if (flag13)
+									bool collectsReport = errorReport != null;
+									if (collectsReport)
 									{
 										stopwatch.Restart();
-										bool flag14 = stringBuilder.Length == 0;
-										if (flag14)
+										bool reportStarts = errorReport.Length == 0;
+										if (reportStarts)
 										{
-											stringBuilder.Append("供应商：");
-											stringBuilder.AppendLine(this._http.GongYShName);
-											stringBuilder.Append("供应商ID：");
-											stringBuilder.AppendLine(this._http.GongYShID);
-											stringBuilder.Append("公网IP：");
-											stringBuilder.AppendLine(this._http.GongYShIPGlobal);
-											stringBuilder.Append("局域网IP：");
-											stringBuilder.AppendLine(this._http.GongYShIP);
-											stringBuilder.AppendLine();
-											stringBuilder.Append("程序版本：");
-											stringBuilder.AppendLine(gPublic.gAppVersion);
+											errorReport.Append("供应商：");
+											errorReport.AppendLine(this._http.GongYShName);
+											errorReport.Append("供应商ID：");
+											errorReport.AppendLine(this._http.GongYShID);
+											errorReport.Append("公网IP：");
+											errorReport.AppendLine(this._http.GongYShIPGlobal);
+											errorReport.Append("局域网IP：");
+											errorReport.AppendLine(this._http.GongYShIP);
+											errorReport.AppendLine();
+											errorReport.Append("程序版本：");
+											errorReport.AppendLine(gPublic.gAppVersion);
 										}
-										stringBuilder.AppendLine();
-										stringBuilder.AppendLine(this._http.GetServerDateTime().ToString("yyyy:MM:dd HH:mm:ss.fff"));
-										stringBuilder.AppendLine(tuple.Item1.MessageType.ToString());
-										stringBuilder.AppendLine(text);
+										errorReport.AppendLine();
+										errorReport.AppendLine(this._http.GetServerDateTime().ToString("yyyy:MM:dd HH:mm:ss.fff"));
+										errorReport.AppendLine(tuple.Item1.MessageType.ToString());
+										errorReport.AppendLine(errorText);
 									}
 								}
 								else
@@ -385,7 +385,7 @@ namespace CloudBiddingFileTool.Class
 									bool isCanceled = tuple.Item2.IsCanceled;
 									if (isCanceled)
 									{
-										data2 = new CTaskData
+										completedData = new CTaskData
 										{
 											Request = tuple.Item1,
 											Status = 0,
@@ -394,19 +394,19 @@ namespace CloudBiddingFileTool.Class
 									}
 									else
 									{
-										data2 = tuple.Item2.Result;
+										completedData = tuple.Item2.Result;
 									}
 								}
 								// 90 marks a progress update and 165 marks a completion.
 								// Worker_Main_ProgressChanged relies on these two values to tell
 								// the cases apart.
-								backgroundWorker.ReportProgress(165, data2);
+								backgroundWorker.ReportProgress(165, completedData);
 							}
 							// Task, token source and slot count are released even when no
 							// completion callback was given.
 							tuple.Item2.Dispose();
-							bool flag15 = tuple.Item1.CancellationTokenSource != null;
-							if (flag15)
+							bool hasTokenSource = tuple.Item1.CancellationTokenSource != null;
+							if (hasTokenSource)
 							{
 								tuple.Item1.CancellationTokenSource.Dispose();
 							}
@@ -419,13 +419,13 @@ namespace CloudBiddingFileTool.Class
 							{
 								shortTaskCount--;
 							}
-							list.RemoveAt(i);
+							runningTasks.RemoveAt(i);
 							continue;
 						}
 						// A cancel ID is compared against every entry still running in this pass.
 						// If the ID matches nothing, the request is ignored.
-						bool flag16 = cancelRequestID == 0 || tuple.Item1.ID != cancelRequestID || tuple.Item1.CancellationTokenSource == null;
-						if (!flag16)
+						bool notToCancel = cancelRequestID == 0 || tuple.Item1.ID != cancelRequestID || tuple.Item1.CancellationTokenSource == null;
+						if (!notToCancel)
 						{
 							tuple.Item1.CancellationTokenSource.Cancel();
 						}
@@ -433,90 +433,90 @@ namespace CloudBiddingFileTool.Class
 				}
 				// At most one long and one short request start per pass. Each kind is counted
 				// against its own cap, so the two queues do not block each other.
-				bool flag17 = this._messageRequestsLong.Count > 0 && longTaskCount < this.RequestTaskMaxCount;
-				if (flag17)
+				bool canStartLong = this._messageRequestsLong.Count > 0 && longTaskCount < this.RequestTaskMaxCount;
+				if (canStartLong)
 				{
-					CRequest cRequest = null;
+					CRequest longRequest = null;
 					Queue<CRequest> messageRequestsLong = this._messageRequestsLong;
-					bool flag18 = false;
+					bool lockTaken = false;
 					try
 					{
-						Monitor.Enter(messageRequestsLong, ref flag18);
-						cRequest = this._messageRequestsLong.Dequeue();
+						Monitor.Enter(messageRequestsLong, ref lockTaken);
+						longRequest = this._messageRequestsLong.Dequeue();
 					}
 					finally
 					{
-						if (flag18)
+						if (lockTaken)
 						{
 							Monitor.Exit(messageRequestsLong);
 						}
 					}
 					// A null task is not tracked and uses no slot, so the request is dropped with
 					// no completion callback.
-					Task<CTaskData> task = this._http.RequestAsync(cRequest, progressCallback);
-					bool flag19 = task != null;
-					if (flag19)
+					Task<CTaskData> longTask = this._http.RequestAsync(longRequest, progressCallback);
+					bool longStarted = longTask != null;
+					if (longStarted)
 					{
 						longTaskCount++;
-						list.Insert(0, new Tuple<CRequest, Task<CTaskData>>(cRequest, task));
+						runningTasks.Insert(0, new Tuple<CRequest, Task<CTaskData>>(longRequest, longTask));
 					}
 				}
-				bool flag20 = this._messageRequestsShort.Count > 0 && shortTaskCount < this.RequestTaskMaxCount;
-				if (flag20)
+				bool canStartShort = this._messageRequestsShort.Count > 0 && shortTaskCount < this.RequestTaskMaxCount;
+				if (canStartShort)
 				{
-					CRequest cRequest2 = null;
+					CRequest shortRequest = null;
 					Queue<CRequest> messageRequestsShort = this._messageRequestsShort;
-					bool flag21 = false;
+					bool lockTaken = false;
 					try
 					{
-						Monitor.Enter(messageRequestsShort, ref flag21);
-						cRequest2 = this._messageRequestsShort.Dequeue();
+						Monitor.Enter(messageRequestsShort, ref lockTaken);
+						shortRequest = this._messageRequestsShort.Dequeue();
 					}
 					finally
 					{
-						if (flag21)
+						if (lockTaken)
 						{
 							Monitor.Exit(messageRequestsShort);
 						}
 					}
-					Task<CTaskData> task2 = this._http.RequestAsync(cRequest2, progressCallback);
-					bool flag22 = task2 != null;
-					if (flag22)
+					Task<CTaskData> shortTask = this._http.RequestAsync(shortRequest, progressCallback);
+					bool shortStarted = shortTask != null;
+					if (shortStarted)
 					{
 						shortTaskCount++;
-						list.Insert(0, new Tuple<CRequest, Task<CTaskData>>(cRequest2, task2));
+						runningTasks.Insert(0, new Tuple<CRequest, Task<CTaskData>>(shortRequest, shortTask));
 					}
 				}
 			}
 			// After cancellation only finished tasks are disposed. Tasks still running are left as
 			// they are.
-			bool flag23 = list.Count > 0;
-			if (flag23)
+			bool hasTasksLeft = runningTasks.Count > 0;
+			if (hasTasksLeft)
 			{
-				for (int j = list.Count - 1; j >= 0; j--)
+				for (int j = runningTasks.Count - 1; j >= 0; j--)
 				{
-					Task<CTaskData> item = list[j].Item2;
-					TaskStatus status = item.Status;
+					Task<CTaskData> task = runningTasks[j].Item2;
+					TaskStatus status = task.Status;
 					TaskStatus taskStatus = status;
 					switch (taskStatus)
 					{
 					case TaskStatus.RanToCompletion:
 					case TaskStatus.Canceled:
 					case TaskStatus.Faulted:
-						item.Dispose();
+						task.Dispose();
 						break;
 					}
 				}
 			}
 			// Whatever report is left at shutdown is sent synchronously, so it goes out before the
 			// mail sender is disposed.
-			bool flag24 = stringBuilder != null && stringBuilder.Length > 0;
-			if (flag24)
+			bool hasReportLeft = errorReport != null && errorReport.Length > 0;
+			if (hasReportLeft)
 			{
-				cMailSender.Send(this._mailConfig.ToAddress, string.Format("星软云接标辅助工具异常日志 ({0} {1})", usePrivateServer ? "私有服务器" : "常规服务器", this._http.GongYShName), stringBuilder.ToString(), false, new string[0]);
-				stringBuilder.Clear();
+				mailSender.Send(this._mailConfig.ToAddress, string.Format("星软云接标辅助工具异常日志 ({0} {1})", usePrivateServer ? "私有服务器" : "常规服务器", this._http.GongYShName), errorReport.ToString(), false, new string[0]);
+				errorReport.Clear();
 			}
-			cMailSender?.Dispose();
+			mailSender?.Dispose();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -524,8 +524,8 @@ namespace CloudBiddingFileTool.Class
 		{
 			// Runs on the thread that started the worker. Any exception thrown by a caller's
 			// callback is logged instead of reaching the worker.
-			CTaskData cTaskData = e.UserState as CTaskData;
-			bool flag = cTaskData == null;
+			CTaskData taskData = e.UserState as CTaskData;
+			bool flag = taskData == null;
 			if (!flag)
 			{
 				try
@@ -536,12 +536,12 @@ namespace CloudBiddingFileTool.Class
 					{
 						if (num == 165)
 						{
-							cTaskData.Request.Completed(cTaskData.Request.ID, cTaskData.Request.MessageType, cTaskData.Status, cTaskData.Data);
+							taskData.Request.Completed(taskData.Request.ID, taskData.Request.MessageType, taskData.Status, taskData.Data);
 						}
 					}
 					else
 					{
-						cTaskData.Request.ProgressChanged(cTaskData.Request.ID, cTaskData.Request.MessageType, cTaskData.Status, cTaskData.Data);
+						taskData.Request.ProgressChanged(taskData.Request.ID, taskData.Request.MessageType, taskData.Status, taskData.Data);
 					}
 				}
 				catch (Exception ex)
