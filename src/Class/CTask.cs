@@ -31,8 +31,7 @@ namespace CloudBiddingFileTool.Class
 			// The default of 8 is always replaced here: half the CPU count, raised to 1 when that
 			// rounds to zero. For example, 2 CPUs give 1 slot per queue and 12 CPUs give 6.
 			this._requestTaskMaxCount = CPublic.GetComputerCPUCount() / 2;
-			bool flag = this._requestTaskMaxCount <= 0;
-			if (flag)
+			if (this._requestTaskMaxCount <= 0)
 			{
 				this._requestTaskMaxCount = 1;
 			}
@@ -61,17 +60,14 @@ namespace CloudBiddingFileTool.Class
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected virtual void Dispose(bool disposing)
 		{
-			bool flag = !this.disposedValue;
-			if (flag)
+			if (!this.disposedValue)
 			{
-				bool flag2 = disposing;
-				if (flag2)
+				if (disposing)
 				{
 					// Disposal blocks while pumping messages until the loop exits. Without the
 					// pumping, progress callbacks raised on the UI thread could never run and the
 					// wait would not end.
-					bool isBusy = this._worker_main.IsBusy;
-					if (isBusy)
+					if (this._worker_main.IsBusy)
 					{
 						this._worker_main.CancelAsync();
 						do
@@ -82,8 +78,7 @@ namespace CloudBiddingFileTool.Class
 					}
 					this._worker_main.Dispose();
 					this._worker_main = null;
-					bool flag3 = this._http != null;
-					if (flag3)
+					if (this._http != null)
 					{
 						this._http.Dispose();
 						this._http = null;
@@ -106,17 +101,14 @@ namespace CloudBiddingFileTool.Class
 				// Zero or negative values are ignored. Accepted values are capped at half the CPU
 				// count, but never below 4. For example, 4 CPUs allow up to 4 and 16 CPUs allow up
 				// to 8.
-				bool flag = value > 0;
-				if (flag)
+				if (value > 0)
 				{
 					int maxCount = CPublic.GetComputerCPUCount() / 2;
-					bool flag2 = maxCount < 4;
-					if (flag2)
+					if (maxCount < 4)
 					{
 						maxCount = 4;
 					}
-					bool flag3 = value > maxCount;
-					if (flag3)
+					if (value > maxCount)
 					{
 						value = maxCount;
 					}
@@ -138,9 +130,8 @@ namespace CloudBiddingFileTool.Class
 		public int Add(bool isLong, EMessageType messageType, object messageData, Action<int, EMessageType, int, object> progressChanged, Action<int, EMessageType, int, object> completed)
 		{
 			// A request of type None is never queued, and 0 is returned in place of an ID.
-			bool flag = messageType == EMessageType.None;
 			int result;
-			if (flag)
+			if (messageType == EMessageType.None)
 			{
 				result = 0;
 			}
@@ -155,8 +146,7 @@ namespace CloudBiddingFileTool.Class
 					Completed = completed,
 					CancellationTokenSource = new CancellationTokenSource()
 				};
-				bool flag2 = isLong;
-				if (flag2)
+				if (isLong)
 				{
 					Queue<CRequest> messageRequestsLong = this._messageRequestsLong;
 					bool lockTaken = false;
@@ -200,8 +190,7 @@ namespace CloudBiddingFileTool.Class
 		{
 			// Cancellation is only recorded here. The loop picks up at most one ID per pass and
 			// signals the matching request's token if it is still running.
-			object cancelTaskQueue = this._cancelTaskQueue;
-			lock (cancelTaskQueue)
+			lock (this._cancelTaskQueue)
 			{
 				this._cancelTaskQueue.Enqueue(requestID);
 			}
@@ -352,7 +341,7 @@ namespace CloudBiddingFileTool.Class
 									completedData = new CTaskData
 									{
 										Request = tuple.Item1,
-										Status = 0,
+										Status = CTaskData.STATUS_ERROR,
 										Data = ((tuple.Item1.FileUploadProgressMessage == null) ? errorText : string.Format("{0}\r\n\r\n{1}", tuple.Item1.FileUploadProgressMessage, errorText))
 									};
 									bool collectsReport = errorReport != null;
@@ -388,7 +377,7 @@ namespace CloudBiddingFileTool.Class
 										completedData = new CTaskData
 										{
 											Request = tuple.Item1,
-											Status = 0,
+											Status = CTaskData.STATUS_ERROR,
 											Data = "任务已取消"
 										};
 									}
@@ -496,9 +485,7 @@ namespace CloudBiddingFileTool.Class
 				for (int j = runningTasks.Count - 1; j >= 0; j--)
 				{
 					Task<CTaskData> task = runningTasks[j].Item2;
-					TaskStatus status = task.Status;
-					TaskStatus taskStatus = status;
-					switch (taskStatus)
+					switch (task.Status)
 					{
 					case TaskStatus.RanToCompletion:
 					case TaskStatus.Canceled:
@@ -525,16 +512,13 @@ namespace CloudBiddingFileTool.Class
 			// Runs on the thread that started the worker. Any exception thrown by a caller's
 			// callback is logged instead of reaching the worker.
 			CTaskData taskData = e.UserState as CTaskData;
-			bool flag = taskData == null;
-			if (!flag)
+			if (taskData != null)
 			{
 				try
 				{
-					int progressPercentage = e.ProgressPercentage;
-					int num = progressPercentage;
-					if (num != 90)
+					if (e.ProgressPercentage != 90)
 					{
-						if (num == 165)
+						if (e.ProgressPercentage == 165)
 						{
 							taskData.Request.Completed(taskData.Request.ID, taskData.Request.MessageType, taskData.Status, taskData.Data);
 						}
