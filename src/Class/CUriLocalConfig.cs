@@ -15,8 +15,7 @@ namespace CloudBiddingFileTool.Class
 			// An empty or missing configured root falls back to the local virtual host address, so
 			// the pages always get a usable root.
 			string htmlUri = gPublic.gConfig.GetHtmlUri();
-			bool flag = string.IsNullOrEmpty(htmlUri);
-			if (flag)
+			if (string.IsNullOrEmpty(htmlUri))
 			{
 				htmlUri = CUriLocalConfig.URI_ROOT_LOCAL;
 			}
