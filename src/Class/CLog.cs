@@ -49,14 +49,14 @@ namespace CloudBiddingFileTool.Class
             };
 
             // 暗号化キー
-            string? dwUID = My.General.CPublic.GetAppGuid();
+            string? appGuid = My.General.CPublic.GetAppGuid();
             // With no application GUID, or one that does not give 16 bytes, the key stays null and
             // lines are written as plain text.
-            if (!string.IsNullOrEmpty(dwUID))
+            if (!string.IsNullOrEmpty(appGuid))
             {
                 // The dashes are removed first, so a standard GUID of 32 hex digits can give the
                 // 16 key bytes.
-                byte[] mm = CCalc.AsciiToByte(dwUID.Replace("-", ""));
+                byte[] mm = CCalc.AsciiToByte(appGuid.Replace("-", ""));
                 if (mm.Length == 16)
                 {
                     for (int i = 0; i < 16; i++)

@@ -89,8 +89,8 @@ namespace CloudBiddingFileTool.Class
 
                     // Filter ends as "ファイルの種類 (*.pdf;*.docx)|*.pdf;*.docx"; the part after the bar
                     // is the match pattern, whose patterns a file dialog separates with ';'.
-                    string temp = string.Join(";", exts);
-                    _filter = $"ファイルの種類 ({temp})|{temp}";
+                    string patterns = string.Join(";", exts);
+                    _filter = $"ファイルの種類 ({patterns})|{patterns}";
                 }
             }
         }

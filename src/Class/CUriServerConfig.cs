@@ -140,17 +140,17 @@ namespace CloudBiddingFileTool.Class
             // HttpRequestException with an inner socket error, return false.
             if(ex is System.Net.Sockets.SocketException)
             {
-                string noTip = ex.Message;
+                string message = ex.Message;
                 // Failover applies only to socket errors whose message names one of these two
                 // endpoints. Any other error returns false and leaves the current root as it is.
-                if(noTip.Contains("203.0.113.12:3344") || noTip.Contains("203.0.113.175:12345"))
+                if(message.Contains("203.0.113.12:3344") || message.Contains("203.0.113.175:12345"))
                 {
-                    int lastIndexOfBlank = noTip.LastIndexOf(' ');
+                    int lastIndexOfBlank = message.LastIndexOf(' ');
                     // The failed endpoint is taken as the text after the last space in the
                     // message. If the message has no space, or ends in a space, this is empty.
                     // PATH_ROOT.Contains("") is always true, so the root still advances in that
                     // case.
-                    string endPoint = lastIndexOfBlank != -1 && lastIndexOfBlank + 1 < noTip.Length ? noTip.Substring(lastIndexOfBlank + 1) : string.Empty;
+                    string endPoint = lastIndexOfBlank != -1 && lastIndexOfBlank + 1 < message.Length ? message.Substring(lastIndexOfBlank + 1) : string.Empty;
 
                     UseNextPathRoot(endPoint);
 
