@@ -35,19 +35,19 @@ namespace CloudBiddingFileTool.Class
             try
             {
                 string find_pattern = string.Format("{0}*{1}", _s_dist_prefix, _s_dist_suffix);
-                string[] files_name = System.IO.Directory.GetFiles(CPublic.GetAppPath(), find_pattern);
-                if (files_name != null && files_name.Length > 0)
+                string[] file_names = System.IO.Directory.GetFiles(CPublic.GetAppPath(), find_pattern);
+                if (file_names != null && file_names.Length > 0)
                 {
-                    foreach (string upgrade_name in files_name)
+                    foreach (string upgrade_name in file_names)
                     {
-                        string[] names2_1 = System.IO.Path.GetFileNameWithoutExtension(upgrade_name).Split('_');
-                        if (names2_1.Length == 4)
-                            if (int.TryParse(names2_1[2], out int ver))
+                        string[] name_parts = System.IO.Path.GetFileNameWithoutExtension(upgrade_name).Split('_');
+                        if (name_parts.Length == 4)
+                            if (int.TryParse(name_parts[2], out int ver))
                             {
-                                if (names2_1[3].Length == 32)
+                                if (name_parts[3].Length == 32)
                                 {
-                                    string md5_1 = CPublic.HashFileMD5String(upgrade_name);
-                                    if (names2_1[3] == MakeDistCheckCode(ver, md5_1))
+                                    string file_md5 = CPublic.HashFileMD5String(upgrade_name);
+                                    if (name_parts[3] == MakeDistCheckCode(ver, file_md5))
                                     {
                                         upgrade_file_name = upgrade_name;
                                         version = ver;

@@ -168,7 +168,7 @@ namespace CloudBiddingFileTool.Class
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static List<string> ValidateData(List<HeTFaPXX> heTList)
         {
-            List<string> VResultList = new List<string>();
+            List<string> resultList = new List<string>();
             foreach (var entity in heTList)
             {
                 // 存储当前实体的错误信息
@@ -193,11 +193,11 @@ namespace CloudBiddingFileTool.Class
                 // 如果有错误，添加到总错误列表，包含 XuH 信息
                 if (errorMessages.Any())
                 {
-                    VResultList.Add($"{entity.XuH}号数据: " + string.Join(", ", errorMessages));
+                    resultList.Add($"{entity.XuH}号数据: " + string.Join(", ", errorMessages));
                 }
             }
 
-            return VResultList;
+            return resultList;
         }
 
         private static void CheckField(string value, string fieldName, List<string> errorMessages,int maxLength)
@@ -277,11 +277,11 @@ namespace CloudBiddingFileTool.Class
         /// <returns></returns>
         public static string FormatInvoiceAmount(string amount)
         {
-            if (double.TryParse(amount, out var _jinE))
+            if (double.TryParse(amount, out var jinE))
             {
                 int decimalPlacesFaPJE = amount.Contains(".") ? amount.Split('.')[1].Length : 0;// 获取发票金额的小数长度
                 if (decimalPlacesFaPJE <= 2)
-                    return _jinE.ToString("F2"); // .00
+                    return jinE.ToString("F2"); // .00
             }
             return amount;
         }
