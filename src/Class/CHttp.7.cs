@@ -46,7 +46,7 @@ namespace CloudBiddingFileTool.Class
 
             }
 
-            var result = await PostAsync(request, _URIServerConfig.ZBZTURI, new armsg<List<string>>(iDsProjectNode));
+            var result = await PostAsync(request, _URIServerConfig.ZBZTURI, new ZBZTRequestParam<List<string>>(iDsProjectNode));
             var msg = JsonSerializer.Deserialize<ReturnMsg>(result);
             if (msg.code != 200)
             {
@@ -92,7 +92,7 @@ namespace CloudBiddingFileTool.Class
                 Dictionary<string, CBiddingNode> keys = new Dictionary<string, CBiddingNode>();
                 GetBiddingFileID(ds, keys);
 
-                result = await PostAsync(request, _URIServerConfig.TJZTURI, new ArmshbRequestMsg<string, List<string>>(_httpRequestFlag.CompanyID, keys.Keys.ToList()));
+                result = await PostAsync(request, _URIServerConfig.TJZTURI, new TJZTRequestParam<string, List<string>>(_httpRequestFlag.CompanyID, keys.Keys.ToList()));
                 msg = JsonSerializer.Deserialize<ReturnMsg>(result);
                 if (msg.code != 200)
                 {

@@ -414,11 +414,11 @@ namespace CloudBiddingFileTool.Class
                 bool is_tyc_save = true;
                 try
                 {
-                    var checksave_tyc = await PostAsync(request, _URIServerConfig.TYCCheckURI, new m<string>(_httpRequestFlag.CompanyName));
+                    var checksave_tyc = await PostAsync(request, _URIServerConfig.TYCCheckURI, new TYCRequestParam<string>(_httpRequestFlag.CompanyName));
                     // A non-200 check means the record still has to be fetched and then saved.
                     if (JsonSerializer.Deserialize<TianYChMsg>(checksave_tyc).code != 200)//需要保存文件
                     {
-                        var tyc = await PostAsync(request, _URIServerConfig.TYCURI, new m<string>(_httpRequestFlag.CompanyName));
+                        var tyc = await PostAsync(request, _URIServerConfig.TYCURI, new TYCRequestParam<string>(_httpRequestFlag.CompanyName));
                         TianYChMsg tyc_data = JsonSerializer.Deserialize<TianYChMsg>(tyc);
                         if (tyc_data.code == 200)
                         {

@@ -1,7 +1,7 @@
 namespace CloudBiddingFileTool.Class
 {
     // 请求体包装类：由 CHttp.PostAsync 按属性名序列化为 JSON。
-    // 平台接口的原字段名未知，这里使用直白的名称，服务端替身（stubs/Server）按同样的名称读取。
+    // 服务器（stubs/Server）按同样的属性名读取。
 
     /// <summary>
     /// 请求参数对象
@@ -37,7 +37,7 @@ namespace CloudBiddingFileTool.Class
         }
 
         /// <summary>
-        /// 天眼查企业请求 {"name":…}（与 m&lt;T&gt; 同形，二者发往同一接口）
+        /// 天眼查企业请求 {"name":…}（与 TYCRequestParam&lt;T&gt; 同形，二者发往同一接口）
         /// </summary>
         internal class ContentTYCParams<T>
         {
@@ -67,20 +67,20 @@ namespace CloudBiddingFileTool.Class
     /// <summary>
     /// 投标状态请求 {"ids":[…]}
     /// </summary>
-    internal class armsg<T>
+    internal class ZBZTRequestParam<T>
     {
         public T ids { get; set; }
-        public armsg(T data) { ids = data; }
+        public ZBZTRequestParam(T data) { ids = data; }
     }
 
     /// <summary>
     /// 提交状态请求 {"gysId":…,"ids":[…]}
     /// </summary>
-    internal class ArmshbRequestMsg<T1, T2>
+    internal class TJZTRequestParam<T1, T2>
     {
         public T1 gysId { get; set; }
         public T2 ids { get; set; }
-        public ArmshbRequestMsg(T1 gysId, T2 ids) { this.gysId = gysId; this.ids = ids; }
+        public TJZTRequestParam(T1 gysId, T2 ids) { this.gysId = gysId; this.ids = ids; }
     }
 
     /// <summary>
@@ -104,9 +104,9 @@ namespace CloudBiddingFileTool.Class
     /// <summary>
     /// 天眼查企业请求 {"name":…}
     /// </summary>
-    internal class m<T>
+    internal class TYCRequestParam<T>
     {
         public T name { get; set; }
-        public m(T data) { name = data; }
+        public TYCRequestParam(T data) { name = data; }
     }
 }
