@@ -45,9 +45,9 @@ namespace CloudBiddingFileTool.Class
 
                 CTaskFileProgress progress = new CTaskFileProgress();
 
-                progress.isUploadIng = progress_isUpload;
+                progress.IsUploading = progress_isUpload;
                 progress.Message = progress_message;
-                progress.Plan = read_progress;
+                progress.Percent = read_progress;
                 progress.FileName = progress_filename;
                 //速度
                 if (last_time == 0 || stopwatch.ElapsedMilliseconds - last_time > 1000)

@@ -8,7 +8,7 @@ namespace CloudBiddingFileTool.Class
         /// <summary>
         /// 是否处于上传阶段（否则为加密阶段）
         /// </summary>
-        public bool isUploadIng { get; set; }
+        public bool IsUploading { get; set; }
         /// <summary>
         /// 进度消息
         /// </summary>
@@ -16,7 +16,7 @@ namespace CloudBiddingFileTool.Class
         /// <summary>
         /// 当前文件进度百分比
         /// </summary>
-        public int Plan { get; set; }
+        public int Percent { get; set; }
         /// <summary>
         /// 文件名
         /// </summary>
