@@ -20,7 +20,7 @@ namespace DelegateProxies
         {
             // The caller passes only the row number. Adding 0x2000000 makes it a TypeDef token, so
             // 5 becomes 0x2000005.
-            System.Type type = ManifestModule.ResolveType((int)(0x2000000 + typeToken));
+            Type type = ManifestModule.ResolveType(0x2000000 + typeToken);
             MethodInfo method;
             foreach (FieldInfo field in type.GetFields())
             {
@@ -28,7 +28,7 @@ namespace DelegateProxies
                 // methods being in matching metadata order.
                 method = (MethodInfo)ManifestModule.ResolveMethod((field.MetadataToken & 0xFFFFFF) + 0x6000000);
                 // A null target means each bound method must be static.
-                field.SetValue(null, (MulticastDelegate)System.Delegate.CreateDelegate(field.FieldType, method));
+                field.SetValue(null, Delegate.CreateDelegate(field.FieldType, method));
             }
         }
         internal delegate void ProxyDelegate(object o);
