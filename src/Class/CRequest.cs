@@ -43,7 +43,7 @@ namespace CloudBiddingFileTool.Class
         /// </summary>
         public Action<int, EMessageType, int, object?>? Completed { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
 
-        #region 其他程序粘贴来的请求方法（CHttp.cs、CHttp.15.cs）使用的参数，本程序的任务不设置
+        #region 其他程序粘贴来的请求方法（CHttp.cs、CHttp.RetryPost.cs）使用的参数，本程序的任务不设置
         public string? ProjectID { get; set; }
         public string? ServiceProviderCode { get; set; }
         public string? ClassificationCode { get; set; }
@@ -128,7 +128,7 @@ namespace CloudBiddingFileTool.Class
         /// </summary>
         public object? Data { [MethodImpl(MethodImplOptions.NoInlining)] get; [MethodImpl(MethodImplOptions.NoInlining)] set; }
 
-        #region 其他程序粘贴来的请求方法（CHttp.cs、CHttp.16.cs）使用的结果
+        #region 其他程序粘贴来的请求方法（CHttp.cs、CHttp.ApiRequests.cs）使用的结果
         public string? File { get; set; }
         public Stream? Stream { get; set; }
         public long? Length { get; set; }
