@@ -220,7 +220,7 @@ namespace CloudBiddingFileTool.Tests
             var target = Path.Combine(_dir, "报名及开标记录情况表.xlsx");
             File.WriteAllBytes(target, Enumerable.Repeat((byte)'X', 300_000).ToArray());
             var done = new System.Threading.Tasks.TaskCompletionSource<int>();
-            // The queued export as the save dialog's OK queues it (frmMain.4.cs).
+            // The queued export as the save dialog's OK queues it (frmMain.FileIDsAndDialogs.cs).
             gPublic.gTask.Add(false, EMessageType.ShangChQK_DaoCh_Request, new Tuple<string, string>("上传情况", target), null, (id, t, status, d) => done.TrySetResult(status));
 
             Assert.Equal(1, ServerFixture.Await(done.Task, 60, "export got no completion"));
