@@ -48,13 +48,13 @@ namespace CloudBiddingFileTool
                     case EMessageType.TouMChShRequest:
                         // A payload of another type leaves sendMessage null, which becomes an
                         // Error reply at the end. The same holds in every case below.
-                        if (data is not CTouMChSh model)
+                        if (data is not CTouMChSh touMChSh)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, touMChSh);
                         break;
 
                     case EMessageType.AppVersionRequest:
-                        if (data is not AppVersion model3)
+                        if (data is not AppVersion appVersion)
                             break;
                         // AgentSelect success is posted straight away. The return below skips the
                         // final reply, so this is the only message for this request.
@@ -68,20 +68,20 @@ namespace CloudBiddingFileTool
                         }
                         else
                         {
-                            timerShowDialog.Tag = new Tuple<string, object>(KX0HrYNeb(6524), model3);
+                            timerShowDialog.Tag = new Tuple<string, object>(KX0HrYNeb(6524), appVersion);
                             timerShowDialog.Start();
                         }
                         return;
 
                     case EMessageType.ProjectsRequest:
-                        if (data is not List<CProject> model2)
+                        if (data is not List<CProject> receivedProjects)
                             break;
                         // _projects keeps the full list as received, and the reply carries that
                         // unfiltered list. _projects_youx is a copy that holds only projects with
                         // a node in _biddingNodes. Iterating backwards keeps RemoveAt from
                         // skipping entries.
-                        _projects = model2;
-                        _projects_youx = new List<CProject>(model2);
+                        _projects = receivedProjects;
+                        _projects_youx = new List<CProject>(receivedProjects);
                         var biddingProjectId_Set = _biddingNodes.Select(a => a.ID).ToHashSet();
                         for (Int32 i = _projects_youx.Count - 1; i >= 0; i--)
                         {
@@ -90,20 +90,20 @@ namespace CloudBiddingFileTool
                                 _projects_youx.RemoveAt(i);     
                             }
                         }
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model2);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, receivedProjects);
                         break;
 
                     case EMessageType.ProjectPartsRequest:
-                        if (data is not Tuple<int, List<CProjectPart>> model4)
+                        if (data is not Tuple<int, List<CProjectPart>> projectParts)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, new { ProjectID = model4.Item1, ProjectParts = model4.Item2 });
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, new { ProjectID = projectParts.Item1, ProjectParts = projectParts.Item2 });
                         break;
 
                     case EMessageType.ProjectPartsSyncRequest:
-                        if (data is not Tuple<List<CProjectPart>, Dictionary<string, Int32>> model5)
+                        if (data is not Tuple<List<CProjectPart>, Dictionary<string, Int32>> partsSync)
                             break;                       
-                        var history_part_list = model5.Item1;
-                        var projectPartLunCID_Dic = model5.Item2;
+                        var history_part_list = partsSync.Item1;
+                        var projectPartLunCID_Dic = partsSync.Item2;
                         bool bModifyProjectVersion = false;
                         // A version is added only for a round that has no record yet for the
                         // current company. An existing record keeps its Version even when the
@@ -176,10 +176,10 @@ namespace CloudBiddingFileTool
                         break;
 
                     case EMessageType.ProjectFileContentRequest:
-                        if (data is not Dictionary<string, List<CFileContent>> model6)
+                        if (data is not Dictionary<string, List<CFileContent>> fileContentDic)
                             break;
-                        SetFileContent(_biddingNodes, model6);
-                        foreach (var item in model6)
+                        SetFileContent(_biddingNodes, fileContentDic);
+                        foreach (var item in fileContentDic)
                         {
                             UpdateBiddingSaveStatus(_biddingNodes, item.Key);
                             if (_biddingFileInfoDic.TryGetValue(item.Key, out var fileInfo))
@@ -196,37 +196,37 @@ namespace CloudBiddingFileTool
                         break;
 
                     case EMessageType.BiddingProjectRequest:
-                        if (data is not List<CProject> model7)
+                        if (data is not List<CProject> biddingProjects)
                             break;
                         // Unlike ProjectsRequest, this filters the received list in place, so the
                         // reply and _projects_youx both hold only projects that have a bidding
                         // node.
                         var parentId_Set = _biddingNodes.Select(a => a.ID).ToHashSet();
-                        for (Int32 i = model7.Count - 1; i >= 0; i--)
+                        for (Int32 i = biddingProjects.Count - 1; i >= 0; i--)
                         {
-                            if (!parentId_Set.Contains(model7[i].PCLunCID))
+                            if (!parentId_Set.Contains(biddingProjects[i].PCLunCID))
                             {
-                                model7.RemoveAt(i);
+                                biddingProjects.RemoveAt(i);
                             }
                         }
-                        _projects_youx = model7;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model7);
+                        _projects_youx = biddingProjects;
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, biddingProjects);
                         break;
 
                     case EMessageType.BiddingProjectTurnRequest:
-                        if (data is not List<BiaobLC> model8)
+                        if (data is not List<BiaobLC> turns)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model8);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, turns);
                         break;
 
                     case EMessageType.BiddingProjectTurnTypeRequest:
-                        if (data is not List<BiaobLCFL> model9)
+                        if (data is not List<BiaobLCFL> turnTypes)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model9);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, turnTypes);
                         break;
 
                     case EMessageType.BiddingCheckRequest:
-                        if (data is not Tuple<List<CBiddingNode>, List<CBiddingNode>> model10)
+                        if (data is not Tuple<List<CBiddingNode>, List<CBiddingNode>> checkedTree)
                             break;
                         UpdateBiddingUploadStatus(_biddingNodes);
                         SaveBiddingNodes(_biddingNodes);
@@ -234,7 +234,7 @@ namespace CloudBiddingFileTool
                         // versions not backed by the checked nodes are dropped, and each store is
                         // saved only if it changed.
                         HashSet<string> file_id_set = new HashSet<string>(), file_id1_set = new HashSet<string>(), lunci_set = new HashSet<string>();
-                        foreach (var node in model10.Item1)
+                        foreach (var node in checkedTree.Item1)
                         {
                             GetBiddingFileID(node, file_id_set);
                             GetBiddingFileID1(node, file_id1_set);
@@ -282,25 +282,25 @@ namespace CloudBiddingFileTool
                         {
                             // The check goes on as BiddingCheckFileInfoRequest, and its reply is
                             // sent when that step completes.
-                            AddTask(false, EMessageType.BiddingCheckFileInfoRequest, Tuple.Create(model10.Item1, model10.Item2, fileInfos, _projects, _projectVersions));
+                            AddTask(false, EMessageType.BiddingCheckFileInfoRequest, Tuple.Create(checkedTree.Item1, checkedTree.Item2, fileInfos, _projects, _projectVersions));
                             return;
                         }
                         else
                         {
                             gPublic.gLog.WriteLog(ELogType.Error, $"招标文件信息({fileInfos.Count})总数错误，本地实际招标文件信息总数{file_id1_set.Count}。", $"WebMessageReceived-{messageType}");
                             // 去掉没有文件的投标文件
-                            var nodes = new List<CBiddingNode>(model10.Item1.Select(n => n.CloneWithoutFileContents()));
+                            var nodes = new List<CBiddingNode>(checkedTree.Item1.Select(n => n.CloneWithoutFileContents()));
                             RemoveBiddingNodes(nodes, KX0HrYNeb(6680));
-                            sendMessage = CMessage.MakeBiddingJson(nodes, model10.Item2);
+                            sendMessage = CMessage.MakeBiddingJson(nodes, checkedTree.Item2);
                         }
                         break;
                     case EMessageType.BiddingCheckFileInfoRequest:
                         // 提示解密错误，已生成新文件
-                        if (data is not Tuple<List<CBiddingNode>, List<CBiddingNode>, Dictionary<string, List<CBiddingFileInfo>>> model11)
+                        if (data is not Tuple<List<CBiddingNode>, List<CBiddingNode>, Dictionary<string, List<CBiddingFileInfo>>> checkedFileInfos)
                             break;
-                        var nodes2 = model11.Item1;
-                        var fileInfoNodes = model11.Item2;
-                        var fileInfoDic = model11.Item3;
+                        var checkedNodes = checkedFileInfos.Item1;
+                        var fileInfoNodes = checkedFileInfos.Item2;
+                        var fileInfoDic = checkedFileInfos.Item3;
                         var isModifyNode = false;
                         List<string> errors = new List<string>();
                         foreach (var file_info in fileInfoDic)
@@ -312,12 +312,12 @@ namespace CloudBiddingFileTool
                                     // Only a node that AddBiddingNode newly adds gets the
                                     // contents, a file info entry and a message. A node that
                                     // already exists is left as it is.
-                                    if (AddBiddingNode(nodes2, item.File, out var node))
+                                    if (AddBiddingNode(checkedNodes, item.File, out var node))
                                     {
                                         isModifyNode = true;
                                         node.FileContents = item.FileContents;
                                         _biddingFileInfoDic[item.File.ID] = item;
-                                        var fileNameString1 = GetFileAllName(nodes2, node);
+                                        var fileNameString1 = GetFileAllName(checkedNodes, node);
                                         var errorMessage = $"【{fileNameString1}】文件信息解密失败，本地已经重新生成加密文件。";
                                         gPublic.gLog.WriteLog(ELogType.ModifyNode, errorMessage, $"WebMessageReceived-{messageType}");
                                         errors.Add(errorMessage);
@@ -325,21 +325,21 @@ namespace CloudBiddingFileTool
                                 }
                                 else if (item.File.XuH == KX0HrYNeb(6722))   // 分包标段文件
                                 {
-                                    var node1 = nodes2.FirstOrDefault(s => s.ID == file_info.Key);
-                                    if (node1 is not null)
+                                    var projectNode = checkedNodes.FirstOrDefault(s => s.ID == file_info.Key);
+                                    if (projectNode is not null)
                                     {
-                                        var node2 = GetBiddingNodeWJ1(node1, item.File.ID);
-                                        if (node2 is not null)
+                                        var fileNode = GetBiddingNodeWJ1(projectNode, item.File.ID);
+                                        if (fileNode is not null)
                                         {
-                                            var fileNameString1 = GetFileAllName(nodes2, node2);
+                                            var fileNameString1 = GetFileAllName(checkedNodes, fileNode);
                                             // Cleanup of selection, saved files and file info runs
                                             // only when the delete succeeds. Otherwise no message
                                             // is added.
-                                            if (DeleteBiddingNode(nodes2, node2))
+                                            if (DeleteBiddingNode(checkedNodes, fileNode))
                                             {
                                                 isModifyNode = true;
-                                                UpdateBiddingSelected(node2, _biddingFileInfoDic);
-                                                if (DeleteBiddingFiles(_biddingSaveFiles, node2))
+                                                UpdateBiddingSelected(fileNode, _biddingFileInfoDic);
+                                                if (DeleteBiddingFiles(_biddingSaveFiles, fileNode))
                                                 {
                                                     SaveBiddingFile(_biddingSaveFiles);
                                                 }
@@ -353,33 +353,33 @@ namespace CloudBiddingFileTool
                                 }
                                 else if (item.File.XuH == KX0HrYNeb(6748))       // 分包文件(上传分包文件，更新分包文件名称)
                                 {
-                                    var node1 = nodes2.FirstOrDefault(s => s.ID == file_info.Key);
-                                    if (node1 is not null)
+                                    var projectNode = checkedNodes.FirstOrDefault(s => s.ID == file_info.Key);
+                                    if (projectNode is not null)
                                     {
-                                        var node2 = GetBiddingNodeWJ1(node1, item.File.ID);
-                                        if (node2 is not null)
+                                        var fileNode = GetBiddingNodeWJ1(projectNode, item.File.ID);
+                                        if (fileNode is not null)
                                         {
-                                            // fbcIndex records where node2 sits (project, i, j,
+                                            // fbcIndex records where fileNode sits (project, i, j,
                                             // k), so the replacement is added back at the same
-                                            // place. It stays -1 if node2 is not found three
-                                            // levels below node1. The outer loops stop once it is
+                                            // place. It stays -1 if fileNode is not found three
+                                            // levels below projectNode. The outer loops stop once it is
                                             // set.
                                             long fbcIndex = -1;
-                                            for (int i = 0; i < node1.Children.Count && fbcIndex == -1; i++)
+                                            for (int i = 0; i < projectNode.Children.Count && fbcIndex == -1; i++)
                                             {
-                                                var node3 = node1.Children[i];
-                                                if (node3.Children is not null && node3.Children.Count > 0)
+                                                var biaoNode = projectNode.Children[i];
+                                                if (biaoNode.Children is not null && biaoNode.Children.Count > 0)
                                                 {                     
-                                                    for (int j = 0; j < node3.Children.Count && fbcIndex == -1; j++)
+                                                    for (int j = 0; j < biaoNode.Children.Count && fbcIndex == -1; j++)
                                                     {
-                                                        var node4 = node3.Children[j];
-                                                        if (node4.Children is not null && node4.Children.Count > 0)
+                                                        var baoNode = biaoNode.Children[j];
+                                                        if (baoNode.Children is not null && baoNode.Children.Count > 0)
                                                         {                                                           
-                                                            for (int k = 0; k < node4.Children.Count; k++)
+                                                            for (int k = 0; k < baoNode.Children.Count; k++)
                                                             {
-                                                                if (node4.Children[k] == node2)
+                                                                if (baoNode.Children[k] == fileNode)
                                                                 {
-                                                                    int projectIndex = nodes2.IndexOf(node1);
+                                                                    int projectIndex = checkedNodes.IndexOf(projectNode);
                                                                     fbcIndex = MakeNodeID(projectIndex, i, j, k);
                                                                     break;
                                                                 }
@@ -388,14 +388,14 @@ namespace CloudBiddingFileTool
                                                     }
                                                 }
                                             }
-                                            // The old name is read while node2 is still in nodes2,
+                                            // The old name is read while fileNode is still in checkedNodes,
                                             // before DeleteBiddingNode removes it.
-                                            var fileNameString1 = GetFileAllName(nodes2, node2);
-                                            if (DeleteBiddingNode(nodes2, node2))
+                                            var fileNameString1 = GetFileAllName(checkedNodes, fileNode);
+                                            if (DeleteBiddingNode(checkedNodes, fileNode))
                                             {
                                                 isModifyNode = true;
-                                                UpdateBiddingSelected(node2, _biddingFileInfoDic);
-                                                if (DeleteBiddingFiles(_biddingSaveFiles, node2))
+                                                UpdateBiddingSelected(fileNode, _biddingFileInfoDic);
+                                                if (DeleteBiddingFiles(_biddingSaveFiles, fileNode))
                                                 {
                                                     SaveBiddingFile(_biddingSaveFiles);
                                                 }
@@ -403,10 +403,10 @@ namespace CloudBiddingFileTool
                                                 // The out node is used whatever AddBiddingNode
                                                 // returns. It takes the removed entry's place, and
                                                 // its file info replaces the removed one.
-                                                AddBiddingNode(nodes2, item.File, out var node, fbcIndex);
+                                                AddBiddingNode(checkedNodes, item.File, out var node, fbcIndex);
                                                 node.FileContents = item.FileContents;
                                                 _biddingFileInfoDic[item.File.ID] = item;
-                                                var fileNameString2 = GetFileAllName(nodes2, node);
+                                                var fileNameString2 = GetFileAllName(checkedNodes, node);
                                                 gPublic.gLog.WriteLog(ELogType.ModifyNode, $"【{item.File.BeiZh}】分包文件信息名称从【{fileNameString1}】修改为【{fileNameString2}】。", $"WebMessageReceived-{messageType}");
                                                 var errorMessage = $"【{fileNameString2}】分包文件信息名称已经调整。";
                                                 errors.Add(errorMessage);
@@ -420,23 +420,23 @@ namespace CloudBiddingFileTool
                         // some node changed.
                         if (isModifyNode)
                         {
-                            UpdateBiddingSaveStatus(nodes2);
-                            UpdateBiddingUploadStatus(nodes2);
+                            UpdateBiddingSaveStatus(checkedNodes);
+                            UpdateBiddingUploadStatus(checkedNodes);
                             SaveBiddingNodes(_biddingNodes);
                             SaveBiddingFileInfo(_biddingFileInfoDic);
                             SaveProjectVersion(_projectVersions);
                         }
                         // 去掉没有文件的投标文件
-                        var nodes3 = new List<CBiddingNode>(nodes2.Select(n => n.CloneWithoutFileContents()));
-                        RemoveBiddingNodes(nodes3, KX0HrYNeb(6680));
-                        sendMessage = CMessage.MakeBiddingJson(nodes3, fileInfoNodes, errors);
+                        var replyNodes = new List<CBiddingNode>(checkedNodes.Select(n => n.CloneWithoutFileContents()));
+                        RemoveBiddingNodes(replyNodes, KX0HrYNeb(6680));
+                        sendMessage = CMessage.MakeBiddingJson(replyNodes, fileInfoNodes, errors);
                         Console.WriteLine(sendMessage);
                         break;
 
                     case EMessageType.BiddersRequest:
-                        if (data is not List<CBidder> model12)
+                        if (data is not List<CBidder> bidders)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model12);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, bidders);
                         break;
 
                     // These requests need only a Success result, and their payload is not read.
@@ -448,12 +448,12 @@ namespace CloudBiddingFileTool
                         break;
 
                     case EMessageType.FileUndoRequest:
-                        if (data is not Tuple<string, List<string>> model13)
+                        if (data is not Tuple<string, List<string>> undoResult)
                             break;
                         // Matching file nodes are reset and saved before the error is checked, so
                         // the reset stands even when Item1 carries an error.
                         List<CBiddingNode> list = new List<CBiddingNode>();
-                        GetBiddingNodeWJ(_biddingNodes, model13.Item2, list);
+                        GetBiddingNodeWJ(_biddingNodes, undoResult.Item2, list);
                         if (list.Count > 0)
                         {
                             foreach (var node in list)
@@ -466,14 +466,14 @@ namespace CloudBiddingFileTool
                             SaveBiddingNodes(_biddingNodes);
                         }
                         // A non-null Item1 sends an Error reply with that text.
-                        error = model13.Item1;
+                        error = undoResult.Item1;
                         if (error is not null)
                             break;
                         sendMessage = CMessage.MakeMessageResultsJson(messageType, EMessageResult.Success);
                         break;
 
                     case EMessageType.FileSaveRequest:
-                        if (data is not List<Tuple<CBiddingNode, CSaveFile>> model14)
+                        if (data is not List<Tuple<CBiddingNode, CSaveFile>> savedFiles)
                             break;
                         // This map is built from the save records as they stand before this batch
                         // replaces any of them. A GmSSL digest computed earlier therefore carries
@@ -499,7 +499,7 @@ namespace CloudBiddingFileTool
                                 }
                             }
                         }
-                        foreach (var item in model14)
+                        foreach (var item in savedFiles)
                         {
                             var node = item.Item1;
                             var saveFile =  item.Item2;
@@ -548,17 +548,17 @@ namespace CloudBiddingFileTool
                         break;
 
                     case EMessageType.FileTBTJRequest:
-                        if (data is not List<TBTJ> model16)
+                        if (data is not List<TBTJ> tbtjList)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model16);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, tbtjList);
                         break;
 
                     case EMessageType.TouBChGRequest:
-                        if (data is not Tuple<string, List<CTouBCG>> model17)
+                        if (data is not Tuple<string, List<CTouBCG>> touBCGResult)
                             break;
 
-                        var piciId = model17.Item1;
-                        var touBCGList = model17.Item2;
+                        var piciId = touBCGResult.Item1;
+                        var touBCGList = touBCGResult.Item2;
                         var ids_save = new HashSet<string>();
 
                         // Save ids are cut at the first comma so they match bbwjxxID, e.g. "A,B"
@@ -729,41 +729,41 @@ namespace CloudBiddingFileTool
                         break;
 
                     case EMessageType.TouBZLRequest:
-                        if (data is not List<TBZL> model18)
+                        if (data is not List<TBZL> tbzlList)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model18);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, tbzlList);
                         break;
 
                     case EMessageType.TouBQKRequest:
-                        if (data is not List<TBQK> model19)
+                        if (data is not List<TBQK> tbqkList)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model19);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, tbqkList);
                         break;
 
                     case EMessageType.JiaMTJRequest:
-                        if (data is not string model20)
+                        if (data is not string jmtjResult)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model20);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, jmtjResult);
                         break;
 
                     case EMessageType.TianYKPXXRequest:
-                        if (data is not TYKPXX model21)
+                        if (data is not TYKPXX tyKPXX)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model21);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, tyKPXX);
                         break;
 
                     // The IP is only stored, and no reply is sent.
                     case EMessageType.GetIPRequest:
-                        if (data is string model22)
+                        if (data is string ip)
                         {
-                            gPublic.gTask.Http.GongYShIPGlobal = model22;
+                            gPublic.gTask.Http.GongYShIPGlobal = ip;
                         }
                         return;
 
                     case EMessageType.ShangChQK_DaoCh_Request:
-                        if (data is not string model23)
+                        if (data is not string shangChQKFile)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model23);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, shangChQKFile);
                         break;
 
                     case EMessageType.TouBQKTJ_DaoCh_Request:
@@ -771,23 +771,23 @@ namespace CloudBiddingFileTool
                         break;
 
                     case EMessageType.JGH_FP_Check:
-                        if (data is not HeTFaPXX model24)
+                        if (data is not HeTFaPXX heTFaPXX)
                             break;
-                        sendMessage = CMessage.MakeMessageDataJson(messageType, model24);
+                        sendMessage = CMessage.MakeMessageDataJson(messageType, heTFaPXX);
                         break;
 
                     case EMessageType.JGH_FP_CheckList:
                         // The loading overlay is hidden before the type check, so it closes
                         // whatever the payload is.
                         frmLoading.HideLoading();
-                        if (data is not List<HeTFaPXX> model25)
+                        if (data is not List<HeTFaPXX> checkedFaPXXs)
                             break;
                         sendMessage = CMessage.MakeMessageResultsJson(messageType, EMessageResult.Success);
                         break;
 
                     case EMessageType.JGH_FileOpenTempHeTExtendRequest:
                         frmLoading.HideLoading();
-                        if (data is not List<HeTFaPXX> model26)
+                        if (data is not List<HeTFaPXX> importedFaPXXs)
                             break;
                         sendMessage = CMessage.MakeMessageResultsJson(messageType, EMessageResult.Success);
                         break;
