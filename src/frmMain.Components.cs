@@ -87,7 +87,7 @@ namespace CloudBiddingFileTool
                 AddTask(false, Class.EMessageType.GetIPRequest, null);
             }
         }
-        private static void getLogo(string bzwd, ref TJMTJValidateFile a)
+        private static void SetNamePrefix(string bzwd, ref TJMTJValidateFile validateFile)
         {
             switch (bzwd)
             {
@@ -97,19 +97,19 @@ namespace CloudBiddingFileTool
                 case "标":
                 case "包":
                 case "包锁":
-                    a.con = "";
+                    validateFile.con = "";
                     break;
                 case "类锁":
-                    a.con = a.partType;
+                    validateFile.con = validateFile.partType;
                     break;
                 case "标锁":
-                    a.con = a.fbiaoName;
+                    validateFile.con = validateFile.fbiaoName;
                     break;
 
                 // Any other rule joins both names with an underscore, so "A" and "B" give "A_B". A
                 // null name counts as empty.
                 default:
-                    a.con = a.fbiaoName + "_" + a.fbaoName;
+                    validateFile.con = validateFile.fbiaoName + "_" + validateFile.fbaoName;
                     break;
             }
             return;

@@ -105,8 +105,8 @@ partial class frmMain : Form
                 {
                     // A lookup on a missing key yields an empty sequence, so a project with no
                     // nodes still queues a task, with an empty list.
-                    var biddongNodes = _biddingNodesList.ToLookup(o => o.PiCId)[projectPage.Project.PCLunCID].ToList() ?? new List<CBiddingNode>();
-                    AddTask(false, messageType, Tuple.Create<CProjectPage, List<CBiddingNode>>(projectPage, biddongNodes));
+                    var projectNodes = _biddingNodesList.ToLookup(o => o.PiCId)[projectPage.Project.PCLunCID].ToList() ?? new List<CBiddingNode>();
+                    AddTask(false, messageType, Tuple.Create<CProjectPage, List<CBiddingNode>>(projectPage, projectNodes));
                     return;
                 }
                 break;
@@ -180,10 +180,10 @@ partial class frmMain : Form
                         gPublic.PostWebMessageAsJson(webView, CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, "上传文件进度界面中还有文件不能删除, 如果没有上传完成, 请先暂停上传"));
                         return;
                     }
-                    string funeeTitle = "";
-                    if (GetBiddingNodeIsUpload(_biddingNodesList, deleteFile, out funeeTitle, false))
+                    string deleteError = "";
+                    if (GetBiddingNodeIsUpload(_biddingNodesList, deleteFile, out deleteError, false))
                     {
-                        gPublic.PostWebMessageAsJson(webView, CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, funeeTitle));
+                        gPublic.PostWebMessageAsJson(webView, CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, deleteError));
                         return;
                     }
                     // The nodes are saved first. The saved-file list is rewritten only when
@@ -269,13 +269,13 @@ partial class frmMain : Form
                     {
                         jmtj.updateSaveFiles = GetUpdateFiles(_biddingSaveFiles, fileIDs);
                         // When the counts differ, the names of the nodes that have no saved file
-                        // are appended. GetUpdateFilesSaveID is true for IDs that are missing from
+                        // are appended. IsMissingSaveFile is true for IDs that are missing from
                         // updateSaveFiles.
                         if (jmtj.updateSaveFiles.Count != fileIDs.Count)
                         {
                             errorMessage = "电子评标文件(" + jmtj.updateSaveFiles.Count + ")和节点数量(" + fileIDs.Count + ")不符, 不能加密投标";
 
-                            var noSaveIDs = fileIDs.Where(jmtj.GetUpdateFilesSaveID).ToList();
+                            var noSaveIDs = fileIDs.Where(jmtj.IsMissingSaveFile).ToList();
                             var nodeWJs = new List<CBiddingNode>();
                             GetBiddingNodeWJ(_biddingNodes, noSaveIDs, nodeWJs);
                             foreach (var nodeWJ in nodeWJs)
@@ -289,7 +289,7 @@ partial class frmMain : Form
                         }
                         else
                         {
-                            var feeSB = new StringBuilder();
+                            var problems = new StringBuilder();
                             // ToDictionary needs every ID in _biddingNodesList to be unique; a
                             // duplicate ID throws here. File IDs that are not in the dictionary
                             // are skipped without a message.
@@ -300,7 +300,7 @@ partial class frmMain : Form
                                 {
                                     if (!fileIDDicOfPIC.TryGetValue(cid.PiCId, out var pid)) // 父节点
                                     {
-                                        feeSB.AppendLine(@"文件需要指定父节点, 文件名称: " + cid.Name + @", 类型名称: " + cid.PiCId + @" (" + cid.PartType + ")");
+                                        problems.AppendLine(@"文件需要指定父节点, 文件名称: " + cid.Name + @", 类型名称: " + cid.PiCId + @" (" + cid.PartType + ")");
                                         continue;
                                     }
 
@@ -352,11 +352,11 @@ partial class frmMain : Form
                                     jmtj.fbaoName = fbaoName;
                                     if (cid.Name.Contains(@"投标书"))
                                     {
-                                        getLogo(bzwdBaoJ, ref jmtj);
+                                        SetNamePrefix(bzwdBaoJ, ref jmtj);
                                     }
                                     else
                                     {
-                                        getLogo(bzwdBiaoD, ref jmtj);
+                                        SetNamePrefix(bzwdBiaoD, ref jmtj);
                                     }
 
                                     foreach (var fc in cid.FileContents)
@@ -366,14 +366,14 @@ partial class frmMain : Form
                                         // disk, and each missing one is reported.
                                         if (fc.ShiFBT == @"1" && (fc.FileNames?.Count ?? 0) < 1)
                                         {
-                                            feeSB.AppendLine(jmtj.con + cid.Name + @" - " + fc.Name + @": 文件不存在");
+                                            problems.AppendLine(jmtj.con + cid.Name + @" - " + fc.Name + @": 文件不存在");
                                             continue;
                                         }
                                         foreach (var f in fc.FileNames ?? new List<CFileName>())
                                         {
                                             if (!File.Exists(Path.Combine(f.Path, f.Name)))
                                             {
-                                                feeSB.AppendLine(jmtj.con + cid.Name + @" - " + fc.Name + @": 文件丢失");
+                                                problems.AppendLine(jmtj.con + cid.Name + @" - " + fc.Name + @": 文件丢失");
                                             }
                                         }
                                     }
@@ -381,9 +381,9 @@ partial class frmMain : Form
                             }
                             // A blank line separates the node problems above from the invoice
                             // problems below.
-                            if (feeSB.Length > 0)
+                            if (problems.Length > 0)
                             {
-                                feeSB.AppendLine();
+                                problems.AppendLine();
                             }
                             foreach (var saveFile in jmtj.updateSaveFiles)
                             {
@@ -396,16 +396,16 @@ partial class frmMain : Form
                                     {
                                         if (cid.FaPXXs==null || cid.FaPXXs.Count == 0)
                                         {
-                                            feeSB.Append(saveFile.Name + @": 投标文件没有对应的发票");
+                                            problems.Append(saveFile.Name + @": 投标文件没有对应的发票");
                                         }
                                     }
                                 }
                             }
                             // Any collected text fails the validation. A Success reply is sent
                             // only when nothing was found.
-                            if (feeSB.Length > 0)
+                            if (problems.Length > 0)
                             {
-                                errorMessage += feeSB;
+                                errorMessage += problems;
                             }
                             else
                             {
@@ -439,14 +439,14 @@ partial class frmMain : Form
                             // Each ID is cut at its first comma, so "123,4" becomes "123".
                             // This is a list, not a set, so two IDs with the same prefix produce
                             // the same value twice.
-                            var mi = jmtjFileID.IndexOf(@",");
-                            if (mi == -1)
+                            var commaIndex = jmtjFileID.IndexOf(@",");
+                            if (commaIndex == -1)
                             {
                                 jmtjSings.Add(jmtjFileID);
                             }
                             else
                             {
-                                jmtjSings.Add(jmtjFileID.Substring(0, mi));
+                                jmtjSings.Add(jmtjFileID.Substring(0, commaIndex));
                             }
                         }
                         AddTask(false, messageType, jmtjSings);
@@ -462,10 +462,10 @@ partial class frmMain : Form
                     // reply built below: sw is 0 (conformityLetter), jsh is 1, bzhj is 2, and so
                     // on up to shqwj at 12. Reordering or inserting an entry shifts every reported
                     // count and size.
-                    var fileSizeIDS = new List<List<string>?>{fileSize.sw,fileSize.jsh,fileSize.bzhj,fileSize.bj,fileSize.zbfz_Js,fileSize.fpxxhz,fileSize.zbfz_Sw,
+                    var categoryNodeIDs = new List<List<string>?>{fileSize.sw,fileSize.jsh,fileSize.bzhj,fileSize.bj,fileSize.zbfz_Js,fileSize.fpxxhz,fileSize.zbfz_Sw,
                         fileSize.fbwj, fileSize.bjwj ,fileSize.yxshxb, fileSize.ydwj, fileSize.kbwj, fileSize.shqwj };
-                    int[] fileSizeCounts = new int[fileSizeIDS.Count];
-                    long[] fileSizeLengths = new long[fileSizeIDS.Count];
+                    int[] fileSizeCounts = new int[categoryNodeIDs.Count];
+                    long[] fileSizeLengths = new long[categoryNodeIDs.Count];
                     for (int i = 0; i < fileSizeCounts.Length; i++)
                     {
                         fileSizeCounts[i] = 0;
@@ -474,15 +474,15 @@ partial class frmMain : Form
                     {
                         fileSizeLengths[i] = 0;
                     }
-                    for (int i = 0; i < fileSizeIDS.Count; i++)
+                    for (int i = 0; i < categoryNodeIDs.Count; i++)
                     {
-                        List<string>? fileSizeID = fileSizeIDS[i];
-                        if (fileSizeID == null || fileSizeID.Count == 0)
+                        List<string>? nodeIDs = categoryNodeIDs[i];
+                        if (nodeIDs == null || nodeIDs.Count == 0)
                         {
                             continue;
                         }
                         var fileSizeIDDic = new HashSet<string>();
-                        foreach (var id in fileSizeID)
+                        foreach (var id in nodeIDs)
                         {
                             fileSizeIDDic.Add(id);
                         }
@@ -569,7 +569,7 @@ partial class frmMain : Form
                         {
                             errorMessage = "电子评标文件(" + jmtjUpload.updateSaveFiles.Count + ")和节点数量(" + fileUploadIDs.Count + ")不符, 不能杰码投标";
 
-                            var noSaveIDs = fileUploadIDs.Where(jmtjUpload.TFileUploadSaveID).ToList();
+                            var noSaveIDs = fileUploadIDs.Where(jmtjUpload.IsMissingSaveFile).ToList();
                             var nodeWJs = new List<CBiddingNode>();
                             GetBiddingNodeWJ(_biddingNodes, noSaveIDs, nodeWJs);
                             foreach (var nodeWJ in nodeWJs)
@@ -728,7 +728,7 @@ partial class frmMain : Form
                 }
                 break;
             case EMessageType.FileUploadProgressRequest:
-                var progresss = new List<CWoDTB>();
+                var progressRows = new List<CWoDTB>();
                 lock (_progressFileDic)
                 {
                     foreach (var progressFile in _progressFileDic)
@@ -736,36 +736,36 @@ partial class frmMain : Form
                         // An extension is shown only when 1 to 4 characters follow the last dot.
                         // For example, "a.docx" gives "docx", while "a.backup" and "a." give an
                         // empty string.
-                        var ti = progressFile.Value.Message.LastIndexOf('.');
-                        if (ti!=-1)
+                        var dotIndex = progressFile.Value.Message.LastIndexOf('.');
+                        if (dotIndex!=-1)
                         {
-                            var filetypelen = progressFile.Value.Message.Length - ti - 1;
+                            var filetypelen = progressFile.Value.Message.Length - dotIndex - 1;
                             if ( filetypelen>4 ||filetypelen<=0 )
                             {
-                                ti = -1;
+                                dotIndex = -1;
                             }
                         }
-                        progresss.Add(new CWoDTB { taskid = progressFile.Key, filename = progressFile.Value.Message
-                            , filetype = ti==-1?string.Empty:progressFile.Value.Message.Substring(ti+1)
+                        progressRows.Add(new CWoDTB { taskid = progressFile.Key, filename = progressFile.Value.Message
+                            , filetype = dotIndex==-1?string.Empty:progressFile.Value.Message.Substring(dotIndex+1)
                             ,schedule = progressFile.Value.Percent.ToString(), speed = $"{CPublic.GetSizeString(progressFile.Value.Length)} / {CPublic.GetSizeString(progressFile.Value.Total)}"
                             , netspeed=progressFile.Value.Speed
                             ,time = progressFile.Value.TimeLeft, state = progressFile.Value.GetUploadStatusString() });
                     }
 
                     // Sorts the live rows by status text in descending order.
-                    progresss.Sort((xx, yy) => -string.Compare(xx.state, yy.state));  // 倒序排序
+                    progressRows.Sort((xx, yy) => -string.Compare(xx.state, yy.state));  // 倒序排序
                     // Failed uploads are appended after the sorted live rows. They carry taskid 0
                     // and a fileid, and stop and retry tell them apart by that fileid.
                     foreach (var prog in _uploadingFiles)
                     {
                         if (!string.IsNullOrEmpty(prog.UploadErr))
                         {
-                            progresss.Add(new CWoDTB { taskid = 0, filename = prog.FileName, fileid = prog.FileID, state = CProgressFile.GetUploadStatusString(EUploadStatus.UploadFailed), err = prog.UploadErr });
+                            progressRows.Add(new CWoDTB { taskid = 0, filename = prog.FileName, fileid = prog.FileID, state = CProgressFile.GetUploadStatusString(EUploadStatus.UploadFailed), err = prog.UploadErr });
                         }
                     }
                 }
 
-                gPublic.PostWebMessageAsJson(webView, CMessage.MakeMessageDataJson(messageType, progresss));
+                gPublic.PostWebMessageAsJson(webView, CMessage.MakeMessageDataJson(messageType, progressRows));
                 return;
             case EMessageType.FileUploadStopRequest:
                 var uploadStop = new TUploadStop();
@@ -783,10 +783,10 @@ partial class frmMain : Form
 
                     lock (_progressFileDic)
                     {
-                        var wf = _uploadingFiles.Where(uploadStop.TFaPaSF).FirstOrDefault();
-                        if (wf != null)
+                        var uploadingFile = _uploadingFiles.Where(uploadStop.IsPostedFile).FirstOrDefault();
+                        if (uploadingFile != null)
                         {
-                            _uploadingFiles.Remove(wf);
+                            _uploadingFiles.Remove(uploadingFile);
                         }
                     }
                     SaveUploadingFile(_uploadingFiles);
@@ -797,19 +797,19 @@ partial class frmMain : Form
                 uploadRetry.woDTB = CMessage.GetMessageDataObject<CWoDTB>(el);
                 if (uploadRetry.woDTB != null && !string.IsNullOrEmpty(uploadRetry.woDTB.fileid))
                 {
-                    CUploadingFile? wf = null;
+                    CUploadingFile? uploadingFile = null;
                     lock (_progressFileDic)
                     {
                         // 等待跳过的文件, 进入上传
-                        wf = _uploadingFiles.Where(uploadRetry.TuPaSF).FirstOrDefault();
-                        if (wf == null)
+                        uploadingFile = _uploadingFiles.Where(uploadRetry.IsPostedFile).FirstOrDefault();
+                        if (uploadingFile == null)
                         {
                             return;
                         }
-                        _uploadingFiles.Remove(wf);
+                        _uploadingFiles.Remove(uploadingFile);
                     }
 
-                    var fileUploadRetry = new CFileUpload { Bidder = new CBidder { ID = wf.BidderID }, NodeIDs = new List<string> { wf.FileID } };
+                    var fileUploadRetry = new CFileUpload { Bidder = new CBidder { ID = uploadingFile.BidderID }, NodeIDs = new List<string> { uploadingFile.FileID } };
                     var jsonRetry = CMessage.MakeMessageDataJson(EMessageType.FileUploadRequest, fileUploadRetry);
                     // The retry goes back through this handler as an ordinary FileUploadRequest.
                     // BeginInvoke queues it on the UI thread to run after the current call
@@ -1209,14 +1209,14 @@ partial class frmMain : Form
     {
         public CWoDTB? woDTB;
 
-        public bool TuPaSF(CUploadingFile o) => o.FileID == woDTB?.fileid;
+        public bool IsPostedFile(CUploadingFile o) => o.FileID == woDTB?.fileid;
     }
 
     internal class TUploadStop 
     {
 		public CWoDTB? woDTB;
 
-		public bool TFaPaSF(CUploadingFile o) => o.FileID == woDTB?.fileid;
+		public bool IsPostedFile(CUploadingFile o) => o.FileID == woDTB?.fileid;
 	}
 
     /// <summary>
@@ -1230,14 +1230,14 @@ partial class frmMain : Form
         public string con = @"节点数据不足: ";
 
         /// <summary>
-        /// 分类、分标、分包名称，getLogo按标准位段从中选出con
+        /// 分类、分标、分包名称，SetNamePrefix按标准位段从中选出con
         /// </summary>
         public string? partType, fbiaoName, fbaoName;
         /// <summary>
         /// True when no saved file has this ID; this is used to list the nodes that have no saved
         /// file.
         /// </summary>
-        public bool GetUpdateFilesSaveID(string id)
+        public bool IsMissingSaveFile(string id)
         {
             var saveFile = updateSaveFiles?.Where(o => o.ID == id).FirstOrDefault();
             return saveFile == null;
@@ -1251,7 +1251,7 @@ partial class frmMain : Form
         /// True when no saved file has this ID; this is used to list the nodes that have no saved
         /// file.
         /// </summary>
-        public bool TFileUploadSaveID(string id)
+        public bool IsMissingSaveFile(string id)
         {
             var saveFile = updateSaveFiles?.Where(o => o.ID == id).FirstOrDefault();
             return saveFile == null;
