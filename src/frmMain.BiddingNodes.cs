@@ -28,11 +28,11 @@ namespace CloudBiddingFileTool
 		/// are never matched themselves.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private CBiddingNode GetBiddingNodeWJ(CBiddingNode node, string NodeWJ2LXID)
+		private CBiddingNode GetBiddingNodeWJ(CBiddingNode node, string id)
 		{
 			if (node.Children == null || node.Children.Count == 0)
 			{
-				if (node.ID == NodeWJ2LXID)
+				if (node.ID == id)
 				{
 					return node;
 				}
@@ -43,8 +43,8 @@ namespace CloudBiddingFileTool
 				IEnumerator<CBiddingNode> enumerator = node.Children.GetEnumerator();
 				while (enumerator.MoveNext())
 				{
-					CBiddingNode item = enumerator.Current;
-					CBiddingNode biddingNodeWJ = GetBiddingNodeWJ(item, NodeWJ2LXID);
+					CBiddingNode child = enumerator.Current;
+					CBiddingNode biddingNodeWJ = GetBiddingNodeWJ(child, id);
 					if (biddingNodeWJ != null)
 					{
 						return biddingNodeWJ;
@@ -58,11 +58,11 @@ namespace CloudBiddingFileTool
 		/// Same search as the one above, but it matches leaves on ID1 instead of ID.
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		private CBiddingNode GetBiddingNodeWJ1(CBiddingNode node, string NodeWJID)
+		private CBiddingNode GetBiddingNodeWJ1(CBiddingNode node, string id1)
 		{
 			if (node.Children == null || node.Children.Count == 0)
 			{
-				if (node.ID1 == NodeWJID)
+				if (node.ID1 == id1)
 				{
 					return node;
 				}
@@ -73,8 +73,8 @@ namespace CloudBiddingFileTool
 				IEnumerator<CBiddingNode> enumerator = node.Children.GetEnumerator();
 				while (enumerator.MoveNext())
 				{
-					CBiddingNode item = enumerator.Current;
-					CBiddingNode biddingNodeWJ = GetBiddingNodeWJ1(item, NodeWJID);
+					CBiddingNode child = enumerator.Current;
+					CBiddingNode biddingNodeWJ = GetBiddingNodeWJ1(child, id1);
 					if (biddingNodeWJ != null)
 					{
 						return biddingNodeWJ;
@@ -116,33 +116,33 @@ namespace CloudBiddingFileTool
 		{
 			// Fails without changing anything when no leaf carries the part's file ID. A found
 			// leaf must have both a parent and a grandparent.
-			CBiddingNode biddingNodeWJ = GetBiddingNodeWJ(node_pc, part.NodeWJ2LXID);
-			if (biddingNodeWJ == null)
+			CBiddingNode nodeWJ = GetBiddingNodeWJ(node_pc, part.NodeWJ2LXID);
+			if (nodeWJ == null)
 			{
 				return false;
 			}
-			CBiddingNode parent = biddingNodeWJ.Parent;
+			CBiddingNode nodeBao = nodeWJ.Parent;
 			// BaoMCh is indexed in step with BaoID. It needs at least as many comma-separated
 			// entries as BaoID.
-			string[] array = part.BaoID.Split(',');
-			string[] array2 = part.BaoMCh.Split(',');
-			for (int i = 0; i < array.Length; i++)
+			string[] ids = part.BaoID.Split(',');
+			string[] names = part.BaoMCh.Split(',');
+			for (int i = 0; i < ids.Length; i++)
 			{
-				if (parent.ID.IndexOf(array[i]) == -1)
+				if (nodeBao.ID.IndexOf(ids[i]) == -1)
 				{
-					parent.ID = parent.ID + ProtectedStrings.Decoder.Get(4486) + array[i];
-					parent.Name = parent.Name + ProtectedStrings.Decoder.Get(4486) + array2[i];
+					nodeBao.ID = nodeBao.ID + ProtectedStrings.Decoder.Get(4486) + ids[i];
+					nodeBao.Name = nodeBao.Name + ProtectedStrings.Decoder.Get(4486) + names[i];
 				}
 			}
-			CBiddingNode parent2 = parent.Parent;
-			array = part.BiaoID.Split(',');
-			array2 = part.BiaoMCh.Split(',');
-			for (int i = 0; i < array.Length; i++)
+			CBiddingNode nodeBiao = nodeBao.Parent;
+			ids = part.BiaoID.Split(',');
+			names = part.BiaoMCh.Split(',');
+			for (int i = 0; i < ids.Length; i++)
 			{
-				if (parent2.ID.IndexOf(array[i]) == -1)
+				if (nodeBiao.ID.IndexOf(ids[i]) == -1)
 				{
-					parent2.ID = parent2.ID + ProtectedStrings.Decoder.Get(4486) + array[i];
-					parent2.Name = parent2.Name + ProtectedStrings.Decoder.Get(4486) + array2[i];
+					nodeBiao.ID = nodeBiao.ID + ProtectedStrings.Decoder.Get(4486) + ids[i];
+					nodeBiao.Name = nodeBiao.Name + ProtectedStrings.Decoder.Get(4486) + names[i];
 				}
 			}
 			return true;
@@ -160,7 +160,7 @@ namespace CloudBiddingFileTool
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private CBiddingNode AddBiddingNodeWJ(CBiddingNode node_bao, CProjectPart part, long node_id)
 		{
-			CBiddingNode cBiddingNode = new CBiddingNode()
+			CBiddingNode nodeWJ = new CBiddingNode()
 			{
 				ID = part.NodeWJ2LXID,
 				Name = part.WenJLX,
@@ -179,22 +179,22 @@ namespace CloudBiddingFileTool
 			}
 			// The low 16 bits of node_id give the file's insert position. A node_id of -1, or a
 			// position past the end, appends instead.
-			int num = (node_id >= 0L) ? ((int)(node_id & 65535L)) : (-1);
-			if (num >= 0 && num < node_bao.Children.Count)
+			int index = (node_id >= 0L) ? ((int)(node_id & 65535L)) : (-1);
+			if (index >= 0 && index < node_bao.Children.Count)
 			{
-				node_bao.Children.Insert(num, cBiddingNode);
+				node_bao.Children.Insert(index, nodeWJ);
 			}
 			else
 			{
-				node_bao.Children.Add(cBiddingNode);
+				node_bao.Children.Add(nodeWJ);
 			}
-			return cBiddingNode;
+			return nodeWJ;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private CBiddingNode AddBiddingNodeBao(CBiddingNode node_biao, CProjectPart part, long node_id)
 		{
-			CBiddingNode cBiddingNode = new CBiddingNode()
+			CBiddingNode nodeBao = new CBiddingNode()
 			{
 				ID = part.BaoID,
 				ID_Selected = part.BaoID_Selected,
@@ -212,22 +212,22 @@ namespace CloudBiddingFileTool
 				node_biao.Children = new List<CBiddingNode>();
 			}
 			// Bits 16-31 of node_id give the lot's insert position. Out of range appends.
-			int num = (node_id >= 0L) ? ((int)(node_id >> 16 & 65535L)) : (-1);
-			if (num >= 0 && num < node_biao.Children.Count)
+			int index = (node_id >= 0L) ? ((int)(node_id >> 16 & 65535L)) : (-1);
+			if (index >= 0 && index < node_biao.Children.Count)
 			{
-				node_biao.Children.Insert(num, cBiddingNode);
+				node_biao.Children.Insert(index, nodeBao);
 			}
 			else
 			{
-				node_biao.Children.Add(cBiddingNode);
+				node_biao.Children.Add(nodeBao);
 			}
-			return AddBiddingNodeWJ(cBiddingNode, part, node_id);
+			return AddBiddingNodeWJ(nodeBao, part, node_id);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private CBiddingNode AddBiddingNodeBiao(CBiddingNode node_pc, CProjectPart part, long node_id)
 		{
-			CBiddingNode cBiddingNode = new CBiddingNode()
+			CBiddingNode nodeBiao = new CBiddingNode()
 			{
 				ID = part.BiaoID,
 				ID_Selected = part.BiaoID_Selected,
@@ -246,22 +246,22 @@ namespace CloudBiddingFileTool
 				node_pc.Children = new List<CBiddingNode>();
 			}
 			// Bits 32-47 of node_id give the section's insert position.
-			int num = (node_id >= 0L) ? ((int)(node_id >> 32 & 65535L)) : (-1);
-			if (num >= 0 && num < node_pc.Children.Count)
+			int index = (node_id >= 0L) ? ((int)(node_id >> 32 & 65535L)) : (-1);
+			if (index >= 0 && index < node_pc.Children.Count)
 			{
-				node_pc.Children.Insert(num, cBiddingNode);
+				node_pc.Children.Insert(index, nodeBiao);
 			}
 			else
 			{
-				node_pc.Children.Add(cBiddingNode);
+				node_pc.Children.Add(nodeBiao);
 			}
-			return AddBiddingNodeBao(cBiddingNode, part, node_id);
+			return AddBiddingNodeBao(nodeBiao, part, node_id);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private CBiddingNode AddBiddingNodePC(List<CBiddingNode> nodes, CProjectPart part, long node_id)
 		{
-			CBiddingNode cBiddingNode = new CBiddingNode()
+			CBiddingNode nodePC = new CBiddingNode()
 			{
 				ID = part.NodePCLunCID,
 				Name = part.ProjectName,
@@ -275,16 +275,16 @@ namespace CloudBiddingFileTool
 			};
 			// Bits 48-63 give the round's insert position. A negative node_id, including the
 			// default -1, always appends.
-			int num = (node_id >= 0L) ? ((int)(node_id >> 48 & 65535L)) : (-1);
-			if (num >= 0 && num < nodes.Count)
+			int index = (node_id >= 0L) ? ((int)(node_id >> 48 & 65535L)) : (-1);
+			if (index >= 0 && index < nodes.Count)
 			{
-				nodes.Insert(num, cBiddingNode);
+				nodes.Insert(index, nodePC);
 			}
 			else
 			{
-				nodes.Add(cBiddingNode);
+				nodes.Add(nodePC);
 			}
-			return AddBiddingNodeBiao(cBiddingNode, part, node_id);
+			return AddBiddingNodeBiao(nodePC, part, node_id);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -297,87 +297,87 @@ namespace CloudBiddingFileTool
 				{
 					while (enumerator.MoveNext())
 					{
-						CBiddingNode current = enumerator.Current;
-						if (current.ID == part.NodePCLunCID)
+						CBiddingNode nodePC = enumerator.Current;
+						if (nodePC.ID == part.NodePCLunCID)
 						{
-							enumerator2 = current.Children.GetEnumerator();
+							enumerator2 = nodePC.Children.GetEnumerator();
 							while (enumerator2.MoveNext())
 							{
-								CBiddingNode current2 = enumerator2.Current;
-								if (current2.ID == part.BiaoID)
+								CBiddingNode nodeBiao = enumerator2.Current;
+								if (nodeBiao.ID == part.BiaoID)
 								{
 									// Selected IDs are paired with selected names by index.
 									// Merging stops at the shorter list, so surplus IDs are
 									// dropped.
-									string[] array = part.BiaoID_Selected.Split(',', ';');
-									string[] array2 = part.BiaoMCh_Selected.Split(',', ';');
-									for (int i = 0; i < array.Length; i++)
+									string[] ids = part.BiaoID_Selected.Split(',', ';');
+									string[] names = part.BiaoMCh_Selected.Split(',', ';');
+									for (int i = 0; i < ids.Length; i++)
 									{
-										if (i >= array2.Length)
+										if (i >= names.Length)
 										{
 											break;
 										}
 										// An ID is appended only if it does not already occur as a
 										// substring of the existing selection.
-										if (current2.ID_Selected.IndexOf(array[i]) == -1)
+										if (nodeBiao.ID_Selected.IndexOf(ids[i]) == -1)
 										{
-											current2.ID_Selected = current2.ID_Selected + ProtectedStrings.Decoder.Get(4486) + array[i];
-											current2.Name_Selected = current2.Name_Selected + ProtectedStrings.Decoder.Get(4486) + array2[i];
+											nodeBiao.ID_Selected = nodeBiao.ID_Selected + ProtectedStrings.Decoder.Get(4486) + ids[i];
+											nodeBiao.Name_Selected = nodeBiao.Name_Selected + ProtectedStrings.Decoder.Get(4486) + names[i];
 										}
 									}
-									IEnumerator<CBiddingNode> enumerator3 = current2.Children.GetEnumerator();
+									IEnumerator<CBiddingNode> enumerator3 = nodeBiao.Children.GetEnumerator();
 									while (enumerator3.MoveNext())
 									{
-										CBiddingNode current3 = enumerator3.Current;
-										if (current3.ID == part.BaoID)
+										CBiddingNode nodeBao = enumerator3.Current;
+										if (nodeBao.ID == part.BaoID)
 										{
 											// At lot level, IDs and names are merged separately,
 											// so the two lists may differ in length.
-											array = part.BaoID_Selected.Split(',', ';');
-											array2 = part.BaoMCh_Selected.Split(',', ';');
-											for (int i = 0; i < array.Length; i++)
+											ids = part.BaoID_Selected.Split(',', ';');
+											names = part.BaoMCh_Selected.Split(',', ';');
+											for (int i = 0; i < ids.Length; i++)
 											{
-												if (current3.ID_Selected.IndexOf(array[i]) == -1)
+												if (nodeBao.ID_Selected.IndexOf(ids[i]) == -1)
 												{
-													current3.ID_Selected = current3.ID_Selected + ProtectedStrings.Decoder.Get(4486) + array[i];
+													nodeBao.ID_Selected = nodeBao.ID_Selected + ProtectedStrings.Decoder.Get(4486) + ids[i];
 												}
 											}
-											bool flag = false;
-											for (int i = 0; i < array2.Length; i++)
+											bool isNameAdded = false;
+											for (int i = 0; i < names.Length; i++)
 											{
-												if (!current3.Name_Selected.Contains(array2[i]))
+												if (!nodeBao.Name_Selected.Contains(names[i]))
 												{
-													current3.Name_Selected = current3.Name_Selected + ProtectedStrings.Decoder.Get(4486) + array2[i];
-													flag = true;
+													nodeBao.Name_Selected = nodeBao.Name_Selected + ProtectedStrings.Decoder.Get(4486) + names[i];
+													isNameAdded = true;
 												}
 											}
 											// Names are re-sorted only when something was
 											// appended, so an unchanged selection keeps its order.
-											if (flag)
+											if (isNameAdded)
 											{
-												current3.Name_Selected = Commons.ProcessAndSortNamesByNumber(current3.Name_Selected);
+												nodeBao.Name_Selected = Commons.ProcessAndSortNamesByNumber(nodeBao.Name_Selected);
 											}
-											using (IEnumerator<CBiddingNode> enumerator4 = current3.Children.GetEnumerator())
+											using (IEnumerator<CBiddingNode> enumerator4 = nodeBao.Children.GetEnumerator())
 											{
 												while (enumerator4.MoveNext())
 												{
-													CBiddingNode current4 = enumerator4.Current;
-													if (current4.ID == part.NodeWJ2LXID)
+													CBiddingNode nodeWJ = enumerator4.Current;
+													if (nodeWJ.ID == part.NodeWJ2LXID)
 													{
-														node_wj = current4;
+														node_wj = nodeWJ;
 														return false;
 													}
 												}
 											}
-											node_wj = AddBiddingNodeWJ(current3, part, node_id);
+											node_wj = AddBiddingNodeWJ(nodeBao, part, node_id);
 											return true;
 										}
 									}
-									node_wj = AddBiddingNodeBao(current2, part, node_id);
+									node_wj = AddBiddingNodeBao(nodeBiao, part, node_id);
 									return true;
 								}
 							}
-							node_wj = AddBiddingNodeBiao(current, part, node_id);
+							node_wj = AddBiddingNodeBiao(nodePC, part, node_id);
 							return true;
 						}
 					}
@@ -397,16 +397,16 @@ namespace CloudBiddingFileTool
 					IEnumerator<CBiddingNode> enumerator = biddingNodes.GetEnumerator();
 					while (enumerator.MoveNext())
 					{
-						CBiddingNode current = enumerator.Current;
+						CBiddingNode node = enumerator.Current;
 						List<CFileContent> value;
 						// Once a node matches on ID1, its subtree is not searched.
-						if (current.ID1 != null && fileContentDic.TryGetValue(current.ID1, out value))
+						if (node.ID1 != null && fileContentDic.TryGetValue(node.ID1, out value))
 						{
-							current.FileContents = value;
+							node.FileContents = value;
 						}
 						else
 						{
-							SetFileContent(current.Children, fileContentDic);
+							SetFileContent(node.Children, fileContentDic);
 						}
 					}
 				}
@@ -423,39 +423,39 @@ namespace CloudBiddingFileTool
 				{
 					while (enumerator.MoveNext())
 					{
-						CBiddingNode current = enumerator.Current;
+						CBiddingNode node = enumerator.Current;
 						// Nodes that hold invoice lists are not descended into. Only nodes without
 						// FaPXXs are recursed. Every entry with the same Guid is overwritten.
-						if (current.FaPXXs != null)
+						if (node.FaPXXs != null)
 						{
-							IEnumerator<HeTFaPXX> enumerator2 = current.FaPXXs.GetEnumerator();
+							IEnumerator<HeTFaPXX> enumerator2 = node.FaPXXs.GetEnumerator();
 							while (enumerator2.MoveNext())
 							{
-								HeTFaPXX current2 = enumerator2.Current;
-								if (current2.Guid == het.Guid)
+								HeTFaPXX faPXX = enumerator2.Current;
+								if (faPXX.Guid == het.Guid)
 								{
-									current2.FaPJE = het.FaPJE;
-									current2.XuH = het.XuH;
-									current2.HetName = het.HetName;
-									current2.GongYSh = het.GongYSh;
-									current2.JiaF = het.JiaF;
-									current2.YiF = het.YiF;
-									current2.BiaoDw = het.BiaoDw;
-									current2.HetQdrq = het.HetQdrq;
-									current2.FaPDM = het.FaPDM;
-									current2.FaPHM = het.FaPHM;
-									current2.KaiPRQ = het.KaiPRQ;
-									current2.FaPJE = het.FaPJE;
-									current2.XiaoYM = het.XiaoYM;
-									current2.ChouXID = het.ChouXID;
-									current2.Title = het.Title;
-									current2.Type = het.Type;
+									faPXX.FaPJE = het.FaPJE;
+									faPXX.XuH = het.XuH;
+									faPXX.HetName = het.HetName;
+									faPXX.GongYSh = het.GongYSh;
+									faPXX.JiaF = het.JiaF;
+									faPXX.YiF = het.YiF;
+									faPXX.BiaoDw = het.BiaoDw;
+									faPXX.HetQdrq = het.HetQdrq;
+									faPXX.FaPDM = het.FaPDM;
+									faPXX.FaPHM = het.FaPHM;
+									faPXX.KaiPRQ = het.KaiPRQ;
+									faPXX.FaPJE = het.FaPJE;
+									faPXX.XiaoYM = het.XiaoYM;
+									faPXX.ChouXID = het.ChouXID;
+									faPXX.Title = het.Title;
+									faPXX.Type = het.Type;
 								}
 							}
 						}
 						else
 						{
-							SetHeTFaPXX(current.Children, het);
+							SetHeTFaPXX(node.Children, het);
 						}
 					}
 				}
@@ -470,23 +470,23 @@ namespace CloudBiddingFileTool
 				IEnumerator<CBiddingNode> enumerator = biddingNodes.GetEnumerator();
 				while (enumerator.MoveNext())
 				{
-					CBiddingNode current = enumerator.Current;
-					if (current.ID == biddingNode.ID)
+					CBiddingNode node = enumerator.Current;
+					if (node.ID == biddingNode.ID)
 					{
-						if (current.Parent != null)
+						if (node.Parent != null)
 						{
 							// Set only when the match has a parent. Otherwise the caller's value
 							// is left as passed in.
-							parentIDSelected = current.Parent.ID_Selected;
+							parentIDSelected = node.Parent.ID_Selected;
 						}
-						return string.IsNullOrEmpty(current.Name_Selected) ? current.Name : current.Name_Selected;
+						return string.IsNullOrEmpty(node.Name_Selected) ? node.Name : node.Name_Selected;
 					}
-					string fileAllName = GetFileAllName(current.Children, biddingNode, ref parentIDSelected);
+					string fileAllName = GetFileAllName(node.Children, biddingNode, ref parentIDSelected);
 					if (fileAllName != null)
 					{
-						string text = string.IsNullOrEmpty(current.Name_Selected) ? current.Name : current.Name_Selected;
-						text = ((text.Length > 16) ? (text.Substring(0, 16) + ProtectedStrings.Decoder.Get(4504)) : text);
-						return text + ProtectedStrings.Decoder.Get(4514) + fileAllName;
+						string name = string.IsNullOrEmpty(node.Name_Selected) ? node.Name : node.Name_Selected;
+						name = ((name.Length > 16) ? (name.Substring(0, 16) + ProtectedStrings.Decoder.Get(4504)) : name);
+						return name + ProtectedStrings.Decoder.Get(4514) + fileAllName;
 					}
 				}
 			}
@@ -498,16 +498,16 @@ namespace CloudBiddingFileTool
 		{
 			if (biddingNodes != null && biddingNodes.Count > 0)
 			{
-				foreach (CBiddingNode biddingNode2 in biddingNodes)
+				foreach (CBiddingNode node in biddingNodes)
 				{
-					if (biddingNode2.ID == biddingNode.ID)
+					if (node.ID == biddingNode.ID)
 					{
-						return string.IsNullOrEmpty(biddingNode2.Name_Selected) ? biddingNode2.Name : biddingNode2.Name_Selected;
+						return string.IsNullOrEmpty(node.Name_Selected) ? node.Name : node.Name_Selected;
 					}
-					string fileAllName = GetFileAllName(biddingNode2.Children, biddingNode);
+					string fileAllName = GetFileAllName(node.Children, biddingNode);
 					if (fileAllName != null)
 					{
-						return (string.IsNullOrEmpty(biddingNode2.Name_Selected) ? biddingNode2.Name : biddingNode2.Name_Selected) + ProtectedStrings.Decoder.Get(4514) + fileAllName;
+						return (string.IsNullOrEmpty(node.Name_Selected) ? node.Name : node.Name_Selected) + ProtectedStrings.Decoder.Get(4514) + fileAllName;
 					}
 				}
 			}
@@ -532,35 +532,35 @@ namespace CloudBiddingFileTool
 							// selection. Level 3 nodes must have a non-null Children list.
 							if (node.Level == 3 && node.Children.Any((CBiddingNode a) => a.Level == 4))
 							{
-								CBiddingNode cBiddingNode = node.Parent?.Level == 2 ? node.Parent : null;
-								List<CBiddingNode> list = (from a in biddingNodes
+								CBiddingNode nodeBiao = node.Parent?.Level == 2 ? node.Parent : null;
+								List<CBiddingNode> otherBaoNodes = (from a in biddingNodes
 								where a.Level == 3 && a.ID != node.ID
 								select a).ToList();
 								// When this lot has no level-3 sibling left, the whole sibling
 								// list is emptied rather than only this entry.
-								if (!list.Any<CBiddingNode>())
+								if (!otherBaoNodes.Any<CBiddingNode>())
 								{
 									biddingNodes.Clear();
-									string text = ProtectedStrings.Decoder.Get(4522) + node.Name + ProtectedStrings.Decoder.Get(4552) + node.ID + ProtectedStrings.Decoder.Get(4558);
-									AddTask(false, EMessageType.FileDeleteRequest, text);
-									gPublic.gLog.WriteLog(ELogType.ModifyNode, text, ProtectedStrings.Decoder.Get(4610));
+									string message = ProtectedStrings.Decoder.Get(4522) + node.Name + ProtectedStrings.Decoder.Get(4552) + node.ID + ProtectedStrings.Decoder.Get(4558);
+									AddTask(false, EMessageType.FileDeleteRequest, message);
+									gPublic.gLog.WriteLog(ELogType.ModifyNode, message, ProtectedStrings.Decoder.Get(4610));
 								}
 								else
 								{
-									string text2 = ProtectedStrings.Decoder.Get(4522) + node.Name + ProtectedStrings.Decoder.Get(4552) + node.ID + ProtectedStrings.Decoder.Get(4656);
-									AddTask(false, EMessageType.FileDeleteRequest, text2);
-									gPublic.gLog.WriteLog(ELogType.ModifyNode, text2, ProtectedStrings.Decoder.Get(4610));
+									string message = ProtectedStrings.Decoder.Get(4522) + node.Name + ProtectedStrings.Decoder.Get(4552) + node.ID + ProtectedStrings.Decoder.Get(4656);
+									AddTask(false, EMessageType.FileDeleteRequest, message);
+									gPublic.gLog.WriteLog(ELogType.ModifyNode, message, ProtectedStrings.Decoder.Get(4610));
 									// With no level-2 parent, the selection update and
 									// its log entry are skipped.
-									if (cBiddingNode != null)
+									if (nodeBiao != null)
 									{
-										cBiddingNode.ID_Selected = string.Join(ProtectedStrings.Decoder.Get(4486), from n in list
+										nodeBiao.ID_Selected = string.Join(ProtectedStrings.Decoder.Get(4486), from n in otherBaoNodes
 										select n.ID);
-										cBiddingNode.Name_Selected = string.Join(ProtectedStrings.Decoder.Get(4486), from n in list
+										nodeBiao.Name_Selected = string.Join(ProtectedStrings.Decoder.Get(4486), from n in otherBaoNodes
 										select n.Name);
-										string text3 = ProtectedStrings.Decoder.Get(4666) + cBiddingNode.Name_Selected + ProtectedStrings.Decoder.Get(4552) + cBiddingNode.ID_Selected + ProtectedStrings.Decoder.Get(4656);
-										AddTask(false, EMessageType.FileDeleteRequest, text3);
-										gPublic.gLog.WriteLog(ELogType.ModifyNode, text3, ProtectedStrings.Decoder.Get(4610));
+										string selectionMessage = ProtectedStrings.Decoder.Get(4666) + nodeBiao.Name_Selected + ProtectedStrings.Decoder.Get(4552) + nodeBiao.ID_Selected + ProtectedStrings.Decoder.Get(4656);
+										AddTask(false, EMessageType.FileDeleteRequest, selectionMessage);
+										gPublic.gLog.WriteLog(ELogType.ModifyNode, selectionMessage, ProtectedStrings.Decoder.Get(4610));
 									}
 									biddingNodes.RemoveAt(i);
 								}
@@ -568,15 +568,15 @@ namespace CloudBiddingFileTool
 							else
 							{
 								biddingNodes.RemoveAt(i);
-								string text4 = ProtectedStrings.Decoder.Get(4522) + node.Name + ProtectedStrings.Decoder.Get(4552) + node.ID + ProtectedStrings.Decoder.Get(4656);
-								AddTask(false, EMessageType.FileDeleteRequest, text4);
-								gPublic.gLog.WriteLog(ELogType.ModifyNode, text4, ProtectedStrings.Decoder.Get(4610));
+								string message = ProtectedStrings.Decoder.Get(4522) + node.Name + ProtectedStrings.Decoder.Get(4552) + node.ID + ProtectedStrings.Decoder.Get(4656);
+								AddTask(false, EMessageType.FileDeleteRequest, message);
+								gPublic.gLog.WriteLog(ELogType.ModifyNode, message, ProtectedStrings.Decoder.Get(4610));
 							}
 							// Climbs to the level-1 ancestor, or to the topmost node reached, at
 							// most Level steps. That node's children are then re-evaluated after
 							// the removal.
 							CBiddingNode parent = node;
-							for (int num = 0; num < node.Level; num++)
+							for (int step = 0; step < node.Level; step++)
 							{
 								if (parent.Parent == null)
 								{
@@ -621,69 +621,69 @@ namespace CloudBiddingFileTool
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void GetBiddingNodesList(List<CBiddingNode> nodes)
 		{
-			foreach (CBiddingNode cBiddingNode in nodes)
+			foreach (CBiddingNode node in nodes)
 			{
-				if (cBiddingNode != null)
+				if (node != null)
 				{
 					// Top-level nodes get this fixed default as their ParentId.
-					string text = ProtectedStrings.Decoder.Get(4498);
-					if (cBiddingNode.Parent != null)
+					string parentId = ProtectedStrings.Decoder.Get(4498);
+					if (node.Parent != null)
 					{
-						text = cBiddingNode.Parent.ID;
+						parentId = node.Parent.ID;
 					}
-					var level = cBiddingNode.Level;
+					var level = node.Level;
 					// Ancestor IDs are also written back onto the tree node. Where the parent
 					// chain is shorter than Level implies, the node's own ID stands in. For levels
 					// outside 1-4, the existing values are copied unchanged.
 					if (level == 1)
 					{
-						cBiddingNode.PiCId = cBiddingNode.ID;
+						node.PiCId = node.ID;
 					}
 					else if (level == 2)
 					{
-						cBiddingNode.PiCId = cBiddingNode.Parent?.ID ?? cBiddingNode.ID;
-						cBiddingNode.FBiaoId = cBiddingNode.ID;
+						node.PiCId = node.Parent?.ID ?? node.ID;
+						node.FBiaoId = node.ID;
 					}
 					else if (level == 3)
 					{
-						cBiddingNode.PiCId = cBiddingNode.Parent?.Parent?.ID ?? cBiddingNode.ID;
-						cBiddingNode.FBiaoId = cBiddingNode.Parent?.ID ?? cBiddingNode.ID;
-						cBiddingNode.FBaoId = cBiddingNode.ID;
+						node.PiCId = node.Parent?.Parent?.ID ?? node.ID;
+						node.FBiaoId = node.Parent?.ID ?? node.ID;
+						node.FBaoId = node.ID;
 					}
 					else if (level == 4)
 					{
-						cBiddingNode.PiCId = cBiddingNode.Parent?.Parent?.Parent?.ID ?? cBiddingNode.ID;
-						cBiddingNode.FBiaoId = cBiddingNode.Parent?.Parent?.ID ?? cBiddingNode.ID;
-						cBiddingNode.FBaoId = cBiddingNode.Parent?.ID ?? cBiddingNode.ID;
-						cBiddingNode.WenJId = cBiddingNode.ID;
+						node.PiCId = node.Parent?.Parent?.Parent?.ID ?? node.ID;
+						node.FBiaoId = node.Parent?.Parent?.ID ?? node.ID;
+						node.FBaoId = node.Parent?.ID ?? node.ID;
+						node.WenJId = node.ID;
 					}
-					CBiddingNode item = new CBiddingNode
+					CBiddingNode listNode = new CBiddingNode
 					{
-						ParentId = text,
-						PiCId = cBiddingNode.PiCId,
-						FBiaoId = cBiddingNode.FBiaoId,
-						FBaoId = cBiddingNode.FBaoId,
-						WenJId = cBiddingNode.WenJId,
-						ID = cBiddingNode.ID,
-						ID_Selected = cBiddingNode.ID_Selected,
-						Name = cBiddingNode.Name,
-						Name_Selected = cBiddingNode.Name_Selected,
-						FileType = cBiddingNode.FileType,
-						SaveStatus = cBiddingNode.SaveStatus,
-						IsUpload = cBiddingNode.IsUpload,
-						Level = cBiddingNode.Level,
-						CaiGLX = cBiddingNode.CaiGLX,
-						IsBaoMB = cBiddingNode.IsBaoMB,
-						FaPXXs = cBiddingNode.FaPXXs,
-						isInvoice = cBiddingNode.isInvoice,
-						FileContents = cBiddingNode.FileContents,
-						PartType = cBiddingNode.PartType,
-						Bzwd = cBiddingNode.Bzwd
+						ParentId = parentId,
+						PiCId = node.PiCId,
+						FBiaoId = node.FBiaoId,
+						FBaoId = node.FBaoId,
+						WenJId = node.WenJId,
+						ID = node.ID,
+						ID_Selected = node.ID_Selected,
+						Name = node.Name,
+						Name_Selected = node.Name_Selected,
+						FileType = node.FileType,
+						SaveStatus = node.SaveStatus,
+						IsUpload = node.IsUpload,
+						Level = node.Level,
+						CaiGLX = node.CaiGLX,
+						IsBaoMB = node.IsBaoMB,
+						FaPXXs = node.FaPXXs,
+						isInvoice = node.isInvoice,
+						FileContents = node.FileContents,
+						PartType = node.PartType,
+						Bzwd = node.Bzwd
 					};
-					_biddingNodesList.Add(item);
-					if (cBiddingNode.Children != null && cBiddingNode.Children.Any<CBiddingNode>())
+					_biddingNodesList.Add(listNode);
+					if (node.Children != null && node.Children.Any<CBiddingNode>())
 					{
-						GetBiddingNodesList(cBiddingNode.Children);
+						GetBiddingNodesList(node.Children);
 					}
 				}
 			}
