@@ -39,42 +39,42 @@ namespace CloudBiddingFileTool
             {
                 // Entries of _biddingNodesList whose ID equals the node's PiCId. A lookup gives an
                 // empty sequence for a missing key, so no entries means no conflict.
-                var lsp=_biddingNodesList.ToLookup(_ => _.ID)[node.PiCId]?.ToList()?? new List<CBiddingNode>();
+                var roundNodes=_biddingNodesList.ToLookup(_ => _.ID)[node.PiCId]?.ToList()?? new List<CBiddingNode>();
                 if (node.Level == 1)
                 {
-                    var t = lsp.Where(e => !e.Name.Contains("封面")).Select(e => e.Name).ToList();
-                    if(t.Any())
+                    var names = roundNodes.Where(e => !e.Name.Contains("封面")).Select(e => e.Name).ToList();
+                    if(names.Any())
                     {
-                        msg = string.Join("、", t) + "章节待删除。";
+                        msg = string.Join("、", names) + "章节待删除。";
                         return true;
                     }
                 }
                 else if (node.Level == 2)
                 {
-                    var t = lsp.Where(e => !e.Name.Contains("封面")).Select(e => e.Name).ToList();
-                    if (t.Any())
+                    var names = roundNodes.Where(e => !e.Name.Contains("封面")).Select(e => e.Name).ToList();
+                    if (names.Any())
                     {
-                        msg = string.Join("、", t) + "章节待删除。";
+                        msg = string.Join("、", names) + "章节待删除。";
                         return true;
                     }
 
-                    var t2 =lsp.Where(e => e.Name.Contains("投标函（PDF格式）")).ToList();
-                    if(t2.Any())
+                    var letterNodes =roundNodes.Where(e => e.Name.Contains("投标函（PDF格式）")).ToList();
+                    if(letterNodes.Any())
                     {
                         // When every entry is a PDF 投标函 entry, those already holding at least one
                         // file name must be deleted first.
-                        if (!lsp.Where(e => !e.Name.Contains("投标函（PDF格式）")).Any())
+                        if (!roundNodes.Where(e => !e.Name.Contains("投标函（PDF格式）")).Any())
                         {
-                            t = t2.Where(e => e.FileContents != null? e.FileContents.Where(f=> f.FileNames != null && f.FileNames.Count > 0).Any():false).Select(e => e.Name).ToList();
-                            if (t.Any())
+                            names = letterNodes.Where(e => e.FileContents != null? e.FileContents.Where(f=> f.FileNames != null && f.FileNames.Count > 0).Any():false).Select(e => e.Name).ToList();
+                            if (names.Any())
                             {
-                                msg = string.Join("、", t) + "章节待删除。";
+                                msg = string.Join("、", names) + "章节待删除。";
                                 return true;
                             }
                         }
                         // A PDF 投标函 and a 投标函（格式待补） under the same PiCId cannot exist together.
-                        t2 = lsp.Where(e => e.Name.Contains("投标函（格式待补）")).ToList();
-                        if (t2.Any())
+                        letterNodes = roundNodes.Where(e => e.Name.Contains("投标函（格式待补）")).ToList();
+                        if (letterNodes.Any())
                         {
                             msg = "章节不能同时存在投标函（PDF格式）和投标函（格式待补）。";
                             return true;
@@ -85,13 +85,13 @@ namespace CloudBiddingFileTool
                 {
                     // At Level 3, an entry whose ID is this node's parent is reported for
                     // deletion.
-                    var t = lsp.Where(e => e.ID == node.ParentId).Select(e => e.Name).ToList();
-                    if (t.Any())
+                    var names = roundNodes.Where(e => e.ID == node.ParentId).Select(e => e.Name).ToList();
+                    if (names.Any())
                     {
-                        msg = string.Join("、", t) + "章节待删除。";
+                        msg = string.Join("、", names) + "章节待删除。";
                         return true;
                     }
-                    var nodes_shw = lsp.Where(e => e.Name.Contains("投标函（PDF格式）")).ToList();
+                    var nodes_shw = roundNodes.Where(e => e.Name.Contains("投标函（PDF格式）")).ToList();
                     if (nodes_shw.Any())
                     {
                         // Only the first PDF entry's parent is compared.
@@ -99,24 +99,24 @@ namespace CloudBiddingFileTool
                         {
                             // Conflict when this node owns the PDF entry and exactly one other
                             // entry shares the PiCId.
-                            if (lsp.Where(e => !e.Name.Contains("投标函（PDF格式）")).ToList().Count == 1)
+                            if (roundNodes.Where(e => !e.Name.Contains("投标函（PDF格式）")).ToList().Count == 1)
                             {
                                 msg = "章节的相同级数中不能存在投标函（PDF格式）和章节的子章节。";
                                 return true;
                             }
                         }
 
-                        if(!lsp.Where(e => e.Name.Contains("投标函（格式待补）")).Any())
+                        if(!roundNodes.Where(e => e.Name.Contains("投标函（格式待补）")).Any())
                         {
-                            t = nodes_shw.Where(e => e.FileContents != null ? e.FileContents.Where(f => f.FileNames != null && f.FileNames.Count > 0).Any() : false).Select(e => e.Name).ToList();
-                            if (t.Any())
+                            names = nodes_shw.Where(e => e.FileContents != null ? e.FileContents.Where(f => f.FileNames != null && f.FileNames.Count > 0).Any() : false).Select(e => e.Name).ToList();
+                            if (names.Any())
                             {
-                                msg = string.Join("、", t) + "章节待删除。";
+                                msg = string.Join("、", names) + "章节待删除。";
                                 return true;
                             }
                         }
                     }
-                    var nodes_yx = lsp.Where(e => e.Name.Contains("优选") || e.Name.Contains("声明函")).ToList();
+                    var nodes_yx = roundNodes.Where(e => e.Name.Contains("优选") || e.Name.Contains("声明函")).ToList();
                     if (nodes_yx.Any())
                     {
                         // If the node is the parent of the first 优选 or 声明函 entry, it is refused
@@ -128,12 +128,12 @@ namespace CloudBiddingFileTool
                         }
                         // Otherwise such entries holding files must be deleted, but only when a
                         // PDF entry exists and no 待补 entry does.
-                        if (nodes_shw.Any() && !lsp.Where(e => e.Name.Contains("投标函（格式待补）")).Any())
+                        if (nodes_shw.Any() && !roundNodes.Where(e => e.Name.Contains("投标函（格式待补）")).Any())
                         {
-                            t = nodes_yx.Where(e => e.FileContents != null ? e.FileContents.Where(f => f.FileNames != null && f.FileNames.Count > 0).Any() : false).Select(e => e.Name).ToList();
-                            if (t.Any())
+                            names = nodes_yx.Where(e => e.FileContents != null ? e.FileContents.Where(f => f.FileNames != null && f.FileNames.Count > 0).Any() : false).Select(e => e.Name).ToList();
+                            if (names.Any())
                             {
-                                msg = string.Join("、", t) + "章节待删除。";
+                                msg = string.Join("、", names) + "章节待删除。";
                                 return true;
                             }
                         }
@@ -157,7 +157,7 @@ namespace CloudBiddingFileTool
                 {
                     if (node.Name.Contains("优选") || node.Name.Contains("优先选"))
                     {
-                        var t = node;
+                        var ancestor = node;
                         // Walks up at most Level steps, stopping at the first Level-2 ancestor or
                         // at a node without Parent. Example: a Level-3 match under a Level-2
                         // parent returns that parent. A Level-2 match returns its parentless
@@ -165,24 +165,24 @@ namespace CloudBiddingFileTool
                         // loop ends without returning, the search continues into the children.
                         for (var i = 0; i < node.Level; i++)
                         {
-                            if (t.Parent == null)
+                            if (ancestor.Parent == null)
                             {
-                                return t;
+                                return ancestor;
                             }
-                            t = t.Parent;
-                            if (t.Level == 2)
+                            ancestor = ancestor.Parent;
+                            if (ancestor.Level == 2)
                             {
-                                return t;
+                                return ancestor;
                             }
                         }
                     }
 
                     // Pre-order: a node is tested before its subtree, and the first hit in the
                     // whole tree wins.
-                    var t2 = GetBiddingNodeYouXSXB(node.Children);
-                    if (t2 != null)
+                    var found = GetBiddingNodeYouXSXB(node.Children);
+                    if (found != null)
                     {
-                        return t2;
+                        return found;
                     }
 
                 }
@@ -202,10 +202,10 @@ namespace CloudBiddingFileTool
 
             if (biddingNodes != null && biddingNodes.Any())
             {
-                var t= new List<string>();
-                var t1 = new List<string>();
-                var t2 = new List<string>();
-                var t3 = new List<string>();
+                var selectedIDs= new List<string>();
+                var selectedNames = new List<string>();
+                var childIDs = new List<string>();
+                var childNames = new List<string>();
                 // Preferred nodes themselves are skipped; only the other nodes with children feed
                 // the selection.
                 foreach(var xnode in biddingNodes.Where(e=> !(e.Name.Contains("优选") || e.Name.Contains("优先选"))).ToList())
@@ -213,10 +213,10 @@ namespace CloudBiddingFileTool
                     if(xnode.Children != null && xnode.Children.Any())
                     {
                         // IDs keep duplicates and order, while names are de-duplicated.
-                        t.Add(xnode.ID_Selected);
-                        if(!t1.Contains(xnode.Name_Selected))
+                        selectedIDs.Add(xnode.ID_Selected);
+                        if(!selectedNames.Contains(xnode.Name_Selected))
                         {
-                            t1.Add(xnode.Name_Selected);
+                            selectedNames.Add(xnode.Name_Selected);
                         }
                       
                         foreach (var cnode in xnode.Children)
@@ -224,10 +224,10 @@ namespace CloudBiddingFileTool
                             // A child contributes only when its ID holds no comma.
                             if(cnode.ID.Split(',').Length == 1)
                             {
-                                t2.Add(cnode.ID);
-                                if (!t3.Contains(cnode.Name_Selected))
+                                childIDs.Add(cnode.ID);
+                                if (!childNames.Contains(cnode.Name_Selected))
                                 {
-                                    t3.Add(cnode.Name_Selected);
+                                    childNames.Add(cnode.Name_Selected);
                                 }
                             }
                         }
@@ -237,13 +237,13 @@ namespace CloudBiddingFileTool
                 // When no non-preferred node has children, the first preferred node is removed
                 // instead and the change logged. The result is false only when there is none to
                 // remove.
-                if (!t.Any())
+                if (!selectedIDs.Any())
                 {
-                    var node1 = biddingNodes.FirstOrDefault((e) => (e.Name.Contains("优选") || e.Name.Contains("优先选")));
-                    if(node1 != null)
+                    var preferredNode = biddingNodes.FirstOrDefault((e) => (e.Name.Contains("优选") || e.Name.Contains("优先选")));
+                    if(preferredNode != null)
                     {
-                        biddingNodes.Remove(node1);
-                        msg = "清除子章节:" + node1.Name_Selected + "|" + node1.ID_Selected + "多选";
+                        biddingNodes.Remove(preferredNode);
+                        msg = "清除子章节:" + preferredNode.Name_Selected + "|" + preferredNode.ID_Selected + "多选";
                         this.AddTask(false, EMessageType.FileDeleteRequest, msg);
                         gPublic.gLog.WriteLog(ELogType.ModifyNode, msg, "清除子章节多选");
                         return true;
@@ -256,14 +256,14 @@ namespace CloudBiddingFileTool
 
                 // Joined with "、"; e.g. nodes selected as "a" and "b" give "a、b". youxNode and its
                 // Children must be non-null here.
-                youxNode.ID_Selected = string.Join("、",t);
-                youxNode.Name_Selected = string.Join("、", t1);
+                youxNode.ID_Selected = string.Join("、",selectedIDs);
+                youxNode.Name_Selected = string.Join("、", selectedNames);
 
                 if(youxNode.Children.Any())
                 {
                     // Only the first child of youxNode receives the child selection.
-                    youxNode.Children[0].ID_Selected = string.Join("、", t2);
-                    youxNode.Children[0].Name_Selected = string.Join("、", t3);
+                    youxNode.Children[0].ID_Selected = string.Join("、", childIDs);
+                    youxNode.Children[0].Name_Selected = string.Join("、", childNames);
                 }
 
                 msg = "修改子章节:" + youxNode.Name_Selected + "|" + youxNode.ID_Selected + "多选";
@@ -283,10 +283,10 @@ namespace CloudBiddingFileTool
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool DeleteBiddingFiles(List<CSaveFile> saveFiles, CBiddingNode biddingNode)
         {
-            var FileIDList = new HashSet<string>();
-            GetBiddingFileID(biddingNode, FileIDList);
+            var fileIDs = new HashSet<string>();
+            GetBiddingFileID(biddingNode, fileIDs);
             // Removal runs over the returned list, and the result tells whether any file matched.
-            var updateFiles = GetUpdateFiles(saveFiles, FileIDList);
+            var updateFiles = GetUpdateFiles(saveFiles, fileIDs);
             foreach (var file in updateFiles)
             {
                 saveFiles.Remove(file);
@@ -350,14 +350,14 @@ namespace CloudBiddingFileTool
         {
             if (biddingNodes == null || biddingNodes.Count == 0) return false;
 
-            bool bl1 = string.IsNullOrEmpty(biddingNodeID);
+            bool isIDEmpty = string.IsNullOrEmpty(biddingNodeID);
             foreach (var node in biddingNodes)
             {
                 // With an empty ID the target is the first leaf met depth-first. Otherwise it is
                 // the first node whose ID starts with the given ID, so a prefix can also hit a
                 // non-leaf or a longer ID. Only that one node is recomputed, and then its
                 // ancestors on the way back up.
-                if ((bl1 && (node.Children == null || node.Children.Count == 0)) || (!bl1 && node.ID.StartsWith(biddingNodeID)))
+                if ((isIDEmpty && (node.Children == null || node.Children.Count == 0)) || (!isIDEmpty && node.ID.StartsWith(biddingNodeID)))
                 {
                     // A target without FileContents returns false, so its ancestors are not
                     // re-aggregated either.
@@ -412,26 +412,26 @@ namespace CloudBiddingFileTool
                         // Bits rank the children from least to most advanced: 1 for any unlisted
                         // status (including "未上传文件"), 2 for "否", 4 for uploaded, 8 for matched, 16
                         // for checked. The parent takes the lowest bit set, so one lagging child
-                        // holds it back. Example: "已匹配完成" plus "已上传文件" gives z = 12, and the
+                        // holds it back. Example: "已匹配完成" plus "已上传文件" gives statusBits = 12, and the
                         // parent becomes "已上传文件".
-                        int z = 0;
+                        int statusBits = 0;
                         foreach (CBiddingNode childJBSCML in node.Children)
                         {
                             if (childJBSCML.SaveStatus == "否")
                             {
-                                z |= 2;
+                                statusBits |= 2;
                             }
                             else
                             {
                                 if (childJBSCML.SaveStatus == "已上传文件")
                                 {
-                                    z |= 4;
+                                    statusBits |= 4;
                                     continue;
                                 }
 
                                 if (childJBSCML.SaveStatus == "已匹配完成")
                                 {
-                                    z |= 8;
+                                    statusBits |= 8;
 
                                     continue;
                                 }
@@ -439,29 +439,29 @@ namespace CloudBiddingFileTool
                                 if (childJBSCML.SaveStatus == "已检查完成")
                                 {
                                     {
-                                        z |= 16;
+                                        statusBits |= 16;
                                     }
                                     continue;
                                 }
 
-                                z |= 1;
+                                statusBits |= 1;
 
                             }
                         }
 
-                        if ((z & 1) != 0)
+                        if ((statusBits & 1) != 0)
                         {
                             node.SaveStatus = "未上传文件";
                         }
-                        else if ((z & 2) != 0)
+                        else if ((statusBits & 2) != 0)
                         {
                             node.SaveStatus = "否";
                         }
-                        else if ((z & 4) != 0)
+                        else if ((statusBits & 4) != 0)
                         {
                             node.SaveStatus = "已上传文件";
                         }
-                        else if ((z & 8) != 0)
+                        else if ((statusBits & 8) != 0)
                         {
                             node.SaveStatus = "已匹配完成";
                         }
@@ -517,18 +517,18 @@ namespace CloudBiddingFileTool
                 {
                     if (UpdateBiddingBuildStatus(node.Children, id, ref success))
                     {
-                        var b = true;
+                        var isAllMatched = true;
                         foreach (var node2 in node.Children)
                         {
                             if (node2.SaveStatus != "已匹配完成" && node2.SaveStatus != "已检查完成")
                             {
-                                b = false;
+                                isAllMatched = false;
                                 break;
                             }
                         }
                         // The parent is promoted only when every child is matched or checked; a
                         // parent already at either status keeps it.
-                        if (b)
+                        if (isAllMatched)
                         {
                             if (node.SaveStatus != "已匹配完成" && node.SaveStatus != "已检查完成")
                             {
@@ -594,18 +594,18 @@ namespace CloudBiddingFileTool
                 {
                     if (UpdateBiddingJMTJStatus(node.Children, id, ref success))
                     {
-                        var b = true;
+                        var isAllChecked = true;
                         foreach (var node2 in node.Children)
                         {
                             if (node2.SaveStatus != "已检查完成")
                             {
-                                b = false;
+                                isAllChecked = false;
                                 break;
                             }
                         }
                         // Unlike the build pass, this sets the parent even when it is already
                         // checked; one unchecked child leaves it unchanged.
-                        if (b)
+                        if (isAllChecked)
                         {
                             node.SaveStatus = "已检查完成";
                             return true;
@@ -631,15 +631,15 @@ namespace CloudBiddingFileTool
         /// 更新标书和所有子节点状态
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void UpdateBiddingStatus(CBiddingNode biddingNode, string flag)
+        private void UpdateBiddingStatus(CBiddingNode biddingNode, string saveStatus)
         {
-            // Every descendant is overwritten with flag, regardless of its current status.
-            biddingNode.SaveStatus = flag;
+            // Every descendant is overwritten with saveStatus, regardless of its current status.
+            biddingNode.SaveStatus = saveStatus;
             if (biddingNode.Children != null && biddingNode.Children.Count != 0)
             {
                 foreach (var node in biddingNode.Children)
                 {
-                    UpdateBiddingStatus(node, flag);
+                    UpdateBiddingStatus(node, saveStatus);
                 }
             }
         }
