@@ -56,32 +56,32 @@ namespace CloudBiddingFileTool
                 }
                 else if (node.Level == 3)
                 {
-                    List<string> biao_id_list = new List<string>(), biao_mch_list = new List<string>();
+                    List<string> bao_id_list = new List<string>(), bao_mch_list = new List<string>();
                     foreach (var childNode in node.Children)
                     {
                         if (biddingFileInfoDic.TryGetValue(childNode.ID1, out var fileInfo))
                         {
                             // An empty selection splits to one empty string, and that empty string
                             // is added as an entry. Duplicate IDs keep only their first name.
-                            var biao_id_sz = fileInfo.File.BaoID_Selected.Split(',', ';');
-                            var biao_mch_sz = fileInfo.File.BaoMCh_Selected.Split(',', ';');
-                            for (int n = 0; n < biao_id_sz.Length; n++)
+                            var bao_id_sz = fileInfo.File.BaoID_Selected.Split(',', ';');
+                            var bao_mch_sz = fileInfo.File.BaoMCh_Selected.Split(',', ';');
+                            for (int n = 0; n < bao_id_sz.Length; n++)
                             {
-                                if (biao_id_list.Contains(biao_id_sz[n]) == false)
+                                if (bao_id_list.Contains(bao_id_sz[n]) == false)
                                 {
-                                    biao_id_list.Add(biao_id_sz[n]);
+                                    bao_id_list.Add(bao_id_sz[n]);
                                     // When there are more IDs than names, the extra IDs are added
                                     // without names.
-                                    if (n < biao_mch_sz.Length)
+                                    if (n < bao_mch_sz.Length)
                                     {
-                                        biao_mch_list.Add(biao_mch_sz[n]);
+                                        bao_mch_list.Add(bao_mch_sz[n]);
                                     }
                                 }
                             }
                         }
                     }
-                    node.ID_Selected = String.Join("∷", biao_id_list);
-                    node.Name_Selected = String.Join("∷", biao_mch_list);
+                    node.ID_Selected = String.Join("∷", bao_id_list);
+                    node.Name_Selected = String.Join("∷", bao_mch_list);
                     // Level 3 is updated first because level 2 reads the same files' lot
                     // selections through its grandchildren.
                     UpdateBiddingSelected(node.Parent, biddingFileInfoDic);
@@ -228,21 +228,21 @@ namespace CloudBiddingFileTool
                             };
                             shChTJXM_List.Add(shChTJXM);
                         }
-                        var WenJLX = shChTJXM.ShChWenJLX_List.FirstOrDefault(x => x.WenJLXMCh == node.Name);
-                        if (WenJLX == null)
+                        var wenJLX = shChTJXM.ShChWenJLX_List.FirstOrDefault(x => x.WenJLXMCh == node.Name);
+                        if (wenJLX == null)
                         {
-                            WenJLX = new CShChTJWJLX()
+                            wenJLX = new CShChTJWJLX()
                             {
                                 WenJLXMCh = node.Name,
                                 WenJLX_Total = 0,
                                 WenJLX_Uploaded = 0
                             };
-                            shChTJXM.ShChWenJLX_List.Add(WenJLX);
+                            shChTJXM.ShChWenJLX_List.Add(wenJLX);
                         }
-                        WenJLX.WenJLX_Total++;
+                        wenJLX.WenJLX_Total++;
                         if (node.IsUpload)
                         {
-                            WenJLX.WenJLX_Uploaded++;
+                            wenJLX.WenJLX_Uploaded++;
                         }
                     }
                 }
@@ -260,7 +260,7 @@ namespace CloudBiddingFileTool
         /// sections "p1,p2,p3,p4" and names "X1-3;X2" give B1 → (1,p1),(2,p2),(3,p3) and B2 →
         /// (2,p4). Lots with no name group are dropped, and unused section IDs are ignored.
         /// </summary>
-        private List<Tuple<string, List<Tuple<int, string>>>> make_biao_bao_list(string BiaoID_Selected, string BaoID_Selected, string BaoMCh_Selected)
+        private List<Tuple<string, List<Tuple<int, string>>>> MakeBiaoBaoList(string BiaoID_Selected, string BaoID_Selected, string BaoMCh_Selected)
         {
             var biao_sz = BiaoID_Selected.Split(',', ';');
             var bao_sz = BaoID_Selected.Split(',', ';');
