@@ -118,20 +118,20 @@ namespace CloudBiddingFileTool
         /// <summary>
         /// IsNodeRepeat 与 SD_GYSMC 比较的值（经 Config.frmMainInstance 读取）
         /// </summary>
-        string v3;
+        string _sdGYSMC;
 
         //检查树形结构中节点是否存在重复的游型
-        private bool IsNodeRepeat(CBiddingNode d)
+        private bool IsNodeRepeat(CBiddingNode node)
         {
             // Unlike IsNodeInYouX, a match here also needs SD_GYSMC to equal
-            // Config.frmMainInstance.v3.
-            return _projects_youx.Any(x => x.XiangMMCh == d.Name && x.SD_GYSMC == Config.frmMainInstance.v3);
+            // Config.frmMainInstance._sdGYSMC.
+            return _projects_youx.Any(x => x.XiangMMCh == node.Name && x.SD_GYSMC == Config.frmMainInstance._sdGYSMC);
         }
        
         //检查节点是否在游型表中
-        private bool IsNodeInYouX(CBiddingNode d)
+        private bool IsNodeInYouX(CBiddingNode node)
         {
-            return _projects_youx.Any(x => x.XiangMMCh == d.Name);
+            return _projects_youx.Any(x => x.XiangMMCh == node.Name);
         }
 
 
