@@ -422,7 +422,7 @@ namespace CloudBiddingFileTool
             }
             else if (tag.Item1 == "FileSaveExtend")
             {
-                Save_File_dialog(tag);
+                ShowSaveFileDialog(tag);
             }
             else if (tag.Item1 == "FileOpenTempHeTExtend")
             {

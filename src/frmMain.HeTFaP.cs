@@ -16,11 +16,11 @@ public partial class frmMain : Form
     /// 导出临时文件
     /// </summary>
     /// <param name="tuple"></param>
-    private void Save_File_dialog(Tuple<string, object> tuple)
+    private void ShowSaveFileDialog(Tuple<string, object> tuple)
     {
         // A payload of another shape returns without posting any reply to the web view.
         if (tuple.Item2 is not Tuple<EMessageType, CSaveFileDialog> fileDialogTuple) return;
-        var mt = fileDialogTuple.Item1;
+        var messageType = fileDialogTuple.Item1;
         var fileDialog = fileDialogTuple.Item2;
         saveFileDialog.Filter = fileDialog.Filter;
         saveFileDialog.DefaultExt = fileDialog.DefaultExt;
@@ -36,11 +36,11 @@ public partial class frmMain : Form
                 {
                     File.Copy(fileDialog.FileName, toFileName, true);
                 }
-                gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(mt, EMessageResult.Success, toFileName));
+                gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(messageType, EMessageResult.Success, toFileName));
             }
             catch (Exception ex)
             {
-                gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(mt, EMessageResult.Error, "保存文件失败:" + ex.Message));
+                gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, "保存文件失败:" + ex.Message));
             }
             // The temporary export folder is deleted once the dialog is accepted, whether or not
             // the copy succeeded. Any deletion error is ignored.
@@ -51,7 +51,7 @@ public partial class frmMain : Form
         }
         else
         {
-            gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(mt, EMessageResult.Error, "已取消"));
+            gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, "已取消"));
         }
     }
 
@@ -78,8 +78,8 @@ public partial class frmMain : Form
     private void ImportTemp(Tuple<string, object> tuple)
     {
         if (tuple.Item2 is not Tuple<EMessageType, CJGHTYChapter> fileDialogTuple) return;
-        var mt = fileDialogTuple.Item1;
-        var cjgHTYChapter = fileDialogTuple.Item2;
+        var messageType = fileDialogTuple.Item1;
+        var chapter = fileDialogTuple.Item2;
         openFileDialog.Filter = "所有文件|*.*";
         openFileDialog.Title = "开始导入";
         openFileDialog.Multiselect = false;
@@ -88,18 +88,18 @@ public partial class frmMain : Form
         if (openFileDialog.ShowDialog() == DialogResult.OK)
         {
             frmLoading.ShowLoading();
-            AddTask(false,mt, new Tuple<EMessageType, CJGHTYChapter, string,FrmLoading>(mt, cjgHTYChapter, openFileDialog.FileName,frmLoading));
+            AddTask(false,messageType, new Tuple<EMessageType, CJGHTYChapter, string,FrmLoading>(messageType, chapter, openFileDialog.FileName,frmLoading));
         }
         else
         {
-            gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(mt, EMessageResult.Error, "已取消"));
+            gPublic.PostWebMessageAsJson(webView,CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, "已取消"));
         }
     }
     
-    public HeTFaPInformation GetHeTFaPInformation(string Id)
+    public HeTFaPInformation GetHeTFaPInformation(string id)
     {
         // Returns null when no node has this ID4 or the node has no invoice list.
-        var wenj =_biddingNodesList.Where(item => item.ID4 == Id).FirstOrDefault();
+        var wenj =_biddingNodesList.Where(item => item.ID4 == id).FirstOrDefault();
         if (wenj == null|| wenj.FaPXXs == null) return null;
         // This walks up the tree through the ancestor IDs that the flat list keeps on each
         // file node: its package, its section and its batch.
@@ -124,46 +124,46 @@ public partial class frmMain : Form
         informationEntity.pcCode = project?.XiangMBH;
         
         List<object> contractEntityList = new List<object>();
-        var fpxx = wenj.FaPXXs.Select(item => item.Guid).ToList();
-        var query2 = DbHelper.DB.Queryable<HeTFaPXX>().Where(item => fpxx.Contains(item.Guid));
+        var faPGuids = wenj.FaPXXs.Select(item => item.Guid).ToList();
+        var contractQuery = DbHelper.DB.Queryable<HeTFaPXX>().Where(item => faPGuids.Contains(item.Guid));
         // Rows are grouped by the contract fields, so each distinct contract becomes one entry
         // carrying its own invoices.
-        var Htresults = query2.GroupBy(item => new {item.HetName, item.GongYSh,item.JiaF,item.YiF,item.HetQdrq,item.BiaoDw
+        var contractRows = contractQuery.GroupBy(item => new {item.HetName, item.GongYSh,item.JiaF,item.YiF,item.HetQdrq,item.BiaoDw
         }).ToList();
-        foreach (var hetxx in Htresults)
+        foreach (var contractRow in contractRows)
         {
             List<object> fapInfoEntityList = new List<object>();
-            var query3 = DbHelper.DB.Queryable<HeTFaPXX>().Where(item => fpxx.Contains(item.Guid));
-            var fapresults = query3.Where(item => item.HetName == hetxx.HetName && item.GongYSh == hetxx.GongYSh&& item.JiaF == hetxx.JiaF&& item.YiF == hetxx.YiF && item.HetQdrq == hetxx.HetQdrq&& item.BiaoDw == hetxx.BiaoDw).ToList();
-            foreach (var item in fapresults)
+            var invoiceQuery = DbHelper.DB.Queryable<HeTFaPXX>().Where(item => faPGuids.Contains(item.Guid));
+            var invoiceRows = invoiceQuery.Where(item => item.HetName == contractRow.HetName && item.GongYSh == contractRow.GongYSh&& item.JiaF == contractRow.JiaF&& item.YiF == contractRow.YiF && item.HetQdrq == contractRow.HetQdrq&& item.BiaoDw == contractRow.BiaoDw).ToList();
+            foreach (var item in invoiceRows)
             {
-                var fap = DbHelper.DB.Queryable<FapInfos>().Where(it => it.ID == item.ID).ToList().FirstOrDefault();
+                var fapInfoRow = DbHelper.DB.Queryable<FapInfos>().Where(it => it.ID == item.ID).ToList().FirstOrDefault();
                 // With no stored invoice JSON, a one-entry list is built from this row. Otherwise
                 // the stored entries are kept, but each one takes this row's invoice code and
                 // number.
-                if (fap.FapInfo == null || string.IsNullOrEmpty(fap.FapInfo.ToString()))
+                if (fapInfoRow.FapInfo == null || string.IsNullOrEmpty(fapInfoRow.FapInfo.ToString()))
                 {
                     List<object> fapXXList = new List<object>();
                     fapXXList.Add(new { invoiceCode = item.FaPDM,invoiceNo =item.FaPHM,billTime=item.KaiPRQ,billAmount=item.FaPJE,discountPrice=item.XiaoYM ,deduction=item.Type ,other=item.Title });
-                    fap.FapInfo= JsonSerializer.Serialize(fapXXList,CMessage.JSO);
+                    fapInfoRow.FapInfo= JsonSerializer.Serialize(fapXXList,CMessage.JSO);
                 }
                 else
                 {
-                    List<FaPXX> list= JsonSerializer.Deserialize<List<FaPXX>>(fap.FapInfo.ToString());
+                    List<FaPXX> list= JsonSerializer.Deserialize<List<FaPXX>>(fapInfoRow.FapInfo.ToString());
                     foreach(FaPXX fapxx in list)
                     {
                         fapxx.invoiceCode = item.FaPDM;
                         fapxx.invoiceNo = item.FaPHM;
                     }
-                    fap.FapInfo= JsonSerializer.Serialize(list, CMessage.JSO);
+                    fapInfoRow.FapInfo= JsonSerializer.Serialize(list, CMessage.JSO);
                 }
                 // The stored invoice JSON is wrapped in literal double quotes, so it is sent as
                 // one quoted string value instead of a nested array.
-                fapInfoEntityList.Add(new { docId = item.Guid??"", fapInformation = string.Format("\"{0}\"", fap.FapInfo) });
+                fapInfoEntityList.Add(new { docId = item.Guid??"", fapInformation = string.Format("\"{0}\"", fapInfoRow.FapInfo) });
             }
-            var jsonContract = JsonSerializer.Serialize(hetxx);
-            if(!contractEntityList.Contains(hetxx.Guid))
-                contractEntityList.Add(new { docId = hetxx.Guid,contractInformation = jsonContract, invoiceInformation = fapInfoEntityList });
+            var jsonContract = JsonSerializer.Serialize(contractRow);
+            if(!contractEntityList.Contains(contractRow.Guid))
+                contractEntityList.Add(new { docId = contractRow.Guid,contractInformation = jsonContract, invoiceInformation = fapInfoEntityList });
         }
         informationEntity.contract = contractEntityList;
         information.Information.Add(informationEntity);
