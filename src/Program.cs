@@ -60,7 +60,7 @@ namespace CloudBiddingFileTool
 				My.General.CPublic.FlashWindow(appMainWindowHandle, 1);
 				return;
 			}
-			List<string> list = new List<string>
+			List<string> resources = new List<string>
 			{
 				Properties.Resources.FileKey,
 				Properties.Resources.HttpRequestRSAPublicKey,
@@ -71,19 +71,19 @@ namespace CloudBiddingFileTool
 			};
 			// The list is filled in place, and its order matters: the indexes read below must
 			// match the order of the entries added above.
-			if (!gPublic.MakeResources(list))
+			if (!gPublic.MakeResources(resources))
 			{
 				My.General.CPublic.ShowError(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7594), gPublic.gAppTitle);
 				return;
 			}
-			gPublic.gFileKey = list[0];
-			gPublic.gHttpRequestRSAPublicKey = list[1];
-			gPublic.gHttpServerUri = list[2];
-			gPublic.gHttpServerTYCUri = list[3];
-			gPublic.gMailConfig = list[4];
-			gPublic.gHttpServerJGHFPUri = list[5];
-			list.Clear();
-			list = null;
+			gPublic.gFileKey = resources[0];
+			gPublic.gHttpRequestRSAPublicKey = resources[1];
+			gPublic.gHttpServerUri = resources[2];
+			gPublic.gHttpServerTYCUri = resources[3];
+			gPublic.gMailConfig = resources[4];
+			gPublic.gHttpServerJGHFPUri = resources[5];
+			resources.Clear();
+			resources = null;
 			gPublic.gLog = new Class.CLog();
 			gPublic.gLog.WriteLog(Class.ELogType.Start, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7616), null);
 			// The configuration dialog must set gPublic.gConfig, because gConfig is used right
@@ -154,15 +154,15 @@ namespace CloudBiddingFileTool
 		{
 			if (ex != null)
 			{
-				string text = string.Format(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7640), ex.GetType().Name, ex.Message, ex.StackTrace);
+				string message = string.Format(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7640), ex.GetType().Name, ex.Message, ex.StackTrace);
 				if (gPublic.gLog != null)
 				{
-					gPublic.gLog.WriteLog(Class.ELogType.Error, text, null);
+					gPublic.gLog.WriteLog(Class.ELogType.Error, message, null);
 					// The log is disposed here because Application.Exit skips the normal cleanup
 					// at the end of Main.
 					gPublic.gLog.Dispose();
 				}
-				My.General.CPublic.ShowError(text, gPublic.gAppTitle);
+				My.General.CPublic.ShowError(message, gPublic.gAppTitle);
 			}
 			Application.Exit();
 		}
@@ -170,21 +170,21 @@ namespace CloudBiddingFileTool
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static void ResetAppVersion()
 		{
-			string[] array = gPublic.gAppVersion.Split('.');
+			string[] versionParts = gPublic.gAppVersion.Split('.');
 			// Versions with fewer than three dot-separated parts, or with non-numeric parts, leave
 			// app_version_code unchanged; the display string is only rewritten when at least three
 			// parts exist.
-			if (array.Length >= 3 && int.TryParse(array[0], out int result) && int.TryParse(array[1], out int result2) && int.TryParse(array[2], out int result3))
+			if (versionParts.Length >= 3 && int.TryParse(versionParts[0], out int major) && int.TryParse(versionParts[1], out int minor) && int.TryParse(versionParts[2], out int build))
 			{
 				// Weights of 100/10/1 assume minor and build parts stay below 10: "2.3.4" gives
 				// 234, but "1.10.0" gives 200, the same code as "2.0.0".
-				gPublic.app_version_code = result * 100 + result2 * 10 + result3;
+				gPublic.app_version_code = major * 100 + minor * 10 + build;
 			}
-			if (array.Length >= 3)
+			if (versionParts.Length >= 3)
 			{
 				// Any fourth or later version part is dropped here, so later checks on gAppVersion
 				// see only the first three parts.
-				gPublic.gAppVersion = string.Format(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7734), array[0], array[1], array[2]);
+				gPublic.gAppVersion = string.Format(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7734), versionParts[0], versionParts[1], versionParts[2]);
 			}
 		}
 
@@ -193,11 +193,11 @@ namespace CloudBiddingFileTool
 		{
 			// Iterate backwards, because disposing a form removes it from OpenForms and would
 			// shift the indexes still to be visited.
-			for (int num = Application.OpenForms.Count - 1; num >= 0; num--)
+			for (int i = Application.OpenForms.Count - 1; i >= 0; i--)
 			{
-				if (Application.OpenForms[num] is My.General.Forms.SplashScreen)
+				if (Application.OpenForms[i] is My.General.Forms.SplashScreen)
 				{
-					Application.OpenForms[num].Dispose();
+					Application.OpenForms[i].Dispose();
 				}
 			}
 			using (My.General.Forms.SplashScreen splashScreen = new My.General.Forms.SplashScreen(new My.General.Forms.SplashScreen.SSplashConfig
@@ -226,9 +226,9 @@ namespace CloudBiddingFileTool
 						}
 						else
 						{
-							string text = string.Format(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(19788), upgradeVersion, upgradeError);
-							gPublic.gLog.WriteLog(Class.ELogType.Error, text, null);
-							My.General.CPublic.ShowError(text, gPublic.gAppTitle);
+							string message = string.Format(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(19788), upgradeVersion, upgradeError);
+							gPublic.gLog.WriteLog(Class.ELogType.Error, message, null);
+							My.General.CPublic.ShowError(message, gPublic.gAppTitle);
 						}
 						// The downloaded upgrade file is deleted whether or not the upgrade
 						// succeeded; a failed delete is ignored.
@@ -266,14 +266,14 @@ namespace CloudBiddingFileTool
 		{
 			try
 			{
-				System.Diagnostics.Process[] processesByName = System.Diagnostics.Process.GetProcessesByName(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7760));
-				if (processesByName != null && processesByName.Length > 0)
+				System.Diagnostics.Process[] processes = System.Diagnostics.Process.GetProcessesByName(vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7760));
+				if (processes != null && processes.Length > 0)
 				{
-					for (int i = 0; i < processesByName.Length; i++)
+					for (int i = 0; i < processes.Length; i++)
 					{
-						System.Diagnostics.FileVersionInfo fileVersionInfo = processesByName[i].MainModule.FileVersionInfo;
-						int num = Class.Commons.CompareVersion(fileVersionInfo.FileVersion, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7782));
-						if (fileVersionInfo.FileDescription == vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7808) && num >= 0)
+						System.Diagnostics.FileVersionInfo fileVersionInfo = processes[i].MainModule.FileVersionInfo;
+						int versionCompare = Class.Commons.CompareVersion(fileVersionInfo.FileVersion, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7782));
+						if (fileVersionInfo.FileDescription == vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7808) && versionCompare >= 0)
 						{
 							return false;
 						}
@@ -294,42 +294,42 @@ namespace CloudBiddingFileTool
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static bool IsNotInstallUTCKey()
 		{
-			My.General.CPublic.EHKEY[] array = new My.General.CPublic.EHKEY[2]
+			My.General.CPublic.EHKEY[] hives = new My.General.CPublic.EHKEY[2]
 			{
 				My.General.CPublic.EHKEY.HKEY_CURRENT_USER,
 				My.General.CPublic.EHKEY.HKEY_LOCAL_MACHINE
 			};
 			string subkey = vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7842);
-			string text = vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7902);
-			string text2 = vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7920);
-			for (int i = 0; i < array.Length; i++)
+			string markerValueName = vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7902);
+			string folderValueName = vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7920);
+			for (int i = 0; i < hives.Length; i++)
 			{
-				if (!(My.General.CPublic.RegistryGetValue(array[i], subkey, text) as string == vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7946)))
+				if (!(My.General.CPublic.RegistryGetValue(hives[i], subkey, markerValueName) as string == vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7946)))
 				{
 					continue;
 				}
-				string text3 = My.General.CPublic.RegistryGetValue(array[i], subkey, text2) as string;
-				if (string.IsNullOrWhiteSpace(text3))
+				string exePath = My.General.CPublic.RegistryGetValue(hives[i], subkey, folderValueName) as string;
+				if (string.IsNullOrWhiteSpace(exePath))
 				{
 					continue;
 				}
-				text3 = text3.Trim();
+				exePath = exePath.Trim();
 				// Adds a separator only when one is missing, so the file name appended below is
 				// joined correctly either way.
-				if (!text3.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
+				if (!exePath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
 				{
-					text3 += System.IO.Path.DirectorySeparatorChar;
+					exePath += System.IO.Path.DirectorySeparatorChar;
 				}
-				text3 += vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7968);
-				if (!System.IO.File.Exists(text3))
+				exePath += vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7968);
+				if (!System.IO.File.Exists(exePath))
 				{
 					continue;
 				}
 				try
 				{
-					System.Diagnostics.FileVersionInfo versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(text3);
-					int num = Class.Commons.CompareVersion(versionInfo.FileVersion, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7782));
-					if (versionInfo.FileDescription == vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7808) && num >= 0)
+					System.Diagnostics.FileVersionInfo versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(exePath);
+					int versionCompare = Class.Commons.CompareVersion(versionInfo.FileVersion, vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7782));
+					if (versionInfo.FileDescription == vJiGl01UUJfXfNWas3.DyyVDbaRvM1YfIq9il.KX0HrYNeb(7808) && versionCompare >= 0)
 					{
 						return false;
 					}
