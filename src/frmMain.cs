@@ -195,7 +195,7 @@ namespace CloudBiddingFileTool
         {
             // Cleanup runs only after closing was confirmed, and it uses the in-memory saved-file
             // list as it stands at that moment.
-            this.DeleteFilesNotUsedAsync();
+            this.DeleteFilesNotUsed();
         }
 
 
@@ -213,10 +213,10 @@ namespace CloudBiddingFileTool
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ShowUploadStatus()
         {
-            List<CShChTJXM> datas = new List<CShChTJXM> { };
+            List<CShChTJXM> statusRows = new List<CShChTJXM> { };
             // Collects status rows from the current tree. With no rows, no dialog is shown.
-            GetUploadStatus(this._biddingNodes, ref datas);
-            if (datas.Count == 0)
+            GetUploadStatus(this._biddingNodes, ref statusRows);
+            if (statusRows.Count == 0)
             {
                 return;
             }
@@ -226,7 +226,7 @@ namespace CloudBiddingFileTool
                 frmMessage.MessageFormTitle = "上传文件统计";
                 frmMessage.MessageType = EMessageType.UploadStatusRequest;
                 frmMessage.MessageUrl = gPublic.gUriLocalConfig.UploadStatusURI;
-                frmMessage.MessageData = datas;
+                frmMessage.MessageData = statusRows;
                 frmMessage.ShowDialog();
             }
         }
@@ -331,7 +331,7 @@ namespace CloudBiddingFileTool
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void DeleteFilesNotUsedAsync()
+        private void DeleteFilesNotUsed()
         {
             // 当前可用的保存文件目录
             Dictionary<string, string> fileList = new Dictionary<string, string>();
@@ -362,16 +362,16 @@ namespace CloudBiddingFileTool
             // 本地目录实际保存的文件列表
             foreach (var f in fileListTmp)
             {
-                string fk = Path.GetFileName(f);
+                string fileName = Path.GetFileName(f);
 
                 // Only names exactly 32 characters long, the length of a hex MD5 digest, are
                 // cleanup candidates. That keeps files.json and any other differently named file
                 // in these folders out of deletion.
-                if (fk.Length == 32)
+                if (fileName.Length == 32)
                 {
                     // Keyed by file name. The GM folder is scanned after the plain one, so if both
                     // hold the same name, only the GM path is kept and considered for deletion.
-                    fileList[fk] = f;
+                    fileList[fileName] = f;
                 }
             }
 
@@ -382,7 +382,7 @@ namespace CloudBiddingFileTool
             }
 
             // 保存文件当中引用的文件
-            HashSet<string> fSet = new HashSet<string>();
+            HashSet<string> usedMD5s = new HashSet<string>();
 
 
             //添加保存文件当中包含文件路径
@@ -399,12 +399,12 @@ namespace CloudBiddingFileTool
                     {
                         if (!string.IsNullOrEmpty(fm.MD5))
                         {
-                            fSet.Add(fm.MD5);
+                            usedMD5s.Add(fm.MD5);
                         }
 
                         if (!string.IsNullOrEmpty(fm.MD5_GmSSL))
                         {
-                            fSet.Add(fm.MD5_GmSSL);
+                            usedMD5s.Add(fm.MD5_GmSSL);
                         }
                     }
                 }
@@ -415,7 +415,7 @@ namespace CloudBiddingFileTool
             {
                 // A file survives only if some saved file lists its name as MD5 or MD5_GmSSL.
                 // Everything else among the candidates is deleted, and a failed delete is ignored.
-                if (!fSet.Contains(f.Key))
+                if (!usedMD5s.Contains(f.Key))
                 {
                     try
                     {
