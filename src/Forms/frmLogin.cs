@@ -78,15 +78,15 @@ namespace CloudBiddingFileTool.Forms
             // When the key is pulled, the company info is cleared by passing empty strings.
             if (this.Visible)
             {
-                string gsId = string.Empty;
-                string gsName = string.Empty;
+                string companyID = string.Empty;
+                string companyName = string.Empty;
                 if (keyInfo != null)
                 {
-                    gsId = keyInfo.Company.CompanyID;
-                    gsName = keyInfo.Company.CompanyName;
+                    companyID = keyInfo.Company.CompanyID;
+                    companyName = keyInfo.Company.CompanyName;
                 }
 
-                gTask.Http.SetCompanyInfo(gsId, gsName);
+                gTask.Http.SetCompanyInfo(companyID, companyName);
             }
         }
 
@@ -113,49 +113,49 @@ namespace CloudBiddingFileTool.Forms
 
         void timerShowDialog_Tick()
         {
-            var objTag = this.timerShowDialog.Tag as Tuple<string, object>;
-            if (objTag == null)
+            var tag = this.timerShowDialog.Tag as Tuple<string, object>;
+            if (tag == null)
                 return;
 
-            if (objTag.Item1 == "AppVersion")
+            if (tag.Item1 == "AppVersion")
             {
-                var itemVersion = objTag.Item2 as AppVersion;
-                if (itemVersion != null)
+                var appVersion = tag.Item2 as AppVersion;
+                if (appVersion != null)
                 {
                     // A program update is offered only when the server's version code is higher
                     // than the running one; otherwise the web component check below still runs.
-                    if (app_version_code < itemVersion.version)
+                    if (app_version_code < appVersion.version)
                     {
-                        var objRes = DialogResult.No;
+                        var answer = DialogResult.No;
                         // "2" asks Yes/No so the user may decline. Any other value shows an
                         // OK-only notice, so the update path is always taken.
-                        if (itemVersion.isCoerce == "2")
-                            objRes = CPublic.ShowQuestion("有新版本是否下载更新？", gAppTitle);
+                        if (appVersion.isCoerce == "2")
+                            answer = CPublic.ShowQuestion("有新版本是否下载更新？", gAppTitle);
                         else
-                            objRes = CPublic.ShowInformation("有新版本是否下载更新？", gAppTitle);
+                            answer = CPublic.ShowInformation("有新版本是否下载更新？", gAppTitle);
 
-                        if ((objRes == DialogResult.Yes) || (objRes == DialogResult.OK))
+                        if ((answer == DialogResult.Yes) || (answer == DialogResult.OK))
                         {
-                            if (!string.IsNullOrWhiteSpace(itemVersion.path))
+                            if (!string.IsNullOrWhiteSpace(appVersion.path))
                             {
-                                using (var frmDown = new frmUpdate() { HttpUri = itemVersion.path })
+                                using (var updateForm = new frmUpdate() { HttpUri = appVersion.path })
                                 {
                                     // If the update window is cancelled, the address is opened in
                                     // the browser instead, but only when it is an absolute http or
                                     // https URI.
-                                    if (frmDown.ShowDialog() == DialogResult.Cancel)
+                                    if (updateForm.ShowDialog() == DialogResult.Cancel)
                                     {
                                         try
                                         {
                                             Uri downloadUri;
-                                            if (Uri.TryCreate(itemVersion.path.Trim(), UriKind.Absolute, out downloadUri)
+                                            if (Uri.TryCreate(appVersion.path.Trim(), UriKind.Absolute, out downloadUri)
                                                 && (downloadUri.Scheme == Uri.UriSchemeHttp || downloadUri.Scheme == Uri.UriSchemeHttps))
                                             {
                                                 Process.Start(downloadUri.AbsoluteUri);
                                             }
                                             else
                                             {
-                                                gLog.WriteLog(ELogType.Error, string.Format("无效的下载地址: {0}", itemVersion.path), "frmLogin.Web_Request_Completed");
+                                                gLog.WriteLog(ELogType.Error, string.Format("无效的下载地址: {0}", appVersion.path), "frmLogin.Web_Request_Completed");
                                             }
                                         }
                                         catch (Exception ex)
@@ -179,11 +179,11 @@ namespace CloudBiddingFileTool.Forms
                     // The web component is refreshed only when no program update was taken. The
                     // page gets an Error result carrying a wait message, and the real outcome
                     // arrives as AppWebDistZipRequest.
-                    if (web_version_code < itemVersion.webVersion && CWebPage.IsCanDownloadUpgrade)
+                    if (web_version_code < appVersion.webVersion && CWebPage.IsCanDownloadUpgrade)
                     {
                         gPublic.PostWebMessageAsJson(this.webView, CMessage.MakeMessageResultsJson(EMessageType.AgentSelect, EMessageResult.Error, "正在更新组件,请稍等"));
 
-                        this.AddTask(true, EMessageType.AppWebDistZipRequest, Tuple.Create(itemVersion.webVersion, itemVersion.webDistZipMD5, CPublic.GetAppPath()));
+                        this.AddTask(true, EMessageType.AppWebDistZipRequest, Tuple.Create(appVersion.webVersion, appVersion.webDistZipMD5, CPublic.GetAppPath()));
 
                         return;
                     }
@@ -207,10 +207,10 @@ namespace CloudBiddingFileTool.Forms
             switch (messageType)
             {
                 case EMessageType.TouMChShRequest:
-                    var touInfo = CMessage.GetMessageDataObject<CTouMChSh>(el);
-                    if (touInfo != null)
+                    var touMChSh = CMessage.GetMessageDataObject<CTouMChSh>(el);
+                    if (touMChSh != null)
                     {
-                        AddTask(false, messageType, touInfo);
+                        AddTask(false, messageType, touMChSh);
                         return;
                     }
 
@@ -316,21 +316,21 @@ namespace CloudBiddingFileTool.Forms
                     switch (messageType)
                     {
                         case EMessageType.TouMChShRequest:
-                            var touInfo = data as CTouMChSh;
-                            if (touInfo == null)
+                            var touMChSh = data as CTouMChSh;
+                            if (touMChSh == null)
                                 break;
-                            strMessageJson = CMessage.MakeMessageDataJson(messageType, touInfo);
+                            strMessageJson = CMessage.MakeMessageDataJson(messageType, touMChSh);
                             break;
 
                         case EMessageType.AgentListRequest:
-                            var apInfos = data as List<CAgent>;
-                            if (apInfos == null)
+                            var agents = data as List<CAgent>;
+                            if (agents == null)
                                 break;
                             strMessageJson = CMessage.MakeMessageDataJson(messageType, new
                             {
                                 Agent = gPublic.gAgent,
                                 Company = gPublic.gCompany,
-                                List = apInfos
+                                List = agents
                             });
                             break;
 
@@ -356,9 +356,9 @@ namespace CloudBiddingFileTool.Forms
                             return;
 
                         case EMessageType.GetIPRequest:
-                            var ipInfo = data as string;
-                            if (ipInfo != null)
-                                gTask.Http.GongYShIPGlobal = ipInfo;
+                            var ip = data as string;
+                            if (ip != null)
+                                gTask.Http.GongYShIPGlobal = ip;
                             // The IP is stored silently, and the page is not notified.
                             return;
 
