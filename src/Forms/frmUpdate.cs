@@ -69,13 +69,13 @@ namespace CloudBiddingFileTool.Forms
             }
             if (!Directory.Exists(SavePath))
             {
-                string[] strDirTemps = new string[]{ My.General.CPublic.GetFolderMyDownloads(),
+                string[] candidateFolders = new string[]{ My.General.CPublic.GetFolderMyDownloads(),
                     My.General.CPublic.GetFolderMyDocuments(), My.General.CPublic.GetFolderUser(), Application.StartupPath};
-                foreach (string strDir in strDirTemps)
+                foreach (string folder in candidateFolders)
                 {
-                    if (strDir.Length == 0)
+                    if (folder.Length == 0)
                         continue;
-                    SavePath = strDir;
+                    SavePath = folder;
                     break;
                 }
             }
