@@ -225,7 +225,7 @@ namespace CloudBiddingFileTool
         /// Null means the config has not been read yet. It is read once, so the activation handler
         /// is registered at most once per process.
         /// </summary>
-        private static bool? _s_useWinToast = null;
+        private static bool? _useWinToast = null;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void PostWinToast(string title, string msg)
@@ -233,10 +233,10 @@ namespace CloudBiddingFileTool
             // Both title and msg must be non-empty, or nothing is shown and the setting is not
             // read.
             if (string.IsNullOrEmpty(title) || string.IsNullOrEmpty(msg)) return;
-            if (!_s_useWinToast.HasValue)
+            if (!_useWinToast.HasValue)
             {
-                _s_useWinToast = gConfig.GetUseWinToast();
-                if (_s_useWinToast.Value)
+                _useWinToast = gConfig.GetUseWinToast();
+                if (_useWinToast.Value)
                 {
                     ToastNotificationManagerCompat.OnActivated += (e) =>
                     {
@@ -256,7 +256,7 @@ namespace CloudBiddingFileTool
                     };
                 }
             }
-            if (_s_useWinToast.HasValue && _s_useWinToast.Value)
+            if (_useWinToast.HasValue && _useWinToast.Value)
             {
                 new ToastContentBuilder()
                 .AddArgument("title", title)  // 参数 = key+value， 用户回应
@@ -338,24 +338,24 @@ namespace CloudBiddingFileTool
         public string ToAddress { get; private set; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public CMailConfig(string str_mail_config)
+        public CMailConfig(string mailConfig)
         {
-            if (!string.IsNullOrWhiteSpace(str_mail_config))
+            if (!string.IsNullOrWhiteSpace(mailConfig))
             {
-                string[] metas = str_mail_config.Split('/');
+                string[] fields = mailConfig.Split('/');
                 // Exactly six '/'-separated fields are required. Otherwise every property keeps
                 // its default (null, 0, false), and so does a null or blank string. A field
                 // containing '/' shifts the count.
-                if (metas.Length == 6)
+                if (fields.Length == 6)
                 {
-                    SmtpHost = metas[0];
+                    SmtpHost = fields[0];
                     // int.Parse and bool.Parse throw on malformed text, and the exception leaves
                     // the constructor.
-                    SmtpPort = int.Parse(metas[1]);
-                    SmtpEnabledSSL = bool.Parse(metas[2]);
-                    FromAddress = metas[3];
-                    FromPassword = metas[4];
-                    ToAddress = metas[5];
+                    SmtpPort = int.Parse(fields[1]);
+                    SmtpEnabledSSL = bool.Parse(fields[2]);
+                    FromAddress = fields[3];
+                    FromPassword = fields[4];
+                    ToAddress = fields[5];
                 }
             }
         }
