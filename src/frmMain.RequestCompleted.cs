@@ -41,7 +41,7 @@ namespace CloudBiddingFileTool
             // into an Error result.
             string sendMessage = null;
 
-            if (status == 1)
+            if (status == CTaskData.STATUS_COMPLETED)
             {
                 switch (messageType)
                 {
@@ -807,7 +807,7 @@ namespace CloudBiddingFileTool
                         break;
                 }
             }
-            else if (status == 0)
+            else if (status == CTaskData.STATUS_ERROR)
             {
                 // A failure carries its error text as data. A payload that is not a string gives a
                 // null error.
@@ -832,7 +832,7 @@ namespace CloudBiddingFileTool
                         {
                             // A successful upload drops its pending record. A failed one stays in
                             // _uploadingFiles with UploadErr set.
-                            if (status == 1)
+                            if (status == CTaskData.STATUS_COMPLETED)
                             {
                                 _uploadingFiles.Remove(uploadingFile);
                             }
@@ -856,7 +856,7 @@ namespace CloudBiddingFileTool
                 SaveUploadingFile(_uploadingFiles);
                 // A success ends with a toast and sends no reply to the page. A failure is
                 // reported as FileUploadOverRequest through the error reply below.
-                if (status == 1)
+                if (status == CTaskData.STATUS_COMPLETED)
                 {
                     gPublic.PostWinToast(KX0HrYNeb(6938), data as string);
                     return;

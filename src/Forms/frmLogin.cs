@@ -312,7 +312,7 @@ namespace CloudBiddingFileTool.Forms
             
             switch (status)
             {
-                case 1: // 成功
+                case CTaskData.STATUS_COMPLETED: // 成功
                     switch (messageType)
                     {
                         case EMessageType.TouMChShRequest:
@@ -377,7 +377,7 @@ namespace CloudBiddingFileTool.Forms
                     }
                     break;
 
-                case 0: // 失败
+                case CTaskData.STATUS_ERROR: // 失败
                     strMessageText = data as string;
 
                     gLog.WriteLog(ELogType.Error, data as string, $"Web_Request_Completed {messageType}");
