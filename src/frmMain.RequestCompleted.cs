@@ -651,15 +651,15 @@ namespace CloudBiddingFileTool
                                         long all_file_size = 0;
                                         if (nodeWJ.FileContents is not null && nodeWJ.FileContents.Count > 0)
                                         {
-                                            foreach (var n1 in nodeWJ.FileContents)
+                                            foreach (var wjContent in nodeWJ.FileContents)
                                             {
-                                                if (n1.FileNames is not null && n1.FileNames.Count > 0)
+                                                if (wjContent.FileNames is not null && wjContent.FileNames.Count > 0)
                                                 {
-                                                    foreach (var n2 in n1.FileNames)
+                                                    foreach (var wjFile in wjContent.FileNames)
                                                     {
                                                         try
                                                         {
-                                                            all_file_size += new FileInfo(n2.FileName).Length;
+                                                            all_file_size += new FileInfo(wjFile.FileName).Length;
                                                         }
                                                         catch { }
                                                     }
