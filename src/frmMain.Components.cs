@@ -79,7 +79,7 @@ namespace CloudBiddingFileTool
             this.ResumeLayout(false);
         }
 
-        private void NetWorkChange(object sender, NetworkAvailabilityEventArgs e)
+        private void NetworkChange_NetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
         {
             // Only a returning connection queues the IP request. Losing the network does nothing.
             if (e.IsAvailable)

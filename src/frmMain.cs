@@ -131,7 +131,7 @@ namespace CloudBiddingFileTool
                 }
             }
 
-            NetworkChange.NetworkAvailabilityChanged += NetWorkChange;
+            NetworkChange.NetworkAvailabilityChanged += NetworkChange_NetworkAvailabilityChanged;
 
             this.timerXintiao.Start();
             this.AddTask(false, EMessageType.XinTiao, new Tuple<int>(1));
