@@ -45,7 +45,7 @@ namespace CloudBiddingFileTool
             // timerShowDialog
             // 
             this.timerShowDialog.Interval = 300;
-            this.timerShowDialog.Tick += new EventHandler(this.Timer_Show_Dialog_Tick);
+            this.timerShowDialog.Tick += new EventHandler(this.timerShowDialog_Tick);
             // 
             // timerServerDateTime
             // 

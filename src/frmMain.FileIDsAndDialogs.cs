@@ -318,7 +318,7 @@ namespace CloudBiddingFileTool
             gPublic.PostWebMessageAsJson(webView, CMessage.MakeUKeyChangedCompanyJson(keyInfo));
         }
 
-        private void Timer_Show_Dialog_Tick(object sender, EventArgs e)
+        private void timerShowDialog_Tick(object sender, EventArgs e)
         {
             timerShowDialog.Stop();
             // Because the timer is stopped first, each request gives one tick. The flag makes a
@@ -329,11 +329,11 @@ namespace CloudBiddingFileTool
                 if (_isShowDialog) return;
                 _isShowDialog = true;
             }
-            Timer_Show_Dialog_Tick();
+            timerShowDialog_Tick();
             _isShowDialog = false;
         }
 
-        private void Timer_Show_Dialog_Tick()
+        private void timerShowDialog_Tick()
         {
             var tag = timerShowDialog.Tag as Tuple<string, object>;
             if (tag == null) return;
