@@ -653,8 +653,8 @@ partial class frmMain : Form
                                     // queued again; its name is collected instead. The other files
                                     // are still queued, so the reply can be an error even though
                                     // some uploads started.
-                                    var fileID = _uploadSaveFileDic.Where(o => o.Value.ID == jmtfile.ID).FirstOrDefault();
-                                    if (fileID.Value != null)
+                                    var queuedUpload = _uploadSaveFileDic.Where(o => o.Value.ID == jmtfile.ID).FirstOrDefault();
+                                    if (queuedUpload.Value != null)
                                     {
                                         if (jiaMTJs.Length == 0)
                                         {
@@ -664,7 +664,7 @@ partial class frmMain : Form
                                         {
                                             jiaMTJs.Append(@", ");
                                         }
-                                        jiaMTJs.Append(fileID.Value.Name);
+                                        jiaMTJs.Append(queuedUpload.Value.Name);
                                         continue;
                                     }
                                     HeTFaPInformation heTFaPs = GetHeTFaPInformation(jmtfile.ID);
