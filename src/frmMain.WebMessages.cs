@@ -1061,8 +1061,8 @@ partial class frmMain : Form
 
                             // Reached only when no node references the posted records; their
                             // FapInfo rows are deleted with them.
-                            var result2 = DbHelper.DB.DeleteNav(htm.heTXX).Include(o => o.FapInfo).ExecuteCommand();
-                            if (!result2)
+                            var deleteResult = DbHelper.DB.DeleteNav(htm.heTXX).Include(o => o.FapInfo).ExecuteCommand();
+                            if (!deleteResult)
                             {
                                 gPublic.gLog.WriteLog(ELogType.HetFap, $"保函发票: 合同数据库操作失败 {heTXXText}");
                                 gPublic.PostWebMessageAsJson(webView, CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, "保函发票保存失败"));
@@ -1129,8 +1129,8 @@ partial class frmMain : Form
                     if (checkErrors.Any())
                     {
                         errorMessage = string.Join("\n", checkErrors);
-                        var errorResult2 = CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, errorMessage);
-                        gPublic.PostWebMessageAsJson(webView, errorResult2);
+                        var checkErrorResult = CMessage.MakeMessageResultsJson(messageType, EMessageResult.Error, errorMessage);
+                        gPublic.PostWebMessageAsJson(webView, checkErrorResult);
                         return;
                     }
 
