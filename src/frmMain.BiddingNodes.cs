@@ -523,7 +523,7 @@ namespace CloudBiddingFileTool
 				{
 					// Iterates backwards so that RemoveAt does not shift entries still to be
 					// visited.
-					for (int i = biddingNodes.Count - 1; i >= 0; i += -1)
+					for (int i = biddingNodes.Count - 1; i >= 0; i--)
 					{
 						CBiddingNode node = biddingNodes[i];
 						if (node.ID == biddingNode.ID)
