@@ -45,7 +45,7 @@ namespace CloudBiddingFileTool
             // timerShowDialog
             // 
             this.timerShowDialog.Interval = 300;
-            this.timerShowDialog.Tick += new EventHandler(this.Timer_Show_Dialog_Tick);
+            this.timerShowDialog.Tick += new EventHandler(this.timerShowDialog_Tick);
             // 
             // timerServerDateTime
             // 
@@ -79,7 +79,7 @@ namespace CloudBiddingFileTool
             this.ResumeLayout(false);
         }
 
-        private void NetWorkChange(object sender, NetworkAvailabilityEventArgs e)
+        private void NetworkChange_NetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
         {
             // Only a returning connection queues the IP request. Losing the network does nothing.
             if (e.IsAvailable)
@@ -87,7 +87,7 @@ namespace CloudBiddingFileTool
                 AddTask(false, Class.EMessageType.GetIPRequest, null);
             }
         }
-        private static void getLogo(string bzwd, ref TJMTJValidateFile a)
+        private static void SetNamePrefix(string bzwd, ref TJMTJValidateFile validateFile)
         {
             switch (bzwd)
             {
@@ -97,19 +97,19 @@ namespace CloudBiddingFileTool
                 case "标":
                 case "包":
                 case "包锁":
-                    a.con = "";
+                    validateFile.con = "";
                     break;
                 case "类锁":
-                    a.con = a.partType;
+                    validateFile.con = validateFile.partType;
                     break;
                 case "标锁":
-                    a.con = a.fbiaoName;
+                    validateFile.con = validateFile.fbiaoName;
                     break;
 
                 // Any other rule joins both names with an underscore, so "A" and "B" give "A_B". A
                 // null name counts as empty.
                 default:
-                    a.con = a.fbiaoName + "_" + a.fbaoName;
+                    validateFile.con = validateFile.fbiaoName + "_" + validateFile.fbaoName;
                     break;
             }
             return;
@@ -118,20 +118,20 @@ namespace CloudBiddingFileTool
         /// <summary>
         /// IsNodeRepeat 与 SD_GYSMC 比较的值（经 Config.frmMainInstance 读取）
         /// </summary>
-        string v3;
+        string _sdGYSMC;
 
         //检查树形结构中节点是否存在重复的游型
-        private bool IsNodeRepeat(CBiddingNode d)
+        private bool IsNodeRepeat(CBiddingNode node)
         {
             // Unlike IsNodeInYouX, a match here also needs SD_GYSMC to equal
-            // Config.frmMainInstance.v3.
-            return _projects_youx.Any(x => x.XiangMMCh == d.Name && x.SD_GYSMC == Config.frmMainInstance.v3);
+            // Config.frmMainInstance._sdGYSMC.
+            return _projects_youx.Any(x => x.XiangMMCh == node.Name && x.SD_GYSMC == Config.frmMainInstance._sdGYSMC);
         }
        
         //检查节点是否在游型表中
-        private bool IsNodeInYouX(CBiddingNode d)
+        private bool IsNodeInYouX(CBiddingNode node)
         {
-            return _projects_youx.Any(x => x.XiangMMCh == d.Name);
+            return _projects_youx.Any(x => x.XiangMMCh == node.Name);
         }
 
 
